@@ -1,0 +1,9 @@
+namespace Lanletro.Domain.GALLENO
+{
+	/// <summary>
+	/// Declares no members, so it holds no state or behaviour.
+	/// </summary>
+	public class GallenoMenuPage
+	{
+	}
+}

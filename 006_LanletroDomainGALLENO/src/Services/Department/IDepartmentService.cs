@@ -1,0 +1,29 @@
+using Lanletro.Shared.Import;
+using Lanletro.Shared.ValueObjects;
+
+namespace Lanletro.Domain.GALLENO.Services.Department;
+
+/// <summary>部門マスタ操作</summary>
+public interface IDepartmentService
+{
+    /// <summary>
+    /// An empty or null response comes back as an empty list, never null.
+    /// </summary>
+    Task<IReadOnlyList<DepartmentDto>> GetListAsync(GallenoSeq gallenoSeq);
+
+    /// <summary>追加・更新・削除をまとめて保存する。</summary>
+    Task<GallenoMasterBatchSaveResult> SaveBatchAsync(
+        GallenoSeq gallenoSeq,
+        IReadOnlyList<BulkDepartmentItem> adds,
+        IReadOnlyList<BulkDepartmentItem> updates,
+        IReadOnlyList<DepartmentSeq> deleteSeqs);
+
+    /// <summary>
+    /// When omitted, duplicateHandling defaults to skipping rows that already exist.
+    /// </summary>
+    Task<MasterImportResult> ImportAsync(
+        IReadOnlyList<global::Lanletro.Domain.GALLENO.Services.Department.DepartmentImportRowDto> rows,
+        GallenoSeq jgyseq,
+        DuplicateHandling duplicateHandling = DuplicateHandling.SkipExisting,
+        IReadOnlyList<string>? boundFieldIds = null);
+}

@@ -1,0 +1,30 @@
+using Lanletro.Shared.Import;
+using Lanletro.Shared.ValueObjects;
+
+namespace Lanletro.Domain.GALLENO.Services.PayrollSystemGroup;
+
+public interface IPayrollSystemGroupService
+{
+    /// <summary>
+    /// The list is per office, while the closing-day master below takes no office key.
+    /// </summary>
+    Task<IReadOnlyList<PayrollSystemGroupDto>> GetListAsync(GallenoSeq gallenoSeq);
+
+    /// <summary>0040-FU-11-09 締日マスタ一覧を取得する。</summary>
+    Task<IReadOnlyList<OfficeClosingDay>> GetClosingDaysAsync();
+
+    Task<GallenoMasterBatchSaveResult> SaveBatchAsync(
+        GallenoSeq gallenoSeq,
+        IReadOnlyList<PayrollSystemGroupBatchItem> adds,
+        IReadOnlyList<PayrollSystemGroupBatchItem> updates,
+        IReadOnlyList<PayrollSystemGroupSeq> deleteSeqs);
+
+    /// <summary>
+    /// The office key here is a nullable int, not GallenoSeq.
+    /// </summary>
+    Task<MasterImportResult> ImportAsync(
+        IReadOnlyList<PayrollSystemGroupImportRowDto> rows,
+        int? gallenoSeq,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Skip,
+        IReadOnlyList<string>? boundFieldIds = null);
+}

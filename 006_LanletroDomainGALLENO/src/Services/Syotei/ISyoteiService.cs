@@ -1,0 +1,91 @@
+using Lanletro.Shared.Import;
+using Lanletro.Shared.ValueObjects;
+
+namespace Lanletro.Domain.GALLENO.Services.Syotei;
+
+public interface ISyoteiService
+{
+    Task<IReadOnlyList<SyoteiDto>> GetListAsync(GallenoSeq gallenoSeq);
+
+    Task<SyoteiSeq> CreateAsync(GallenoSeq gallenoSeq, CreateSyoteiRequest request);
+
+    /// <summary>0040 案 J FU-12 (案 0040-FU-11-25) 新規画面 暗黙保存: 行 + 年度
+    /// 所定労働をまとめて作成する。</summary>
+    Task<SyoteiSeq> CreateWithYearsAsync(
+        GallenoSeq gallenoSeq,
+        CreateSyoteiRequest request,
+        IReadOnlyList<SaveSyoteiWorkRequest> years);
+
+    /// <summary>0040 案 J FU-12 (案 0040-FU-11-25) 編集画面 暗黙保存: 行 +
+    /// 年度所定労働をまとめて更新する。</summary>
+    Task UpdateWithYearsAsync(
+        GallenoSeq gallenoSeq,
+        SyoteiSeq 所定労働SEQ,
+        CreateSyoteiRequest request,
+        IReadOnlyList<SaveSyoteiWorkRequest> years);
+
+    /// <summary>
+    /// This plain update takes UpdateSyoteiRequest, while UpdateWithYearsAsync takes
+    /// CreateSyoteiRequest for the row.
+    /// </summary>
+    Task UpdateAsync(GallenoSeq gallenoSeq, SyoteiSeq 所定労働SEQ, UpdateSyoteiRequest request);
+
+    Task<int> SaveBulkAsync(GallenoSeq gallenoSeq, IReadOnlyList<BulkSyoteiItem> items);
+
+    Task DeleteAsync(GallenoSeq gallenoSeq, SyoteiSeq 所定労働SEQ);
+
+    /// <summary>
+    /// The office key here is a nullable int, unlike the GallenoSeq used elsewhere in this service.
+    /// </summary>
+    Task<MasterImportResult> ImportAsync(
+        IReadOnlyList<SyoteiImportRowDto> rows,
+        int? jgyseq,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Skip,
+        IReadOnlyList<string>? boundFieldIds = null);
+}
+
+public interface ISyoteiWorkService
+{
+    Task<IReadOnlyList<SyoteiWorkYearDetailDto>> GetAllAsync(
+        GallenoSeq gallenoSeq, SyoteiSeq syoteiSeq);
+
+    /// <summary>
+    /// The result is nullable, so callers must handle an absent latest year.
+    /// </summary>
+    Task<SyoteiWorkYearDetailDto?> GetLatestAsync(
+        GallenoSeq gallenoSeq, SyoteiSeq syoteiSeq);
+
+    Task SaveAsync(
+        GallenoSeq gallenoSeq, SyoteiSeq syoteiSeq,
+        SaveSyoteiWorkRequest request);
+
+    /// <summary>
+    /// A single year is addressed by its 所定労働年度 string.
+    /// </summary>
+    Task DeleteYearAsync(
+        GallenoSeq gallenoSeq, SyoteiSeq syoteiSeq,
+        string 所定労働年度);
+}
+
+public enum SyoteiField
+{
+    Code,
+    Name,
+    StartMonth,
+    StartDay,
+    BaseMonth,
+    WorkHour,
+    WorkMinute
+}
+
+/// <summary>0040-FU-11-30: 基準月オフセット (基準となる月からの相対月)。</summary>
+public enum BaseMonthOffset
+{
+    /// <summary>
+    /// Each value is an offset in months. From month 4, 前月 gives 3 and 翌々月 gives 6.
+    /// </summary>
+    前月 = -1,
+    当月 = 0,
+    翌月 = 1,
+    翌々月 = 2
+}

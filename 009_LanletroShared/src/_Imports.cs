@@ -1,0 +1,7 @@
+global using System.Reflection;
+global using System.Text.Json;
+global using System.Text.Json.Serialization;
+global using MudBlazor;
+global using Lanletro.Services;
+global using Lanletro.Shared.Component.Dlg;
+global using Lanletro.Shared.Visibility;
