@@ -369,11 +369,13 @@
             const row = grid && grid.querySelector(rowSel);
             if (row) row.scrollIntoView({ block: 'nearest' });
         },
-        /** Scrolls only the container so that the target is inside its visible area. */
+        /** Scrolls only inside the container (its innermost scroll box holding the target) to show the target. */
         scrollIntoViewWithin(containerSel, targetSel) {
-            const c = qs(containerSel);
-            const t = c && c.querySelector(targetSel);
+            const box = qs(containerSel);
+            const t = box && box.querySelector(targetSel);
             if (!t) return;
+            let c = t.parentElement;
+            while (c !== box && !(c.scrollHeight > c.clientHeight && /auto|scroll/.test(getComputedStyle(c).overflowY))) c = c.parentElement;
             const cb = c.getBoundingClientRect(), tb = t.getBoundingClientRect();
             if (tb.top < cb.top) c.scrollTop -= cb.top - tb.top;
             else if (tb.bottom > cb.bottom) c.scrollTop += Math.min(tb.bottom - cb.bottom, tb.top - cb.top);
