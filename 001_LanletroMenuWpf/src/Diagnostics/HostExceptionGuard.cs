@@ -61,7 +61,7 @@ internal sealed class HostExceptionGuard
         object sender,
         System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
     {
-        var decision = Record(UnhandledErrorOrigin.Dispatcher, "Dispatcher", e.Exception);
+        var decision = Record(UnhandledErrorOrigin.UiThread, "Dispatcher", e.Exception);
 
         // Handled must be set before shutdown so the dispatcher does not rethrow while the app is
         // closing.
@@ -75,7 +75,7 @@ internal sealed class HostExceptionGuard
     {
         // SetObserved is only called when the policy asks; otherwise the task exception keeps its
         // default escalation.
-        if (Record(UnhandledErrorOrigin.Task, "Task", e.Exception).MarkHandled) e.SetObserved();
+        if (Record(UnhandledErrorOrigin.UnobservedTask, "Task", e.Exception).MarkHandled) e.SetObserved();
     }
 
     private void OnProcessWideUnhandledException(object sender, System.UnhandledExceptionEventArgs e)
@@ -84,7 +84,7 @@ internal sealed class HostExceptionGuard
         var ex = e.ExceptionObject as Exception;
 
         // ここに到達する＝プロセスは終了へ進む。型とスタックを残すのが目的。
-        Record(UnhandledErrorOrigin.AppDomain, "AppDomain", ex);
+        Record(UnhandledErrorOrigin.ProcessWide, "AppDomain", ex);
     }
 
     private UnhandledErrorDecision Record(UnhandledErrorOrigin origin, string op, Exception ex)

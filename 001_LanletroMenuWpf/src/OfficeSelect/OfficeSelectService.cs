@@ -111,7 +111,7 @@ public class OfficeSelectService : IOfficeSelectService
             {
                 // The result is logged for both Ok and Cancel, but never when the fetch failed,
                 // because that path has already returned.
-                var resultKind = res is not null ? OfficeSelectResultKind.Ok : OfficeSelectResultKind.Cancel;
+                var resultKind = res is not null ? OfficeSelectResultKind.Selected : OfficeSelectResultKind.NoSelection;
                 _usageLog.LegacyOfficeSelectResult(source, resultKind);
                 if (res is not null)
                     _logger.LogDebug("事業所選択結果詳細 LegacyOfficeSelectResultDetail Code={Code}", res.Code);

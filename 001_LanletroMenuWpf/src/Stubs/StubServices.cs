@@ -90,7 +90,7 @@ internal sealed class StubLegacySystemService : ILegacySystemService
     public string ClientPcName => string.Empty;
     public string ApiWebUrl => string.Empty;
     public string Kijunbi => string.Empty;
-    public DateFormat DateFormat => DateFormat.Jp;
+    public DateFormat DateFormat => DateFormat.Wareki;
 
     /// <summary>
     /// Every INI lookup yields an empty string regardless of file, section or key.

@@ -98,7 +98,7 @@ public class UserListPage : ComponentBase, IAsyncDisposable
     private HashSet<AdminUserListItem> _selectedItems = new();
     // ツールバー検索語（display_name / mail / 紐付け対象 部分一致）と検索区分（AND/OR）
     private string _searchText = string.Empty;
-    private NsKeywordMode _searchMode = NsKeywordMode.And;
+    private NsKeywordMode _searchMode = NsKeywordMode.All;
     // 取得済み: 利用状況「アカウント上限」
     private int _accountLimit;
     // ローディング (初回取得 / 更新 中)
@@ -793,7 +793,7 @@ public class UserListPage : ComponentBase, IAsyncDisposable
     UsageLog.AccountAction(
         action,
         count: targets?.Count ?? 0,
-        outcome: success ? ActionOutcome.Success : ActionOutcome.Error);
+        outcome: success ? ActionOutcome.Success : ActionOutcome.Failed);
     if (targets != null && targets.Count > 0)
         Logger.LogDebug("アカウント操作の対象 UserId: {UserIds}", string.Join(",", targets.Select(t => t.UserId)));
   }

@@ -480,7 +480,7 @@ namespace Lanletro.Domain.CMN.Internal
                 ownerWindowId: OwnerWindowId,
                 width: 640,
                 height: 540);
-            if (outcome == SubWindowOpenOutcome.Rejected)
+            if (outcome == SubWindowOpenOutcome.Reactivated)
             {
                 // Rejected means a window with the same key is already open, so the user gets a
                 // notice instead of a second window.
@@ -506,7 +506,7 @@ namespace Lanletro.Domain.CMN.Internal
                 ownerWindowId: OwnerWindowId,
                 width: 640,
                 height: 540);
-            if (outcome == SubWindowOpenOutcome.Rejected)
+            if (outcome == SubWindowOpenOutcome.Reactivated)
             {
                 SnackbarPresets.AlreadyOpen(Snackbar);
             }

@@ -63,7 +63,7 @@ public partial class MigrationPage : ComponentBase, IDisposable, ISubWindowClose
         Pause.Pause();
         var isYes = await MessageBox.ShowCustom(new MessageBoxOptions
         {
-            Type = MessageBoxType.WarningQuestion,
+            Type = MessageBoxType.Warning,
             Title = "データ変換",
             Message = new MarkupString("データ変換を中止しますか？"),
             CancelButtonText = "キャンセル",

@@ -879,7 +879,7 @@ public class MemoDetailPage : ComponentBase, IDisposable, ISubWindowCloseHandler
         }
     }
 
-    private Task OnBodyFocus() => CellFocusHelper.ApplyAsync(JS, ImeMode.Halfwidth);
+    private Task OnBodyFocus() => CellFocusHelper.ApplyAsync(JS, ImeMode.Off);
 
     private static string GetGallenoLabel(GallenoDto x) =>
             x.Code.HasValue() ? $"{x.Code} {x.Name}" : x.Name;
@@ -997,7 +997,7 @@ public class MemoDetailPage : ComponentBase, IDisposable, ISubWindowCloseHandler
                 content.AddComponentParameter(26, "MaxLength", 50);
                 content.AddComponentParameter(27, "Highlight", true);
                 content.AddComponentParameter(28, "Width", "100%");
-                content.AddComponentParameter(29, "ImeMode", ImeMode.Halfwidth);
+                content.AddComponentParameter(29, "ImeMode", ImeMode.Off);
                 content.AddComponentParameter(30, "TestId", "memo-title");
                 content.AddComponentParameter(31, "Value", _model.Title);
                 content.AddComponentParameter(32, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { _model!.Title = value; }));

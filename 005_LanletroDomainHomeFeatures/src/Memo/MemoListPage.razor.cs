@@ -495,7 +495,7 @@ public class MemoListPage : ComponentBase, IDisposable
             }, title: "メモ編集", windowKey: $"MemoDetail:new:{date:yyyyMMdd}",
                 width: 480,
                 height: 720);
-            if (outcome == SubWindowOpenOutcome.AlreadyOpen)
+            if (outcome == SubWindowOpenOutcome.Reactivated)
             {
                 SnackbarPresets.AlreadyOpen(SnkBar);
             }
@@ -518,7 +518,7 @@ public class MemoListPage : ComponentBase, IDisposable
         var outcome = SubWindowService.OpenWindow(typeof(MemoDetailPage), parameters: parameters, title: "メモ編集", windowKey: $"MemoDetail:{memoId}",
                 width: 480,
                 height: 720);
-        if (outcome == SubWindowOpenOutcome.AlreadyOpen)
+        if (outcome == SubWindowOpenOutcome.Reactivated)
         {
             SnackbarPresets.AlreadyOpen(SnkBar);
         }
@@ -721,7 +721,7 @@ public class MemoListPage : ComponentBase, IDisposable
         }, title: "メモ編集", windowKey: $"MemoDetail:new:{DateTime.Today:yyyyMMdd}",
                 width: 480,
                 height: 720);
-        if (outcome == SubWindowOpenOutcome.AlreadyOpen)
+        if (outcome == SubWindowOpenOutcome.Reactivated)
         {
             SnackbarPresets.AlreadyOpen(SnkBar);
         }

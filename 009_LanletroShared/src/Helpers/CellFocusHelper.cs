@@ -16,7 +16,7 @@ public static class CellFocusHelper
             await js.InvokeVoidAsync("nsGrid.selectActive");
         }
 
-        if (mode != ImeMode.Inherit)
+        if (mode != ImeMode.NoControl)
         {
             // Queried again at each use, so the helpers can stop if focus has left the input
             // meanwhile.

@@ -13,13 +13,13 @@ namespace Lanletro.Shared.Import;
 public static class ImportBindingGate
 {
     /// <summary>
-    /// 現在の場面で束縛が必要か。Always は常時、WhenInserting は新規追加行がある場合のみ。
+    /// 現在の場面で束縛が必要か。Required は常時、RequiredOnNew は新規追加行がある場合のみ。
     /// </summary>
     public static bool IsRequiredNow(ImportMasterField field, bool hasNewRows) =>
         field.BindingRequirement switch
         {
-            ImportBindingRequirement.Always => true,
-            ImportBindingRequirement.WhenInserting => hasNewRows,
+            ImportBindingRequirement.Required => true,
+            ImportBindingRequirement.RequiredOnNew => hasNewRows,
             _ => false
         };
 
@@ -34,12 +34,12 @@ public static class ImportBindingGate
               .Select(f => f.Label).ToList();
 
     /// <summary>
-    /// Always 必須項目のうち未束縛の表示名。WhenInserting は挿入発生時のみ必須のため含めない。
+    /// Required 項目のうち未束縛の表示名。RequiredOnNew は挿入発生時のみ必須のため含めない。
     /// </summary>
     public static List<string> MissingAlways(
         IEnumerable<ImportMasterField> fields,
         Func<ImportMasterField, bool> isBound, Func<ImportMasterField, bool> isLocked) =>
-        fields.Where(f => f.BindingRequirement == ImportBindingRequirement.Always
+        fields.Where(f => f.BindingRequirement == ImportBindingRequirement.Required
                           && !isBound(f) && !isLocked(f))
               .Select(f => f.Label).ToList();
 }

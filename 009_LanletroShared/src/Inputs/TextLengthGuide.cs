@@ -21,7 +21,7 @@ public static class TextLengthGuide
         => imeMode switch
         {
             ImeMode.Hiragana => TextLengthCharKind.Zenkaku,
-            ImeMode.HalfKatakana => kanaOnly ? TextLengthCharKind.HankakuOrZenkaku : TextLengthCharKind.Hankaku,
+            ImeMode.KatakanaHalf => kanaOnly ? TextLengthCharKind.HalfAndFull : TextLengthCharKind.Hankaku,
             ImeMode.Off => TextLengthCharKind.Hankaku,
             _ => null,
         };

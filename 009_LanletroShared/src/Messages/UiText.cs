@@ -52,7 +52,8 @@ public static class UiText
     {
         TextLengthCharKind.Zenkaku => $"全角{hankaku / 2}文字(半角{hankaku}文字)以内",
         TextLengthCharKind.Hankaku => $"半角{hankaku}文字以内",
-        TextLengthCharKind.HankakuKana => $"半角カナ{hankaku}文字以内",
+        TextLengthCharKind.Katakana => $"半角カナ{hankaku}文字以内",
+        TextLengthCharKind.HalfAndFull => ByteLenBothTip(hankaku),
         _ => throw new ArgumentOutOfRangeException(nameof(kind)),
     };
 

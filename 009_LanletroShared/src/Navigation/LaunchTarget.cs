@@ -95,16 +95,15 @@ public class LaunchTarget
         return new LaunchTarget
         {
             DomainId = menuItem.DomainId,
-            Destination = menuItem.ActionType == MenuActionType.LaunchApplication
+            Destination = menuItem.ActionType == MenuActionType.ProgramCode
                 ? menuItem.Destination + ".exe"
                 : menuItem.Destination,
             Arguments = argumentResolver.Resolve(menuItem),
             Type = menuItem.ActionType switch
             {
-                MenuActionType.NavigateToPage => LaunchType.Page,
-                MenuActionType.LaunchApplication => LaunchType.ExternalApp,
-                MenuActionType.OpenWebsite => LaunchType.ExternalUrl,
-                MenuActionType.OpenFile => LaunchType.File,
+                MenuActionType.Page => LaunchType.Page,
+                MenuActionType.ProgramCode => LaunchType.ExternalApp,
+                MenuActionType.ProgramPdf => LaunchType.File,
                 _ => throw new NotSupportedException($"未対応の MenuActionType: {menuItem.ActionType}")
             }
         };

@@ -80,7 +80,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
         // Office selection waits for startup, and is skipped entirely unless startup reaches
         // Completed.
         await StartupService.RunStartupAsync();
-        if (StartupService.CurrentPhase == StartupPhase.Completed)
+        if (StartupService.CurrentPhase == StartupPhase.Ready)
         {
             // 起動完了時にネイティブ WebView2 へ Alt+↑↓←→ キーアクセラレータを注入
             try { await JS.InvokeVoidAsync("nsNavKeyHook.install"); } catch { }

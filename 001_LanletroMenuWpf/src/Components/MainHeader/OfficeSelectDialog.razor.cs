@@ -824,7 +824,7 @@ public class OfficeSelectDialog : ComponentBase, IAsyncDisposable
                 bool Match(string n) => code.Contains(n) || name.Contains(n) || kana.Contains(n);
                 // In And mode every token has to match one of the code, name or kana fields (each
                 // token can match a different field); in Or mode one matching token is enough.
-                return _searchMode == NsKeywordMode.And
+                return _searchMode == NsKeywordMode.All
                     ? tokens.All(Match)
                     : tokens.Any(Match);
             }).ToList();

@@ -234,7 +234,7 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
             title: "データ変換",
             width: 480, height: 360,
             instanceKey: "DataMigration");
-        if (outcome == SubWindowOpenOutcome.Focused)
+        if (outcome == SubWindowOpenOutcome.Reactivated)
         {
             SnackbarPresets.AlreadyOpen(Snackbar);
         }

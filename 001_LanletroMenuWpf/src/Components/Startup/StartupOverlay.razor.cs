@@ -103,7 +103,7 @@ public class StartupOverlay : ComponentBase, IDisposable
  protected override void BuildRenderTree(RenderTreeBuilder builder)
  {
   // Once the phase is Completed, no overlay markup is produced at all.
-  if (Startup.CurrentPhase != StartupPhase.Completed)
+  if (Startup.CurrentPhase != StartupPhase.Ready)
   {
    // Sequence numbers are fixed literals per position, as the render-tree diff requires; they must
    // not be computed at run time.
@@ -129,14 +129,14 @@ public class StartupOverlay : ComponentBase, IDisposable
   // PC 登録は PcRegistrationGateOrchestrator が MudDialog で出すので startup overlay には含めない。
   switch (Startup.CurrentPhase)
   {
-   case StartupPhase.Initializing:
+   case StartupPhase.CheckingMaintenance:
     // Sequence numbers stay unique across all cases (1 to 26), so the diff treats a phase change
     // as different content rather than patching one phase's controls into another's.
     AddProgress(builder, 1);
     AddText(builder, 2, Typo.body1, null, null, "起動中...");
     break;
 
-   case StartupPhase.AwaitingSso:
+   case StartupPhase.Authenticating:
     AddProgress(builder, 3);
     AddText(builder, 4, Typo.body1, null, null, "認証中...");
     AddText(builder, 5, Typo.body2, Color.Secondary, null, "ブラウザで認証を完了してください");
@@ -148,7 +148,7 @@ public class StartupOverlay : ComponentBase, IDisposable
     AddRetryAndExitButtons(builder, 8, "認証失敗");
     break;
 
-   case StartupPhase.AwaitingTwoFactor:
+   case StartupPhase.VerifyingTwoFactor:
     if (_twoFactorReopenRequired)
     {
      AddIcon(builder, 9, Icons.Material.Filled.Security, Color.Warning);
@@ -170,14 +170,14 @@ public class StartupOverlay : ComponentBase, IDisposable
     AddRetryAndExitButtons(builder, 17, "二段階認証失敗");
     break;
 
-   case StartupPhase.LicenseError:
+   case StartupPhase.ContractInvalid:
     AddIcon(builder, 18, Icons.Material.Filled.Block, Color.Error);
     AddText(builder, 19, Typo.h6, null, "mb-2", "契約エラー");
     AddText(builder, 20, Typo.body1, Color.Error, null, Startup.ErrorMessage);
     AddRetryAndExitButtons(builder, 21, "契約エラー");
     break;
 
-   case StartupPhase.PlcConnecting:
+   case StartupPhase.FetchingData:
     AddProgress(builder, 22);
     AddText(builder, 23, Typo.body1, null, null, "情報を取得中...");
     break;

@@ -16,6 +16,7 @@ using Lanletro.Shared.Components.Icon;
 using Lanletro.Shared.Components.Layout;
 using Lanletro.Shared.Components.Loading;
 using Lanletro.Shared.Enums;
+using Lanletro.Shared.Enums.NsModal;
 using Lanletro.Shared.Helpers;
 using Lanletro.Shared.Messages;
 using Lanletro.Shared.Models;

@@ -234,7 +234,7 @@ public class CmnNsc002Page : NsListPageBase<KenpoUnionDto>
             parentWindowId: WindowId == Guid.Empty ? null : WindowId,
             width: 1280,
             height: 720);
-        if (outcome == SubWindowOpenOutcome.AlreadyOpen) SnackbarPresets.AlreadyOpen(Snackbar);
+        if (outcome == SubWindowOpenOutcome.Reactivated) SnackbarPresets.AlreadyOpen(Snackbar);
     }
 
     // ------------------------------------------------------------------
@@ -388,7 +388,7 @@ public class CmnNsc002Page : NsListPageBase<KenpoUnionDto>
 
             // Duplicates are rejected rather than overwritten, and the column keys bound in the
             // mapping are passed as the protected key set for the service call.
-            var result = await Service.ImportAsync(rows, DuplicateHandling.Reject,
+            var result = await Service.ImportAsync(rows, DuplicateHandling.Error,
                 new ProtectedKeys<string>(existingKeys.ToArray()));
             // The list is reloaded before reporting, so rows that did go in are visible even when
             // some rows failed.

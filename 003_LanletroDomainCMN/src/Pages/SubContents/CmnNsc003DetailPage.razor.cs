@@ -12,6 +12,7 @@ using Lanletro.Shared.Components.Feedback;
 using Lanletro.Shared.Components.Forms;
 using Lanletro.Shared.Components.Help;
 using Lanletro.Shared.Enums;
+using Lanletro.Shared.Enums.NsModal;
 using Lanletro.Shared.Export;
 using Lanletro.Shared.Export.Services;
 using Lanletro.Shared.Helpers;

@@ -71,7 +71,7 @@ public class CmnNsc003Page : NsListPageBase<KikinOrgDto>
     protected override string ListRootSelector => "#nsc003-list-root";
     protected override string ExecButtonSelector => "#nsc003-exec-host button";
 
-    protected override bool IsSelectMode => _mode is NsListSelectMode.MasterImport or NsListSelectMode.Export or NsListSelectMode.Print;
+    protected override bool IsSelectMode => _mode is NsListSelectMode.Import or NsListSelectMode.Export or NsListSelectMode.Print;
     protected override IEnumerable<KikinOrgDto> CursorRows => _display;
     protected override string RowKeyOf(KikinOrgDto row) => row.基金団体SEQ.ToString();
 
@@ -190,7 +190,7 @@ public class CmnNsc003Page : NsListPageBase<KikinOrgDto>
                 registrationKey: "cmn-nsc003-" + (code.Value ?? "new"),
                 width: 1280d,
                 height: 720d,
-                parentWindowId: WindowId == Guid.Empty ? default(Guid?) : WindowId) == SubWindowOpenOutcome.AlreadyOpen)
+                parentWindowId: WindowId == Guid.Empty ? default(Guid?) : WindowId) == SubWindowOpenOutcome.Reactivated)
             SnackbarPresets.AlreadyOpen(Snackbar);
     }
 
@@ -198,13 +198,13 @@ public class CmnNsc003Page : NsListPageBase<KikinOrgDto>
 
     private static readonly NsModeDefinition<NsListSelectMode>[] ModeDefs =
     [
-        new(NsListSelectMode.MasterImport, "インポート", IconKey.NsImport),
+        new(NsListSelectMode.Import, "インポート", IconKey.NsImport),
         new(NsListSelectMode.Export, "エクスポート", IconKey.NsExcel),
     ];
 
     private async Task ToggleModeAsync(NsListSelectMode mode)
     {
-        if (mode == NsListSelectMode.MasterImport)
+        if (mode == NsListSelectMode.Import)
         {
             // Import never stays as an active mode. The modal is awaited and the mode is reset
             // when it closes.
@@ -238,7 +238,7 @@ public class CmnNsc003Page : NsListPageBase<KikinOrgDto>
 
     private static string ModeLabel(NsListSelectMode mode) => mode switch
     {
-        NsListSelectMode.MasterImport => "インポート",
+        NsListSelectMode.Import => "インポート",
         NsListSelectMode.Export => "エクスポート",
         NsListSelectMode.Print => "印刷",
         _ => "",
@@ -325,7 +325,7 @@ public class CmnNsc003Page : NsListPageBase<KikinOrgDto>
                 return;
             }
 
-            var result = await Service.ImportAsync(rows, DuplicateHandling.Update, existing: [.. existingKeys]);
+            var result = await Service.ImportAsync(rows, DuplicateHandling.Overwrite, existing: [.. existingKeys]);
             // The list is reloaded before results are shown, so rows that were imported appear
             // even when some rows failed.
             await LoadAsync();                                              // 一覧を再取得

@@ -58,7 +58,7 @@ public partial class CmnNsc004DetailPage
             var result = await MsgBox.Confirm("保存します。よろしいですか？");
             if (!result)
             {
-                UsageLog.PageAction(UsageMenuId, PageActionKind.Save, ActionOutcome.Cancel);
+                UsageLog.PageAction(UsageMenuId, PageActionKind.Save, ActionOutcome.Cancelled);
                 return;
             }
             if (_isNew)
@@ -133,13 +133,13 @@ public partial class CmnNsc004DetailPage
             _fieldErrors.Replace(fieldErrors);
             Snackbar.Warning(ex.Message);
             _errorFocus.Request(ExpandSectionOfFirstError());
-            UsageLog.PageAction(UsageMenuId, PageActionKind.Save, ActionOutcome.ValidationFailed);
+            UsageLog.PageAction(UsageMenuId, PageActionKind.Save, ActionOutcome.Invalid);
         }
         catch (Exception ex)
         {
             Logger.LogError(ex, "事務組合の保存に失敗 (isNew={IsNew}, 事務組合コード={Code})", _isNew, Code);
             SnackbarPresets.ErrorSaveFailed(Snackbar);
-            UsageLog.PageAction(UsageMenuId, PageActionKind.Save, ActionOutcome.Error);
+            UsageLog.PageAction(UsageMenuId, PageActionKind.Save, ActionOutcome.Failed);
         }
         finally
         {

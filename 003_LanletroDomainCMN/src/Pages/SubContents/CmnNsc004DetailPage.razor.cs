@@ -319,7 +319,7 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
                     // below that sets Bytes mode.
                     r.AddComponentParameter(186, "LengthMode", NsTextLengthMode.Bytes);
                     r.AddComponentParameter(187, "Width", "100%");
-                    r.AddComponentParameter(188, "ImeMode", ImeMode.Active);
+                    r.AddComponentParameter(188, "ImeMode", ImeMode.On);
                     r.AddComponentParameter(189, "Required", true);
                     r.AddComponentParameter(190, "CustomErrorTexts", FieldErrors(JimuUnionField.Name));
                     r.AddComponentParameter(191, "CollapseErrors", true);
@@ -381,7 +381,7 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
                     r.AddComponentParameter(234, "MaxLength", 50);
                     r.AddComponentParameter(235, "LengthMode", NsTextLengthMode.Bytes);
                     r.AddComponentParameter(236, "Width", "100%");
-                    r.AddComponentParameter(237, "ImeMode", ImeMode.Active);
+                    r.AddComponentParameter(237, "ImeMode", ImeMode.On);
                     r.AddComponentParameter(238, "CustomErrorTexts", FieldErrors(JimuUnionField.Address1));
                     r.AddComponentParameter(239, "CollapseErrors", true);
                     r.AddComponentParameter(240, "Value", _work.Master.住所1);
@@ -408,7 +408,7 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
                     r.AddComponentParameter(251, "MaxLength", 40);
                     r.AddComponentParameter(252, "LengthMode", NsTextLengthMode.Bytes);
                     r.AddComponentParameter(253, "Width", "100%");
-                    r.AddComponentParameter(254, "ImeMode", ImeMode.Active);
+                    r.AddComponentParameter(254, "ImeMode", ImeMode.On);
                     r.AddComponentParameter(255, "CustomErrorTexts", FieldErrors(JimuUnionField.Address2));
                     r.AddComponentParameter(256, "CollapseErrors", true);
                     r.AddComponentParameter(257, "Value", _work.Master.住所2);
@@ -499,7 +499,7 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
                     r.AddComponentParameter(312, "MaxLength", 20);
                     r.AddComponentParameter(313, "LengthMode", NsTextLengthMode.Bytes);
                     r.AddComponentParameter(314, "Width", "var(--pair-field-w)");
-                    r.AddComponentParameter(315, "ImeMode", ImeMode.Active);
+                    r.AddComponentParameter(315, "ImeMode", ImeMode.On);
                     r.AddComponentParameter(316, "CustomErrorTexts", FieldErrors(JimuUnionField.RepresentativeTitle));
                     r.AddComponentParameter(317, "CollapseErrors", true);
                     r.AddComponentParameter(318, "Value", _work.Master.代表者職名);
@@ -525,7 +525,7 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
                     r.AddComponentParameter(331, "MaxLength", 20);
                     r.AddComponentParameter(332, "LengthMode", NsTextLengthMode.Bytes);
                     r.AddComponentParameter(333, "Width", "var(--pair-field-w)");
-                    r.AddComponentParameter(334, "ImeMode", ImeMode.Active);
+                    r.AddComponentParameter(334, "ImeMode", ImeMode.On);
                     r.AddComponentParameter(335, "CustomErrorTexts", FieldErrors(JimuUnionField.RepresentativeName));
                     r.AddComponentParameter(336, "CollapseErrors", true);
                     r.AddComponentParameter(337, "Value", _work.Master.代表者氏名);
@@ -551,7 +551,7 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
                     r.AddComponentParameter(348, "MaxLength", 10);
                     r.AddComponentParameter(349, "LengthMode", NsTextLengthMode.Bytes);
                     r.AddComponentParameter(350, "Width", "16rem");
-                    r.AddComponentParameter(351, "ImeMode", ImeMode.Active);
+                    r.AddComponentParameter(351, "ImeMode", ImeMode.On);
                     r.AddComponentParameter(352, "CustomErrorTexts", FieldErrors(JimuUnionField.ContactName));
                     r.AddComponentParameter(353, "CollapseErrors", true);
                     r.AddComponentParameter(354, "Value", _work.Master.担当者氏名);
@@ -1102,7 +1102,7 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
                     r.AddComponentParameter(729, "MaxLength", 12);
                     r.AddComponentParameter(730, "LengthMode", NsTextLengthMode.Bytes);
                     r.AddComponentParameter(731, "Width", "16rem");
-                    r.AddComponentParameter(732, "ImeMode", ImeMode.Active);
+                    r.AddComponentParameter(732, "ImeMode", ImeMode.On);
                     // 予備欄1 is the back edge of Enter navigation in this section. Its key handler
                     // deals with Shift+Enter, which would otherwise move focus back into the Roho
                     // block.
@@ -1135,7 +1135,7 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
                     r.AddComponentParameter(749, "MaxLength", 12);
                     r.AddComponentParameter(750, "LengthMode", NsTextLengthMode.Bytes);
                     r.AddComponentParameter(751, "Width", "16rem");
-                    r.AddComponentParameter(752, "ImeMode", ImeMode.Active);
+                    r.AddComponentParameter(752, "ImeMode", ImeMode.On);
                     r.AddComponentParameter(753, "CustomErrorTexts", FieldErrors(JimuUnionField.Reserve2));
                     r.AddComponentParameter(754, "CollapseErrors", true);
                     r.AddComponentParameter(755, "Value", _work.Master.予備欄02);
@@ -1160,7 +1160,7 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
                     r.AddComponentParameter(766, "MaxLength", 12);
                     r.AddComponentParameter(767, "LengthMode", NsTextLengthMode.Bytes);
                     r.AddComponentParameter(768, "Width", "16rem");
-                    r.AddComponentParameter(769, "ImeMode", ImeMode.Active);
+                    r.AddComponentParameter(769, "ImeMode", ImeMode.On);
                     r.AddComponentParameter(770, "CustomErrorTexts", FieldErrors(JimuUnionField.Reserve3));
                     r.AddComponentParameter(771, "CollapseErrors", true);
                     r.AddComponentParameter(772, "Value", _work.Master.予備欄03);

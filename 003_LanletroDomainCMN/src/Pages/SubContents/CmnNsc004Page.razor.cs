@@ -82,7 +82,7 @@ public partial class CmnNsc004Page
     };
 
     /// <summary>選択モード以外では 選択列を隠す。</summary>
-    private string GridClass => _mode != NsListSelectMode.Cursor ? "galleno-list-grid ns-grid-sortui"
+    private string GridClass => _mode != NsListSelectMode.None ? "galleno-list-grid ns-grid-sortui"
                                : "galleno-list-grid ns-grid-sortui galleno-hide-select";
 
     protected override async Task OnListInitializedAsync()
@@ -147,7 +147,7 @@ public partial class CmnNsc004Page
     {
         // In select modes a click only toggles selection; a double click (Detail == 2) must not
         // open a window as well.
-        if (_mode != NsListSelectMode.Cursor) return;  // 選択モード中は単発操作を封じる
+        if (_mode != NsListSelectMode.None) return;  // 選択モード中は単発操作を封じる
         if (e.MouseEventArgs.Detail == 2) OpenDetail(JimuUnionCode.FromRaw(e.Item.事務組合コード));
     }
 
@@ -161,7 +161,7 @@ public partial class CmnNsc004Page
 
     protected override Task OnRecordActivateAsync(string key)
     {
-        if (_mode != NsListSelectMode.Cursor) return Task.CompletedTask;  // 選択モード中は単発起動を抑止
+        if (_mode != NsListSelectMode.None) return Task.CompletedTask;  // 選択モード中は単発起動を抑止
         var row = FindByKey(key);
         if (row != null) OpenDetail(JimuUnionCode.FromRaw(row.事務組合コード));
         return Task.CompletedTask;
@@ -170,7 +170,7 @@ public partial class CmnNsc004Page
     // ホットキー「新規」は 詳細(別窓 新規) を開く。選択モード中は抑止する。
     protected override Task OnListHotkey(string action)
     {
-        if (action == "new" && _mode == NsListSelectMode.Cursor)
+        if (action == "new" && _mode == NsListSelectMode.None)
             OpenDetail(JimuUnionCode.Empty);
         return Task.CompletedTask;
     }
@@ -198,7 +198,7 @@ public partial class CmnNsc004Page
             minWidth: 1280,
             minHeight: 720
         );
-        if (outcome == SubWindowOpenOutcome.AlreadyOpen) SnackbarPresets.AlreadyOpen(Snackbar);
+        if (outcome == SubWindowOpenOutcome.Reactivated) SnackbarPresets.AlreadyOpen(Snackbar);
     }
 
     /// <summary>モードトグル。インポートは モーダルを開き、他は 選択モードを切り替える。</summary>
@@ -209,24 +209,24 @@ public partial class CmnNsc004Page
         if (mode == NsListSelectMode.Import)
         {
             await OpenImportModalAsync();
-            _mode = NsListSelectMode.Cursor;
+            _mode = NsListSelectMode.None;
             return;
         }
         // Clicking the active mode again turns it off; the selection is cleared on every switch.
-        _mode = _mode == mode ? NsListSelectMode.Cursor : mode;
+        _mode = _mode == mode ? NsListSelectMode.None : mode;
         _selectedItems = new();
     }
 
     /// <summary>エクスポート完了で 選択モードを 解除する。</summary>
     private void OnExportCompleted()
     {
-        _mode = NsListSelectMode.Cursor;
+        _mode = NsListSelectMode.None;
         _selectedItems = new();
     }
 
     private void CancelMode()
     {
-        _mode = NsListSelectMode.Cursor;
+        _mode = NsListSelectMode.None;
         _selectedItems = new();
     }
 
@@ -318,7 +318,7 @@ public partial class CmnNsc004Page
 
             // 3) 一括取込 → 結果通知 ＋ 一覧再読込
             await ImportNotifier.ReloadAndNotifyAsync(
-                await Service.ImportAsync(rows, DuplicateHandling.Reject, [.. visibleFields]),
+                await Service.ImportAsync(rows, DuplicateHandling.Error, [.. visibleFields]),
                 LoadAsync, Snackbar, MsgBox, Logger,
                 "Cmn.Nsc004.JimuUnionImport", "事務組合", args.FileData.DataRowNumbers());
         }

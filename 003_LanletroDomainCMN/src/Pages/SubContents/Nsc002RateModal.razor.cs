@@ -124,7 +124,7 @@ public class Nsc002RateModalBody : ComponentBase, IDisposable
                 __builder3.AddComponentParameter(23, "ValueChanged",
                     Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(EventCallback.Factory.Create<DateTime?>(this, OnStartDateChanged)));
                 __builder3.AddComponentParameter(24, "Precision",
-                    Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(NsDatePrecision.年月));
+                    Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(NsDatePrecision.YearMonth));
                 __builder3.AddComponentParameter(25, "IsJapanese",
                     Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Wareki));
                 __builder3.AddComponentParameter(26, "Width", "12rem");

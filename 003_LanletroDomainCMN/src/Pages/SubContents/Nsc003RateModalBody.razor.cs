@@ -174,7 +174,7 @@ namespace Lanletro.Domain.CMN.Pages.SubContents
             b.OpenComponent<NsDate>(12);
             b.AddComponentParameter(13, "Value", _startDate);
             b.AddComponentParameter(14, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, OnStartDateChanged));
-            b.AddComponentParameter(15, "Precision", NsDatePrecision.Month);
+            b.AddComponentParameter(15, "Precision", NsDatePrecision.YearMonth);
             b.AddComponentParameter(16, "IsJapanese", Wareki);
             b.AddComponentParameter(17, "Width", "12rem");
             b.AddComponentParameter(18, "Required", true);

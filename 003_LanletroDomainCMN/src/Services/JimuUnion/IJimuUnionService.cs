@@ -28,7 +28,7 @@ public interface IJimuUnionService
     /// <summary>インポート。</summary>
     Task<MasterImportResult> ImportAsync(
         IReadOnlyList<JimuUnionImportRowDto> rows,
-        DuplicateHandling duplicateHandling = DuplicateHandling.Auto,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Overwrite,
         IReadOnlyList<string>? boundFieldIds = null);
 }
 

@@ -91,7 +91,7 @@ public static class JimuUnionValidation
     }
     // The character kind is checked before the length, so input that breaks both reports only the
     // character-kind message.
-    return !JimuUnionCode.HasValidChars(code) ? MsgText.CharKind("事務組合コード", InputCharKind.Halfwidth) : (JimuUnionCode.HasValidLength(code) ? (string?) null : MsgText.ByteLen("事務組合コード", 2, TextLengthCharKind.All));
+    return !JimuUnionCode.HasValidChars(code) ? MsgText.CharKind("事務組合コード", InputCharKind.HankakuDigits) : (JimuUnionCode.HasValidLength(code) ? (string?) null : MsgText.ByteLen("事務組合コード", 2, TextLengthCharKind.HalfAndFull));
   }
 
   /// <summary>
@@ -235,7 +235,7 @@ public static class JimuUnionValidation
   {
     // Checks run in screen order and only the first over-long field is reported.
     // FindOverlongBankFields applies the same limits but returns every over-long field.
-    return !string.IsNullOrWhiteSpace(bankCode) && bankCode.Trim().ByteLen((System.Text.Encoding) null) > 4 ? MsgText.DigitsExact("銀行コード", 4) : (!string.IsNullOrWhiteSpace(branchCode) && branchCode.Trim().ByteLen((System.Text.Encoding) null) > 3 ? MsgText.DigitsExact("支店コード", 3) : (!string.IsNullOrWhiteSpace(bankName) && bankName.Trim().ByteLen((System.Text.Encoding) null) > 30 ? MsgText.ByteLen("銀行名称", 30, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(branchName) && branchName.Trim().ByteLen((System.Text.Encoding) null) > 30 ? MsgText.ByteLen("支店名称", 30, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(accountNumber) && accountNumber.Trim().ByteLen((System.Text.Encoding) null) > 7 ? MsgText.ByteLen("口座番号", 7, TextLengthCharKind.All) : (!string.IsNullOrWhiteSpace(accountHolder) && accountHolder.Trim().ByteLen((System.Text.Encoding) null) > 72 ? MsgText.ByteLen("口座名義", 72, TextLengthCharKind.HalfAndFull) : (string?) null)))));
+    return !string.IsNullOrWhiteSpace(bankCode) && bankCode.Trim().ByteLen((System.Text.Encoding) null) > 4 ? MsgText.DigitsExact("銀行コード", 4) : (!string.IsNullOrWhiteSpace(branchCode) && branchCode.Trim().ByteLen((System.Text.Encoding) null) > 3 ? MsgText.DigitsExact("支店コード", 3) : (!string.IsNullOrWhiteSpace(bankName) && bankName.Trim().ByteLen((System.Text.Encoding) null) > 30 ? MsgText.ByteLen("銀行名称", 30, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(branchName) && branchName.Trim().ByteLen((System.Text.Encoding) null) > 30 ? MsgText.ByteLen("支店名称", 30, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(accountNumber) && accountNumber.Trim().ByteLen((System.Text.Encoding) null) > 7 ? MsgText.ByteLen("口座番号", 7, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(accountHolder) && accountHolder.Trim().ByteLen((System.Text.Encoding) null) > 72 ? MsgText.ByteLen("口座名義", 72, TextLengthCharKind.HalfAndFull) : (string?) null)))));
   }
 
   /// <summary>
@@ -251,7 +251,7 @@ public static class JimuUnionValidation
     if (string.IsNullOrWhiteSpace(code))
       return NsValidationMessages.Required;
     if (!JimuUnionBankCode.HasValidChars(code))
-      return MsgText.CharKind("口座コード", InputCharKind.Halfwidth);
+      return MsgText.CharKind("口座コード", InputCharKind.HankakuDigits);
     int result;
     // An empty canonical value fails TryParse, so it reports the range message instead of
     // Required.

@@ -513,7 +513,7 @@ public class ApiKenpoUnionService : ApiClientBase, IKenpoUnionService
     /// </summary>
     public async Task<MasterImportResult> ImportAsync(
         IReadOnlyList<KenpoUnionImportRowDto> rows,
-        DuplicateHandling duplicateHandling = DuplicateHandling.UpdateExisting,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Overwrite,
         IReadOnlyList<string>? boundFieldIds = null)
     {
         var path = $"api/customerdb/kenpo-union/import?{UserIdQuery}";

@@ -39,7 +39,7 @@ public interface IKenpoUnionService
     /// <summary>インポート。</summary>
     Task<MasterImportResult> ImportAsync(
         IReadOnlyList<KenpoUnionImportRowDto> rows,
-        DuplicateHandling duplicateHandling = DuplicateHandling.Auto,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Overwrite,
         IReadOnlyList<string>? boundFieldIds = null);
 }
 

@@ -81,7 +81,7 @@ public static class KenpoUnionValidation
                 return CodeRangeMessage;
         }
         else if (code.Trim().Length > CodeMaxLength)
-            return MsgText.ByteLen("健保組合コード", CodeMaxLength, TextLengthCharKind.HalfWidthAscii);
+            return MsgText.ByteLen("健保組合コード", CodeMaxLength, TextLengthCharKind.Hankaku);
         return null;
     }
 
@@ -99,7 +99,7 @@ public static class KenpoUnionValidation
         // Length is measured in bytes after trimming, so the 72-byte limit holds fewer characters
         // when they are full-width.
         if (name.Trim().ByteLen() > NameMaxByteLength)
-            return MsgText.ByteLen("健保組合名称", NameMaxByteLength, TextLengthCharKind.All);
+            return MsgText.ByteLen("健保組合名称", NameMaxByteLength, TextLengthCharKind.HalfAndFull);
         return null;
     }
 
@@ -112,7 +112,7 @@ public static class KenpoUnionValidation
         // non-blank values.
         if (string.IsNullOrWhiteSpace(value)) return null;
         if (value.Trim().ByteLen() > InsurerNumberMaxByteLength)
-            return MsgText.ByteLen("保険者番号", InsurerNumberMaxByteLength, TextLengthCharKind.HalfWidthAscii);
+            return MsgText.ByteLen("保険者番号", InsurerNumberMaxByteLength, TextLengthCharKind.Hankaku);
         return null;
     }
 
@@ -129,7 +129,7 @@ public static class KenpoUnionValidation
     {
         if (string.IsNullOrWhiteSpace(value)) return null;
         return value.Trim().ByteLen() > Address1MaxByteLength
-            ? MsgText.ByteLen("住所1", Address1MaxByteLength, TextLengthCharKind.All)
+            ? MsgText.ByteLen("住所1", Address1MaxByteLength, TextLengthCharKind.HalfAndFull)
             : null;
     }
 
@@ -138,7 +138,7 @@ public static class KenpoUnionValidation
     {
         if (string.IsNullOrWhiteSpace(value)) return null;
         return value.Trim().ByteLen() > Address2MaxByteLength
-            ? MsgText.ByteLen("住所2", Address2MaxByteLength, TextLengthCharKind.All)
+            ? MsgText.ByteLen("住所2", Address2MaxByteLength, TextLengthCharKind.HalfAndFull)
             : null;
     }
 
@@ -154,7 +154,7 @@ public static class KenpoUnionValidation
         if (string.IsNullOrWhiteSpace(value)) return null;
         return value.Trim().Length <= AdjustMethodMaxLength
             ? null
-            : MsgText.ByteLen("計算方法", AdjustMethodMaxLength, TextLengthCharKind.HalfWidthAscii);
+            : MsgText.ByteLen("計算方法", AdjustMethodMaxLength, TextLengthCharKind.Hankaku);
     }
 
     /// <summary>固有項目名称（任意・最大10バイト）。</summary>
@@ -162,7 +162,7 @@ public static class KenpoUnionValidation
     {
         if (string.IsNullOrWhiteSpace(value)) return null;
         return value.Trim().ByteLen() > UniqueItemNameMaxByteLength
-            ? MsgText.ByteLen("固有項目名称", UniqueItemNameMaxByteLength, TextLengthCharKind.All)
+            ? MsgText.ByteLen("固有項目名称", UniqueItemNameMaxByteLength, TextLengthCharKind.HalfAndFull)
             : null;
     }
 

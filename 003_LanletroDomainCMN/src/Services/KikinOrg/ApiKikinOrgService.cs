@@ -397,7 +397,7 @@ public class ApiKikinOrgService : ApiClientBase, IKikinOrgService
 
     /// <inheritdoc />
     public async Task<MasterImportResult> ImportAsync(IReadOnlyList<KikinOrgImportRowDto> rows,
-        DuplicateHandling duplicateHandling = DuplicateHandling.Exclude,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Skip,
         IReadOnlyList<string>? boundFieldIds = null)
     {
         var url = $"api/customerdb/kikin-org/import?{UserIdQuery}";

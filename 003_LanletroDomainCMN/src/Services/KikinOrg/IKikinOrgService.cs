@@ -30,7 +30,7 @@ public interface IKikinOrgService
     /// <summary>インポート。</summary>
     Task<MasterImportResult> ImportAsync(
         IReadOnlyList<KikinOrgImportRowDto> rows,
-        DuplicateHandling duplicateHandling = DuplicateHandling.Auto,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Overwrite,
         IReadOnlyList<string>? boundFieldIds = null);
 }
 

@@ -56,10 +56,10 @@ namespace Lanletro.Domain.CMN.Services.KikinOrg
         };
 
         /// <summary>基金団体コードの半角数字以外の入力時の文言（共通規約 CHK_NUMBER「##項目名##に不正な値が入っています。」）。</summary>
-        public static string CodeNotDigitMessage => MsgText.CharKind("基金団体コード", InputCharKind.HalfWidthDigits);
+        public static string CodeNotDigitMessage => MsgText.CharKind("基金団体コード", InputCharKind.HankakuDigits);
 
         /// <summary>基金番号の半角数字以外の入力時の文言（共通規約 CHK_NUMBER「##項目名##に不正な値が入っています。」）。</summary>
-        public static string KikinNumberNotDigitMessage => MsgText.CharKind("基金番号", InputCharKind.HalfWidthDigits);
+        public static string KikinNumberNotDigitMessage => MsgText.CharKind("基金番号", InputCharKind.HankakuDigits);
 
         /// <summary>基金団体コードの範囲外（0(DB使用禁止値)・100以上）の文言（共通規約 CHK_KATA_NUMHV_RANGE）。</summary>
         public static string CodeRangeMessage => MsgText.NumberRangeZeroPadded("基金団体コード", CodeMinValue, CodeMaxValue, CodeMaxLength);
@@ -89,7 +89,7 @@ namespace Lanletro.Domain.CMN.Services.KikinOrg
             // Without the range check only the trimmed length is checked here, so " 1 " passes.
             // The digit check is added separately in CodeErrors.
             return code.Trim().Length > CodeMaxLength
-                ? MsgText.ByteLen("基金団体コード", CodeMaxLength, TextLengthCharKind.NumberAndEnglishOnly)
+                ? MsgText.ByteLen("基金団体コード", CodeMaxLength, TextLengthCharKind.Hankaku)
                 : null;
         }
 
@@ -120,7 +120,7 @@ namespace Lanletro.Domain.CMN.Services.KikinOrg
                 return null;
             }
             return value.Trim().ByteLen() > KikinNumberMaxByteLength
-                ? MsgText.ByteLen("基金番号", KikinNumberMaxByteLength, TextLengthCharKind.NumberAndEnglishOnly)
+                ? MsgText.ByteLen("基金番号", KikinNumberMaxByteLength, TextLengthCharKind.Hankaku)
                 : null;
         }
 

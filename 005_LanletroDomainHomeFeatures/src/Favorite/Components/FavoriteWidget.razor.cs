@@ -331,7 +331,7 @@ public class FavoriteWidget : ComponentBase, IAsyncDisposable
     /// </summary>
     private async Task HandleItemClick(string menuId)
     {
-        UsageLog.MenuClick(MenuClickSource.Favorite, menuId);
+        UsageLog.MenuClick(MenuClickSource.Favorites, menuId);
 
         // 一般ドメインのメニューアイテムならナビゲーション実行
         if (_menuItemLookup.TryGetValue(menuId, out var menuItem))

@@ -103,7 +103,7 @@ public partial class MemoWidget : IDisposable
     {
         Logger.LogDebug("Memo clicked: {MemoId}", item.MemoId);
         // usage_log: 既存メモのクリックを計上。
-        UsageLog.MemoAction(MemoActionKind.Click);
+        UsageLog.MemoAction(MemoActionKind.OpenExisting);
         var args = new Dictionary<string, object?>
         {
             ["MemoId"] = item.MemoId,
@@ -112,7 +112,7 @@ public partial class MemoWidget : IDisposable
         // 既に開いている場合はスナックバーで知らせる。
         if (SubWindowService.OpenWindow(typeof(MemoDetailPage), null, args, $"メモ編集",
                 key: $"MemoDetail:{item.MemoId}",
-                preferredWidth: 480, preferredHeight: 720) == SubWindowOpenOutcome.AlreadyOpen)
+                preferredWidth: 480, preferredHeight: 720) == SubWindowOpenOutcome.Reactivated)
             SnackbarPresets.AlreadyOpen(SnkBar);
     }
 
@@ -120,7 +120,7 @@ public partial class MemoWidget : IDisposable
     {
         Logger.LogDebug("New memo clicked");
         // usage_log: メモの新規作成を計上。
-        UsageLog.MemoAction(MemoActionKind.New);
+        UsageLog.MemoAction(MemoActionKind.OpenNew);
         var args = new Dictionary<string, object?>
         {
             ["MemoId"] = 0,
@@ -129,7 +129,7 @@ public partial class MemoWidget : IDisposable
         // 新規メモは SimpleLayout で開く。既に開いている場合はスナックバーで知らせる。
         if (SubWindowService.OpenWindow(typeof(MemoDetailPage), typeof(SimpleLayout), args, $"メモ編集",
                 key: $"MemoDetail:new:{DateTime.Today:yyyyMMdd}",
-                preferredWidth: 480, preferredHeight: 720) == SubWindowOpenOutcome.AlreadyOpen)
+                preferredWidth: 480, preferredHeight: 720) == SubWindowOpenOutcome.Reactivated)
             SnackbarPresets.AlreadyOpen(SnkBar);
     }
 

@@ -44,7 +44,7 @@ public partial class NoticeList : ComponentBase, IDisposable
 
     private static readonly HashSet<NoticeCategory> UpdateGroup = new()  { NoticeCategory.Update };
     private static readonly HashSet<NoticeCategory> MaintenanceGroup = new() { NoticeCategory.Maintenance };
-    private static readonly HashSet<NoticeCategory> BugGroup = new() { NoticeCategory.BugObsolete, NoticeCategory.BugFixed };
+    private static readonly HashSet<NoticeCategory> BugGroup = new() { NoticeCategory.Bug, NoticeCategory.BugFixed };
 
     // ─────────────────────────────────────────────
     // 日付フィルタ: ListStart(Today) 以降の NoticeItem.ReleaseDate で絞り込む。

@@ -438,7 +438,7 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
         if (EffectiveSeq is not { } seq) { Snackbar.Warning("事業所が選択されていません。"); return false; }
         var confirm = await MsgBox.ShowCustom(new Lanletro.Shared.Models.MessageBoxOptions
         {
-            Type = Lanletro.Shared.Enums.MessageBoxType.ConfirmYesNo,
+            Type = Lanletro.Shared.Enums.MessageBoxType.Confirm,
             Title = "削除確認",
             Message = new MarkupString(MsgText.ConfirmDelete(DeleteConfirmTarget)),
             YesButtonText = "削除",

@@ -460,7 +460,7 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
                 Title = isNew ? "年度別所定労働 — 新規作成" : "年度別所定労働 — 編集",
                 TitleAccentColor = "#416DBF",
                 DialogFullCreated = true,
-                Buttons = NsModalButtons.OkNg,
+                Buttons = NsModalButtons.OkCancel,
                 EnterNav = true,
                 ConfirmText = "OK",
                 ConfirmButtonWidth = "5rem",

@@ -118,7 +118,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
                                        || _mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.Export
                                        || _mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.Invoice;
 
-    protected override bool CursorEnabled => _mode != Lanletro.Shared.Components.Toolbar.NsListSelectMode.BulkEdit;
+    protected override bool CursorEnabled => _mode != Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk;
 
     /// <summary>カーソル対象は表示中の行。</summary>
     protected override IEnumerable<SyoteiDto> CursorRows => DisplayRows;
@@ -146,8 +146,8 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
             // modes.
             var c = "galleno-list-grid ns-grid-sortui";
             if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.None
-                || _mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.BulkEdit) c += " galleno-hide-select";
-            if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.BulkEdit) c += " galleno-mode-bulk";
+                || _mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk) c += " galleno-hide-select";
+            if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk) c += " galleno-mode-bulk";
             return c;
         }
     }
@@ -162,7 +162,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
     protected override async Task OnListAfterRenderAsync(bool firstRender)
     {
         // フェーズ3: モードに応じて JS の一括編集初期化/解除を呼ぶ
-        if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.BulkEdit && !_bulkNavInited)
+        if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk && !_bulkNavInited)
         {
             _bulkNavInited = true;
             // The same object reference is reused across bulk sessions and released only at
@@ -170,7 +170,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
             _selfRef ??= DotNetObjectReference.Create(this);
             await JS.InvokeVoidAsync("nsGrid.initBulkNav", GridRootSelector, _selfRef, BulkSaveSelector);
         }
-        else if (_mode != Lanletro.Shared.Components.Toolbar.NsListSelectMode.BulkEdit && _bulkNavInited)
+        else if (_mode != Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk && _bulkNavInited)
         {
             _bulkNavInited = false;
             // Teardown can fail while the page is being left; that failure is ignored.
@@ -281,7 +281,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
         {
             // Outside bulk edit the loaded list is filtered; in bulk edit the working copies are
             // shown instead.
-            if (_mode != NsListSelectMode.BulkEdit) return _rows.Where(MatchesFilter);
+            if (_mode != NsListSelectMode.Bulk) return _rows.Where(MatchesFilter);
             // フェーズ3: 一括編集モードでは _bulkRows を表示する。
             // 編集済(Dirty)行は絞込みに関係なく表示する。
             return _bulkRows.Where(x => IsDirty(x) || MatchesFilter(x));
@@ -345,13 +345,13 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
             width: 640, height: 720,
             openerWindowId: WindowId == Guid.Empty ? null : WindowId);
         // When the window was already open it is focused and the user is told.
-        if (outcome == Lanletro.Shared.Navigation.SubWindowOpenOutcome.FocusedExisting) Snackbar.AlreadyOpen();
+        if (outcome == Lanletro.Shared.Navigation.SubWindowOpenOutcome.Reactivated) Snackbar.AlreadyOpen();
     }
 
     private async Task ToggleMode(Lanletro.Shared.Components.Toolbar.NsListSelectMode mode)
     {
         // フェーズ3: 一括編集モードを離れる時に変更あり(Dirty)なら破棄確認を入れる
-        if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.BulkEdit && _mode != mode && HasBulkDirty())
+        if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk && _mode != mode && HasBulkDirty())
             if (!await MsgBox.ConfirmDiscardChanges()) return;
         // Bulk state is cleared before the mode changes, and it is rebuilt from the current list
         // only when entering bulk edit.
@@ -359,13 +359,13 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
         // Clicking the active mode again turns it off.
         _mode = _mode == mode ? Lanletro.Shared.Components.Toolbar.NsListSelectMode.None : mode;
         _selectedItems = new();
-        if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.BulkEdit) EnterBulk();
+        if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk) EnterBulk();
     }
 
     private async Task CancelMode()
     {
         // フェーズ3: 一括編集モードの取消でも変更ありなら破棄確認を入れる
-        if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.BulkEdit && HasBulkDirty()
+        if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk && HasBulkDirty()
             && !await MsgBox.ConfirmDiscardChanges()) return;
         _mode = Lanletro.Shared.Components.Toolbar.NsListSelectMode.None;
         _selectedItems = new();
@@ -418,7 +418,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
 
     protected override bool HasUncommittedBulkEdit => HasBulkDirty();
 
-    private bool HasBulkDirty() => _mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.BulkEdit
+    private bool HasBulkDirty() => _mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk
         && _bulkRows.Any(IsDirty);
 
     private void OnBulkCellChanged(SyoteiDto item)
@@ -431,7 +431,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
     /// <summary>行クラス — 検証エラーを Dirty より優先して返す。</summary>
     private string BulkRowClass(SyoteiDto item, int index)
     {
-        if (_mode != Lanletro.Shared.Components.Toolbar.NsListSelectMode.BulkEdit) return "";
+        if (_mode != Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk) return "";
         // An error mark wins over the dirty mark.
         if (_bulkErrorSeqs.Contains((int)item.所定労働SEQ)) return "nsj-bulk-error";
         if (IsDirty(item)) return "nsj-bulk-dirty";
@@ -446,7 +446,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
 
     private async Task OnBulkSave()
     {
-        if (_mode != Lanletro.Shared.Components.Toolbar.NsListSelectMode.BulkEdit) return;
+        if (_mode != Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk) return;
         var seq = EffectiveSeq;
         if (seq is null) { Snackbar.Warning("事業所が選択されていません。"); return; }
 
@@ -616,7 +616,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
             // When every row was skipped, the service is not called and an empty result is merged
             // with the skips so the user still gets a report.
             MasterImportResult saveResult = sentRows.Count > 0
-                ? await Syotei.ImportAsync(sentRows, (int)seq.Value, DuplicateHandling.UpdateExisting,
+                ? await Syotei.ImportAsync(sentRows, (int)seq.Value, DuplicateHandling.Overwrite,
                     boundFieldIds.ToArray())
                 : new MasterImportResult();
 
@@ -780,7 +780,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
         builder.AddComponentParameter(63, "MultiSelection", true);
         builder.AddComponentParameter(64, "SelectOnRowClick", false);
         builder.AddComponentParameter(65, "OnColumnsCollected", EventCallback.Factory.Create<IReadOnlyList<NsGridColumn<SyoteiDto>>>(this, OnColumnsCollected));
-        builder.AddComponentParameter(66, "BulkEdit", _mode == NsListSelectMode.BulkEdit);
+        builder.AddComponentParameter(66, "BulkEdit", _mode == NsListSelectMode.Bulk);
         builder.AddComponentParameter(67, "OnBulkCellChanged", EventCallback.Factory.Create<SyoteiDto>(this, OnBulkCellChanged));
         builder.AddComponentParameter(68, "FixedHeader", true);
         builder.AddComponentParameter(69, "Height", "100%");
@@ -951,7 +951,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
             (id, label) => SyoteiValidation.ValidateImportField(id, label),
             new Lanletro.Shared.Models.Import.ImportMasterField[]
             {
-                new() { Id = nameof(SyoteiImportRowDto.所定労働コード), Label = "所定労働コード", BindingRequirement = Lanletro.Shared.Models.Import.ImportBindingRequirement.AtLeastOne,
+                new() { Id = nameof(SyoteiImportRowDto.所定労働コード), Label = "所定労働コード", BindingRequirement = Lanletro.Shared.Models.Import.ImportBindingRequirement.Required,
                     KeyCanonicalizer = SyoteiValidation.CanonicalizeCode },
                 new() { Id = nameof(SyoteiImportRowDto.所定労働名称), Label = "所定労働名称", BindingRequirement = Lanletro.Shared.Models.Import.ImportBindingRequirement.RequiredOnNew },
                 new() { Id = nameof(SyoteiImportRowDto.所定労働起算月度), Label = "起算月度",

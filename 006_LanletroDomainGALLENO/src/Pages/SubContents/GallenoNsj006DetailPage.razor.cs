@@ -814,7 +814,7 @@ public class GallenoNsj006DetailPage : ComponentBase, IDirtyAware, ISubWindowClo
         {
             if (await MsgBox.ShowCustom(new MessageBoxOptions
             {
-                Type = MessageBoxType.YesNo,
+                Type = MessageBoxType.Confirm,
                 Title = "削除確認",
                 Message = (MarkupString)MsgText.ConfirmDelete("取引銀行"),
                 YesButtonText = "削除",
@@ -938,7 +938,7 @@ public class GallenoNsj006DetailPage : ComponentBase, IDirtyAware, ISubWindowClo
             key: $"galleno-nsj006-bank-search-{WindowId}",
             ownerWindowId: WindowId);
 
-        if (response == SubWindowOpenOutcome.AlreadyOpen)
+        if (response == SubWindowOpenOutcome.Reactivated)
             Snackbar.AlreadyOpen();
     }
 
@@ -959,7 +959,7 @@ public class GallenoNsj006DetailPage : ComponentBase, IDirtyAware, ISubWindowClo
             key: BranchSearchKey,
             ownerWindowId: WindowId);
 
-        if (response == SubWindowOpenOutcome.AlreadyOpen)
+        if (response == SubWindowOpenOutcome.Reactivated)
             Snackbar.AlreadyOpen();
     }
 
@@ -1045,7 +1045,7 @@ public class GallenoNsj006DetailPage : ComponentBase, IDirtyAware, ISubWindowClo
         try
         {
             using var stream = picked.OpenStream();
-            data = ImportFileParser.Parse(stream, picked.FileName, ImportHeadMode.FirstRowAsData, maxRows: 1);
+            data = ImportFileParser.Parse(stream, picked.FileName, ImportHeadMode.AsName, maxRows: 1);
         }
         catch (ImportFileFormatException ex)
         {

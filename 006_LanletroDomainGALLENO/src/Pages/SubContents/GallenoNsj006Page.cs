@@ -122,7 +122,7 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
     /// <summary>
     /// Select is the resting mode. Every cancel, reset and completed export returns here.
     /// </summary>
-    private NsListSelectMode _mode = NsListSelectMode.Select;
+    private NsListSelectMode _mode = NsListSelectMode.None;
 
     /// <summary>
     /// Tracks whether the JS bulk key navigation is attached, so init and dispose each run once per
@@ -196,7 +196,7 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
             var cls = "galleno-list-grid ns-grid-sortui";
             // Select and Bulk act on single rows or cells, so the checkbox column is hidden in
             // both.
-            if (_mode == NsListSelectMode.Select || _mode == NsListSelectMode.Bulk)
+            if (_mode == NsListSelectMode.None || _mode == NsListSelectMode.Bulk)
                 cls += " galleno-hide-select";
             // Hook for bulk-only styling such as the dirty and error row classes.
             if (_mode == NsListSelectMode.Bulk)
@@ -372,7 +372,7 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
     {
         // Records open a detail window only in Select mode. In the other modes, activation belongs
         // to selection or editing.
-        if (_mode != NsListSelectMode.Select) return Task.CompletedTask;
+        if (_mode != NsListSelectMode.None) return Task.CompletedTask;
         var row = FindByKey(key);
         if (row is not null) OpenDetail((int)row.取引銀行SEQ);
         return Task.CompletedTask;
@@ -382,7 +382,7 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
     protected override Task OnListHotkey(string action)
     {
         // "new" is the only hotkey handled here. Other actions are ignored.
-        if (action == "new" && _mode == NsListSelectMode.Select)
+        if (action == "new" && _mode == NsListSelectMode.None)
             OpenDetail(null);
         return Task.CompletedTask;
     }
@@ -418,7 +418,7 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
     {
         // Clicks are ignored outside Select mode so they do not fight checkbox selection or bulk
         // editing.
-        if (_mode != NsListSelectMode.Select) return;
+        if (_mode != NsListSelectMode.None) return;
         // Detail == 2 means the second click of a double click. A single click only moves the
         // cursor.
         if (e.MouseEventArgs.Detail == 2)
@@ -470,7 +470,7 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
             false,
             WindowId == Guid.Empty ? null : WindowId,
             800,
-            720) is SubWindowOpenOutcome.AlreadyOpen)
+            720) is SubWindowOpenOutcome.Reactivated)
             SnackbarPresets.AlreadyOpen(Snackbar);
     }
 
@@ -486,7 +486,7 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
         // from _rows.
         ResetBulk();
         // Clicking the active mode toggles back to Select.
-        _mode = _mode == mode ? NsListSelectMode.Select : mode;
+        _mode = _mode == mode ? NsListSelectMode.None : mode;
         _selectedItems = new();
         if (_mode == NsListSelectMode.Bulk)
             EnterBulk();
@@ -499,7 +499,7 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
         if (_mode == NsListSelectMode.Bulk && HasBulkDirty() &&
             !await MsgBoxPresets.ConfirmDiscardChanges(MsgBox))
             return;
-        _mode = NsListSelectMode.Select;
+        _mode = NsListSelectMode.None;
         _selectedItems = new();
         ResetBulk();
     }
@@ -527,7 +527,7 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
     /// </summary>
     private void ResetMode()
     {
-        _mode = NsListSelectMode.Select;
+        _mode = NsListSelectMode.None;
         _selectedItems = new();
         ResetBulk();
     }
@@ -736,11 +736,11 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
         if (mode == NsListSelectMode.Import)
         {
             await OpenImportModalAsync();
-            _mode = NsListSelectMode.Select;
+            _mode = NsListSelectMode.None;
             return;
         }
         // Clicking the active mode toggles back to Select. Any mode change drops the selection.
-        _mode = _mode == mode ? NsListSelectMode.Select : mode;
+        _mode = _mode == mode ? NsListSelectMode.None : mode;
         _selectedItems = new();
     }
 
@@ -748,7 +748,7 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
     private void OnExportCompleted()
     {
         // After an export the page returns to Select and drops the selection.
-        _mode = NsListSelectMode.Select;
+        _mode = NsListSelectMode.None;
         _selectedItems = new();
     }
 
@@ -926,7 +926,7 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
                 __builder3.AddComponentParameter(21, "Color", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Color.Primary));
                 __builder3.AddComponentParameter(22, "ButtonType", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(MudBlazor.ButtonType.Button));
                 // New is available only in Select mode, matching the hotkey rule in OnListHotkey.
-                __builder3.AddComponentParameter(23, "Disabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(_mode != NsListSelectMode.Select));
+                __builder3.AddComponentParameter(23, "Disabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(_mode != NsListSelectMode.None));
                 __builder3.AddComponentParameter(24, "CollapsibleLabel", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(true));
                 __builder3.AddComponentParameter(25, "Text", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck("新規作成"));
                 __builder3.AddComponentParameter(26, "IconKey", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(IconKey.Add));
@@ -1098,8 +1098,8 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
                 __builder3.AddComponentParameter(159, "MaxLength", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int?>(60));
                 // The 60-character limit is counted in half-width units, so a full-width character
                 // uses more than one unit.
-                __builder3.AddComponentParameter(160, "LengthMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(NsTextLengthMode.HanWidth));
-                __builder3.AddComponentParameter(161, "ImeMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(ImeMode.Active));
+                __builder3.AddComponentParameter(160, "LengthMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(NsTextLengthMode.Bytes));
+                __builder3.AddComponentParameter(161, "ImeMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(ImeMode.On));
                 __builder3.AddComponentParameter(162, "CssClass", "galleno-col-accname");
                 __builder3.AddComponentParameter(163, "SortBy", new Func<TransBankDto, object?>(x => x.口座名義));
                 __builder3.CloseComponent();
@@ -1137,7 +1137,7 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
             __builder2.CloseElement();
 
             // The footer exists only outside Select mode. Its content depends on the mode.
-            if (_mode != NsListSelectMode.Select)
+            if (_mode != NsListSelectMode.None)
             {
                 __builder2.OpenComponent<NsModeFooter>(190);
                 __builder2.AddComponentParameter(191, "OnCancel", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, CancelMode)));

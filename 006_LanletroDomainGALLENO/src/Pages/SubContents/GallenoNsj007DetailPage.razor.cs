@@ -468,7 +468,7 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
                 windowHeight: 540,
                 parentWindowId: WindowId);
 
-            if (result == SubWindowOpenOutcome.AlreadyOpen)
+            if (result == SubWindowOpenOutcome.Reactivated)
                 SnackbarPresets.AlreadyOpen(Snackbar);
         }
 
@@ -652,7 +652,7 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
                 // Focus starts on No, so pressing Enter by reflex does not delete.
                 var mbResult = await MsgBox.ShowCustom(new Lanletro.Shared.Models.MessageBoxOptions
                 {
-                    Type = MessageBoxType.YesNo,
+                    Type = MessageBoxType.Confirm,
                     Title = "削除確認",
                     Message = (MarkupString)MsgText.ConfirmDelete("市区町村"),
                     YesButtonText = "削除",

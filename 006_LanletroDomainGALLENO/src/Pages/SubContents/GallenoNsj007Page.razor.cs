@@ -337,7 +337,7 @@ public class GallenoNsj007Page : NsListPageBase<LocalGovOrgDto>
         var outcome = SubWindow.OpenWindow(
             typeof(GallenoNsj007DetailPage), null, parameters, title, null,
             keyBase + "-" + (code ?? "new"), null, null, false, ownerId, 640, 360);
-        if (outcome == SubWindowOpenOutcome.AlreadyOpen)
+        if (outcome == SubWindowOpenOutcome.Reactivated)
             SnackbarPresets.AlreadyOpen(Snackbar);
     }
 

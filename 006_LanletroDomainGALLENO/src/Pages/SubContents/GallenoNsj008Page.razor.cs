@@ -163,7 +163,7 @@ public class GallenoNsj008Page : GallenoMasterListPageBase<DepartmentListRow, De
                 Id = "親部門コード",
                 Label = "親部門コード",
                 IsKubun = true,
-                KubunSource = KubunSource.DataSource,
+                KubunSource = KubunSource.ApiEndpoint,
                 KubunApiUrl = $"api/customerdb/department/kubun-options?gallenoSeq={gallenoSeq}",
                 KubunApiClientName = "CustomerDbApi",
                 KubunLabelWithCode = true,
@@ -609,7 +609,7 @@ public class GallenoNsj008Page : GallenoMasterListPageBase<DepartmentListRow, De
                 __builder3.AddComponentParameter(57, "LengthMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<NsTextLengthMode>(NsTextLengthMode.Bytes));
                 __builder3.AddComponentParameter(58, "ImeMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<ImeMode>(ImeMode.Disabled));
                 __builder3.AddComponentParameter(59, "Required", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                __builder3.AddComponentParameter(60, "Align", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<NsGridAlign>(NsGridAlign.Start));
+                __builder3.AddComponentParameter(60, "Align", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<NsGridAlign>(NsGridAlign.Left));
                 __builder3.AddComponentParameter(61, "CssClass", "galleno-col-code");
                 __builder3.AddComponentParameter(62, "HelpKey", "部門コード登録_部門コード");
                 __builder3.AddComponentParameter(63, "HelpPage", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(HelpPage));
@@ -626,7 +626,7 @@ public class GallenoNsj008Page : GallenoMasterListPageBase<DepartmentListRow, De
                 __builder3.AddComponentParameter(72, "MaxLength", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int?>(20));
                 __builder3.AddComponentParameter(73, "LengthMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<NsTextLengthMode>(NsTextLengthMode.Bytes));
                 __builder3.AddComponentParameter(74, "CssClass", "galleno-col-name");
-                __builder3.AddComponentParameter(75, "ImeMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<ImeMode>(ImeMode.Active));
+                __builder3.AddComponentParameter(75, "ImeMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<ImeMode>(ImeMode.On));
                 __builder3.AddComponentParameter(76, "Required", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                 __builder3.AddComponentParameter(77, "HelpKey", "部門コード登録_部門名称");
                 __builder3.AddComponentParameter(78, "HelpPage", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(HelpPage));

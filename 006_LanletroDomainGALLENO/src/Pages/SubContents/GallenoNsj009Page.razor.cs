@@ -249,7 +249,7 @@ public class GallenoNsj009Page : GallenoMasterListPageBase<JobPostListRow, JobPo
                 Id = "役職名称",
                 Label = "職位名称",
                 Aliases = ["役職名称"],
-                BindingRequirement = ImportBindingRequirement.RequiredForKeyResolution,
+                BindingRequirement = ImportBindingRequirement.Required,
             },
             new ImportMasterField { Id = "役職手当", Label = "職位手当", Aliases = ["役職手当"] },
         ]);
@@ -487,7 +487,7 @@ public class GallenoNsj009Page : GallenoMasterListPageBase<JobPostListRow, JobPo
         builder.AddComponentParameter(72, "MaxLength", (int?)20);
         // The 20-character limit on the name counts bytes rather than characters.
         builder.AddComponentParameter(73, "LengthMode", NsTextLengthMode.Bytes);
-        builder.AddComponentParameter(74, "ImeMode", ImeMode.Active);
+        builder.AddComponentParameter(74, "ImeMode", ImeMode.On);
         builder.AddComponentParameter(75, "Required", true);
         builder.AddComponentParameter(76, "CssClass", "galleno-col-name");
         builder.AddComponentParameter(77, "HelpKey", "職位コード登録_職位名称");

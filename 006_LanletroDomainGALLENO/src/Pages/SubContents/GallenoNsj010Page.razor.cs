@@ -462,7 +462,7 @@ public class GallenoNsj010Page : GallenoMasterListPageBase<QualificationListRow,
                 __builder3.AddComponentParameter(70, "Get", (Func<QualificationListRow, string?>)(r => r.資格名称));
                 __builder3.AddComponentParameter(71, "Set", (Action<QualificationListRow, string?>)((r, v) => r.資格名称 = v!));
                 __builder3.AddComponentParameter(72, "MaxLength", (int?)30);
-                __builder3.AddComponentParameter(73, "LengthMode", NsTextLengthMode.HalfWidth);
+                __builder3.AddComponentParameter(73, "LengthMode", NsTextLengthMode.Bytes);
                 __builder3.AddComponentParameter(74, "ImeMode", ImeMode.On);
                 __builder3.AddComponentParameter(75, "Required", true);
                 __builder3.AddComponentParameter(76, "CssClass", "galleno-col-name");

@@ -98,7 +98,7 @@ public partial class GallenoNsj011Page
                 // Length is counted in bytes, so a single full-width character goes over the
                 // one-byte limit.
                 __builder3.AddComponentParameter(56, "MaxLength", 1); // 半角 1 桁
-                __builder3.AddComponentParameter(57, "LengthMode", NsTextLengthMode.Byte);
+                __builder3.AddComponentParameter(57, "LengthMode", NsTextLengthMode.Bytes);
                 __builder3.AddComponentParameter(58, "ImeMode", ImeMode.Disabled);
                 __builder3.AddComponentParameter(59, "Tooltip", UiText.FixedLenTip(1));
                 __builder3.AddComponentParameter(60, "Required", true);
@@ -120,8 +120,8 @@ public partial class GallenoNsj011Page
                 __builder3.AddComponentParameter(72, "Set", (System.Action<HousingListRow, string>)((r, v) => r.住居名称 = v));
                 // Sixteen bytes, so a name of full-width characters fits about eight of them.
                 __builder3.AddComponentParameter(73, "MaxLength", 16); // 半角 16 桁
-                __builder3.AddComponentParameter(74, "LengthMode", NsTextLengthMode.Byte);
-                __builder3.AddComponentParameter(75, "ImeMode", ImeMode.Active);
+                __builder3.AddComponentParameter(74, "LengthMode", NsTextLengthMode.Bytes);
+                __builder3.AddComponentParameter(75, "ImeMode", ImeMode.On);
                 __builder3.AddComponentParameter(76, "Required", true);
                 __builder3.AddComponentParameter(77, "CssClass", "galleno-col-name");
                 __builder3.AddComponentParameter(78, "HelpKey", "住居コード登録_住居名称");

@@ -116,7 +116,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     /// </summary>
     private static readonly MessageBoxOptions LegacyPrintConfirmOptions = new()
     {
-        Type = MessageBoxType.Confirmation,
+        Type = MessageBoxType.Confirm,
         Title = "確認",
         Message = new MarkupString("この印刷メニューでは旧システムのデータを参照します。<br>Lunomaで登録・変更した内容は反映されませんので、ご注意ください。"),
         YesButtonText = "OK",
@@ -130,8 +130,8 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     // インポート/エクスポートのモード定義。
     private static readonly IReadOnlyList<NsModeDefinition<NsListSelectMode>> ModeDefs =
     [
-        new(NsListSelectMode.IMPORT, "インポート", IconKey.Import),
-        new(NsListSelectMode.EXPORT, "エクスポート", IconKey.Export),
+        new(NsListSelectMode.Import, "インポート", IconKey.Import),
+        new(NsListSelectMode.Export, "エクスポート", IconKey.Export),
     ];
 
     // 事業所基本情報の CSV 項目一覧。
@@ -240,7 +240,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     // 事業所(労保) の CSV 項目一覧。
     private static readonly IReadOnlyList<IImportField> OfficeRouhoSettingImportFields = ImportFieldRules.Bind(
         OfficeValidation.ValidateOfficeRouhoSettingImportField,
-        Fld(OfficeFields.主となる労災業種) with { IsKubun = true, KubunSource = KubunSource.Api, KubunApiUrl = RosaiKubunOptionsUrl },
+        Fld(OfficeFields.主となる労災業種) with { IsKubun = true, KubunSource = KubunSource.ApiEndpoint, KubunApiUrl = RosaiKubunOptionsUrl },
         Fld(OfficeFields.主となる雇用保険事業種類) with { IsKubun = true, KubunCodeKey = "koho_id" });
 
     /// <summary>事業所基本情報/給与/社保/労保マスタのインポート対象キー列(事業所コード)。</summary>
@@ -294,7 +294,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
         RFld(OfficeRouhoFields.監督署コード),
         RFld(OfficeRouhoFields.事業概要),
         RFld(OfficeRouhoFields.事業種類コード) with { BindingRequirement = ImportBindingRequirement.Optional,
-            IsKubun = true, KubunSource = KubunSource.Api, KubunApiUrl = RosaiKubunOptionsUrl },
+            IsKubun = true, KubunSource = KubunSource.ApiEndpoint, KubunApiUrl = RosaiKubunOptionsUrl },
         RFld(OfficeRouhoFields.事業種類細目コード) with { BindingRequirement = ImportBindingRequirement.Optional },
         RFld(OfficeRouhoFields.雇保事業所番号1) with { BindingRequirement = ImportBindingRequirement.Optional },
         RFld(OfficeRouhoFields.雇保事業所番号2) with { BindingRequirement = ImportBindingRequirement.Optional },

@@ -73,7 +73,7 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
 
         // 行選択系のモード中か(通常・一括変更以外)
         private bool IsSelectMode =>
-            _mode != NsListSelectMode.Normal && _mode != NsListSelectMode.Bulk;
+            _mode != NsListSelectMode.None && _mode != NsListSelectMode.Bulk;
 
         protected override void OnInitialized()
         {
@@ -86,7 +86,7 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
                 OnClick = async () =>
                 {
                     // Anything other than OK, including closing the box, cancels the launch.
-                    if (await MsgBox.ShowCustom(LegacyPrintConfirmOptions) != MessageBoxResult.Ok) return;
+                    if (await MsgBox.ShowCustom(LegacyPrintConfirmOptions) != MessageBoxResult.Yes) return;
                     await LaunchService.LaunchAsync(LaunchTarget.App(appId, null));
                 },
             };
@@ -154,7 +154,7 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
                 case "new":
                     // "New" is ignored in any select or bulk mode so that a create window does not
                     // open over a pending selection.
-                    if (_mode != NsListSelectMode.Normal) break;
+                    if (_mode != NsListSelectMode.None) break;
                     await OpenOfficeWindow(null);
                     break;
                 case "permission":
@@ -405,7 +405,7 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
             else if (model.ShouldClearSearch)
             {
                 _searchText = "";
-                _searchMode = NsKeywordMode.Partial;
+                _searchMode = NsKeywordMode.All;
                 _bizType = null;
                 _kyCalc = null;
                 _payInput = null;
@@ -544,7 +544,7 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
                 _isAdmin = e.IsAdmin;
                 // 管理者→ユーザーへの格下げ時は、選択モードを解除して
                 // 表示中のメッセージを閉じる
-                if (demoted && _mode != NsListSelectMode.Normal)
+                if (demoted && _mode != NsListSelectMode.None)
                 {
                     ResetModeState();
                     MsgBox.DismissAll();
@@ -570,7 +570,7 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
                 if (_isAdmin) return;
                 // 選択モード中は表示リスト切替で選択状態が崩れるため、
                 // まずモードを解除してから再読込
-                if (_mode != NsListSelectMode.Normal)
+                if (_mode != NsListSelectMode.None)
                 {
                     ResetModeState();
                     MsgBox.DismissAll();

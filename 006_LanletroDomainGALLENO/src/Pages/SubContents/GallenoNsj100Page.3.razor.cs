@@ -302,7 +302,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
             shell.AddComponentParameter(153, "RowClick", EventCallback.Factory.Create<DataGridRowClickEventArgs<OfficeDto>>(this, OnRowClick));
             // Cell editing is on only in bulk-edit mode. In every other mode the grid is
             // read-only, whatever the columns' Set delegates allow.
-            shell.AddComponentParameter(154, "BulkEdit", _mode == NsListSelectMode.BulkEdit);
+            shell.AddComponentParameter(154, "BulkEdit", _mode == NsListSelectMode.Bulk);
             shell.AddComponentParameter(155, "BulkEditMode", NsBulkEditMode.Cell);
             shell.AddComponentParameter(156, "OnBulkCellChanged", EventCallback.Factory.Create<OfficeDto>(this, OnBulkCellChanged));
             shell.AddComponentParameter(157, "SelectedItems", _selectedItems);
@@ -681,7 +681,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
                 cols.AddComponentParameter(470, "MaxLength", (int?)6);
                 // The 6 limit is counted in bytes, not characters, and input is limited to
                 // half-width alphanumerics.
-                cols.AddComponentParameter(471, "LengthMode", NsTextLengthMode.Byte);
+                cols.AddComponentParameter(471, "LengthMode", NsTextLengthMode.Bytes);
                 cols.AddComponentParameter(472, "InputFilter", NsInputFilter.HankakuAlnum);
                 cols.AddComponentParameter(473, "ImeMode", ImeMode.Off);
                 cols.AddComponentParameter(474, "SortBy", new OfficeSortKey(x => x.地区コード));
@@ -695,7 +695,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
                 // Byte-counted limit of 5 with half-width alphanumeric input, as for the district
                 // code.
                 cols.AddComponentParameter(481, "MaxLength", (int?)5);
-                cols.AddComponentParameter(482, "LengthMode", NsTextLengthMode.Byte);
+                cols.AddComponentParameter(482, "LengthMode", NsTextLengthMode.Bytes);
                 cols.AddComponentParameter(483, "InputFilter", NsInputFilter.HankakuAlnum);
                 cols.AddComponentParameter(484, "ImeMode", ImeMode.Off);
                 cols.AddComponentParameter(485, "SortBy", new OfficeSortKey(x => x.産業分類コード));
@@ -1269,7 +1269,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
                     {
                         // The bulk-edit save is not tied to the checkbox selection, so it stays
                         // enabled even with no rows checked.
-                        case NsListSelectMode.BulkEdit:
+                        case NsListSelectMode.Bulk:
                             footer.OpenElement(957, "div");
                             footer.AddAttribute(958, "id", "nsj100-bulk-save-host");
                             footer.AddAttribute(959, "b-8df1qreeo8");

@@ -47,7 +47,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     private bool _searchUsedLogged;
 
     // ---- 検索パネル（データ切替型の AND 絞込） ----
-    private NsKeywordMode _searchMode = NsKeywordMode.PartialContains;
+    private NsKeywordMode _searchMode = NsKeywordMode.All;
     private OfficeExpiryFilter _contractExpiry = OfficeExpiryFilter.Exclude;
     private bool _bulkNavInited;
 
@@ -178,7 +178,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
         && BulkEditGetters.Any(get => Norm(get(item)) != Norm(get(o)));
 
     private bool HasBulkDirty() =>
-        _mode == NsListSelectMode.BulkEdit && _bulkRows.Any(IsDirty);
+        _mode == NsListSelectMode.Bulk && _bulkRows.Any(IsDirty);
 
     /// <summary>
     /// Only removes marks; the row is not revalidated until the next save.
@@ -194,7 +194,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     }
 
     private string BulkRowClass(OfficeDto item, int index) =>
-        GallenoOfficeListRowClass.For(item.契約満期, _mode == NsListSelectMode.BulkEdit, _bulkErrorSeqs.Contains(item.事業所SEQ), IsDirty(item));
+        GallenoOfficeListRowClass.For(item.契約満期, _mode == NsListSelectMode.Bulk, _bulkErrorSeqs.Contains(item.事業所SEQ), IsDirty(item));
 
     private bool CellHasError(OfficeDto row, string itemId) =>
         _bulkErrorCells.Contains((row.事業所SEQ, itemId));
@@ -204,7 +204,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
 
     private async Task OnBulkSave()
     {
-        if (_mode != NsListSelectMode.BulkEdit) return;
+        if (_mode != NsListSelectMode.Bulk) return;
         var dirtyRows = _bulkRows.Where(IsDirty).ToList();
         if (dirtyRows.Count == 0)
         {
@@ -234,19 +234,19 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
             SnackbarPresets.ErrorInputInvalid(Snackbar);
             _focusFirstErrorPending = true;   // 最初の赤線行へ着地させる
             StateHasChanged();
-            UsageLog.PageAction(MenuId, PageActionKind.BulkSave, ActionOutcome.DomainRejected);
+            UsageLog.PageAction(MenuId, PageActionKind.BulkSave, ActionOutcome.Invalid);
             return;
         }
 
         if (!await MsgBoxPresets.ConfirmSave(MsgBox, dirtyRows.Count))
         {
-            UsageLog.PageAction(MenuId, PageActionKind.BulkSave, ActionOutcome.UserCancelled);
+            UsageLog.PageAction(MenuId, PageActionKind.BulkSave, ActionOutcome.Cancelled);
             return;
         }
 
         // The confirm dialog awaits the user, so the mode can change while it is open; re-checking
         // here stops a save from running after bulk edit was left.
-        if (_mode != NsListSelectMode.BulkEdit) return;
+        if (_mode != NsListSelectMode.Bulk) return;
 
         // Rows are normalised and trimmed only in the outgoing items; the edited rows keep what
         // the user typed, which is what the failure path later restores.
@@ -371,9 +371,9 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
             var cls = "galleno-list-grid ns-grid-sortui ns-frozen-cols";
             // The select column is hidden both when no selection mode is active and during bulk
             // edit.
-            if (_mode == NsListSelectMode.None || _mode == NsListSelectMode.BulkEdit)
+            if (_mode == NsListSelectMode.None || _mode == NsListSelectMode.Bulk)
                 cls += " galleno-hide-select";
-            if (_mode == NsListSelectMode.BulkEdit)
+            if (_mode == NsListSelectMode.Bulk)
                 cls += " galleno-mode-bulk";
             return cls;
         }

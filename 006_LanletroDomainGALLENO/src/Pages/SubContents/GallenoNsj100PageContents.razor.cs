@@ -139,7 +139,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     private async Task OnRecordActivateAsync(string key)
     {
         // 通常モード以外では詳細を開かない
-        if (_mode != NsListSelectMode.Normal)
+        if (_mode != NsListSelectMode.None)
         {
             return;
         }
@@ -280,7 +280,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     /// <summary>ダブルクリック（Detail=2）は詳細を開く。</summary>
     private async Task OnRowClick(DataGridRowClickEventArgs<OfficeDto> e)
     {
-        if (_mode != NsListSelectMode.Normal) { return; }
+        if (_mode != NsListSelectMode.None) { return; }
         // Detail is the browser click count. Only the second click of a double-click opens the
         // window, so single clicks keep normal row behaviour.
         if (e.MouseEventArgs.Detail != 2) { return; }
@@ -301,7 +301,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
             office == null ? "galleno-office-xd-new" : GallenoOfficeCrossDomainWindow.SingleInstanceKeyFor(office.事業所SEQ),
             null, null, false, null,
             1280, 720);
-        if (outcome == SubWindowOpenOutcome.AlreadyOpen)
+        if (outcome == SubWindowOpenOutcome.Reactivated)
         {
             SnackbarPresets.AlreadyOpen(Snackbar);
         }
@@ -324,7 +324,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
 
         // Choosing the active mode again toggles back to Normal. The selection is cleared on every
         // switch, and ResetBulk has already run even when the mode was not bulk.
-        _mode = _mode == mode ? NsListSelectMode.Normal : mode;
+        _mode = _mode == mode ? NsListSelectMode.None : mode;
         _selectedItems = [];
 
         if (_mode == NsListSelectMode.Bulk)
@@ -350,7 +350,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     /// <summary>通常モードへ戻し、選択と一括編集の状態をリセットする（確認なし）。</summary>
     private void ResetModeState()
     {
-        _mode = NsListSelectMode.Normal;
+        _mode = NsListSelectMode.None;
         _selectedItems = [];
         ResetBulk();
     }
@@ -393,10 +393,10 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
             await OpenImportModalAsync();
             // The mode is set to Normal once the selection modal returns, whatever the user chose
             // in it.
-            _mode = NsListSelectMode.Normal;
+            _mode = NsListSelectMode.None;
             return;
         }
-        _mode = _mode == mode ? NsListSelectMode.Normal : mode;
+        _mode = _mode == mode ? NsListSelectMode.None : mode;
         _selectedItems = [];
     }
 
@@ -438,7 +438,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     // 出力完了後は通常モードへ戻す
     private void OnExportCompleted()
     {
-        _mode = NsListSelectMode.Normal;
+        _mode = NsListSelectMode.None;
         _selectedItems = [];
     }
 

@@ -559,7 +559,7 @@ public class GallenoNsm002DetailPage : ComponentBase, Shared.Dirty.IDirtyAware, 
             // The stream is disposed when the try block ends, so parsing must finish here; only
             // format errors are caught, and other exceptions propagate.
             raw = Lanletro.Shared.Services.Import.ImportFileParser.Parse(
-                stream, fileData.FileName, Lanletro.Shared.Models.Import.ImportHeadMode.AtBookLow, 1);
+                stream, fileData.FileName, Lanletro.Shared.Models.Import.ImportHeadMode.AsName, 1);
         }
         catch (Lanletro.Shared.Services.Import.ImportFileFormatException ex)
         {
@@ -819,7 +819,7 @@ public class GallenoNsm002DetailPage : ComponentBase, Shared.Dirty.IDirtyAware, 
         builder.AddComponentParameter(1, nameof(NsTextBox.MaxLength), 50);
         builder.AddComponentParameter(2, nameof(NsTextBox.LengthMode), Shared.Enums.NsTextLengthMode.Bytes);
         builder.AddComponentParameter(3, nameof(NsTextBox.Width), "100%");
-        builder.AddComponentParameter(4, nameof(NsTextBox.ImeMode), Shared.Enums.ImeMode.HankakuKatakana);
+        builder.AddComponentParameter(4, nameof(NsTextBox.ImeMode), Shared.Enums.ImeMode.KatakanaHalf);
         builder.AddComponentParameter(5, nameof(NsTextBox.HankakuOnly), true);
         builder.AddComponentParameter(6, nameof(NsTextBox.Value), _work.事業場カナ名);
         builder.AddComponentParameter(7, nameof(NsTextBox.ValueChanged),
@@ -906,7 +906,7 @@ public class GallenoNsm002DetailPage : ComponentBase, Shared.Dirty.IDirtyAware, 
         builder.AddComponentParameter(1, nameof(NsTextBox.MaxLength), 50);
         builder.AddComponentParameter(2, nameof(NsTextBox.LengthMode), Shared.Enums.NsTextLengthMode.Bytes);
         builder.AddComponentParameter(3, nameof(NsTextBox.Width), "100%");
-        builder.AddComponentParameter(4, nameof(NsTextBox.ImeMode), Shared.Enums.ImeMode.HankakuKatakana);
+        builder.AddComponentParameter(4, nameof(NsTextBox.ImeMode), Shared.Enums.ImeMode.KatakanaHalf);
         builder.AddComponentParameter(5, nameof(NsTextBox.HankakuOnly), true);
         builder.AddComponentParameter(6, nameof(NsTextBox.Value), _work.住所カナ1);
         builder.AddComponentParameter(7, nameof(NsTextBox.ValueChanged),
@@ -920,7 +920,7 @@ public class GallenoNsm002DetailPage : ComponentBase, Shared.Dirty.IDirtyAware, 
         builder.AddComponentParameter(1, nameof(NsTextBox.MaxLength), 50);
         builder.AddComponentParameter(2, nameof(NsTextBox.LengthMode), Shared.Enums.NsTextLengthMode.Bytes);
         builder.AddComponentParameter(3, nameof(NsTextBox.Width), "100%");
-        builder.AddComponentParameter(4, nameof(NsTextBox.ImeMode), Shared.Enums.ImeMode.HankakuKatakana);
+        builder.AddComponentParameter(4, nameof(NsTextBox.ImeMode), Shared.Enums.ImeMode.KatakanaHalf);
         builder.AddComponentParameter(5, nameof(NsTextBox.HankakuOnly), true);
         builder.AddComponentParameter(6, nameof(NsTextBox.Value), _work.住所カナ2);
         builder.AddComponentParameter(7, nameof(NsTextBox.ValueChanged),
@@ -993,7 +993,7 @@ public class GallenoNsm002DetailPage : ComponentBase, Shared.Dirty.IDirtyAware, 
         builder.AddComponentParameter(1, nameof(NsTextBox.MaxLength), 20);
         builder.AddComponentParameter(2, nameof(NsTextBox.LengthMode), Shared.Enums.NsTextLengthMode.Bytes);
         builder.AddComponentParameter(3, nameof(NsTextBox.Width), "100%");
-        builder.AddComponentParameter(4, nameof(NsTextBox.ImeMode), Shared.Enums.ImeMode.HankakuKatakana);
+        builder.AddComponentParameter(4, nameof(NsTextBox.ImeMode), Shared.Enums.ImeMode.KatakanaHalf);
         builder.AddComponentParameter(5, nameof(NsTextBox.HankakuOnly), true);
         builder.AddComponentParameter(6, nameof(NsTextBox.Value), _work.代表者カナ氏名);
         builder.AddComponentParameter(7, nameof(NsTextBox.ValueChanged),

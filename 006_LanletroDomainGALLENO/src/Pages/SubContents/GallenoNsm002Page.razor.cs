@@ -351,7 +351,7 @@ public class GallenoNsm002Page : NsListPageBase<LocationDto>
                 WindowId == Guid.Empty ? (Guid?)null : WindowId,
                 640,
                 720);
-            if (outcome == SubWindowOpenOutcome.AlreadyOpen)
+            if (outcome == SubWindowOpenOutcome.Reactivated)
                 Snackbar.AlreadyOpen();
         }
 
@@ -642,7 +642,7 @@ public class GallenoNsm002Page : NsListPageBase<LocationDto>
                 BindingRequirement = ImportBindingRequirement.Required,
                 KeyCanonicalizer = LocationValidation.CanonicalizeCode },
         new() { Id = "事業場名称", Label = "事業場名称",
-                BindingRequirement = ImportBindingRequirement.RequiredUnlessUpdateAll },
+                BindingRequirement = ImportBindingRequirement.RequiredOnNew },
         new() { Id = "事業場カナ名", Label = "事業場カナ名" },
         new() { Id = "郵便番号", Label = "郵便番号",
                 Normalization = ImportValueNormalization.DisplayPostalCode },
@@ -772,7 +772,7 @@ public class GallenoNsm002Page : NsListPageBase<LocationDto>
 
                         // Codes that already exist are updated instead of being rejected as
                         // duplicates.
-                        var result = await Location.ImportAsync(rows, seq.Value, DuplicateHandling.ProceedAsUpdate, [.. boundFieldIds]);
+                        var result = await Location.ImportAsync(rows, seq.Value, DuplicateHandling.Overwrite, [.. boundFieldIds]);
                 // The list is reloaded before the outcome is reported, so the grid reflects the
                 // rows that were written even when some failed.
                 await LoadAsync();

@@ -149,7 +149,7 @@ public partial class GallenoOfficeCopyDialog : ComponentBase, IDisposable
             scope.OpenComponent<NsLoading>(230);
             scope.AddComponentParameter(231, "Visible", _processing);
             scope.AddComponentParameter(232, "Message", "複写処理中です。しばらくお待ちください。");
-            scope.AddComponentParameter(233, "Appearance", NsLoadingAppearance.Overlay);
+            scope.AddComponentParameter(233, "Appearance", NsLoadingAppearance.Fullscreen);
             scope.CloseComponent();
             scope.CloseElement();
         }));

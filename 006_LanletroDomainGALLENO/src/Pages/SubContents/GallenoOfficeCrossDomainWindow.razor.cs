@@ -288,7 +288,7 @@ public class GallenoOfficeCrossDomainWindow : ComponentBase, IEmbeddedPageHost, 
     {
         var options = new MessageBoxOptions
         {
-            Type = MessageBoxType.YesNoCancel,
+            Type = MessageBoxType.ConfirmYesNoCancel,
             IconType = MessageBoxIconType.Error,
             Title = "事業所詳細の取得に失敗しました",
             Message = new MarkupString("事業所詳細の取得に失敗しました。一覧の情報で表示しています。"),
@@ -760,7 +760,7 @@ public class GallenoOfficeCrossDomainWindow : ComponentBase, IEmbeddedPageHost, 
             var choice = await MsgBox.ShowCustom(new MessageBoxOptions
             {
                 Type = MessageBoxType.Custom,
-                IconType = MessageBoxIconType.Question,
+                IconType = MessageBoxIconType.Help,
                 Title = "保存",
                 Message = new MarkupString("新規作成した事業所を保存します。<br>保存後の動作を選んでください。"),
                 YesButtonText = "保存して継続",
@@ -1236,7 +1236,7 @@ public class GallenoOfficeCrossDomainWindow : ComponentBase, IEmbeddedPageHost, 
         builder.OpenComponent<NsLoading>(3);
         builder.AddComponentParameter(4, "Visible", _processing);
         builder.AddComponentParameter(5, "Message", _processingMessage);
-        builder.AddComponentParameter(6, "Appearance", NsLoadingAppearance.Overlay);
+        builder.AddComponentParameter(6, "Appearance", NsLoadingAppearance.Fullscreen);
         builder.CloseComponent();
 
         builder.OpenComponent<GallenoOfficeCrossDomainHeader>(8);

@@ -738,7 +738,7 @@ public partial class GallenoOfficeDetailForm : ComponentBase, IAsyncDisposable
             540);
 
         // A window with this key already open is not reopened. The user is told instead.
-        if (outcome == SubWindowOpenOutcome.AlreadyOpen) SnackbarPresets.AlreadyOpen(Snackbar);
+        if (outcome == SubWindowOpenOutcome.Reactivated) SnackbarPresets.AlreadyOpen(Snackbar);
 
         return Task.CompletedTask;
     }
@@ -770,7 +770,7 @@ public partial class GallenoOfficeDetailForm : ComponentBase, IAsyncDisposable
             640,
             540);
 
-        if (outcome == SubWindowOpenOutcome.AlreadyOpen) SnackbarPresets.AlreadyOpen(Snackbar);
+        if (outcome == SubWindowOpenOutcome.Reactivated) SnackbarPresets.AlreadyOpen(Snackbar);
 
         return Task.CompletedTask;
     }
@@ -1036,7 +1036,7 @@ public partial class GallenoOfficeDetailForm : ComponentBase, IAsyncDisposable
             640,
             540);
 
-        if (outcome == SubWindowOpenOutcome.AlreadyOpen) SnackbarPresets.AlreadyOpen(Snackbar);
+        if (outcome == SubWindowOpenOutcome.Reactivated) SnackbarPresets.AlreadyOpen(Snackbar);
 
         return Task.CompletedTask;
     }
@@ -1078,7 +1078,7 @@ public partial class GallenoOfficeDetailForm : ComponentBase, IAsyncDisposable
             640,
             540);
 
-        if (outcome == SubWindowOpenOutcome.AlreadyOpen) SnackbarPresets.AlreadyOpen(Snackbar);
+        if (outcome == SubWindowOpenOutcome.Reactivated) SnackbarPresets.AlreadyOpen(Snackbar);
 
         return Task.CompletedTask;
     }
@@ -1186,7 +1186,7 @@ public partial class GallenoOfficeDetailForm : ComponentBase, IAsyncDisposable
         {
             using var stream = result.OpenStream();
             // The first row is read as a header, matching the export layout with column names.
-            parsed = ImportFileParser.Parse(stream, result.FileName, ImportHeadMode.H2HasHead, 1);
+            parsed = ImportFileParser.Parse(stream, result.FileName, ImportHeadMode.AsName, 1);
         }
         catch (ImportFileFormatException ex)
         {

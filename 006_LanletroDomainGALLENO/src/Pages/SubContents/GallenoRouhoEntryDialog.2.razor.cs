@@ -337,7 +337,7 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
             540);
         // When the window is already open, only a notice is shown. The existing window keeps its
         // original callbacks.
-        if (opened == SubWindowOpenOutcome.AlreadyOpen)
+        if (opened == SubWindowOpenOutcome.Reactivated)
             SnackbarPresets.AlreadyOpen(Snackbar);
         return Task.CompletedTask;
     }
@@ -371,7 +371,7 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
             OwnerWindowId,
             640,
             540);
-        if (opened == SubWindowOpenOutcome.AlreadyOpen)
+        if (opened == SubWindowOpenOutcome.Reactivated)
             SnackbarPresets.AlreadyOpen(Snackbar);
         return Task.CompletedTask;
     }

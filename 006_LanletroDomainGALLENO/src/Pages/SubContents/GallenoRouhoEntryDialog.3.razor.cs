@@ -39,7 +39,7 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
         __builder.OpenComponent<NsLoading>(3);
         __builder.AddComponentParameter(4, "Visible", _loading);
         __builder.AddComponentParameter(5, "Message", "読み込み中...");
-        __builder.AddComponentParameter(6, "Appearance", NsLoadingAppearance.Overlay);
+        __builder.AddComponentParameter(6, "Appearance", NsLoadingAppearance.Fullscreen);
         __builder.CloseComponent();
         __builder.AddMarkupContent(7, "\r\n\r\n    ");
         __builder.OpenComponent<NsEnterNavScope>(8);

@@ -229,9 +229,9 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
                 ownerWindowId: OwnerWindowId, parameters: parameters,
                 initialWidthPx: 640, initialHeightPx: 720))
         {
-            case SubWindowOpenOutcome.Created:
+            case SubWindowOpenOutcome.Opened:
                 break;
-            case SubWindowOpenOutcome.AlreadyOpen:
+            case SubWindowOpenOutcome.Reactivated:
                 SnackbarPresets.AlreadyOpen(Snackbar);
                 break;
         }

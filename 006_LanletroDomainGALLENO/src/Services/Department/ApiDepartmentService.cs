@@ -140,7 +140,7 @@ public class ApiDepartmentService : ApiClientBase, IDepartmentService
     public async Task<MasterImportResult> ImportAsync(
         IReadOnlyList<DepartmentImportRowDto> rows,
         GallenoSeq jgyseq,
-        DuplicateHandling duplicateHandling = DuplicateHandling.SkipExisting,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Skip,
         IReadOnlyList<string>? boundFieldIds = null)
     {
         var url = $"api/customerdb/department/import?{UserIdQuery}";

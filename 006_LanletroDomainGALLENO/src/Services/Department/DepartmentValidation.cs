@@ -27,9 +27,9 @@ public static class DepartmentValidation
         // Non-ASCII letters and digits are rejected too, because char.IsAsciiLetterOrDigit accepts
         // only A–Z, a–z and 0–9.
         if (t.Any(c => !char.IsAsciiLetterOrDigit(c)))
-            return MsgText.CharKind("部門コード", Shared.Enums.InputCharKind.Alphanumeric);
+            return MsgText.CharKind("部門コード", Shared.Enums.InputCharKind.HankakuAlnum);
         if (t.Length > CodeMaxLength)
-            return MsgText.ByteLen("部門コード", CodeMaxLength, Shared.Enums.TextLengthCharKind.AlphaNumeric);
+            return MsgText.ByteLen("部門コード", CodeMaxLength, Shared.Enums.TextLengthCharKind.Hankaku);
         return null;
     }
 
@@ -43,7 +43,7 @@ public static class DepartmentValidation
         // The name limit is in bytes, so wide characters reach the 20-byte limit in fewer than 20
         // characters.
         if (ByteLength(name.Trim()) > NameMaxByteLength)
-            return MsgText.ByteLen("部門名称", NameMaxByteLength, Shared.Enums.TextLengthCharKind.Text);
+            return MsgText.ByteLen("部門名称", NameMaxByteLength, Shared.Enums.TextLengthCharKind.HalfAndFull);
         return null;
     }
 

@@ -24,6 +24,6 @@ public interface IDepartmentService
     Task<MasterImportResult> ImportAsync(
         IReadOnlyList<global::Lanletro.Domain.GALLENO.Services.Department.DepartmentImportRowDto> rows,
         GallenoSeq jgyseq,
-        DuplicateHandling duplicateHandling = DuplicateHandling.SkipExisting,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Skip,
         IReadOnlyList<string>? boundFieldIds = null);
 }

@@ -218,7 +218,7 @@ public class InMemoryDepartmentService : IDepartmentService
                     res.Skipped++;
                     continue;
                 }
-                if (duplicateHandling == Lanletro.Shared.Import.DuplicateHandling.Stop)
+                if (duplicateHandling == Lanletro.Shared.Import.DuplicateHandling.Error)
                     throw new InvalidOperationException("既存の部門コードが含まれています: " + row.部門コード);
                 ex.部門名称 = row.部門名称 ?? "";
                 ex.親部門SEQ = parentSeq;

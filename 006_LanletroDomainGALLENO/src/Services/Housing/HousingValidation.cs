@@ -27,7 +27,7 @@ public static class HousingValidation
         // The value is trimmed before its length is counted, so surrounding spaces do not count
         // toward the 1-byte limit; a single multi-byte character fails.
         if (ByteLength(code.Trim()) > CodeMaxByteLength)
-            return MsgText.ByteLen("住居コード", CodeMaxByteLength, TextLengthCharKind.ByteEquivalent);
+            return MsgText.ByteLen("住居コード", CodeMaxByteLength, TextLengthCharKind.Hankaku);
         return null;
     }
 
@@ -38,7 +38,7 @@ public static class HousingValidation
         // Leading and trailing spaces are ignored here too; 16 bytes allow 16 half-width
         // characters.
         if (ByteLength(name.Trim()) > NameMaxByteLength)
-            return MsgText.ByteLen("住居名称", NameMaxByteLength, TextLengthCharKind.Half);
+            return MsgText.ByteLen("住居名称", NameMaxByteLength, TextLengthCharKind.Hankaku);
         return null;
     }
 

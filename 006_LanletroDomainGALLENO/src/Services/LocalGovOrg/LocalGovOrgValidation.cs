@@ -23,10 +23,10 @@ public static class LocalGovOrgValidation
     /// The 5 here must stay equal to CodeLength if either one changes.
     /// </summary>
     public static string CodeLengthMessage => DigitsExact("市区町村コード", 5);
-    public static string CodeNotNumericMessage => CharKind("市区町村コード", InputCharKind.Hankaku);
+    public static string CodeNotNumericMessage => CharKind("市区町村コード", InputCharKind.HankakuDigits);
     public static readonly string CodeDuplicateMessage = AlreadyExists("市区町村コード");
-    public static string CollAgentNoTooLongMessage => ByteLen("徴収義務者番号", CollAgentNoMaxByteLength, TextLengthCharKind.Mixed);
-    public static string CollAgentNoNotHankakuMessage => CharKind("徴収義務者番号", InputCharKind.AsciiOnly);
+    public static string CollAgentNoTooLongMessage => ByteLen("徴収義務者番号", CollAgentNoMaxByteLength, TextLengthCharKind.HalfAndFull);
+    public static string CollAgentNoNotHankakuMessage => CharKind("徴収義務者番号", InputCharKind.HankakuAlnum);
 
     private static readonly IReadOnlyList<LocalGovOrgErrorField> _displayOrder =
     [

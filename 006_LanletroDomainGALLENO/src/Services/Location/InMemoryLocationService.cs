@@ -175,7 +175,7 @@ public class InMemoryLocationService : ILocationService
             if (existing != null)
             {
                 if (duplicateHandling == DuplicateHandling.Skip) r.Skipped++;
-                else if (duplicateHandling == DuplicateHandling.Halt)
+                else if (duplicateHandling == DuplicateHandling.Error)
                     throw new System.InvalidOperationException("既存の事業場コードが含まれています: " + row.事業場コード);
                 else
                 {

@@ -35,7 +35,7 @@ public static class LocationValidation {
     /// <summary>「未入力」。共通バリデーション定義（<see cref="NsValidationMessages.Required"/>）に一本化。</summary>
     public static readonly string NameRequiredMessage = NsValidationMessages.Required;
     /// <summary>50Byte 全角半角混在。</summary>
-    public static string NameTooLongMessage => MsgText.ByteLen("事業場名称", NameMaxByteLength, TextLengthCharKind.ByteMixed);
+    public static string NameTooLongMessage => MsgText.ByteLen("事業場名称", NameMaxByteLength, TextLengthCharKind.HalfAndFull);
     /// <summary>数字 7 文字（ハイフンなし）。</summary>
     public static string PostalCodeFormatMessage => MsgText.DigitsExactNoHyphen("郵便番号", 7);
 
@@ -195,17 +195,17 @@ public static class LocationValidation {
         return fieldId switch {
             "事業場コード" => Single(ValidateCode(value)),
             "事業場名称" => Single(ValidateName(value)),
-            "事業場カナ名" => Single(ValidateOptionalText(value, "事業場カナ名", KanaMaxByteLength, TextLengthCharKind.Kana)),
+            "事業場カナ名" => Single(ValidateOptionalText(value, "事業場カナ名", KanaMaxByteLength, TextLengthCharKind.Katakana)),
             "郵便番号" => Single(ValidatePostalCode(value)),
-            "住所1" => Single(ValidateOptionalText(value, "住所", AddressMaxByteLength, TextLengthCharKind.ByteMixed)),
-            "住所2" => Single(ValidateOptionalText(value, "住所", AddressMaxByteLength, TextLengthCharKind.ByteMixed)),
-            "住所カナ1" => Single(ValidateOptionalText(value, "住所カナ", AddressMaxByteLength, TextLengthCharKind.Kana)),
-            "住所カナ2" => Single(ValidateOptionalText(value, "住所カナ", AddressMaxByteLength, TextLengthCharKind.Kana)),
+            "住所1" => Single(ValidateOptionalText(value, "住所", AddressMaxByteLength, TextLengthCharKind.HalfAndFull)),
+            "住所2" => Single(ValidateOptionalText(value, "住所", AddressMaxByteLength, TextLengthCharKind.HalfAndFull)),
+            "住所カナ1" => Single(ValidateOptionalText(value, "住所カナ", AddressMaxByteLength, TextLengthCharKind.Katakana)),
+            "住所カナ2" => Single(ValidateOptionalText(value, "住所カナ", AddressMaxByteLength, TextLengthCharKind.Katakana)),
             "電話番号" => Single(ValidateTel(value)),
             "FAX番号" => Single(ValidateFax(value)),
-            "代表者氏名" => Single(ValidateOptionalText(value, "代表者氏名", RepNameMaxByteLength, TextLengthCharKind.ByteMixed)),
-            "代表者カナ氏名" => Single(ValidateOptionalText(value, "代表者カナ名", RepNameMaxByteLength, TextLengthCharKind.Kana)),
-            "代表者職名" => Single(ValidateOptionalText(value, "代表者職名", RepNameMaxByteLength, TextLengthCharKind.ByteMixed)),
+            "代表者氏名" => Single(ValidateOptionalText(value, "代表者氏名", RepNameMaxByteLength, TextLengthCharKind.HalfAndFull)),
+            "代表者カナ氏名" => Single(ValidateOptionalText(value, "代表者カナ名", RepNameMaxByteLength, TextLengthCharKind.Katakana)),
+            "代表者職名" => Single(ValidateOptionalText(value, "代表者職名", RepNameMaxByteLength, TextLengthCharKind.HalfAndFull)),
             "都道府県コード" => Single(ValidatePrefectureCode(value)),
             _ => throw new ArgumentOutOfRangeException(nameof(fieldId), fieldId, "取込項目の規則が未定義です。"),
         };

@@ -651,7 +651,7 @@ public class ApiOfficeService : ApiClientBase, IOfficeService
         IReadOnlyList<OfficeSettingImportRowDto> officeSettingRows,
         IReadOnlyList<OfficeSyahoImportRowDto> officeSyahoRows,
         IReadOnlyList<OfficeRouhoSettingImportRowDto> officeRouhoSettingRows,
-        Lanletro.Shared.Import.DuplicateHandling duplicateHandling = Lanletro.Shared.Import.DuplicateHandling.SkipRegister,
+        Lanletro.Shared.Import.DuplicateHandling duplicateHandling = Lanletro.Shared.Import.DuplicateHandling.Skip,
         IReadOnlyList<string>? boundOfficeFields = null,
         IReadOnlyList<string>? boundOfficeSettingFields = null,
         IReadOnlyList<string>? boundOfficeSyahoFields = null,
@@ -819,7 +819,7 @@ public class ApiOfficeService : ApiClientBase, IOfficeService
     /// </summary>
     public async Task<Lanletro.Shared.Import.MasterImportResult> ImportOfficeRouhoAsync(
         IReadOnlyList<OfficeRouhoImportRowDto> rows,
-        Lanletro.Shared.Import.DuplicateHandling duplicateHandling = Lanletro.Shared.Import.DuplicateHandling.SkipRegister,
+        Lanletro.Shared.Import.DuplicateHandling duplicateHandling = Lanletro.Shared.Import.DuplicateHandling.Skip,
         IReadOnlyList<string>? boundFieldIds = null)
     {
         var url = $"api/customerdb/jgydetailrouho/import?{UserIdQuery}";

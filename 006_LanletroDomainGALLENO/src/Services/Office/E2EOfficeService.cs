@@ -213,7 +213,7 @@ public sealed class E2EOfficeService : IOfficeService
         IReadOnlyList<OfficeSettingImportRowDto> officeSettingRows,
         IReadOnlyList<OfficeSyahoImportRowDto> officeSyahoRows,
         IReadOnlyList<OfficeRouhoSettingImportRowDto> officeRouhoSettingRows,
-        DuplicateHandling duplicateHandling = DuplicateHandling.Import,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Overwrite,
         IReadOnlyList<string>? boundOfficeFields = null,
         IReadOnlyList<string>? boundOfficeSettingFields = null,
         IReadOnlyList<string>? boundOfficeSyahoFields = null,
@@ -224,7 +224,7 @@ public sealed class E2EOfficeService : IOfficeService
 
     public Task<MasterImportResult> ImportOfficeRouhoAsync(
         IReadOnlyList<OfficeRouhoImportRowDto> rows,
-        DuplicateHandling duplicateHandling = DuplicateHandling.Import,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Overwrite,
         IReadOnlyList<string>? boundFieldIds = null)
     {
         return _inner.ImportOfficeRouhoAsync(rows, duplicateHandling, boundFieldIds);

@@ -564,7 +564,7 @@ public class InMemoryOfficeService : IOfficeService
         IReadOnlyList<OfficeSettingImportRowDto> officeSettingRows,
         IReadOnlyList<OfficeSyahoImportRowDto> officeSyahoRows,
         IReadOnlyList<OfficeRouhoSettingImportRowDto> officeRouhoSettingRows,
-        DuplicateHandling duplicateHandling = DuplicateHandling.Append,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Overwrite,
         IReadOnlyList<string>? boundOfficeFields = null,
         IReadOnlyList<string>? boundOfficeSettingFields = null,
         IReadOnlyList<string>? boundOfficeSyahoFields = null,
@@ -762,7 +762,7 @@ public class InMemoryOfficeService : IOfficeService
 
     public Task<MasterImportResult> ImportOfficeRouhoAsync(
         IReadOnlyList<OfficeRouhoImportRowDto> rows,
-        DuplicateHandling duplicateHandling = DuplicateHandling.Append,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Overwrite,
         IReadOnlyList<string>? boundFieldIds = null)
     {
         var result = new MasterImportResult();

@@ -86,7 +86,7 @@ public static class OfficeDeptUseGate
     {
         return new MessageBoxOptions
         {
-            Type = MessageBoxType.YesNo,
+            Type = MessageBoxType.Confirm,
             IconType = MessageBoxIconType.Warning,
             Title = "部門使用有無の設定が必要です",
             Message = new MarkupString("部門使用有無を「使用する」に設定する必要があります。"),

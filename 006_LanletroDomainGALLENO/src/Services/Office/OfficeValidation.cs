@@ -479,7 +479,7 @@ public static class OfficeValidation
         // rejected.
         return string.IsNullOrWhiteSpace(value) || value.All(char.IsAsciiDigit)
             ? null
-            : MsgText.CharKind(label, InputCharKind.HankakuHissu);
+            : MsgText.CharKind(label, InputCharKind.HankakuDigits);
     }
 
     private const string NumberFormatMessage = "数値形式が不正です";

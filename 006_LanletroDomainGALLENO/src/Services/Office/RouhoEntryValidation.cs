@@ -136,7 +136,7 @@ public static class RouhoEntryValidation
     /// <summary>
     /// This message is used only when the range is not enforced.
     /// </summary>
-    public static string CodeDigitsMessage => MsgText.CharKind("労働保険コード", InputCharKind.AlphanumericDigits);
+    public static string CodeDigitsMessage => MsgText.CharKind("労働保険コード", InputCharKind.HankakuDigits);
 
     public static string CodeRangeMessage => MsgText.NumberRangeZeroPadded("労働保険コード", CodeMinValue, CodeMaxValue, 2);
 

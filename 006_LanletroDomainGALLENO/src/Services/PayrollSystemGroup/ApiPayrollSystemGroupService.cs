@@ -154,7 +154,7 @@ public class ApiPayrollSystemGroupService : ApiClientBase, IPayrollSystemGroupSe
     public async Task<MasterImportResult> ImportAsync(
         IReadOnlyList<PayrollSystemGroupImportRowDto> rows,
         int? gallenoSeq,
-        DuplicateHandling duplicateHandling = DuplicateHandling.UpdateExisting,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Overwrite,
         IReadOnlyList<string>? boundFieldIds = null)
     {
         var url = $"api/customerdb/payrollsystemgroup/import?{UserIdQuery}";

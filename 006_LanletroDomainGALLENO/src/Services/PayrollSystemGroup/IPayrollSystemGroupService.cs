@@ -28,6 +28,6 @@ public interface IPayrollSystemGroupService
     Task<MasterImportResult> ImportAsync(
         IReadOnlyList<PayrollSystemGroupImportRowDto> rows,
         int? gallenoSeq,
-        DuplicateHandling duplicateHandling = DuplicateHandling.UpdateExisting,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Overwrite,
         IReadOnlyList<string>? boundFieldIds = null);
 }

@@ -142,7 +142,7 @@ public class InMemoryPayrollSystemGroupService : IPayrollSystemGroupService
     public Task<MasterImportResult> ImportAsync(
         IReadOnlyList<PayrollSystemGroupImportRowDto> rows,
         int? gallenoSeq,
-        DuplicateHandling duplicateHandling = DuplicateHandling.UpdateExisting,
+        DuplicateHandling duplicateHandling = DuplicateHandling.Overwrite,
         IReadOnlyList<string>? boundFieldIds = null)
     {
         var result = new MasterImportResult();
@@ -156,12 +156,12 @@ public class InMemoryPayrollSystemGroupService : IPayrollSystemGroupService
             var existing = _rows.FirstOrDefault(r => r.体系グループコード == row.体系グループコード);
             if (existing != null)
             {
-                if (duplicateHandling == DuplicateHandling.SkipAll)
+                if (duplicateHandling == DuplicateHandling.Skip)
                 {
                     result.Skipped++;
                     continue;
                 }
-                if (duplicateHandling == DuplicateHandling.ErrorOnDuplicate)
+                if (duplicateHandling == DuplicateHandling.Error)
                     throw new InvalidOperationException($"既存の体系グループコードが含まれています: {row.体系グループコード}");
                 existing.体系グループ名称 = row.体系グループ名称 ?? "";
                 existing.締日 = row.締日 ?? "";

@@ -24,11 +24,11 @@ public static class PayrollSystemGroupValidation
         // character-kind one.
         if (trimmed.Length > CodeMaxLength)
         {
-            return MsgText.ByteLen("体系グループコード", CodeMaxLength, Lanletro.Shared.Enums.TextLengthCharKind.SingleByteHankana);
+            return MsgText.ByteLen("体系グループコード", CodeMaxLength, Lanletro.Shared.Enums.TextLengthCharKind.Hankaku);
         }
         if (!trimmed.All(char.IsAsciiDigit))
         {
-            return MsgText.CharKind("体系グループコード", Lanletro.Shared.Enums.InputCharKind.AsciiDigits);
+            return MsgText.CharKind("体系グループコード", Lanletro.Shared.Enums.InputCharKind.HankakuDigits);
         }
         // The check runs on the trimmed value, so " 00 " is rejected too, while "0" passes.
         if (trimmed == "00") return "体系コード\"00\"は登録できません。";
@@ -42,7 +42,7 @@ public static class PayrollSystemGroupValidation
         // 20 with fewer characters.
         if (ByteLength(name.Trim()) > NameMaxByteLength)
         {
-            return MsgText.ByteLen("体系グループ名称", NameMaxByteLength, Lanletro.Shared.Enums.TextLengthCharKind.Any);
+            return MsgText.ByteLen("体系グループ名称", NameMaxByteLength, Lanletro.Shared.Enums.TextLengthCharKind.HalfAndFull);
         }
         return null;
     }

@@ -49,7 +49,7 @@ public static class QualificationValidation {
         }
 
         if (!QualificationCode.HasValidChars(code)) {
-            return MsgText.CharKind("資格コード", InputCharKind.Ascii);
+            return MsgText.CharKind("資格コード", InputCharKind.HankakuAlnumSymbol);
         }
 
         return null;
@@ -63,7 +63,7 @@ public static class QualificationValidation {
         // The limit counts bytes of the trimmed name, so full-width characters use up the 30
         // faster than ASCII.
         if (ByteLength(name.Trim()) > NameMaxByteLength) {
-            return MsgText.ByteLen("資格名称", NameMaxByteLength, TextLengthCharKind.JapaneseMixed);
+            return MsgText.ByteLen("資格名称", NameMaxByteLength, TextLengthCharKind.HalfAndFull);
         }
 
         return null;

@@ -183,7 +183,7 @@ public class InMemorySyoteiService : ISyoteiService
                     case DuplicateHandling.Skip:
                         result.Skipped++;
                         continue;
-                    case DuplicateHandling.ErrorOnDuplicate:
+                    case DuplicateHandling.Error:
                         throw new InvalidOperationException("既存の所定労働コードが含まれています: " + row.所定労働コード);
                     default:
                         existing.所定労働名称 = row.所定労働名称 ?? "";

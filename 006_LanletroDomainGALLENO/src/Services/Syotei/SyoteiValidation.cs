@@ -72,7 +72,7 @@ public static class SyoteiValidation
         }
 
         return CodeMaxByteLength < ByteLength(normalized)
-            ? MsgText.ByteLen("所定労働コード", CodeMaxByteLength, TextLengthCharKind.Bytes)
+            ? MsgText.ByteLen("所定労働コード", CodeMaxByteLength, TextLengthCharKind.Hankaku)
             : null;
     }
 

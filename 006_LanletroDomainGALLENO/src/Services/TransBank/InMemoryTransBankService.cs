@@ -137,7 +137,7 @@ public class InMemoryTransBankService : ITransBankService
     // 取込（インメモリ: 1件ずつ内部メモリに反映、既存は DuplicateHandling に従う）
     public Task<Lanletro.Shared.Import.MasterImportResult> ImportAsync(
         IReadOnlyList<TransBankImportRowDto> rows, GallenoSeq 事業所SEQ,
-        Lanletro.Shared.Import.DuplicateHandling duplicateHandling = Lanletro.Shared.Import.DuplicateHandling.Update,
+        Lanletro.Shared.Import.DuplicateHandling duplicateHandling = Lanletro.Shared.Import.DuplicateHandling.Overwrite,
         IReadOnlyList<string>? boundFieldIds = null)
     {
         var result = new Lanletro.Shared.Import.MasterImportResult();

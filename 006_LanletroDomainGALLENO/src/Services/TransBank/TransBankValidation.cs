@@ -170,13 +170,13 @@ public static class TransBankValidation
     /// <summary>
     /// Uses the same digit-only wording as the FB company code.
     /// </summary>
-    public static string AccountNoDigitMessage => MsgText.CharKind("口座番号", InputCharKind.Digit);
+    public static string AccountNoDigitMessage => MsgText.CharKind("口座番号", InputCharKind.HankakuDigits);
     public static string AccountNoTooLongMessage => MsgText.DigitsMax("口座番号", AccountNoMaxLength);
 
     // ---------- 口座名義（必須入力・60バイト以内・半角/全角混在OK） ----------
 
     public static readonly string AccountNameRequiredMessage = NsValidationMessages.Required;
-    public static string AccountNameTooLongMessage => MsgText.ByteLen("口座名義", NameMaxByteLength, TextLengthCharKind.Mixed);
+    public static string AccountNameTooLongMessage => MsgText.ByteLen("口座名義", NameMaxByteLength, TextLengthCharKind.HalfAndFull);
 
     public static string? ValidateAccountName(string? name)
     {
@@ -190,7 +190,7 @@ public static class TransBankValidation
     // ---------- 口座名義カナ（FB振込用のため必須・30バイト以内） ----------
 
     public static readonly string AccountKanaRequiredMessage = NsValidationMessages.Required;
-    public static string AccountKanaTooLongMessage => MsgText.ByteLen("口座名義カナ", KanaMaxByteLength, TextLengthCharKind.FullWidth);
+    public static string AccountKanaTooLongMessage => MsgText.ByteLen("口座名義カナ", KanaMaxByteLength, TextLengthCharKind.Zenkaku);
 
     public static string? ValidateAccountKana(string? kana)
     {
@@ -202,7 +202,7 @@ public static class TransBankValidation
 
     // ---------- FB会社コード（10桁以内・数字のみ・空可） ----------
 
-    public static string FbCorpCodeDigitMessage => MsgText.CharKind("FB会社コード", InputCharKind.Digit);
+    public static string FbCorpCodeDigitMessage => MsgText.CharKind("FB会社コード", InputCharKind.HankakuDigits);
 
     public static string? ValidateFbCorpCode(string? code)
     {

@@ -56,7 +56,7 @@ namespace Lanletro.Shared.Components.Display
         private MenuItem? _activeMenuItem;
 
         private string DomainDisplayName => _module?.DisplayName ?? DomainId;
-        private IconKey HeaderIcon => _module?.IconKey ?? IconKey.NONE;
+        private IconKey HeaderIcon => _module?.IconKey ?? IconKey.None;
         /// <summary>
         /// Line breaks in the menu name are removed so the header title stays on one line.
         /// </summary>
@@ -175,7 +175,7 @@ namespace Lanletro.Shared.Components.Display
                 content.AddAttribute(21, ScopeId);
 
                 content.OpenComponent<NsIcon>(22);
-                content.AddComponentParameter(23, "IconKey", IconKey.NSNEXT);
+                content.AddComponentParameter(23, "IconKey", IconKey.NextGen);
                 content.AddComponentParameter(24, "Color", "#416DBF");
                 content.AddComponentParameter(25, "Size", NsRem.FromPx(20));
                 content.CloseComponent();

@@ -415,7 +415,7 @@ namespace Lanletro.Shared.Components.Forms
             _lastValue = dt;
             _displayText = FormatDate(dt);
             // 年月・年選択では選択後に閉じ、日選択では開いたままにする。
-            if (Precision != NsDatePrecision.Day) await _picker!.CloseAsync(false);
+            if (Precision != NsDatePrecision.YearMonthDay) await _picker!.CloseAsync(false);
             await ValueChanged.InvokeAsync(dt);
             // The latch is left unchanged here. A picked in-range date has digits and a valid
             // Value, so a latched required or invalid message clears.

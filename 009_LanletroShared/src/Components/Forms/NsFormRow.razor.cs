@@ -71,7 +71,7 @@ public class NsFormRow : ComponentBase
     /// Placement picks exactly one position; the icon appears at most once.
     /// </summary>
     private bool ShowLabelHelp => HasHelp && HelpPlacement == NsHelpPlacement.Label;
-    private bool ShowInputHelp => HasHelp && HelpPlacement == NsHelpPlacement.Input;
+    private bool ShowInputHelp => HasHelp && HelpPlacement == NsHelpPlacement.Right;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {

@@ -92,7 +92,7 @@ public class NsGridTextColumn<TRow> : NsGridColumnDefinitionBase<TRow>
     private string? EffectiveTooltip =>
         !string.IsNullOrEmpty(Tooltip)
             ? Tooltip
-            : LengthMode == NsTextLengthMode.Byte && MaxLength is > 0
+            : LengthMode == NsTextLengthMode.Bytes && MaxLength is > 0
                 ? TextLengthGuide.ByteLenTipFor(ImeMode, MaxLength.Value, false)
                 : null;
 

@@ -179,7 +179,7 @@ public class NsMenuItem : ComponentBase, IDisposable
         else if (CanFavorite && _isHovered)
         {
             builder.OpenComponent<NsIcon>(8);
-            builder.AddComponentParameter(9, "IconKey", IconKey.FAVORITE);
+            builder.AddComponentParameter(9, "IconKey", IconKey.Favorite);
             builder.AddComponentParameter(10, "Color", IconColor);
             builder.AddComponentParameter(11, "Size", IconSize);
             builder.CloseComponent();

@@ -31,7 +31,7 @@ public class NsModalHandle
     }
 
     /// <summary>プログラム側からモーダルを確定として閉じる。</summary>
-    public void Confirm() => _dialog.Close(DialogResult.Ok(NsModalResult.Confirmed));
+    public void Confirm() => _dialog.Close(DialogResult.Ok(NsModalResult.Ok));
 
     /// <summary>プログラム側からモーダルをキャンセルとして閉じる。</summary>
     public void Cancel() => _dialog.Close(DialogResult.Cancel());

@@ -22,7 +22,7 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents.Sections
             builder.AddComponentParameter(3, "Label", "契約終了日");
             builder.AddComponentParameter(4, "HelpKey", "契約情報_契約終了日");
             builder.AddComponentParameter(5, "HelpPage", HelpPage);
-            builder.AddComponentParameter(6, "HelpPlacement", NsHelpPlacement.Below);
+            builder.AddComponentParameter(6, "HelpPlacement", NsHelpPlacement.Bottom);
             builder.AddAttribute(7, "ChildContent", (RenderFragment)(content =>
             {
                 content.OpenComponent<NsDate>(8);

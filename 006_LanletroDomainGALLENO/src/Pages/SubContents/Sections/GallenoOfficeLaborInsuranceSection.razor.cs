@@ -518,7 +518,7 @@ public partial class GallenoOfficeLaborInsuranceSection : ComponentBase, IAsyncD
         }, title: "事業場確認", maxWidth: 640, height: 720, key: LocationCheckKey, ownerWindowId: OwnerWindowId);
         // The key holds the owner window ID, so only a second open from the same main window
         // reports AlreadyOpen.
-        if (result == SubWindowOpenOutcome.AlreadyOpen)
+        if (result == SubWindowOpenOutcome.Reactivated)
             SnackbarPresets.AlreadyOpen(Snackbar);
     }
 

@@ -98,7 +98,7 @@ public class GallenoOfficePayrollSection : ComponentBase
 			builder.AddComponentParameter(7, "Label", "賃金入力\u3000");
 			builder.AddComponentParameter(8, "HelpKey", "各種設定_賃金入力");
 			builder.AddComponentParameter(9, "HelpPage", HelpPage);
-			builder.AddComponentParameter(10, "HelpPlacement", NsHelpPlacement.AfterLabel);
+			builder.AddComponentParameter(10, "HelpPlacement", NsHelpPlacement.Label);
 			builder.AddAttribute(11, "ChildContent", (RenderFragment)(row =>
 			{
 				row.OpenComponent<NsDropDown<string>>(0);
@@ -136,7 +136,7 @@ public class GallenoOfficePayrollSection : ComponentBase
 		builder.AddComponentParameter(17, "LabelSubText", "※各ボタンをクリックすると別ページに移動します。");
 		builder.AddComponentParameter(18, "HelpKey", "各種設定_関連設定登録");
 		builder.AddComponentParameter(19, "HelpPage", HelpPage);
-		builder.AddComponentParameter(20, "HelpPlacement", NsHelpPlacement.AfterLabel);
+		builder.AddComponentParameter(20, "HelpPlacement", NsHelpPlacement.Label);
 		builder.AddAttribute(21, "ChildContent", (RenderFragment)(row =>
 		{
 			row.OpenComponent<MudTooltip>(0);
@@ -208,7 +208,7 @@ public class GallenoOfficePayrollSection : ComponentBase
 		builder.AddComponentParameter(31, "Label", "計算方法\u3000");
 		builder.AddComponentParameter(32, "HelpKey", "各種設定_源泉徴収計算方法");
 		builder.AddComponentParameter(33, "HelpPage", HelpPage);
-		builder.AddComponentParameter(34, "HelpPlacement", NsHelpPlacement.AfterLabel);
+		builder.AddComponentParameter(34, "HelpPlacement", NsHelpPlacement.Label);
 		builder.AddAttribute(35, "ChildContent", (RenderFragment)(row =>
 		{
 			row.OpenComponent<NsDropDown<string>>(0);
