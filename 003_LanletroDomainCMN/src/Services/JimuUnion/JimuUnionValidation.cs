@@ -118,7 +118,7 @@ public static class JimuUnionValidation
   /// <summary>
   /// 画像項目定義書 P.3 郵便番号: 7桁入力。
   /// </summary>
-  public static string? ValidatePostalCode(string? value) => PostalCode.IsValid(value, allowShortDigits: true) ? (string?) null : "郵便番号は7桁で入力してください。";
+  public static string? ValidatePostalCode(string? value) => PostalCode.IsValid(value, required: true) ? (string?) null : "郵便番号は7桁で入力してください。";
 
   /// <summary>
   /// 画像項目定義書 P.3 都道府県コード: （必須）
@@ -546,8 +546,8 @@ public static class JimuUnionValidation
       case "都道府県コード":
         return JimuUnionValidation.Single(JimuUnionValidation.ValidatePrefectureCode(value));
       case "郵便番号":
-        // Imports call PostalCode.IsValid with allowShortDigits false, while screen validation
-        // allows short digits, so the same value can pass on screen and fail on import.
+        // Imports call PostalCode.IsValid with required false, so a blank postal code passes on
+        // import while screen validation requires it.
         return JimuUnionValidation.Single(PostalCode.IsValid(value, false) ? (string?) null : "郵便番号は7桁で入力してください。");
       case "住所1":
         return JimuUnionValidation.Single(JimuUnionValidation.ValidateAddress1(value));

@@ -13,7 +13,7 @@ public sealed record BulkDepartmentItem
     /// null! only silences the nullable warning. Both factories always set this: new rows go
     /// through FromInput, existing rows through FromRaw after trimming.
     /// </summary>
-    public DepartmentCode 部門コード { get; init; } = null!;
+    public DepartmentCode 部門コード { get; init; }
     /// <summary>
     /// Both factories store the row name trimmed, so a null name in the row throws there.
     /// </summary>

@@ -39,7 +39,7 @@ public sealed record CreateTransBankRequest
     /// null! only silences nullable warnings; FromInput sets every property, so other initializers
     /// must set them all too.
     /// </summary>
-    public TransBankCode 取引銀行コード { get; init; } = null!;
+    public TransBankCode 取引銀行コード { get; init; }
     public string 全銀コード { get; init; } = null!;
     public string 全銀支店コード { get; init; } = null!;
     public string 預金種別 { get; init; } = null!;

@@ -1,0 +1,29 @@
+using System.Text.Json.Serialization;
+
+namespace Lanletro.Shared.ValueObjects;
+
+/// <summary>
+/// 基金団体料率SEQ。JSON・URL では素の数値。
+/// </summary>
+[JsonConverter(typeof(SeqValueJsonConverter<KikinOrgRateSeq>))]
+public readonly record struct KikinOrgRateSeq : ISeqValue<KikinOrgRateSeq>
+{
+    private KikinOrgRateSeq(int value, SeqState state) => (Value, State) = (value, state);
+
+    public int Value { get; }
+
+    public SeqState State { get; }
+
+    /// <summary>未指定（<c>default</c>）。</summary>
+    public static KikinOrgRateSeq Unset => default;
+
+    /// <summary>永続化済みの SEQ。</summary>
+    public static KikinOrgRateSeq Existing(int value) => new(value, SeqState.Persisted);
+
+    /// <summary>生値から復元する（正=永続化済み、負=採番待ち、0=未指定）。</summary>
+    public static KikinOrgRateSeq FromRaw(int value) => new(value, ValueObjectRules.StateOf(value));
+
+    public static explicit operator int(KikinOrgRateSeq seq) => seq.Value;
+
+    public override string ToString() => Value.ToString();
+}
