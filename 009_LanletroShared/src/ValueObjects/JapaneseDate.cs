@@ -17,18 +17,27 @@ public readonly partial record struct JapaneseDate(DateTime? Date)
             : default;
 
     /// <summary>
-    /// <paramref name="format"/> で表示する。<paramref name="wareki"/> なら和暦（gg = 元号）、
-    /// <paramref name="zeroSuppress"/> なら 2 桁指定（yy・MM・dd）を 1 桁指定にして先頭ゼロを付けない。
+    /// <paramref name="format"/> で表示する。<paramref name="wareki"/> なら和暦（gg = 元号）で、元年を
+    /// <paramref name="gannen"/> なら「元」、そうでなければ数字（yy なら "01"）で書く。
     /// 日付なし・和暦の範囲外は空文字。
     /// </summary>
-    public string ToDisplayString(string format, bool wareki, bool zeroSuppress)
+    public string ToDisplayString(string format, bool wareki, bool gannen)
     {
         if (Date is not { } d) return "";
-        if (zeroSuppress) format = TwoDigitToken().Replace(format, m => m.Value[..1]);
         var culture = new CultureInfo("ja-JP");
-        if (wareki) culture.DateTimeFormat.Calendar = new JapaneseCalendar();
         try
         {
+            if (wareki)
+            {
+                var calendar = new JapaneseCalendar();
+                culture.DateTimeFormat.Calendar = calendar;
+                // .NET writes year 1 of an era as 元 before 年, so without gannen the year goes in as a literal.
+                if (!gannen)
+                {
+                    var year = calendar.GetYear(d).ToString(CultureInfo.InvariantCulture);
+                    format = YearToken().Replace(format, m => "'" + year.PadLeft(m.Length, '0') + "'");
+                }
+            }
             return d.ToString(format, culture);
         }
         catch (ArgumentOutOfRangeException)
@@ -38,6 +47,6 @@ public readonly partial record struct JapaneseDate(DateTime? Date)
         }
     }
 
-    [GeneratedRegex("(?<![yMd])(yy|MM|dd)(?![yMd])")]
-    private static partial Regex TwoDigitToken();
+    [GeneratedRegex("y+")]
+    private static partial Regex YearToken();
 }
