@@ -1,3 +1,4 @@
+using Lanletro.Shared.Models;
 using Lanletro.Shared.ValueObjects;
 using System;
 using System.Collections.Generic;

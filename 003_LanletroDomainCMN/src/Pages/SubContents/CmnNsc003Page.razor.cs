@@ -186,7 +186,7 @@ public class CmnNsc003Page : NsListPageBase<KikinOrgDto>
         // "cmn-nsc003-new", so only one new-record window can be open at a time.
         if (SubWindow.OpenWindow(typeof(CmnNsc003DetailPage),
                 parameters: new Dictionary<string, object?> { ["Code"] = code.Value ?? string.Empty },
-                title: SubWindowTitle.Detail("厚生年金基金団体詳細", segment: RecordSegment(code)),
+                title: SubWindowTitle.Detail("厚生年金基金団体詳細", recordSegment: RecordSegment(code)),
                 registrationKey: "cmn-nsc003-" + (code.Value ?? "new"),
                 width: 1280d,
                 height: 720d,

@@ -114,7 +114,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     /// appear in the printout. The options are static and shared by every page instance, so treat
     /// them as read-only.
     /// </summary>
-    private static readonly MessageBoxOptions LegacyPrintConfirmOptions = new()
+    private static readonly Lanletro.Shared.Models.MessageBoxOptions LegacyPrintConfirmOptions = new()
     {
         Type = MessageBoxType.Confirmation,
         Title = "確認",
@@ -135,7 +135,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     ];
 
     // 事業所基本情報の CSV 項目一覧。
-    private static readonly IReadOnlyList<IImportField> OfficeImportFields = ImportFieldRules.Bind(
+    private static readonly List<ImportMasterField> OfficeImportFields = ImportFieldRules.Bind(
         OfficeValidation.ValidateOfficeImportField,
         Fld(OfficeFields.事業所コード) with { BindingRequirement = ImportBindingRequirement.Required },
         Fld(OfficeFields.事業所名称) with { BindingRequirement = ImportBindingRequirement.Optional },
@@ -175,7 +175,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
         Fld(OfficeFields.契約終了日));
 
     // 事業所(給与) の CSV 項目一覧 (29 列)。
-    private static readonly IReadOnlyList<IImportField> OfficeSettingImportFields = ImportFieldRules.Bind(
+    private static readonly List<ImportMasterField> OfficeSettingImportFields = ImportFieldRules.Bind(
         OfficeValidation.ValidateOfficeSettingImportField,
         Fld(OfficeFields.部門使用有無) with { IsKubun = true, KubunCodeKey = "dept_use_flg" },
         Fld(OfficeFields.給与計算有無) with { IsKubun = true, KubunCodeKey = "ky_calc_flg" },
@@ -208,7 +208,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
         Fld(OfficeFields.日付入力形式) with { IsKubun = true, KubunCodeKey = "date_fmt_inp" });
 
     // 事業所(社保) の CSV 項目一覧。
-    private static readonly IReadOnlyList<IImportField> OfficeSyahoImportFields = ImportFieldRules.Bind(
+    private static readonly List<ImportMasterField> OfficeSyahoImportFields = ImportFieldRules.Bind(
         OfficeValidation.ValidateOfficeSyahoImportField,
         Fld(OfficeFields.健保_保険者区分) with { IsKubun = true, KubunCodeKey = "galleno_kenpo_insurer_id" },
         Lanletro.Shared.Import.CommonImportFields.PrefectureCode(OfficeFields.健保_協会支部コード.DbKey, OfficeFields.健保_協会支部コード.Display, OfficeFields.WideSpaceAliases(OfficeFields.健保_協会支部コード)),
@@ -238,7 +238,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
         Fld(OfficeFields.特定適用事業所区分) with { IsKubun = true, KubunCodeKey = "spec_galleno_id" });
 
     // 事業所(労保) の CSV 項目一覧。
-    private static readonly IReadOnlyList<IImportField> OfficeRouhoSettingImportFields = ImportFieldRules.Bind(
+    private static readonly List<ImportMasterField> OfficeRouhoSettingImportFields = ImportFieldRules.Bind(
         OfficeValidation.ValidateOfficeRouhoSettingImportField,
         Fld(OfficeFields.主となる労災業種) with { IsKubun = true, KubunSource = KubunSource.Api, KubunApiUrl = RosaiKubunOptionsUrl },
         Fld(OfficeFields.主となる雇用保険事業種類) with { IsKubun = true, KubunCodeKey = "koho_id" });
@@ -270,7 +270,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     /// <summary>
     /// 事業所労保マスタの CSV 項目一覧。
     /// </summary>
-    private static readonly IReadOnlyList<IImportField> OfficeRouhoImportFields = ImportFieldRules.Bind(
+    private static readonly List<ImportMasterField> OfficeRouhoImportFields = ImportFieldRules.Bind(
         RouhoEntryValidation.ValidateImportField,
         RFld(OfficeRouhoFields.事業所コード) with { BindingRequirement = ImportBindingRequirement.Required },
         RFld(OfficeRouhoFields.事業所労保コード) with { BindingRequirement = ImportBindingRequirement.Required, KeyCanonicalizer = RouhoEntryValidation.CanonicalizeCode },

@@ -189,50 +189,6 @@ public partial class DomainMenuView : ComponentBase, IDisposable
         StateHasChanged();
     }
 
-    /// <summary>
-    /// Picks cut indices that split the heights, kept in order, into at most colCount columns,
-    /// minimising the tallest column including the gaps between its blocks. With n blocks and k
-    /// cuts it tries every combination, so the cost grows as n choose k.
-    /// </summary>
-    private List<int> CalculateOptimalCuts(List<int> heights, int colCount, int gap)
-    {
-        int n = heights.Count;
-        // Never more cuts than blocks minus one, and zero cuts when the list is empty. For
-        // example, heights [100, 50, 50] with two columns and a gap of 10 gives one cut, and cut 1
-        // wins with a tallest column of 110.
-        int k = Math.Min(colCount - 1, Math.Max(0, n - 1));
-        List<int> bestCuts = new();
-        double bestMaxHeight = double.PositiveInfinity;
-
-        void Dfs(int start, int kk, List<int> acc)
-        {
-            if (kk == 0)
-            {
-                int prev = 0; double maxH = 0;
-                foreach (int ci in acc)
-                {
-                    double h = heights.GetRange(prev, ci - prev).Sum() + (ci - prev - 1) * gap;
-                    if (h > maxH) maxH = h;
-                    prev = ci;
-                }
-                double lastH = heights.GetRange(prev, n - prev).Sum() + (n - prev - 1) * gap;
-                if (lastH > maxH) maxH = lastH;
-                if (maxH < bestMaxHeight)
-                { bestMaxHeight = maxH; bestCuts = new List<int>(acc); }
-                else if (Math.Abs(maxH - bestMaxHeight) < 1e-3 && acc.Sum() > bestCuts.Sum())
-                    bestCuts = new List<int>(acc);
-                return;
-            }
-            // The bound leaves at least one index for each remaining cut, so no column is ever
-            // empty.
-            for (int i = start; i <= n - kk; i++)
-            { acc.Add(i); Dfs(i + 1, kk - 1, acc); acc.RemoveAt(acc.Count - 1); }
-        }
-
-        Dfs(1, k, new List<int>());
-        return bestCuts;
-    }
-
     // ==================== Grid 協調測量 & CSS Grid 布局 ====================
 
     private bool gridHasMeasured = false;

@@ -9,7 +9,6 @@ using Lanletro.Shared.Models.Import;
 using Lanletro.Shared.Services.CodeMaster;
 using Lanletro.Shared.Services.Import;
 using Lanletro.Shared.Services.MessageBox;
-using MessageBoxOptions = Lanletro.Shared.Models.MessageBoxOptions;
 
 namespace Lanletro.Shared.Components.Import;
 

@@ -5,7 +5,6 @@ using Lanletro.Shared.Components.MessageBox;
 using Lanletro.Shared.Enums;
 using Lanletro.Shared.Messages;
 using Lanletro.Shared.Models;
-using MessageBoxOptions = Lanletro.Shared.Models.MessageBoxOptions;
 
 namespace Lanletro.Shared.Services.MessageBox;
 
