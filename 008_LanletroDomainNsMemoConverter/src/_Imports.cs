@@ -7,12 +7,8 @@ global using Microsoft.AspNetCore.Components.Forms;
 global using Microsoft.AspNetCore.Components.Web;
 global using Microsoft.JSInterop;
 global using MudBlazor;
-global using MudBlazor.Dialog;
 global using MudBlazor.Services;
-global using Lanletro.Domain.NsMemoConverter.Commons.Jsons;
 global using Lanletro.Domain.NsMemoConverter.Services;
-global using Lanletro.Shared.Services.Abstractions;
-global using Lanletro.Shared.Settings.Abstractions;
 
 namespace Lanletro.Domain.NsMemoConverter;
 

@@ -6,6 +6,7 @@ using Lanletro.Domain.NsMemoConverter.Extensions;
 using Lanletro.Domain.NsMemoConverter.Models;
 using Lanletro.Domain.NsMemoConverter.Services.Abstractions;
 using Lanletro.Domain.NsMemoConverter.Services.Api.Dtos;
+using Lanletro.Shared.Extensions;
 using Lanletro.Shared.Settings;
 
 namespace Lanletro.Domain.NsMemoConverter.Services;
@@ -137,7 +138,7 @@ internal sealed class MemoConverterService : IMemoConverterService
     public async Task<string> ConvertMemoDataAsync(IReadOnlyList<string> iniFiles, CancellationToken ct = default)
     {
         var sb = new StringBuilder();
-        var userId = _appSettings.UserId ?? string.Empty;
+        var userId = _appSettings.UserId.Value ?? string.Empty;
 
         _logger.LogInformation(
             "メモ移行開始: 対象ファイル数={Count}",
@@ -437,7 +438,7 @@ internal sealed class MemoConverterService : IMemoConverterService
                 Body = context.Body,
                 RepeatRule = new CreateRepeatRuleRequest
                 {
-                    Frequency = repeat.Frequency.ToDescription(),
+                    Frequency = repeat.Frequency.GetDescription(),
                     Interval = repeat.Interval,
                     UntilDate = repeat.UntilDate,
                     StartDate = dt0,
@@ -509,7 +510,9 @@ internal sealed class MemoConverterService : IMemoConverterService
             var dt0 = LegacyConvert.ToDateTime(DateTime.Now.ToString("yyyyMM01"));
 
             // 最初の繰返日 = 起算日から翌月以降へ進めて、初めて日付として有効になる日（yyyyMMdd）
-            while (!LegacyConvert.IsDateSh(LegacyConvert.ToDateTime(dt0.ToString("yyyyMM") + dtFrom)))
+            // 終了日も同じ月で有効でなければならない（31 日までの期間は 31 日のある月から始まる）
+            while (!LegacyConvert.IsDateSh(LegacyConvert.ToDateTime(dt0.ToString("yyyyMM") + dtFrom)) ||
+                   !LegacyConvert.IsDateSh(LegacyConvert.ToDateTime(dt0.ToString("yyyyMM") + dtTo)))
             {
                 dt0 = dt0.AddMonths(1);
             }
@@ -546,7 +549,7 @@ internal sealed class MemoConverterService : IMemoConverterService
                 Body = context.Body,
                 RepeatRule = new CreateRepeatRuleRequest
                 {
-                    Frequency = repeat.Frequency.ToDescription(),
+                    Frequency = repeat.Frequency.GetDescription(),
                     Interval = repeat.Interval,
                     UntilDate = repeat.UntilDate,
                     StartDate = dt0,
@@ -595,7 +598,7 @@ internal sealed class MemoConverterService : IMemoConverterService
         }
         // Each option key produces one item per value in its list, so an empty list adds nothing.
         return options.SelectMany(kv => kv.Value.Select(v =>
-            new RepeatRuleOptionItem(kv.Key.ToDescription(), v))).ToList();
+            new RepeatRuleOptionItem(kv.Key.GetDescription(), v))).ToList();
     }
 
     /// <summary>
