@@ -2,6 +2,4 @@ global using System.Reflection;
 global using System.Text.Json;
 global using System.Text.Json.Serialization;
 global using MudBlazor;
-global using Lanletro.Services;
-global using Lanletro.Shared.Component.Dlg;
 global using Lanletro.Shared.Visibility;

@@ -13,13 +13,6 @@ public enum UnhandledErrorOrigin
   UiThread,
 }
 
-/// <summary>どう扱うか。</summary>
-/// <param name="Mark">未処理として記録するか。</param>
-/// <param name="Handled">飲み込むか。</param>
-/// <param name="Escalate">UI スレッドへ再送するか。</param>
-public readonly record struct UnhandledErrorDecision(
-  bool Mark, bool Handled, bool Escalate);
-
 /// <summary>未処理例外を「どう記録し、どう扱うか」の素朴な判定。</summary>
 public static class HostExceptionPolicy
 {
@@ -32,17 +25,17 @@ public static class HostExceptionPolicy
     switch (origin)
     {
       case UnhandledErrorOrigin.UiThread:
-        // Before startup completes, a UI-thread error is swallowed here and re-sent to the UI
-        // thread; after startup it is only marked and left unhandled.
+        // Before startup completes, a UI-thread error is swallowed here, the log is flushed and the
+        // user is told before the app shuts down; after startup it is only logged and left unhandled.
         return startupCompleted
-            ? new UnhandledErrorDecision(Mark: true, Handled: false, Escalate: false)
-            : new UnhandledErrorDecision(Mark: true, Handled: true, Escalate: true);
+            ? new UnhandledErrorDecision(MarkHandled: false, NotifyAndShutDown: false, FlushLog: false)
+            : new UnhandledErrorDecision(MarkHandled: true, NotifyAndShutDown: true, FlushLog: true);
       case UnhandledErrorOrigin.UnobservedTask:
-        return new UnhandledErrorDecision(Mark: true, Handled: false, Escalate: false);
+        return new UnhandledErrorDecision(MarkHandled: false, NotifyAndShutDown: false, FlushLog: false);
       case UnhandledErrorOrigin.ProcessWide:
-        // Process-wide errors are not marked here, only escalated, since the process may already
-        // be ending.
-        return new UnhandledErrorDecision(Mark: false, Handled: false, Escalate: true);
+        // Process-wide errors are not marked handled here, only flushed to the log, since the
+        // process may already be ending.
+        return new UnhandledErrorDecision(MarkHandled: false, NotifyAndShutDown: false, FlushLog: true);
       default:
         throw new ArgumentOutOfRangeException(nameof(origin), origin, "未知の経路");
     }

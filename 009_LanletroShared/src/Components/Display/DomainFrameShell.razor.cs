@@ -85,7 +85,7 @@ namespace Lanletro.Shared.Components.Display
             _ = InvokeAsync(StateHasChanged);
         }
 
-        private string HelpPageId => Help.HelpService.StripDomain(string.IsNullOrEmpty(ActiveMenuId) ? DomainId + "_ENTRY" : ActiveMenuId);
+        private string HelpPageId => Lanletro.Shared.Help.HelpService.StripDomain(string.IsNullOrEmpty(ActiveMenuId) ? DomainId + "_ENTRY" : ActiveMenuId);
 
         public void Dispose()
         {

@@ -6,18 +6,12 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Http;
 using Microsoft.Extensions.Logging;
-using Lanletro.Shared.Services.Api;
-using Lanletro.Shared.Services.Http;
-using Lanletro.Shared.Services.Exceptions;
-using Lanletro.Shared.Services.Session;
-using Lanletro.Shared.Services.Message.AppMessage;
 
 using MudBlazor;
 using MudBlazor.Extensions;
 using System.Text.Json;
 using Microsoft.Extensions.Localization;
 using System.Net.Http.Json;
-using Lanletro.Shared.Components.Services; 
 
 namespace Lanletro.Shared.Components.Display;
 

@@ -51,6 +51,29 @@ public partial class NsCodeBox<TCode>
         await OnKeyDown.InvokeAsync(e);
     }
 
+    // 確定 (AP-004)。編集されたドラフトを TCode.FromInput で規範形に正規化して表示し直し、
+    // 値が変わったときだけ Value / ValueChanged に反映する。
+    private async Task CommitAsync()
+    {
+        if (!_touched)
+        {
+            return;
+        }
+
+        _touched = false;
+        var committed = TCode.FromInput(_buffer);
+        _buffer = committed.Value;
+        if (EqualityComparer<TCode>.Default.Equals(committed, Value))
+        {
+            return;
+        }
+
+        Value = committed;
+        // _seed follows the committed value, so the parent's echo of it keeps the draft.
+        _seed = committed;
+        await ValueChanged.InvokeAsync(committed);
+    }
+
     private async Task OnInnerBlurred()
     {
         await CommitAsync();

@@ -9,11 +9,11 @@ namespace Lanletro.Shared.Components.Grid;
 /// NsGrid の 1 文字列列を Razor で宣言するためのコンポーネント。
 ///
 /// <code>
-/// &lt;NsGridTextColumn TRow="ExpEntry" ItemId="SubSubject[i].Name" Title="@rowHeader" IsStatic="true"
+/// &lt;NsGridTextColumn TItem="ExpEntry" ItemId="SubSubject[i].Name" Title="@rowHeader" IsStatic="true"
 ///                    Get="@(static r => r.Name)" Set="@((r, v) => r.Name = v)" /&gt;
 /// </code>
 /// </summary>
-public class NsGridTextColumn<TRow> : NsGridColumnDefinitionBase<TRow>
+public class NsGridTextColumn<TItem> : NsGridColumnDefinitionBase<TItem>
 {
     /// <summary>
     /// Renders nothing of its own; the component only exists so its parameters can be turned into a
@@ -37,11 +37,11 @@ public class NsGridTextColumn<TRow> : NsGridColumnDefinitionBase<TRow>
 
     /// <summary>セル値の取得。</summary>
     [Parameter]
-    public Func<TRow, string> Get { get; set; } = _ => "";
+    public Func<TItem, string> Get { get; set; } = _ => "";
 
     /// <summary>セル値の反映。</summary>
     [Parameter]
-    public Action<TRow, string> Set { get; set; } = (_, _) => { };
+    public Action<TItem, string> Set { get; set; } = (_, _) => { };
 
     /// <summary>列に付与する CSS クラス。</summary>
     [Parameter]
@@ -63,11 +63,11 @@ public class NsGridTextColumn<TRow> : NsGridColumnDefinitionBase<TRow>
 
     /// <summary>行ごとの編集可否の判定。</summary>
     [Parameter]
-    public Func<NsGridEditContext<TRow>, bool>? EditableWhen { get; set; }
+    public Func<NsGridEditContext<TItem>, bool>? EditableWhen { get; set; }
 
     /// <summary>並び替えに使うキー。</summary>
     [Parameter]
-    public Func<TRow, object?>? SortBy { get; set; }
+    public Func<TItem, object?>? SortBy { get; set; }
 
     /// <summary>列の IME モード。</summary>
     [Parameter]
@@ -110,8 +110,8 @@ public class NsGridTextColumn<TRow> : NsGridColumnDefinitionBase<TRow>
     /// so a byte-limited column without its own tooltip still gets the length hint; MaxLength of
     /// null or 0 gives no hint.
     /// </summary>
-    protected override NsGridColumn<TRow> BuildColumn() =>
-        NsGridColumns.For<TRow>()
+    protected override NsGridColumn<TItem> BuildColumn() =>
+        NsGridColumns.For<TItem>()
             .Text(ItemId, Title, Get, Set, FieldName, MaxLength, Align, EditableWhen, CssClass, SortBy, ImeMode, IsStatic, Required, EffectiveTooltip, LengthMode, InputFilter)
             .Build()[0];
 }
