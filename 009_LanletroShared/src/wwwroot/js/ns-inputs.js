@@ -1,5 +1,5 @@
 // Input helpers of the NsTextBox family: focus queries (NsTextBoxFocus), text filtering and byte
-// limits (NsTextBoxInterop), number filtering and IME hook (NsNumberFocus, NsNumberInterop), and the
+// limits and the IME reading (NsTextBoxInterop), number filtering and IME hook (NsNumberFocus, NsNumberInterop), and the
 // date mask (NsDateInterop). Filters run in the capture phase on the wrapper, so Blazor's input
 // handler already reads the filtered value.
 (function () {
@@ -66,6 +66,25 @@
                 const v = chars.join('');
                 if (v !== old) setValue(input, v, v.length - old.length);
             });
+        },
+        /**
+         * Reports the reading of each IME composition in wrapper: the last all-kana text before the
+         * conversion, sent to ref.OnKanaComposed when the composition ends.
+         */
+        watchKana(wrapper, ref) {
+            if (!wrapper) return;
+            wrapper.__nsKanaRef = ref;
+            if (wrapper.__nsKanaHooked) return;
+            wrapper.__nsKanaHooked = true;
+            let reading = '';
+            wrapper.addEventListener('compositionstart', () => { reading = ''; }, true);
+            wrapper.addEventListener('compositionupdate', e => {
+                if (/^[\u3041-\u3096\u30A1-\u30FA\u30FC]+$/.test(e.data || '')) reading = e.data;
+            }, true);
+            wrapper.addEventListener('compositionend', () => {
+                if (reading) wrapper.__nsKanaRef.invokeMethodAsync('OnKanaComposed', reading).catch(() => { });
+                reading = '';
+            }, true);
         }
     };
 
