@@ -1,4 +1,4 @@
-// Stand-in for the CustomerDb API server: per-user settings, import presets, notice reads and office authority.
+// Stand-in for the CustomerDb API server: per-user settings, import presets, spread-item presets, notice reads and office authority.
 using System.Text.Json.Nodes;
 
 namespace Lanletro.ApiStub;
@@ -39,6 +39,43 @@ internal static class CustomerDbApi
         }));
         c.MapDelete("/import-presets/{seq:int}", (int seq, string userId) => s.Do(() =>
             presets.RemoveAll(p => J.I(p["seq"]) == seq && J.S(p["creatorUserId"]) == userId) > 0 ? Results.NoContent() : Results.NotFound()));
+
+        // Spread-item (display column) presets per screen and user.
+        var spread = s.T("spread-item-settings");
+        Func<JsonObject, bool> Screen(string programId, string listId, string userId) => p =>
+            J.S(p["programId"]) == programId && J.S(p["listId"]) == listId && J.S(p["userId"]) == userId;
+        c.MapGet("/spread-item-settings", (string programId, string listId, string userId) => s.Do(() =>
+            J.Ok(new { presets = spread.Where(Screen(programId, listId, userId)).OrderBy(p => J.I(p["seq"])) })));
+        c.MapPost("/spread-item-settings", (string programId, string listId, string userId, JsonObject b) => s.Do(() =>
+        {
+            var mine = Screen(programId, listId, userId);
+            var deleted = (b["deletedSeqs"] as JsonArray ?? []).Select(J.I).ToHashSet();
+            spread.RemoveAll(p => mine(p) && deleted.Contains(J.I(p["seq"])));
+            foreach (var p in spread.Where(mine)) p["isApplied"] = false;
+            foreach (var saved in J.Objs(b["presets"]))
+            {
+                var row = J.I(saved["seq"]) > 0 ? spread.Where(mine).FirstOrDefault(p => J.I(p["seq"]) == J.I(saved["seq"])) : null;
+                if (row == null) spread.Add(row = J.Node(new { programId, listId, userId, seq = s.Next(), isDefault = false }));
+                J.Set(row, saved, "seq");
+            }
+            return Results.NoContent();
+        }));
+        c.MapPut("/spread-item-settings/applied", (string programId, string listId, string userId, JsonObject b) => s.Do(() =>
+        {
+            foreach (var p in spread.Where(Screen(programId, listId, userId))) p["isApplied"] = J.I(p["seq"]) == J.I(b["seq"]);
+            return Results.NoContent();
+        }));
+        c.MapDelete("/spread-item-settings/{seq:int}", (int seq, string programId, string listId, string userId) => s.Do(() =>
+        {
+            var mine = Screen(programId, listId, userId);
+            return spread.RemoveAll(p => mine(p) && J.I(p["seq"]) == seq) > 0 ? Results.NoContent() : Results.NotFound();
+        }));
+        c.MapPut("/spread-item-settings/{seq:int}/name", (int seq, string programId, string listId, string userId, JsonObject b) => s.Do(() =>
+        {
+            if (spread.Where(Screen(programId, listId, userId)).FirstOrDefault(p => J.I(p["seq"]) == seq) is not { } row) return Results.NotFound();
+            row["name"] = J.S(b["name"]);
+            return Results.NoContent();
+        }));
 
         var reads = s.T("notice-reads");
         c.MapGet("/notice-reads", (string userId) => s.Do(() => J.Ok(reads.Where(r => J.S(r["userId"]) == userId))));

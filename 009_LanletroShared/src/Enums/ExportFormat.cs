@@ -4,4 +4,8 @@ namespace Lanletro.Shared.Export;
 public enum ExportFormat
 {
     Csv,
+    /// <summary>タブ区切りテキスト。</summary>
+    Txt,
+    /// <summary>Excel ブック (.xlsx)。</summary>
+    Excel,
 }

@@ -22,7 +22,7 @@ public sealed class ImportFieldRules : IImportFieldRules
     // 項目定義列の各項目に同じ検証規則 (validate(fieldId, value)) を結合した写しを返す。
     public static List<ImportMasterField> Bind(
         Func<string, string, IReadOnlyList<string>> validate,
-        IReadOnlyList<ImportMasterField> fields)
+        params IReadOnlyList<ImportMasterField> fields)
     {
         var rules = new ImportFieldRules(validate);
         // Every copy shares one rules instance, and the input list is not modified.

@@ -598,7 +598,7 @@ public partial class ImportMappingScreen : ComponentBase, IAsyncDisposable
 
     /// <summary>新規取込時のみ必須となる項目の未設定一覧（常時必須との差分）。</summary>
     private List<string> GetInsertOnlyUnbound()
-        => ImportBindingGate.MissingRequired(AllFields, insertOnly: true, IsBound, IsLocked)
+        => ImportBindingGate.MissingRequired(AllFields, hasNewRows: true, IsBound, IsLocked)
                             .Except(GetAlwaysUnbound()).ToList();
 
     private async Task HandleImportStart()

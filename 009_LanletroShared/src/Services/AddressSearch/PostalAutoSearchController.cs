@@ -22,8 +22,8 @@ public sealed class PostalAutoSearchController
     /// search again.
     /// </summary>
     private string? _zipFocusValue; private bool _zipSearching; private bool _pendingManualOpen; private bool _detached;
-    public PostalAutoSearchController(IAddressSearchService addressSearch, IMessageBoxService msgBox, ISubWindowService subWindow, ISnackbarService snackbar, IPostalAutoSearchHost host, Func<Task> notifyStateChangedAsync)
-    { _addressSearch = addressSearch; _msgBox = msgBox; _subWindow = subWindow; _snackbar = snackbar; _host = host; _notifyStateChangedAsync = notifyStateChangedAsync; }
+    public PostalAutoSearchController(IAddressSearchService addressSearch, IMessageBoxService msgBox, ISubWindowService subWindow, ISnackbarService snackbar, IPostalAutoSearchHost host, Func<Task> requestRender)
+    { _addressSearch = addressSearch; _msgBox = msgBox; _subWindow = subWindow; _snackbar = snackbar; _host = host; _notifyStateChangedAsync = requestRender; }
     public bool IsSearching => _zipSearching;
     public void Detach() { _detached = true; _subWindow.CloseWindowByKey(_host.AddressSearchKey); }
     public Task OpenAddressSearchAsync()

@@ -1,4 +1,3 @@
-using Lanletro.Shared.Dtos;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

@@ -15,6 +15,6 @@ public interface IFinanceInstService
     Task<IReadOnlyList<BranchOptionDto>> SearchBranchesAsync(string 全銀コード, string keyword, string mode = "any");
     Task<string?> GetBranchNameAsync(string 全銀コード, string 全銀支店コード);
     Task<IReadOnlyDictionary<string, string>> GetBranchNamesAsync(
-        IEnumerable<(string 全銀コード, string 全銀支店コード)> ペア群,
+        IEnumerable<(string zCode, string bCode)> ペア群,
         bool throwOnFailure = false);
 }

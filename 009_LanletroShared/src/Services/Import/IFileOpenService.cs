@@ -5,5 +5,5 @@ public interface IFileOpenService
     /// <summary>
     /// One call opens one file and returns its outcome as FileOpenResult.
     /// </summary>
-    Task<FileOpenResult> OpenAsync();
+    Task<FileOpenResult?> OpenAsync();
 }

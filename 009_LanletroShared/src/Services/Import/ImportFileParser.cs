@@ -45,7 +45,7 @@ public static class ImportFileParser
     /// Excel として読み込めなかったときは、NPOI の生例外ではなくこれを送出する
     /// (画面側は ex.Message を案内メッセージに使う)。
     /// </exception>
-    public static ImportFileData Parse(Stream stream, string fileName, ImportHeadMode headMode, int startRow = 1)
+    public static ImportFileData Parse(Stream stream, string fileName, ImportHeadMode headMode = ImportHeadMode.AsName, int startRow = 1)
     {
         var ext = Path.GetExtension(fileName).ToLowerInvariant();
         // Anything not .xlsx or .xls goes to the CSV path, including names that were never checked
