@@ -20,9 +20,9 @@ public sealed class ImportBindingMapper : IImportBindingMapper
     public IReadOnlyList<T> Map<T>(
         ImportFileData fileData,
         Dictionary<string, string> bind,
-        Dictionary<string, Dictionary<string, string>> choices = null,
-        Dictionary<string, List<ImportLink>> link = null,
-        List<ImportError> errors = null) where T : new()
+        Dictionary<string, Dictionary<string, string>>? choices = null,
+        Dictionary<string, List<ImportLink>>? link = null,
+        List<ImportError>? errors = null) where T : new()
     {
         // 型 T の [ImportColumn] プロパティを { 見出し名 → (プロパティ, 属性) }
         var schema = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
@@ -101,9 +101,9 @@ public sealed class ImportBindingMapper : IImportBindingMapper
     // MapFromFile: 属性の Header と file.Columns.Header を照合して Map に流す。
     public IReadOnlyList<T> MapFromFile<T>(
         ImportFileData fileData,
-        Dictionary<string, Dictionary<string, string>> choices = null,
-        Dictionary<string, List<ImportLink>> link = null,
-        List<ImportError> errors = null) where T : new()
+        Dictionary<string, Dictionary<string, string>>? choices = null,
+        Dictionary<string, List<ImportLink>>? link = null,
+        List<ImportError>? errors = null) where T : new()
     {
         var headerByProp = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
             .Select(p => (p, attr: p.GetCustomAttribute<ImportColumnAttribute>()))
@@ -120,9 +120,9 @@ public sealed class ImportBindingMapper : IImportBindingMapper
     public IReadOnlyList<T> MapFromFile<T>(
         ImportFileData fileData,
         IReadOnlyList<ImportMasterField> fields,
-        Dictionary<string, Dictionary<string, string>> choices = null,
-        Dictionary<string, List<ImportLink>> link = null,
-        List<ImportError> errors = null) where T : new()
+        Dictionary<string, Dictionary<string, string>>? choices = null,
+        Dictionary<string, List<ImportLink>>? link = null,
+        List<ImportError>? errors = null) where T : new()
     {
         var bind = MatchColumns(fields, fileData);
         return Map<T>(fileData, bind, choices, link, errors);
