@@ -6,8 +6,10 @@ using Lanletro.Shared.Context;
 using Lanletro.Shared.Diagnostics;
 using Lanletro.Shared.Dirty;
 using Lanletro.Shared.Export;
+using Lanletro.Shared.Favorites;
 using Lanletro.Shared.Help;
 using Lanletro.Shared.Import;
+using Lanletro.Shared.Localization;
 using Lanletro.Shared.ManualMode;
 using Lanletro.Shared.Navigation;
 using Lanletro.Shared.OfficeSelect;
@@ -38,6 +40,7 @@ public static class ServiceCollectionExtensions
     {
         // Navigation
         services.AddScoped<ILaunchService, LaunchService>();
+        services.AddSingleton<IAppThemeFactory, AppThemeFactory>();
 
         // Help
         services.AddSingleton<IHelpService, HelpService>();
@@ -102,12 +105,15 @@ public static class ServiceCollectionExtensions
 
         // LANLETRO.Sharedサービス
         services.AddSingleton<IAppEventBus, AppEventBus>();
-        // Scoped services are one per user circuit in Blazor Server, while the singletons are
-        // shared by the whole process, so per-user state belongs in the scoped ones.
+        // A scope is one WebView, so each window (the main window and every sub-window) gets its
+        // own snackbar, message-box, modal and loading services, while the singletons are shared
+        // by all windows.
         services.AddScoped<ILoadingService, LoadingService>();
         services.AddScoped<IMessageBoxService, MessageBoxService>();
-        services.AddScoped<ISnackbarService, SnackbarService>();
+        services.AddScoped<ISnackbarService, Lanletro.Shared.Services.Snackbar.SnackbarService>();
         services.AddScoped<INsModalService, NsModalService>();
+        // MudDataGrid / MudPagination の日本語文言
+        services.AddTransient<MudLocalizer, JapaneseMudLocalizer>();
 
         // ダーティ追跡（未保存変更の確認）
         services.AddSingleton<IDirtyTrackerRegistry, DirtyTrackerRegistry>();
@@ -129,6 +135,9 @@ public static class ServiceCollectionExtensions
 
         // 取込の列バインド解決
         services.AddSingleton<IImportBindingMapper, ImportBindingMapper>();
+
+        // お気に入り（保存先 IFavoriteRepository はホストが登録する）
+        services.AddSingleton<IFavoritesService, FavoritesService>();
 
         return services;
     }

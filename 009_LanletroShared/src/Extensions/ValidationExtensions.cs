@@ -23,12 +23,17 @@ namespace Lanletro.Shared.Extensions
         /// </summary>
         /// <param name="value"></param>
         /// <param name="allowNull"></param>
+        /// <param name="requireSeparators">区切り文字（/ - .）を必須とする（例: 20240101 は不可）</param>
         /// <returns></returns>
-        public static bool IsValidDate(this string value, bool allowNull = true)
+        public static bool IsValidDate(this string value, bool allowNull = true, bool requireSeparators = false)
         {
             if (allowNull && !value.HasInput())
             {
                 return true;
+            }
+            if (requireSeparators && value?.IndexOfAny(['/', '-', '.']) is not >= 0)
+            {
+                return false;
             }
             // Accepted formats follow the current thread culture. Null reaches here only with
             // allowNull false, and then the parse fails.

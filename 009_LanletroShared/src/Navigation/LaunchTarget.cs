@@ -35,9 +35,9 @@ public class LaunchTarget
     public string? Arguments { get; set; }
 
     /// <summary>
-    /// ページ起動の文脈を生成するファクトリメソッド
+    /// ページ起動の文脈を生成するファクトリメソッド。ページキーを省くとドメインの既定ページ
     /// </summary>
-    public static LaunchTarget Page(string domainId, string pageKey, Dictionary<string, object?>? parameters = null)
+    public static LaunchTarget Page(string domainId, string pageKey = "", Dictionary<string, object?>? parameters = null)
     {
         return new LaunchTarget
         {
@@ -90,13 +90,12 @@ public class LaunchTarget
     /// </summary>
     public static LaunchTarget FromMenuItem(MenuItem menuItem, IArgumentResolver argumentResolver)
     {
-        // Application menu items always get ".exe" appended here, so a Destination already ending
-        // in ".exe" ends up with it twice; EnsureExeExtension later adds nothing more.
+        // Program menu items get ".exe" only when their destination has no extension.
         return new LaunchTarget
         {
             DomainId = menuItem.DomainId,
             Destination = menuItem.ActionType == MenuActionType.ProgramCode
-                ? menuItem.Destination + ".exe"
+                ? ExternalAppPath.EnsureExeExtension(menuItem.Destination)
                 : menuItem.Destination,
             Arguments = argumentResolver.Resolve(menuItem),
             Type = menuItem.ActionType switch

@@ -21,7 +21,7 @@ public interface INoticesService
 
     event Action? OnStateChanged;
 
-    Task LoadAsync(UserId userId, bool force = false);
+    Task LoadAsync(UserId userId, bool forceRefresh = false);
     /// <summary>
     /// Read state is keyed by the notice id together with its source type, so the same id may
     /// appear under different sources.

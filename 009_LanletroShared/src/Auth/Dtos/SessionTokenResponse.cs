@@ -10,7 +10,7 @@ public class SessionTokenResponse
     /// <summary>セッションJWT（サーバが発行）</summary>
     public string AccessToken { get; set; } = "";
 
-    /// <summary>JWT有効期限（UnixTimeMilliseconds）</summary>
+    /// <summary>JWT有効期限（UnixTimeSeconds）</summary>
     public long ExpiresAt { get; set; }
 
     /// <summary>契約本体のアカウントID</summary>
