@@ -119,7 +119,7 @@ public static class MsgText
 
     // ===== 入力チェック =====
 
-    public static string ByteLen(string target, int hankaku, TextLengthCharKind kind) =>
+    public static string ByteLen(string target, int hankaku, TextLengthCharKind kind = TextLengthCharKind.HalfAndFull) =>
         target + "は" + UiText.ByteLenTip(hankaku, kind) + "で入力してください。";
 
     public static string DigitsExact(string target, int digits) =>

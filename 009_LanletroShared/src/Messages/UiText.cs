@@ -116,16 +116,16 @@ public static class UiText
     /// Builds the largest value that fits the given integer and decimal digits: 3 and 2 give upper
     /// 1000, step 0.01, so "0.00～999.99".
     /// </summary>
-    public static string DecimalRangeTip(int integerDigits, int decimalPlaces, decimal min = 0m)
+    public static string DecimalRangeTip(int integerDigits, int decimalDigits, decimal min = 0m)
     {
         var upper = 1m;
         for (var i = 0; i < integerDigits; i++) upper *= 10m;
         var step = 1m;
-        for (var i = 0; i < decimalPlaces; i++) step /= 10m;
+        for (var i = 0; i < decimalDigits; i++) step /= 10m;
         var max = upper - step;
         // Formatting both ends with "F" plus the decimal places keeps the trailing zeros, so the
-        // min also shows two places when decimalPlaces is 2.
-        var format = "F" + decimalPlaces.ToString(CultureInfo.InvariantCulture);
+        // min also shows two places when decimalDigits is 2.
+        var format = "F" + decimalDigits.ToString(CultureInfo.InvariantCulture);
         return min.ToString(format, CultureInfo.InvariantCulture) + "～" + max.ToString(format, CultureInfo.InvariantCulture);
     }
 

@@ -20,8 +20,8 @@ public static class TitleComposer
         bool isAsp,
         string aspUserName,
         string informationalVersion,
-        bool isDebugBuild,
-        bool suppressed)
+        bool isDebugBuild = false,
+        bool suppressed = false)
     {
         // A suppressed title ignores every other argument, including the user name, and
         // productName is returned as passed, even when null.
