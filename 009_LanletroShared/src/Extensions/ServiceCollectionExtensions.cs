@@ -63,8 +63,8 @@ public static class ServiceCollectionExtensions
         // 選択中決算seq
         services.AddSingleton<ISelectedGallenoSeqService, SelectedGallenoSeqService>();
 
-        // サイドメニュー展開状態管理
-        services.AddSingleton<ISideMenuStateService, SideMenuStateService>();
+        // サイドメニュー展開状態管理（ウィンドウごと: 各ウィンドウの枠が自分の折りたたみ状態を持つ）
+        services.AddScoped<ISideMenuStateService, SideMenuStateService>();
 
         // 新GUI「教区選択」画面の入口seq受渡し
         services.AddSingleton<INextGenOfficeSelectRequest, NextGenOfficeSelectRequest>();
