@@ -37,6 +37,12 @@ public partial class MainWindow : Window
         InitializeComponent();
 
         blazorWebView.Services = services;
+        // "#app" is the element of the host page (wwwroot/index.html) the router renders into.
+        blazorWebView.RootComponents.Add(new Microsoft.AspNetCore.Components.WebView.Wpf.RootComponent
+        {
+            Selector = "#app",
+            ComponentType = typeof(Routes)
+        });
         // BlazorWebView 初期化完了時にキー処理のフックを追加する
         blazorWebView.BlazorWebViewInitialized += webViewKeyHandler.OnBlazorWebViewInitialized;
 

@@ -21,6 +21,12 @@ namespace Lanletro.Menu.Wpf.Hosting;
 /// </summary>
 internal static class AppHostBuilder
 {
+#if DEBUG
+    private const bool IsDebugBuild = true;
+#else
+    private const bool IsDebugBuild = false;
+#endif
+
     /// <summary>
     /// 構成・Serilog・DI を組み立てた Host を構築する
     /// </summary>
@@ -73,10 +79,10 @@ internal static class AppHostBuilder
         // is given the same base addresses.
         var endpoints = HostApiEndpoints.Resolve(configuration);
         var authConfig = services.AddWpfAuthServices(configuration, endpoints);
-        // E2E mode depends only on this environment variable, with false as the default passed in.
+        // E2E mode follows this environment variable, in Debug builds only.
         var isE2EMode = Lanletro.Shared.Helpers.E2EModeGate.ShouldEnableE2EMode(
             System.Environment.GetEnvironmentVariable("OBLEBEX_E2E_MODE"),
-            false);
+            IsDebugBuild);
         // Must come after AddWpfAuthServices, because it uses the returned AuthConfig and may set
         // SkipLogin on it.
         services.AddWpfDomainServices(configuration, endpoints, authConfig, isE2EMode);

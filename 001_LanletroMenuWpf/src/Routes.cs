@@ -1,0 +1,49 @@
+using System.Reflection;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Routing;
+using Lanletro.Menu.Wpf.Components.Layout;
+using Lanletro.Shared.Navigation;
+
+namespace Lanletro.Menu.Wpf;
+
+/// <summary>
+/// メインウィンドウのルートコンポーネント。各パートのページをルーティングし、既定レイアウトは <see cref="MainLayout"/>。
+/// ドメイン起動(<see cref="IContentAreaController"/>)がこのウィンドウの NavigationManager で遷移するよう初期化する。
+/// </summary>
+public sealed class Routes : ComponentBase
+{
+    [Inject] private IDomainRegistry DomainRegistry { get; set; } = null!;
+    [Inject] private IContentAreaController ContentAreaController { get; set; } = null!;
+    [Inject] private NavigationManager Navigation { get; set; } = null!;
+
+    /// <summary>
+    /// ページを探すアセンブリ: 本体に加え、各ドメインモジュールのアセンブリと、モジュールを持たないパート
+    /// (共有・データ移行・メモ変換)のアセンブリ。
+    /// </summary>
+    public static Assembly[] AdditionalAssemblies(IDomainRegistry registry) =>
+        registry.GetDomainAssemblies()
+            .Append(typeof(IDomainRegistry).Assembly)
+            .Append(typeof(Lanletro.Domain.DataMigration.Pages.MigrationPage).Assembly)
+            .Append(typeof(Lanletro.Domain.NsMemoConverter.Pages.MemoConverterPage).Assembly)
+            .Where(a => a != typeof(Routes).Assembly)
+            .Distinct()
+            .ToArray();
+
+    protected override void OnInitialized() => ContentAreaController.Initialize(Navigation);
+
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<Router>(0);
+        builder.AddComponentParameter(1, nameof(Router.AppAssembly), typeof(Routes).Assembly);
+        builder.AddComponentParameter(2, nameof(Router.AdditionalAssemblies), AdditionalAssemblies(DomainRegistry));
+        builder.AddComponentParameter(3, nameof(Router.Found), (RenderFragment<RouteData>)(routeData => view =>
+        {
+            view.OpenComponent<RouteView>(0);
+            view.AddComponentParameter(1, nameof(RouteView.RouteData), routeData);
+            view.AddComponentParameter(2, nameof(RouteView.DefaultLayout), typeof(MainLayout));
+            view.CloseComponent();
+        }));
+        builder.CloseComponent();
+    }
+}
