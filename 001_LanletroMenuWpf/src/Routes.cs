@@ -9,13 +9,10 @@ namespace Lanletro.Menu.Wpf;
 
 /// <summary>
 /// メインウィンドウのルートコンポーネント。各パートのページをルーティングし、既定レイアウトは <see cref="MainLayout"/>。
-/// ドメイン起動(<see cref="IContentAreaController"/>)がこのウィンドウの NavigationManager で遷移するよう初期化する。
 /// </summary>
 public sealed class Routes : ComponentBase
 {
     [Inject] private IDomainRegistry DomainRegistry { get; set; } = null!;
-    [Inject] private IContentAreaController ContentAreaController { get; set; } = null!;
-    [Inject] private NavigationManager Navigation { get; set; } = null!;
 
     /// <summary>
     /// ページを探すアセンブリ: 本体に加え、各ドメインモジュールのアセンブリと、モジュールを持たないパート
@@ -29,8 +26,6 @@ public sealed class Routes : ComponentBase
             .Where(a => a != typeof(Routes).Assembly)
             .Distinct()
             .ToArray();
-
-    protected override void OnInitialized() => ContentAreaController.Initialize(Navigation);
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
