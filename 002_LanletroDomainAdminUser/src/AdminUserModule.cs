@@ -27,5 +27,5 @@ public class AdminUserModule : IDomainModule
 
     /// <inheritdoc/>
     public void RegisterServices(IServiceCollection services, IConfiguration config)
-        => services.AddAdminUserDomainServices(config, isInMemory: false);
+        => services.AddAdminUserDomainServices(config, useStubs: false);
 }

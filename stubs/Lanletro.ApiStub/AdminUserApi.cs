@@ -15,13 +15,14 @@ internal static class AdminUserApi
         a.MapGet("/admin/count", () => s.Do(() => J.Ok(users.Count(u => J.S(u["isAdmin"]) == "true"))));
         a.MapGet("/admin/{id}", (string id) => s.Do(() => J.Ok(new { isAdmin = IsAdmin(s, id) })));
         a.MapPost("/admin/inquiry", (JsonObject b) => s.Do(() => J.Ok(Ids(b).Distinct().ToDictionary(id => id, id => IsAdmin(s, id)))));
-        foreach (var (route, admin) in new[] { ("grant", true), ("revoke", false) })
+        foreach (var (route, admin, kind) in new[] { ("grant", true, "AdminGranted"), ("revoke", false, "AdminRevoked") })
         {
             a.MapPost($"/admin/{route}", (JsonObject b) => s.Do(() => Act(b, id =>
             {
                 if (J.Find(users, "userId", id) is not { } u || IsAdmin(s, id) == admin) return false;
                 u["isAdmin"] = admin;
                 _ = s.Hubs.ToUser(id, "AdminStatusChanged", new { userId = id, changedAt = DateTime.UtcNow, isAdmin = admin, reason = route });
+                ListChanged(s, kind, id);
                 return true;
             })));
         }
@@ -33,6 +34,7 @@ internal static class AdminUserApi
             if (J.Find(users, "userId", id) is not { } u || J.S(u["pcKey"]) == null && J.S(u["machineName"]) == null) return false;
             u["pcKey"] = u["machineName"] = null;
             _ = s.Hubs.ToUser(id, "PcUnlinked", new { customerId = s.CustomerId, unlinkedAt = DateTime.UtcNow });
+            ListChanged(s, "PcUnlinked", id);
             return true;
         })));
 
@@ -60,6 +62,7 @@ internal static class AdminUserApi
                     requestQueueId, targetUserId = id, displayName = name, mail, index = index + 1, total = ids.Count, succeeded = u != null, at = DateTime.UtcNow,
                 });
                 if (u != null) _ = s.Hubs.ToUser(id, "AccountDeleted", new { userId = id });
+                if (u != null) ListChanged(s, "AccountDeleted", id);
             }
             var me = J.Find(users, "userId", c.Me());
             var item = J.Node(new
@@ -101,6 +104,10 @@ internal static class AdminUserApi
             return gone > 0;
         })));
     }
+
+    /// <summary>The directory-side changes reach every open account management screen (the two-factor ones the clients fan out).</summary>
+    private static void ListChanged(Store s, string changeKind, string id)
+        => _ = s.Hubs.ToAdminUsers("UserListChanged", new { customerId = s.CustomerId, changedAt = DateTime.UtcNow, changeKind, affectedUserIds = new[] { id } });
 
     private static bool IsAdmin(Store s, string id) => J.S(J.Find(s.T("users"), "userId", id)?["isAdmin"]) == "true";
 

@@ -4,7 +4,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Lanletro.Domain.AdminUser;
 using Lanletro.Domain.AdminUser.Extensions;
-using Lanletro.Domain.AdminUser.Service;
 using Lanletro.Domain.CMN;
 using Lanletro.Domain.DataMigration.Extensions;
 using Lanletro.Domain.DataMigration.UI.Pages.Upload;

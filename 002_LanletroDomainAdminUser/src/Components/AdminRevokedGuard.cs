@@ -50,7 +50,7 @@ public class AdminRevokedGuard : ComponentBase, IAsyncDisposable
 
             // Navigation waits until the dialog call completes, so the message is shown before the
             // page is replaced.
-            await LaunchService.LaunchReplacingCurrentAsync(Lanletro.Shared.Navigation.LaunchTarget.Page("HOME"));
+            await LaunchService.LaunchReplacingCurrentAsync(Lanletro.Shared.Navigation.LaunchTarget.Page("HOME", string.Empty));
         });
     }
 

@@ -189,7 +189,7 @@ public class UserListPage : ComponentBase, IAsyncDisposable
         {
             // Runs after every render, not only the first, because rows, selection and loading
             // state change between renders and the JS cursor must track them.
-            await _cursor.SyncAsync(focus: true, loading: _loading);
+            await _cursor.SyncAsync(want: true, loading: _loading);
         }
     }
 
@@ -377,7 +377,7 @@ public class UserListPage : ComponentBase, IAsyncDisposable
             _accountLimit = limitTask.Result;
             // The selection is cleared after a reload because the new rows are new instances and
             // the old selected items would no longer match any row.
-            _selectedItems.Clear();
+            _selectedItems = new HashSet<AdminUserListItem>();
             // Asks the cursor controller to re-pick the initial row (the first filtered row) on
             // its next sync.
             _cursor?.RequestInitialCursor();
@@ -500,7 +500,7 @@ public class UserListPage : ComponentBase, IAsyncDisposable
                                    targets, MessageBoxType.Error, "削除")) return;
             // Deletion needs a second-factor prompt for the signed-in user after the confirmation;
             // cancelling or failing it leaves everything unchanged.
-            if (!await TwoFactorPrompt.ShowAsync(AppSettings.UserId!, required: true)) return;
+            if (!await TwoFactorPrompt.ShowAsync(AppSettings.UserId!, allowCancel: false)) return;
 
             // 一括削除モード ON（BulkDeleteProgress を受理）
             _isBulkDeleting = true;
@@ -687,7 +687,7 @@ public class UserListPage : ComponentBase, IAsyncDisposable
         {
             await Notifier.BroadcastUserListChangedAsync(new UserListChangedEvent(
                 CustomerId: AppSettings.CustomerId,
-                OccurredAt: DateTime.UtcNow,
+                ChangedAt: DateTime.UtcNow,
                 ChangeKind: changeKind,
                 AffectedUserIds: userIds.ToList()));
         }

@@ -690,7 +690,7 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
             IconKey = IconKey.Settings,
             IsEnabled = _isAccountAdmin,
             OnClick = async () => {
-                await LaunchService.LaunchAsync(LaunchTarget.Page("AdminUser"));
+                await LaunchService.LaunchAsync(LaunchTarget.Page("AdminUser", string.Empty));
             }
         },
         new NsContextMenuItemData

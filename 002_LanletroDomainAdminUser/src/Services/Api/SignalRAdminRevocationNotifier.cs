@@ -184,7 +184,7 @@ internal sealed class SignalRAdminRevocationNotifier : IAdminRevocationNotifier,
             // The refresh runs before subscribers are notified, so handlers of AdminStatusChanged
             // and AdminRevoked see the refreshed session. A failed refresh still lets the
             // notification through.
-            var refreshed = await _sessionTokenService.RefreshAsync(forceRefresh: true);
+            var refreshed = await _sessionTokenService.RefreshAsync(force: true);
             if (!refreshed)
             {
                 _logger.LogWarning("AdminStatus 変化通知受信時のセッション JWT 強制リフレッシュに失敗: IsAdmin={IsAdmin}", evt.IsAdmin);
