@@ -1,0 +1,231 @@
+using System.ComponentModel;
+using System.Text.Json;
+using Bunit;
+using Bunit.Rendering;
+using Lanletro.ApiStub;
+using Lanletro.Domain.AdminUser.Extensions;
+using Lanletro.Domain.AdminUser.Pages;
+using Lanletro.Shared.Auth;
+using Lanletro.Shared.Diagnostics;
+using Lanletro.Shared.Galleno;
+using Lanletro.Shared.Navigation;
+using Lanletro.Shared.Services.MessageBox;
+using Lanletro.Shared.Services.Snackbar;
+using Lanletro.Shared.Settings;
+using Lanletro.Shared.Startup;
+using Lanletro.Shared.TwoFactor;
+using Lanletro.Shared.ValueObjects;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using MudBlazor.Services;
+using Xunit;
+
+namespace Lanletro.Tests.AdminUser;
+
+/// <summary>
+/// The account management screen through the Api services as the host registers them
+/// (AddAdminUserDomainServices(config, false)), against the API stand-in started in-process.
+/// Sign-in, the two-factor window and page launching are the host's: they are answered here.
+/// </summary>
+public sealed class UserListPageTests : IAsyncLifetime
+{
+    private const string Admin = "11111111-1111-1111-1111-111111111111";
+    private const string Member = "22222222-2222-2222-2222-222222222222";
+
+    private readonly BunitContext _ctx = new();
+    private readonly Host _host = new();
+    private StubServer _server = null!;
+
+    public async Task InitializeAsync()
+    {
+        _server = await StubServer.StartAsync();
+        var api = _server.BaseAddress.ToString();
+        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["ApiEndpoints:SystemDbApi"] = api,
+            ["ApiEndpoints:CustomerDbApi"] = api,
+            ["SignalR:Enabled"] = "false",
+        }).Build();
+        _ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        // Every step is a round trip to the stand-in and a dialog of the real message box service.
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+        var s = _ctx.Services;
+        s.AddSingleton<IConfiguration>(config);
+        s.AddLogging();
+        s.AddMudServices();
+        s.AddScoped<IMessageBoxService, MessageBoxService>();
+        s.AddScoped<ISnackbarService, Lanletro.Shared.Services.Snackbar.SnackbarService>();
+        s.AddSingleton<IUsageLog, UsageLog>();
+        s.AddHttpClient<IGallenoAuthorityClient, GallenoAuthorityClient>(c => c.BaseAddress = _server.BaseAddress);
+        s.AddSingleton<IAuthService>(_host);
+        s.AddSingleton<ISessionTokenService>(_host);
+        s.AddSingleton<IPcIdentity>(_host);
+        s.AddSingleton<IAppSettingsService>(_host);
+        s.AddSingleton<INotificationHubClient>(_host);
+        s.AddSingleton<ITwoFactorPrompt>(_host);
+        s.AddSingleton<ILaunchService>(_host);
+        s.AddAdminUserDomainServices(config, false);
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _ctx.DisposeAsync();
+        await _server.DisposeAsync();
+    }
+
+    private IRenderedComponent<ContainerFragment> RenderPage(bool loaded = true)
+    {
+        var cut = _ctx.Render(b =>
+        {
+            b.OpenComponent<MudPopoverProvider>(0);
+            b.CloseComponent();
+            b.OpenComponent<MudDialogProvider>(1);
+            b.CloseComponent();
+            b.OpenComponent<UserListPage>(2);
+            b.CloseComponent();
+        });
+        if (loaded) cut.WaitForAssertion(() => Assert.Contains("一般 花子", cut.Markup));
+        return cut;
+    }
+
+    private static AngleSharp.Dom.IElement Row(IRenderedComponent<ContainerFragment> cut, string name)
+        => cut.FindAll("tbody tr").Single(r => r.TextContent.Contains(name));
+
+    private static void ClickButton(IRenderedComponent<ContainerFragment> cut, string text)
+        => cut.InvokeAsync(() => cut.FindAll("button").Last(b => b.TextContent.Trim() == text).Click()).Wait();
+
+    private bool IsAdmin(string id)
+    {
+        lock (_server.Store) return _server.Store.T("users").Single(u => (string?)u["userId"] == id)["isAdmin"]!.GetValue<bool>();
+    }
+
+    private int UserCount() { lock (_server.Store) return _server.Store.T("users").Count; }
+
+    [Fact]
+    public void The_list_shows_the_users_and_a_search_narrows_it()
+    {
+        var cut = RenderPage();
+        Assert.Contains("管理者 太郎", cut.Markup);
+        Assert.Contains("アカウント利用状況: 2/10", cut.Markup);
+
+        cut.Find(".userlist-toolbar input").Input("花子");
+
+        cut.WaitForAssertion(() => Assert.DoesNotContain("管理者 太郎", cut.Find("tbody").TextContent));
+        Assert.Contains("一般 花子", cut.Find("tbody").TextContent);
+    }
+
+    [Fact]
+    public void Granting_admin_to_a_row_changes_it_on_the_server_and_on_screen()
+    {
+        var cut = RenderPage();
+        Row(cut, "一般 花子").QuerySelector("button[aria-label=管理者切替]")!.Click();
+        cut.WaitForAssertion(() => ClickButton(cut, "実行"));
+
+        cut.WaitForAssertion(() => Assert.True(IsAdmin(Member)));
+        cut.WaitForAssertion(() => Assert.Contains("mud-primary-text",
+            Row(cut, "一般 花子").QuerySelector("button[aria-label=管理者切替]")!.ClassName));
+    }
+
+    [Fact]
+    public void Revoking_ones_own_admin_is_refused()
+    {
+        var cut = RenderPage();
+        cut.InvokeAsync(() => Row(cut, "管理者 太郎").QuerySelector("input[type=checkbox]")!.Change(true)).Wait();
+        ClickButton(cut, "管理者解除");
+
+        cut.WaitForAssertion(() => Assert.Contains("自身は管理者解除対象に含められません", cut.Markup));
+        Assert.True(IsAdmin(Admin));
+    }
+
+    [Fact]
+    public void A_bulk_delete_without_the_two_factor_consent_deletes_nothing()
+    {
+        var cut = RenderPage();
+        cut.InvokeAsync(() => Row(cut, "一般 花子").QuerySelector("input[type=checkbox]")!.Change(true)).Wait();
+        ClickButton(cut, "アカウント削除");
+        cut.WaitForAssertion(() => ClickButton(cut, "削除"));
+
+        cut.WaitForAssertion(() => Assert.Equal(1, _host.TwoFactorAsked));
+        Assert.Equal(2, UserCount());
+        Assert.Contains("一般 花子", cut.Find("tbody").TextContent);
+    }
+
+    [Fact]
+    public void A_non_admin_is_told_and_sent_home()
+    {
+        _host.Token = Jwt(Member);
+        var page = RenderPage(loaded: false);
+        page.WaitForAssertion(() => Assert.Contains("管理者権限が必要なため", page.Markup));
+        Assert.Empty(_host.Launched);
+        ClickButton(page, "OK");
+
+        page.WaitForAssertion(() => Assert.Single(_host.Launched));
+        Assert.Equal(("HOME", ""), (_host.Launched[0].DomainId, _host.Launched[0].Destination));
+        Assert.DoesNotContain("一般 花子", page.Markup);
+    }
+
+    /// <summary>An unsigned token whose oid the stand-in takes as the caller.</summary>
+    private static string Jwt(string oid)
+    {
+        static string B64(object o) => Convert.ToBase64String(JsonSerializer.SerializeToUtf8Bytes(o)).TrimEnd('=');
+        return $"{B64(new { alg = "none" })}.{B64(new { oid })}.x";
+    }
+
+    /// <summary>The host's side: signed in as the seeded admin, the two-factor window refused, launches recorded.</summary>
+    private sealed class Host : IAuthService, ISessionTokenService, IPcIdentity, IAppSettingsService, INotificationHubClient,
+        ITwoFactorPrompt, ILaunchService
+    {
+        public string Token { get; set; } = "signed-in";
+        public int TwoFactorAsked { get; private set; }
+        public List<LaunchTarget> Launched { get; } = [];
+
+        public Task<string?> GetApiAccessTokenAsync() => Task.FromResult<string?>(Token);
+        public Task<string> GetSessionTokenAsync(CancellationToken ct = default) => Task.FromResult(Token);
+        public Task<bool> ShowAsync(UserId userId, bool allowCancel = false)
+        {
+            TwoFactorAsked++;
+            return Task.FromResult(false);
+        }
+        public Task LaunchAsync(LaunchTarget target) { Launched.Add(target); return Task.CompletedTask; }
+        public Task LaunchReplacingCurrentAsync(LaunchTarget target) => LaunchAsync(target);
+
+        public UserId UserId => UserId.FromRaw(Admin);
+        public CustomerId CustomerId => CustomerId.FromRaw("C0001");
+        public bool IsLoggedIn => true;
+        public IReadOnlyList<PcKey> GetPcKeys(CustomerId customerId) => [];
+
+        public Task<IReadOnlyDictionary<string, string>> GetClaimsAsync() => Task.FromResult<IReadOnlyDictionary<string, string>>(new Dictionary<string, string>());
+        public Task SignOutAsync(bool selectAccount = true) => Task.CompletedTask;
+        public Task<bool> RefreshAsync(bool force = false, CancellationToken ct = default) => Task.FromResult(true);
+        public bool IsContractValid => true;
+        public SessionTokenFailureReason LastFailureReason => default;
+        public PcLinkVerificationStatus LastPcLinkStatus => default;
+        public string DbName => "";
+        public string PlanType => "";
+        public string ContractExpiry => "";
+        public event Action OnContractInvalid { add { } remove { } }
+        public PcKey GetPreferredRegistrationKey(CustomerId customerId) => default;
+        public string GetMachineName() => "TEST-PC";
+        public string GetIdentityLabel() => "TEST-PC";
+        public string GetIdentityKind() => "test";
+        public string Normalize(string raw) => raw;
+        public double CurrentScale => 1;
+        public void ChangeScale(double scale) { }
+        public string DisplayName => "管理者 太郎";
+        public string AspName => "";
+        public bool IsAsp => false;
+        public event Action? LoginStateChanged { add { } remove { } }
+        public event PropertyChangedEventHandler? PropertyChanged { add { } remove { } }
+        public event Action? OnNotificationReceived { add { } remove { } }
+        public event Action? OnAccountDeleted { add { } remove { } }
+        public event Action<AdminStatusChangedEvent>? OnAdminStatusChanged { add { } remove { } }
+        public event Action<PcUnlinkedEvent>? OnPcUnlinked { add { } remove { } }
+        public bool IsConnected => false;
+        public Task ConnectAsync(string accessToken) => Task.CompletedTask;
+        public Task DisconnectAsync() => Task.CompletedTask;
+        public ValueTask DisposeAsync() => ValueTask.CompletedTask;
+        public Task<bool> GoBackAsync() => Task.FromResult(false);
+        public Task<bool> GoForwardAsync() => Task.FromResult(false);
+    }
+}
