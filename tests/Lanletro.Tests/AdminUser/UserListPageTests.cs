@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Text.Json;
 using Bunit;
 using Bunit.Rendering;
@@ -6,15 +5,14 @@ using Lanletro.ApiStub;
 using Lanletro.Domain.AdminUser.Extensions;
 using Lanletro.Domain.AdminUser.Pages;
 using Lanletro.Shared.Auth;
-using Lanletro.Shared.Diagnostics;
+using Lanletro.Shared.Extensions;
 using Lanletro.Shared.Galleno;
 using Lanletro.Shared.Navigation;
-using Lanletro.Shared.Services.MessageBox;
-using Lanletro.Shared.Services.Snackbar;
 using Lanletro.Shared.Settings;
 using Lanletro.Shared.Startup;
 using Lanletro.Shared.TwoFactor;
 using Lanletro.Shared.ValueObjects;
+using Lanletro.Tests.Shared.Services;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
@@ -54,18 +52,18 @@ public sealed class UserListPageTests : IAsyncLifetime
         s.AddSingleton<IConfiguration>(config);
         s.AddLogging();
         s.AddMudServices();
-        s.AddScoped<IMessageBoxService, MessageBoxService>();
-        s.AddScoped<ISnackbarService, Lanletro.Shared.Services.Snackbar.SnackbarService>();
-        s.AddSingleton<IUsageLog, UsageLog>();
-        s.AddHttpClient<IGallenoAuthorityClient, GallenoAuthorityClient>(c => c.BaseAddress = _server.BaseAddress);
+        s.AddSharedServices();
+        s.AddGallenoPermissionClients(config);
+        s.AddAdminUserDomainServices(config, false);
+        // The host's part: sign-in, session token, notification hub, two-factor window, page launching.
         s.AddSingleton<IAuthService>(_host);
         s.AddSingleton<ISessionTokenService>(_host);
-        s.AddSingleton<IPcIdentity>(_host);
-        s.AddSingleton<IAppSettingsService>(_host);
         s.AddSingleton<INotificationHubClient>(_host);
         s.AddSingleton<ITwoFactorPrompt>(_host);
         s.AddSingleton<ILaunchService>(_host);
-        s.AddAdminUserDomainServices(config, false);
+        SharedServicesHost.AddHostFakes(s, typeof(ILegacySystemService));
+        s.GetRequiredService<IAppSettingsInitializer>()
+            .SetUserInfo(CustomerId.FromRaw("C0001"), UserId.FromRaw(Admin), "管理者 太郎");
     }
 
     public async Task DisposeAsync()
@@ -173,8 +171,7 @@ public sealed class UserListPageTests : IAsyncLifetime
     }
 
     /// <summary>The host's side: signed in as the seeded admin, the two-factor window refused, launches recorded.</summary>
-    private sealed class Host : IAuthService, ISessionTokenService, IPcIdentity, IAppSettingsService, INotificationHubClient,
-        ITwoFactorPrompt, ILaunchService
+    private sealed class Host : IAuthService, ISessionTokenService, INotificationHubClient, ITwoFactorPrompt, ILaunchService
     {
         public string Token { get; set; } = "signed-in";
         public int TwoFactorAsked { get; private set; }
@@ -190,10 +187,7 @@ public sealed class UserListPageTests : IAsyncLifetime
         public Task LaunchAsync(LaunchTarget target) { Launched.Add(target); return Task.CompletedTask; }
         public Task LaunchReplacingCurrentAsync(LaunchTarget target) => LaunchAsync(target);
 
-        public UserId UserId => UserId.FromRaw(Admin);
         public CustomerId CustomerId => CustomerId.FromRaw("C0001");
-        public bool IsLoggedIn => true;
-        public IReadOnlyList<PcKey> GetPcKeys(CustomerId customerId) => [];
 
         public Task<IReadOnlyDictionary<string, string>> GetClaimsAsync() => Task.FromResult<IReadOnlyDictionary<string, string>>(new Dictionary<string, string>());
         public Task SignOutAsync(bool selectAccount = true) => Task.CompletedTask;
@@ -205,18 +199,6 @@ public sealed class UserListPageTests : IAsyncLifetime
         public string PlanType => "";
         public string ContractExpiry => "";
         public event Action OnContractInvalid { add { } remove { } }
-        public PcKey GetPreferredRegistrationKey(CustomerId customerId) => default;
-        public string GetMachineName() => "TEST-PC";
-        public string GetIdentityLabel() => "TEST-PC";
-        public string GetIdentityKind() => "test";
-        public string Normalize(string raw) => raw;
-        public double CurrentScale => 1;
-        public void ChangeScale(double scale) { }
-        public string DisplayName => "管理者 太郎";
-        public string AspName => "";
-        public bool IsAsp => false;
-        public event Action? LoginStateChanged { add { } remove { } }
-        public event PropertyChangedEventHandler? PropertyChanged { add { } remove { } }
         public event Action? OnNotificationReceived { add { } remove { } }
         public event Action? OnAccountDeleted { add { } remove { } }
         public event Action<AdminStatusChangedEvent>? OnAdminStatusChanged { add { } remove { } }
