@@ -29,7 +29,7 @@ public sealed class KjnResidenceExporter : PersonChildExporter
         GallenoCodeColumn,
         KjnCodeColumn,
         ExportColumn.RemoveSp("在留カード番号", "在留カード番号"),
-        ExportColumn.DateKey("在留期間", "在留期間", withTime: false, silentFallback: true),
+        ExportColumn.DateKey("在留期間", "在留期間", endDate: false, blank: true),
         ExportColumn.RemoveSp("派遣請負就労区分", "別事業所就労"),
         ExportColumn.RemoveSp("資格外活動許可有無", "資格外活動許可"),
         ExportColumn.RemoveSp("国籍地域コード", "国籍地域コード"),

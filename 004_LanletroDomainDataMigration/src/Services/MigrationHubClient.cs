@@ -65,7 +65,7 @@ internal sealed class MigrationHubClient : IMigrationHubClient, IAsyncDisposable
         _connection = new HubConnectionBuilder()
             .WithUrl(hubUrl, options =>
             {
-                options.AccessTokenProvider = async () => await _sessionToken.GetSessionTokenAsync(ct);
+                options.AccessTokenProvider = async () => await _sessionToken.GetSessionTokenAsync();
                 // This runs after AccessTokenProvider is set, so the injected delegate can replace
                 // the token provider.
                 _transport.Configure?.Invoke(options);

@@ -1,3 +1,5 @@
+using Lanletro.Domain.DataMigration.Services.Abstractions;
+
 namespace Lanletro.Domain.DataMigration.Services;
 
 /// <summary>

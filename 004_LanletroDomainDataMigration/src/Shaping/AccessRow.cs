@@ -17,7 +17,7 @@ public static class AccessRow
     /// <param name="row">移行元 Access の行 (<c>null</c> 不可。呼び出し側の責任)。</param>
     /// <param name="column">Access 側の列名。</param>
     /// <returns>列値 (NULL は <see cref="DBNull.Value"/>)、または 列が存在しない場合 <c>null</c>。</returns>
-    public static object Cell(DataRow row, string column)
+    public static object Cell(this DataRow row, string column)
     {
         // Column lookup goes through Contains first so an absent column never throws.
         if (row.Table.Columns.Contains(column))

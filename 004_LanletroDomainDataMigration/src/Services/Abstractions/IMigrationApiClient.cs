@@ -21,7 +21,7 @@ public interface IMigrationApiClient
     Task<ImportResponse> ImportAsync(Guid jobId, CancellationToken ct = default);
 
     /// <summary>現在の移送状態を取得する。</summary>
-    Task<MigrationStatus> GetStatusAsync(CancellationToken ct = default);
+    Task<MigrationStatus?> GetStatusAsync(CancellationToken ct = default);
 
     // ---- 事後検証 ----
     /// <summary>検証ジョブを開始する。</summary>

@@ -48,7 +48,7 @@ public class AccessDBAdoHelper
 			_dbtrans = null;
 		}
 	}
-	public async Task<DataTable> SelectSql(string sql, Dictionary<string, object> parameters)
+	public async Task<DataTable> SelectSql(string sql, Dictionary<string, object> parameters = null!)
 	{
 		using var cmd = new OleDbCommand();
 		var dt = new DataTable();
