@@ -4,6 +4,7 @@ using Lanletro.Domain.DataMigration.Exporters;
 using Lanletro.Domain.DataMigration.Services;
 using Lanletro.Domain.DataMigration.Services.Abstractions;
 using Lanletro.Domain.DataMigration.Services.Api;
+using Lanletro.Domain.DataMigration.Services.SystemDb;
 using Lanletro.Domain.DataMigration.Shaping;
 using Lanletro.Shared.ApiClient;
 using Lanletro.Shared.Auth;
@@ -50,6 +51,17 @@ public static class ServiceCollectionExtensions
             client.Timeout = TimeSpan.FromMinutes(10);
         })
         .AddHttpMessageHandler<CustomerDbBearerAuthHandler>();
+
+        // 給与項目マスタ（システムDB API、参照のみ）。SystemDbApi 未設定なら BaseAddress を置かず、LoadAsync が知らせる。
+        services.AddTransient<BearerAuthHandler>();
+        services.AddHttpClient<ISalaryItemMasterClient, SalaryItemMasterClient>(client =>
+        {
+            if (!string.IsNullOrEmpty(endpoints.SystemDbApi))
+            {
+                client.BaseAddress = new Uri(endpoints.SystemDbApi);
+            }
+        })
+        .AddHttpMessageHandler<BearerAuthHandler>();
 
         // Access 読み取り
         services.AddScoped<IMigrationAccessReader, AccessMigrationReader>();
@@ -103,6 +115,9 @@ public static class ServiceCollectionExtensions
         services.AddSingleton<ITableExporter, KjnKonenOldInfoExporter>(); // 厚年旧制度(KONEN_INFO_OLD)
         services.AddSingleton<ITableExporter, KjnSyahoInsInfoExporter>(); // 社会保険関連情報(KJN_INS_INFO)
         services.AddSingleton<ITableExporter, KjnFamilySyahoInfoExporter>(); // 家族社保情報(KJN_SYAHO_INFO)
+        services.AddSingleton<ITableExporter, KyItemExporter>(); // 給与項目(給与項目・諸手当諸控除名称＋給与項目マスタ)
+        services.AddSingleton<ITableExporter, FmAllowanceExporter>(); // 家族手当マスタ(家族手当テーブル)
+        services.AddSingleton<ITableExporter, UnemployedExporter>(); // 不就労マスタ(不就労テーブル)
 
         // アップロード一時停止調整
         services.AddSingleton<IMigrationUploadPause, MigrationUploadPause>();

@@ -125,12 +125,23 @@ public enum PermissionBulkOp
 {
 }
 
-/// <summary>データ変換の段階（呼び出し元がまだない）。</summary>
+/// <summary>データ変換の段階。</summary>
 public enum MigrationPhase
 {
+    /// <summary>開始確認。</summary>
+    Start,
+    /// <summary>Access の変換と送信。</summary>
+    Upload,
+    /// <summary>サーバでの取込。</summary>
+    Import,
 }
 
-/// <summary>データ変換の結果（呼び出し元がまだない）。</summary>
+/// <summary>データ変換の結果。</summary>
 public enum MigrationOutcome
 {
+    Confirmed,
+    Declined,
+    Succeeded,
+    Failed,
+    Cancelled,
 }

@@ -138,9 +138,10 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
             switch (st.Phase)
             {
                 case MigrationUiPhase.NotStarted:
-                case MigrationUiPhase.Completed:
-                case MigrationUiPhase.Failed:
-                case MigrationUiPhase.Interrupted:
+                case MigrationUiPhase.PreviouslySucceeded or MigrationUiPhase.Succeeded:
+                case MigrationUiPhase.PreviouslyFailed or MigrationUiPhase.Failed:
+                case MigrationUiPhase.InterruptedUpload:
+                case MigrationUiPhase.Cancelled:
                     // The dialog focuses No by default, so an accidental Enter press does not
                     // start a conversion that replaces existing data.
                     var ok = await MessageBox.ConfirmWarning(BuildMigrationConfirm(st), "データ変換",
@@ -157,15 +158,15 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
                         await MigrationCoordinator.NotifyStartDeclinedAsync();
                     }
                     break;
-                case MigrationUiPhase.InProgress:
-                case MigrationUiPhase.UploadingSnapshot:
+                case MigrationUiPhase.ServerImporting:
+                case MigrationUiPhase.Converting:
                     OpenMigrationWindow();
                     break;
-                case MigrationUiPhase.OtherUserInProgress:
+                case MigrationUiPhase.BlockedByOther:
                     await MessageBox.Information(
                         "他の利用者がデータ変換を実行中です。\n完了までお待ちください。", "データ変換");
                     break;
-                case MigrationUiPhase.LoadError:
+                case MigrationUiPhase.StatusError:
                     await MessageBox.Error(
                         "データ変換の状態を確認できませんでした。\nネットワークやログイン状態をご確認ください。", "エラー");
                     break;
@@ -185,13 +186,13 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
     {
         switch (st.Phase)
         {
-            case MigrationUiPhase.Failed:
+            case MigrationUiPhase.PreviouslyFailed or MigrationUiPhase.Failed:
                 return $"前回のデータ変換は失敗しています。再実行しますか？\n次世代型システムの既存データはすべて置き換えられます。\n{MigrationImpactNotice}";
-            case MigrationUiPhase.Interrupted:
+            case MigrationUiPhase.InterruptedUpload:
                 return $"前回のデータアップロードが中断しています。最初からやり直しますか？\n次世代型システムの既存データはすべて置き換えられます。\n{MigrationImpactNotice}";
             // A Completed phase without CompletedAt uses the default text, because the completion
             // time cannot be shown.
-            case MigrationUiPhase.Completed when st.CompletedAt is { } c:
+            case MigrationUiPhase.PreviouslySucceeded or MigrationUiPhase.Succeeded when st.CompletedAt is { } c:
                 return $"前回のデータ変換は {c:yyyy/MM/dd HH:mm} に完了しています。\n" +
                        $"再度変換すると、次世代型システムの既存データはすべて置き換えられます。\n" +
                        $"{MigrationImpactNotice}\nよろしいですか？";
