@@ -25,7 +25,8 @@ internal static class MigrationApi
         var g = app.MapGroup("/api/customerdb/migration");
         g.MapPost("/start", () => s.Do(() =>
         {
-            if (job is { Status: "uploading" or "importing" }) return J.Error(409, "ほかの移行処理が進行中です。");
+            // An upload left behind (the client was closed or its cancel failed) is replaced by the new job.
+            if (job is { Status: "importing" }) return J.Error(409, "ほかの移行処理が進行中です。");
             job = new Job();
             _ = s.Hubs.ToCustomer("MigrationStarted", new { jobId = job.Id });
             return J.Ok(new { jobId = job.Id });

@@ -48,7 +48,7 @@ public class AccessDBAdoHelper
 			_dbtrans = null;
 		}
 	}
-	public async Task<DataTable> SelectSql(string sql, Dictionary<string, object> parameters = null!)
+	public async Task<DataTable> SelectSql(string sql, Dictionary<string, object>? parameters = null)
 	{
 		using var cmd = new OleDbCommand();
 		var dt = new DataTable();
@@ -128,7 +128,7 @@ public class AccessDBAdoHelper
 	/// <summary>
 	/// SQL 中の出現順にパラメータを作り直して返す
 	/// </summary>
-	private Dictionary<string, object> GetParameter(string sql, Dictionary<string, object> parameters)
+	private Dictionary<string, object> GetParameter(string sql, Dictionary<string, object>? parameters)
 	{
 		var newParams = new Dictionary<string, object>();
 		if (parameters == null)
