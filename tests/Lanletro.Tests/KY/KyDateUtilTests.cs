@@ -9,6 +9,7 @@ public class KyDateUtilTests
     [InlineData("202402", "99", "1", "2024-02-29")] // month end
     [InlineData("202402", "31", "1", "2024-02-29")] // the 31st clamped in February
     [InlineData("202401", "25", "2", "2024-02-25")] // next month
+    [InlineData("202401", "25", "3", "2024-02-25")] // "3" reads the next month too, as "2" does
     [InlineData("202401", "25", "4", "2024-03-25")] // two months on
     [InlineData("202401", "２５", "1", "2024-01-25")] // full-width digits
     public void Cutoff_follows_close_day_and_pay_month(string payYm, string closeDay, string dispId, string expected)
