@@ -227,12 +227,14 @@ internal sealed class MigrationCoordinator : IMigrationCoordinator
         lock (_lock)
         {
             _loaded = true;
-            // This session's own run is fresher than the stored status.
-            if (_running || _ownJobId is not null)
+            // This session's own run is fresher than the stored status while it uploads or the
+            // server still imports it; a finished one whose notice was missed takes the status.
+            if (_running || (_ownJobId is not null && status?.Status == "importing"))
             {
                 return;
             }
 
+            _ownJobId = null;
             ApplyStatus(status);
         }
     }
