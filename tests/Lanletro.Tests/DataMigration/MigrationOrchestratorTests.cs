@@ -1,5 +1,6 @@
 using System.Data;
 using System.Text;
+using Lanletro.Domain.DataMigration.Exporters;
 using Lanletro.Domain.DataMigration.Services.Abstractions;
 using Lanletro.Domain.DataMigration.Shaping;
 using Microsoft.Extensions.DependencyInjection;
@@ -57,6 +58,40 @@ public class MigrationOrchestratorTests
         Assert.StartsWith("事業所コード\t住居コード\t住居名称\t住居手当\n000001", chunks[0].Body);
         Assert.StartsWith("000001", chunks[1].Body);
         Assert.Equal(6000, chunks.Sum(c => c.Body.Count(ch => ch == '\n')) - 1);
+    }
+
+    [Fact]
+    public async Task The_salary_item_export_joins_legacy_items_with_the_system_db_master()
+    {
+        var api = new MigrationApiHandler();
+        api.SystemDb["salary-item-bases"] = """
+            [{"項目分類":"1","項目タイプ":"FA","項目セットID":"S1","項目基礎名称":"手当"},
+             {"項目分類":"1","項目タイプ":"ZZ","項目セットID":"S1","項目基礎名称":"新専用"}]
+            """;
+        api.SystemDb["salary-item-sets"] = """[{"項目セットID":"S1","項目セット連番":3,"項目固定有無":"0"}]""";
+        api.SystemDb["salary-item-set-details"] = """
+            [{"項目セットID":"S1","項目分類":"1","項目タイプ":"FA"},{"項目セットID":"S1","項目分類":"1","項目タイプ":"ZZ"}]
+            """;
+        var items = new DataTable("給与項目");
+        foreach (var c in new[] { "事業所コード", "給与体系コード", "項目分類", "項目タイプ", "項目番号", "項目名称1" })
+        {
+            items.Columns.Add(c);
+        }
+        items.Rows.Add("000001", "1", "1", "FC", "5", "皆勤手当");   // FC is the third member of the FA set
+        items.Rows.Add("000001", "1", "1", "QQ", "6", "不明");       // no such type in the master: skipped
+        var reader = new AccessShapedReader();
+        reader.Tables["給与項目"] = items;
+        using var sp = MigrationTestHost.Build(reader, api);
+
+        var tsv = await sp.GetServices<ITableExporter>().OfType<KyItemExporter>().Single().BuildTsvAsync(reader);
+
+        var lines = tsv.TrimEnd('\n').Split('\n');
+        var header = lines[0].Split('\t');
+        var rows = lines.Skip(1).Select(l => header.Zip(l.Split('\t')).ToDictionary(p => p.First, p => p.Second)).ToList();
+        Assert.Equal(["1:5", "#SET:S1:3:1:ZZ"], rows.Select(r => r["項目連結キー"]));
+        Assert.Equal(("FA", "S1", "3", "皆勤手当", "01"),
+            (rows[0]["項目タイプ"], rows[0]["項目セットID"], rows[0]["項目セット連番"], rows[0]["項目名称"], rows[0]["体系グループコード"]));
+        Assert.Equal(("ZZ", "新専用"), (rows[1]["項目タイプ"], rows[1]["項目名称"]));
     }
 
     [Fact]

@@ -75,6 +75,8 @@ internal sealed class MigrationApiHandler : HttpMessageHandler
     public static readonly Guid JobId = Guid.NewGuid();
 
     public ConcurrentQueue<(string Path, string Query, string Body)> Calls { get; } = new();
+    /// <summary>SystemDb salary-item routes (last path segment) and their rows; any other is empty.</summary>
+    public Dictionary<string, string> SystemDb { get; } = new();
     public string StatusJson { get; set; } = "null";
     public HttpStatusCode StatusCode { get; set; } = HttpStatusCode.OK;
     /// <summary>When set, each upload waits for it (or for the request's cancellation).</summary>
@@ -100,7 +102,7 @@ internal sealed class MigrationApiHandler : HttpMessageHandler
 
         return path switch
         {
-            _ when path.StartsWith("/api/system-db/", StringComparison.Ordinal) => Json("[]"),
+            _ when path.StartsWith("/api/system-db/", StringComparison.Ordinal) => Json(SystemDb.GetValueOrDefault(path.Split('/')[^1], "[]")),
             _ when path.EndsWith("/start", StringComparison.Ordinal) => Json($"{{\"jobId\":\"{JobId}\"}}"),
             _ when path.EndsWith("/import", StringComparison.Ordinal) => Json("{\"totalTables\":3}"),
             _ when path.EndsWith("/status", StringComparison.Ordinal) => new HttpResponseMessage(StatusCode) { Content = new StringContent(StatusJson) },
