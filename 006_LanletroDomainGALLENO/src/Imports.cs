@@ -21,11 +21,5 @@ global using Lanletro.Shared;
 
 // UserContextService 等（Shared 側に実体あり）
 global using Lanletro.Shared.Services;
-global using Lanletro.Shared.Services.UserContext;
-global using Lanletro.Domain.GALLENO.ViewModels;
-global using Lanletro.Domain.GALLENO.ViewModels.Master;
-global using Lanletro.Domain.GALLENO.ViewModels.Master.GALLENO140;
 global using Microsoft.Extensions.Logging;
 global using Microsoft.AspNetCore.Components;
-global using Lanletro.Shared.Services.PkceAuth;
-global using Lanletro.Shared.Services.PostCode;

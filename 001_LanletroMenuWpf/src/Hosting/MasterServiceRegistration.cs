@@ -88,7 +88,9 @@ internal static class MasterServiceRegistration
             services.AddSingleton<IDepartmentService, InMemoryDepartmentService>();
             services.AddSingleton<IPayrollSystemGroupService, InMemoryPayrollSystemGroupService>();
             services.AddSingleton<ILocalGovOrgService, InMemoryLocalGovOrgService>();
-            services.AddSingleton<IOfficeService, InMemoryOfficeService>();
+            // E2E mode wraps the in-memory offices with the scenario offices whose first detail read fails.
+            if (isE2EMode) services.AddSingleton<InMemoryOfficeService>().AddSingleton<IOfficeService, E2EOfficeService>();
+            else services.AddSingleton<IOfficeService, InMemoryOfficeService>();
             services.AddSingleton<IGeographyService, InMemoryGeographyService>();
             services.AddSingleton<ISyoteiService, InMemorySyoteiService>();
             services.AddSingleton<ISyoteiWorkService, InMemorySyoteiWorkService>();

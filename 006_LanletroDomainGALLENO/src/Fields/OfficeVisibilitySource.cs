@@ -59,6 +59,50 @@ public sealed class OfficeVisibilitySource
     /// <summary>厚年標準賞与端数処理区分の値。</summary>
     public string? 社保_厚年_端数処理区分 { get; init; }
 
+    // ── 判定で出し入れされる側のフィールド ────────
+    // 可視性表のキー（OfficeVisibility.F）がこれらの名前を nameof で指す。判定関数は読まないので
+    // For(...) では詰めない。型は OfficeDetailWork と同じ。
+
+    public string? 法人番号 { get; init; }
+    public string? 賃金入力方法区分 { get; init; }
+    public int? 社保_健保_切上額 { get; init; }
+    public int? 社保_厚年_切上額 { get; init; }
+    public string? 社保_健保_介護保険料調整方法 { get; init; }
+    public string? 社保_控除月区分 { get; init; }
+    public string? 有給_繰越区分 { get; init; }
+    public string? 有給_管理簿作成区分 { get; init; }
+    public string? 有給_基準日区分 { get; init; }
+    public string? 有給_付与月_開始月_事業所単位 { get; init; }
+    public string? 有給_付与月_初年度 { get; init; }
+    public decimal? 有給_付与日数_初年度 { get; init; }
+    public decimal? 有給_付与日数_次年度増加日数 { get; init; }
+    public decimal? 有給_付与日数_次次年度増加日数 { get; init; }
+    public decimal? 有給_付与日数_上限 { get; init; }
+    public string? 健保_協会支部コード { get; init; }
+    public string? 健保_適用年月日 { get; init; }
+    public string? 健保_自動採番 { get; init; }
+    public int 健保_最終番号 { get; init; }
+    public Lanletro.Shared.ValueObjects.KenpoUnionSeq 健保組合SEQ { get; init; }
+    public string? 健組_編入年月日 { get; init; }
+    public string? 健組_社会保険事業所整理記号_前 { get; init; }
+    public string? 健組_社会保険事業所整理記号_後 { get; init; }
+    public string? 健組_社会保険事業所番号 { get; init; }
+    public string? 厚年_適用年月日 { get; init; }
+    public Lanletro.Shared.ValueObjects.KikinOrgSeq 基金_団体SEQ { get; init; }
+    public string? 基金_加入年月日 { get; init; }
+    public string? 基金_事業所整理記号_前 { get; init; }
+    public string? 基金_事業所整理記号_後 { get; init; }
+    public string? 基金_事業所番号 { get; init; }
+    public string? 健保_社会保険事業所整理記号_漢字 { get; init; }
+    public string? 健保_社会保険事業所整理記号_カナ { get; init; }
+    public string? 健保_社会保険事業所整理記号_協会けんぽ_前 { get; init; }
+    public string? 健保_社会保険事業所整理記号_協会けんぽ_後 { get; init; }
+    public string? 健保_社会保険事業所整理記号_CSV用_数字 { get; init; }
+    public string? 健保_社会保険事業所整理記号_CSV用_カナ { get; init; }
+    public string? 健保_社会保険事業所番号 { get; init; }
+    public string? 管轄年金事務所コード { get; init; }
+    public string? 特定適用事業所区分 { get; init; }
+
     // ── ラベル値ディスパッチの共通核 ────────
     // 各フィールドの判定定義は「field → 表示上の値文字列」をラベル関数に渡して値の分類を取得する。
 
@@ -95,7 +139,7 @@ public sealed class OfficeVisibilitySource
 
     /// <summary>復元済みの import 行 DTO から値を組み立てる。対象フィールドは対応する行型からのみ取得する。</summary>
     public static OfficeVisibilitySource For(OfficeVisibilityLabels labels,
-        OfficeImportRowDto basic, OfficeSettingImportRowDto setting, OfficeSyahoImportRowDto? syaho = null)
+        OfficeImportRowDto? basic = null, OfficeSettingImportRowDto? setting = null, OfficeSyahoImportRowDto? syaho = null)
         => new(labels)
         {
             事業形態区分 = basic?.事業形態区分,

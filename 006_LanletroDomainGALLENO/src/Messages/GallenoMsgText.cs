@@ -51,7 +51,7 @@ public static class GallenoMsgText
     public static string TipPhoneFormat => UiText.PhoneTip(13);
 
     public static string TipPaidGrantDays =>
-        UiText.DecimalRangeTip(integerDigits: 2, decimalDigits: 2, min: 0m) + " 日";
+        UiText.DecimalRangeTip(integerDigits: 2, decimalPlaces: 2, min: 0m) + " 日";
 
     public static string TipRoundUpSen => "銭(" + UiText.DigitsTip(2) + ")";
 

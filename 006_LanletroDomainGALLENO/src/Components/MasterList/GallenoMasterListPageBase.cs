@@ -428,6 +428,75 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
         CopyEditableFields(undo, applied);
     }
 
+    /// <summary>
+    /// 行編集の確定（<see cref="NsInlineEditGrid{TRow}.CommitAsync"/>）。正規化 → 一覧横断チェック →
+    /// 既存行へ適用して 1 行だけを一括保存 API へ送る。失敗時は適用を戻し、コード重複・
+    /// <see cref="InterpretSaveRejection"/> が解釈した拒否はセルのエラーとして返す。
+    /// </summary>
+    protected async Task<NsInlineEditCommitResult> CommitRowAsync(NsInlineEditCommit<TRow> commit)
+    {
+        if (_saving) return NsInlineEditCommitResult.Failed([]);
+        if (EffectiveSeq is not { } seq) { Snackbar.Warning("事業所が選択されていません。"); return NsInlineEditCommitResult.Failed([]); }
+
+        var buffer = commit.Buffer;
+        Canonicalize(buffer);
+        // A new row gets a temporary negative Seq, so the cross-row check can tell it apart from
+        // the "no reference" (Unset) value other rows hold.
+        if (commit.IsNew) SetSeq(buffer, TSeq.FromRaw(NewRowTempSeq));
+        var prospective = _rows.Select(r => !commit.IsNew && ReferenceEquals(r, commit.Original) ? buffer : r).ToList();
+        if (commit.IsNew) prospective.Add(buffer);
+        var listErrors = ValidateListBeforeSave(prospective);
+        if (listErrors.Count > 0)
+        {
+            if (commit.IsNew) SetSeq(buffer, default);
+            Snackbar.ErrorInputInvalid();
+            return NsInlineEditCommitResult.Failed(listErrors);
+        }
+
+        // An existing row is changed in place before sending; undo keeps its old values.
+        var applied = commit.IsNew ? null : commit.Original;
+        var undo = applied is null ? null : CloneRow(applied);
+        if (applied is not null) CopyEditableFields(buffer, applied);
+
+        _saving = true;
+        await InvokeAsync(StateHasChanged);
+        try
+        {
+            var result = commit.IsNew
+                ? await SendSaveAsync(seq, [buffer], Array.Empty<TRow>(), Array.Empty<TSeq>())
+                : await SendSaveAsync(seq, Array.Empty<TRow>(), [applied!], Array.Empty<TSeq>());
+            UsageLog.PageAction(MenuId, PageActionKind.Save);
+            Snackbar.Saved();
+            if (result.Restored is { Count: > 0 } restored)
+                Snackbar.Info(string.Join("\n", restored.Select(r => $"{r.Label}: {r.Count}件")));
+            NotifyMasterChanged();
+            await LoadAsync();
+            return NsInlineEditCommitResult.Committed;
+        }
+        catch (Exception ex)
+        {
+            RevertApplied(applied, undo);
+            if (commit.IsNew) SetSeq(buffer, default);
+            if (ex is GallenoMasterSaveDuplicateCodesException)
+            {
+                Snackbar.ErrorCodeDuplicated();
+                return NsInlineEditCommitResult.Failed([new NsInlineEditError(MsgText.CodeDuplicated, CodeColumnItemId)]);
+            }
+            if (InterpretSaveRejection(ex) is { Count: > 0 } errors)
+            {
+                Snackbar.ErrorInputInvalid();
+                return NsInlineEditCommitResult.Failed(errors);
+            }
+            Snackbar.ErrorSaveFailed();
+            return NsInlineEditCommitResult.Failed([]);
+        }
+        finally
+        {
+            _saving = false;
+            StateHasChanged();
+        }
+    }
+
     /// <summary>行を確認の上で削除する。対象行を参照する他行は参照を落として同時に更新し、
     /// 失敗時は退避した値へ戻す。削除完了で true、キャンセル・失敗で false。</summary>
     protected async Task<bool> DeleteRowAsync(TRow row)

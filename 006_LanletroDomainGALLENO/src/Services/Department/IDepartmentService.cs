@@ -12,17 +12,22 @@ public interface IDepartmentService
     Task<IReadOnlyList<DepartmentDto>> GetListAsync(GallenoSeq gallenoSeq);
 
     /// <summary>追加・更新・削除をまとめて保存する。</summary>
+    /// <remarks>
+    /// Adds, updates and deletes for one office go in a single call, and deletes are given by
+    /// DepartmentSeq only.
+    /// </remarks>
     Task<GallenoMasterBatchSaveResult> SaveBatchAsync(
         GallenoSeq gallenoSeq,
         IReadOnlyList<BulkDepartmentItem> adds,
         IReadOnlyList<BulkDepartmentItem> updates,
         IReadOnlyList<DepartmentSeq> deleteSeqs);
 
-    /// <summary>
+    /// <summary>CSV 行群を一括投入する。</summary>
+    /// <remarks>
     /// When omitted, duplicateHandling defaults to skipping rows that already exist.
-    /// </summary>
+    /// </remarks>
     Task<MasterImportResult> ImportAsync(
-        IReadOnlyList<global::Lanletro.Domain.GALLENO.Services.Department.DepartmentImportRowDto> rows,
+        IReadOnlyList<DepartmentImportRowDto> rows,
         GallenoSeq jgyseq,
         DuplicateHandling duplicateHandling = DuplicateHandling.Skip,
         IReadOnlyList<string>? boundFieldIds = null);

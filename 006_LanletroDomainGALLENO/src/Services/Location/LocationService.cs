@@ -1,4 +1,3 @@
-using Lanletro.Domain.GALLENO.Services.Location.Models;
 using Lanletro.Shared;
 using Lanletro.Shared.ValueObjects;
 

@@ -1,5 +1,4 @@
 using System.Text;
-using Lanletro.Domain.GALLENO.Modal.Location;
 using Lanletro.Shared.ValueObjects;
 
 namespace Lanletro.Domain.GALLENO.Services.Location;

@@ -1,4 +1,3 @@
-using Lanletro.Domain.GALLENO.Modal.Location;
 using Lanletro.Shared.Components.Forms;
 using Lanletro.Shared.Definitions;
 using Lanletro.Shared.Enums;

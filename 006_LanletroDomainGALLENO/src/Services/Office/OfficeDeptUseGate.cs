@@ -138,7 +138,7 @@ public static class OfficeDeptUseGate
         return OfficeVisibilityNormalizer.NormalizeForSave(
             work,
             OfficeVisibilityLabels.FromCodeName(masterCache.CodeName),
-            departmentUseHandledByGate: false);
+            fillMissingRoundLegal: false);
     }
 
     private static bool LabelsResolvable(IStaticMasterCache masterCache)

@@ -461,7 +461,7 @@ public static class OfficeValidation
         // required checks are separate.
         return string.IsNullOrEmpty(value) || !ImportByteCounter.ExceedsLength(value, maxBytes)
             ? null
-            : MsgText.ByteLen(label, maxBytes);
+            : MsgText.ByteLen(label, maxBytes, TextLengthCharKind.HalfAndFull);
     }
 
     private static string? CharLimit(string label, string value, int maxChars)

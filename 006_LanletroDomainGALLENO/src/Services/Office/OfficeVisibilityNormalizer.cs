@@ -66,8 +66,8 @@ public static class OfficeVisibilityNormalizer
         // changes in between, the source and the values being cleared agree.
         var source = OfficeVisibilitySource.For(labels, row);
         var working = row.Clone();
-        // No bound gate is passed in this call, and applyBoundGate is false.
-        VisibilityNormalizer.Apply(OfficeVisibility.Table, source, working, BulkClearers, applyBoundGate: false);
+        // No bound gate is passed in this call.
+        VisibilityNormalizer.Apply(OfficeVisibility.Table, source, working, BulkClearers);
         return working;
     }
 
@@ -86,8 +86,7 @@ public static class OfficeVisibilityNormalizer
             source,
             row,
             ImportBasicClearers,
-            BoundGate(bound),
-            applyBoundGate: false);
+            BoundGate(bound));
     }
 
     public static IReadOnlyList<string> ApplyImportSetting(
@@ -107,8 +106,7 @@ public static class OfficeVisibilityNormalizer
             source,
             row,
             ImportSettingClearers,
-            BoundGate(combinedBound),
-            applyBoundGate: false);
+            BoundGate(combinedBound));
     }
 
     private static IReadOnlySet<string> UnionBound(IReadOnlySet<string> bound, IReadOnlySet<string>? other)
@@ -143,8 +141,7 @@ public static class OfficeVisibilityNormalizer
             source,
             row,
             ImportSyahoClearers,
-            BoundGate(bound),
-            applyBoundGate: false);
+            BoundGate(bound));
     }
 
     public static IReadOnlyList<string> ApplyImportRouho(OfficeRouhoImportRowDto row, IReadOnlySet<string> bound)
@@ -155,8 +152,7 @@ public static class OfficeVisibilityNormalizer
             source,
             row,
             RouhoImportClearers,
-            RouhoBoundGate(bound),
-            applyBoundGate: false);
+            RouhoBoundGate(bound));
     }
 
     internal static Func<VisibilityGate<RouhoVisibilitySource>, bool> RouhoBoundGate(IReadOnlySet<string> bound) =>

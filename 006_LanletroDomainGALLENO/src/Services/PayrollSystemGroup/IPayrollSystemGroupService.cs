@@ -9,9 +9,13 @@ namespace Lanletro.Domain.GALLENO.Services.PayrollSystemGroup;
 /// </summary>
 public interface IPayrollSystemGroupService
 {
+    /// <summary>
+    /// The list is per office, while the closing-day master below takes no office key.
+    /// </summary>
     Task<IReadOnlyList<PayrollSystemGroupDto>> GetListAsync(GallenoSeq gallenoSeq);
 
     /// <summary>
+    /// 0040-FU-11-09 締日マスタ一覧を取得する。
     /// 新規行の締日候補用に、事業所に登録済みの締日一覧を取得する。
     /// </summary>
     Task<IReadOnlyList<OfficeClosingDay>> GetClosingDaysAsync();
@@ -23,6 +27,7 @@ public interface IPayrollSystemGroupService
         IReadOnlyList<PayrollSystemGroupSeq> deleteSeqs);
 
     /// <summary>
+    /// The office key here is a nullable int, not GallenoSeq.
     /// gallenoSeq is typed nullable but both implementations need a value: the API one throws on null.
     /// </summary>
     Task<MasterImportResult> ImportAsync(

@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Linq;
 using Microsoft.Extensions.Logging;
-using Lanletro.Domain.GALLENO.Import;
 using Lanletro.Shared.ApiClient;
 using Lanletro.Shared.Import;
 using Lanletro.Shared.Settings;

@@ -1,4 +1,3 @@
-using Lanletro.Domain.GALLENO.Import;
 using Lanletro.Shared.Import;
 using Lanletro.Shared.ValueObjects;
 

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using Lanletro.Domain.GALLENO.Import;
 using Lanletro.Shared.Import;
 using Lanletro.Shared.ValueObjects;
 

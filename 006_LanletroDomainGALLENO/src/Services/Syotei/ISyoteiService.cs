@@ -44,29 +44,6 @@ public interface ISyoteiService
         IReadOnlyList<string>? boundFieldIds = null);
 }
 
-public interface ISyoteiWorkService
-{
-    Task<IReadOnlyList<SyoteiWorkYearDetailDto>> GetAllAsync(
-        GallenoSeq gallenoSeq, SyoteiSeq syoteiSeq);
-
-    /// <summary>
-    /// The result is nullable, so callers must handle an absent latest year.
-    /// </summary>
-    Task<SyoteiWorkYearDetailDto?> GetLatestAsync(
-        GallenoSeq gallenoSeq, SyoteiSeq syoteiSeq);
-
-    Task SaveAsync(
-        GallenoSeq gallenoSeq, SyoteiSeq syoteiSeq,
-        SaveSyoteiWorkRequest request);
-
-    /// <summary>
-    /// A single year is addressed by its 所定労働年度 string.
-    /// </summary>
-    Task DeleteYearAsync(
-        GallenoSeq gallenoSeq, SyoteiSeq syoteiSeq,
-        string 所定労働年度);
-}
-
 public enum SyoteiField
 {
     Code,

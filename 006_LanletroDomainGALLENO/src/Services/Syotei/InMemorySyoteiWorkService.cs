@@ -110,7 +110,7 @@ public class InMemorySyoteiWorkService : ISyoteiWorkService
         var (avgDays, avgMinutes) = SyoteiWorkCalc.CalcYearAverage(
             months.Select(m => m.月所定労働日数).ToList(),
             months.Select(m => m.月所定労働時間).ToList(),
-            district: "1", digits: 0);
+            roundId: "1", decLen: 0);
         return new SyoteiWorkYearDetailDto
         {
             Year = new SyoteiWorkYearDto

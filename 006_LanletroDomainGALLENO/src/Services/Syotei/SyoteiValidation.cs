@@ -20,6 +20,7 @@ public static class SyoteiValidation
     public const int MinYear = 1900;
     public const int MaxYear = 2099;
     private const int CodeMinValue = 1;
+    public static readonly string CodeDuplicateMessage = MsgText.AlreadyExists("所定労働コード");
 
     public const string StartDateNotExistMessage = "月度の基準月から決まる月に存在しない日付です。";
 
@@ -80,7 +81,7 @@ public static class SyoteiValidation
     {
         if (string.IsNullOrWhiteSpace(name)) return NsValidationMessages.Required;
         return NameMaxByteLength < ByteLength(name.Trim())
-            ? MsgText.ByteLen("所定労働名称", NameMaxByteLength)
+            ? MsgText.ByteLen("所定労働名称", NameMaxByteLength, TextLengthCharKind.HalfAndFull)
             : null;
     }
 
