@@ -1,0 +1,53 @@
+using Lanletro.Domain.GALLENO.Services.Location;
+using Lanletro.Domain.GALLENO.Services.TransBank;
+using Lanletro.Shared.ValueObjects;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Lanletro.Tests.Galleno;
+
+/// <summary>Masters saved through the in-memory services, registered as the host does in skip-login mode.</summary>
+public class GallenoMasterSaveTests
+{
+    private static readonly GallenoSeq Office = GallenoSeq.Existing(1);
+
+    private static ServiceProvider Host() => new ServiceCollection()
+        .AddSingleton<ILocationService, InMemoryLocationService>()
+        .AddSingleton<ITransBankService, InMemoryTransBankService>()
+        .BuildServiceProvider();
+
+    [Fact]
+    public async Task Location_is_created_edited_and_deleted_and_a_taken_code_is_refused()
+    {
+        var locations = Host().GetRequiredService<ILocationService>();
+        var edit = new LocationEditWork { 事業場コード = LocationCode.FromInput("3"), 事業場名称 = "福岡営業所" };
+
+        var seq = await locations.CreateAsync(Office, CreateLocationRequest.FromInput(edit));
+        edit.事業場名称 = "福岡支店";
+        await locations.UpdateAsync(Office, seq, UpdateLocationRequest.FromInput(edit, ["事業場名称"]));
+        Assert.Equal("福岡支店", (await locations.GetListAsync(Office)).Single(r => r.事業場SEQ == seq).事業場名称);
+
+        await Assert.ThrowsAsync<LocationCodeDuplicateException>(() => locations.CreateAsync(Office, CreateLocationRequest.FromInput(edit)));
+        await locations.DeleteAsync(Office, seq);
+        Assert.DoesNotContain(await locations.GetListAsync(Office), r => r.事業場SEQ == seq);
+    }
+
+    [Fact]
+    public async Task Trans_bank_sends_only_changed_fields_and_refuses_a_taken_code()
+    {
+        var banks = Host().GetRequiredService<ITransBankService>();
+        var edit = new TransBankEdit("03", "0009", "200", "1", "1111111", "口座", "ｺｳｻﾞ", "");
+
+        var seq = await banks.CreateAsync(Office, CreateTransBankRequest.FromInput(edit));
+        Assert.Null(UpdateTransBankRequest.Diff(edit, edit, migrateBaseline: false));
+        var update = UpdateTransBankRequest.Diff(edit, edit with { 口座番号 = "2222222", 取引銀行コード = "1" }, migrateBaseline: false)!;
+        Assert.Equal(["取引銀行コード", "口座番号"], update.ChangedFields);
+        await Assert.ThrowsAsync<TransBankCodeDuplicateException>(() => banks.UpdateAsync(Office, seq, update));
+        await banks.UpdateAsync(Office, seq, UpdateTransBankRequest.Diff(edit, edit with { 口座番号 = "2222222" }, false)!);
+
+        var saved = (await banks.GetListAsync(Office)).Single(r => r.取引銀行SEQ == seq);
+        Assert.Equal(("3", "2222222", "口座"), (saved.取引銀行コード, saved.口座番号, saved.口座名義));
+        await banks.DeleteAsync(Office, seq);
+        Assert.DoesNotContain(await banks.GetListAsync(Office), r => r.取引銀行SEQ == seq);
+    }
+}
