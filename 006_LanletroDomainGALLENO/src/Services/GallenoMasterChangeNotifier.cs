@@ -4,7 +4,7 @@ namespace Lanletro.Domain.GALLENO.Services;
 public sealed class GallenoMasterChangeNotifier : IGallenoMasterChangeNotifier
 {
     /// <inheritdoc />
-    public event Action<string>? Changed;
+    public event Action<string?>? Changed;
 
     /// <inheritdoc />
     public void NotifyChanged(string? message = null)

@@ -435,8 +435,8 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
     /// </summary>
     protected async Task<NsInlineEditCommitResult> CommitRowAsync(NsInlineEditCommit<TRow> commit)
     {
-        if (_saving) return NsInlineEditCommitResult.Failed([]);
-        if (EffectiveSeq is not { } seq) { Snackbar.Warning("事業所が選択されていません。"); return NsInlineEditCommitResult.Failed([]); }
+        if (_saving) return new NsInlineEditCommitResult(false, []);
+        if (EffectiveSeq is not { } seq) { Snackbar.Warning("事業所が選択されていません。"); return new NsInlineEditCommitResult(false, []); }
 
         var buffer = commit.Buffer;
         Canonicalize(buffer);
@@ -450,7 +450,7 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
         {
             if (commit.IsNew) SetSeq(buffer, default);
             Snackbar.ErrorInputInvalid();
-            return NsInlineEditCommitResult.Failed(listErrors);
+            return new NsInlineEditCommitResult(false, listErrors);
         }
 
         // An existing row is changed in place before sending; undo keeps its old values.
@@ -480,15 +480,15 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
             if (ex is GallenoMasterSaveDuplicateCodesException)
             {
                 Snackbar.ErrorCodeDuplicated();
-                return NsInlineEditCommitResult.Failed([new NsInlineEditError(MsgText.CodeDuplicated, CodeColumnItemId)]);
+                return new NsInlineEditCommitResult(false, [new NsInlineEditError(MsgText.CodeDuplicated, CodeColumnItemId)]);
             }
             if (InterpretSaveRejection(ex) is { Count: > 0 } errors)
             {
                 Snackbar.ErrorInputInvalid();
-                return NsInlineEditCommitResult.Failed(errors);
+                return new NsInlineEditCommitResult(false, errors);
             }
             Snackbar.ErrorSaveFailed();
-            return NsInlineEditCommitResult.Failed([]);
+            return new NsInlineEditCommitResult(false, []);
         }
         finally
         {

@@ -11,6 +11,6 @@ public interface IGeographyService
     /// </summary>
     Task<string?> GetNameAsync(string 団体コード);
 
-    Task<IReadOnlyDictionary<string, string>> GetNamesAsync(
+    Task<IReadOnlyDictionary<string, string?>> GetNamesAsync(
         IEnumerable<string> 団体コード群);
 }
