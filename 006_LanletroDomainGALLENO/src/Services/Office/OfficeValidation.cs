@@ -461,7 +461,7 @@ public static class OfficeValidation
         // required checks are separate.
         return string.IsNullOrEmpty(value) || !ImportByteCounter.ExceedsLength(value, maxBytes)
             ? null
-            : MsgText.ByteLen(label, maxBytes, TextLengthCharKind.HalfAndFull);
+            : MsgText.ByteLen(label, maxBytes);
     }
 
     private static string? CharLimit(string label, string value, int maxChars)

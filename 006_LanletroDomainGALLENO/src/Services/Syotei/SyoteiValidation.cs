@@ -81,7 +81,7 @@ public static class SyoteiValidation
     {
         if (string.IsNullOrWhiteSpace(name)) return NsValidationMessages.Required;
         return NameMaxByteLength < ByteLength(name.Trim())
-            ? MsgText.ByteLen("所定労働名称", NameMaxByteLength, TextLengthCharKind.HalfAndFull)
+            ? MsgText.ByteLen("所定労働名称", NameMaxByteLength)
             : null;
     }
 
