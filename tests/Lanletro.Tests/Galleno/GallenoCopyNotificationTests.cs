@@ -1,4 +1,6 @@
 using Lanletro.Domain.GALLENO.Services.GallenoCopyNotification;
+using Lanletro.Domain.GALLENO.Services.Office;
+using Lanletro.Shared.ValueObjects;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Xunit;
@@ -25,13 +27,15 @@ public class GallenoCopyNotificationTests
     }
 
     [Fact]
-    public async Task Own_copy_job_turns_hub_events_into_progress_and_completion_notices()
+    public async Task Office_copy_started_by_this_user_ends_in_its_completion_notice()
     {
         var hub = new HubClient();
         var sp = new ServiceCollection().AddLogging()
+            .AddSingleton<IOfficeService, InMemoryOfficeService>()
             .AddSingleton<IGallenoCopyHubClient>(hub)
             .AddSingleton<IGallenoCopyNotificationCoordinator, GallenoCopyNotificationCoordinator>()
             .BuildServiceProvider();
+        var offices = sp.GetRequiredService<IOfficeService>();
         var coordinator = sp.GetRequiredService<IGallenoCopyNotificationCoordinator>();
         var inProgress = new List<bool>();
         var progress = new List<GallenoCopyProgressEvent>();
@@ -43,9 +47,9 @@ public class GallenoCopyNotificationTests
         await coordinator.StartMonitoringAsync(); // idempotent: handlers are attached once
         Assert.True(hub.IsConnected);
 
-        var job = Guid.NewGuid();
-        coordinator.RegisterOwnJob(job, "000001　元事業所", "000002", "複写先");
-        hub.Started(new GallenoCopyStartedEvent(job, "user", "000001", "元事業所", "000002", "複写先"));
+        var job = await offices.StartCopyAsync(GallenoSeq.Existing(1), new OfficeCopyRequest { 事業所コード = "000900", 事業所名称 = "複写先" });
+        coordinator.RegisterOwnJob(job, "000001　元事業所", "000900", "複写先");
+        hub.Started(new GallenoCopyStartedEvent(job, "user", "000001", "元事業所", "000900", "複写先"));
         hub.Progress(new GallenoCopyProgressEvent(job, 2, 5, "部門"));
         Assert.True(coordinator.IsCopyInProgress && coordinator.IsOwnJob(job));
         hub.Completed(new GallenoCopyCompletedEvent(job, "user", true, null));
@@ -54,8 +58,14 @@ public class GallenoCopyNotificationTests
         Assert.Equal(2, Assert.Single(progress).CompletedSteps);
         Assert.True(completed!.Success);
         Assert.True(coordinator.TryTakeOwnJob(job, out var own));
-        Assert.Equal(new OwnGallenoCopyJobInfo("000001　元事業所", "000002", "複写先"), own);
+        Assert.Equal(new OwnGallenoCopyJobInfo("000001　元事業所", "000900", "複写先"), own);
         Assert.False(coordinator.TryTakeOwnJob(job, out _)); // taken once only
+
+        var status = (await offices.GetCopyJobStatusAsync(job))!;
+        Assert.Equal("成功", status.状態);
+        Assert.Contains(await offices.GetListAsync(), o => o.事業所SEQ == status.新事業所SEQ && o.事業所名称 == "複写先");
+        var refused = (await offices.GetCopyJobStatusAsync(await offices.StartCopyAsync(GallenoSeq.Existing(1), new OfficeCopyRequest { 事業所コード = "000900" })))!;
+        Assert.Equal(("失敗", OfficeCopyValidation.CodeDuplicateMessage), (refused.状態, refused.エラーメッセージ));
     }
 
     [Fact]

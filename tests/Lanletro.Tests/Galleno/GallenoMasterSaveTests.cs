@@ -1,4 +1,5 @@
 using Lanletro.Domain.GALLENO.Services.Location;
+using Lanletro.Domain.GALLENO.Services.Syotei;
 using Lanletro.Domain.GALLENO.Services.TransBank;
 using Lanletro.Shared.ValueObjects;
 using Microsoft.Extensions.DependencyInjection;
@@ -14,6 +15,8 @@ public class GallenoMasterSaveTests
     private static ServiceProvider Host() => new ServiceCollection()
         .AddSingleton<ILocationService, InMemoryLocationService>()
         .AddSingleton<ITransBankService, InMemoryTransBankService>()
+        .AddSingleton<ISyoteiService, InMemorySyoteiService>()
+        .AddSingleton<ISyoteiWorkService, InMemorySyoteiWorkService>()
         .BuildServiceProvider();
 
     [Fact]
@@ -49,5 +52,26 @@ public class GallenoMasterSaveTests
         Assert.Equal(("3", "2222222", "口座"), (saved.取引銀行コード, saved.口座番号, saved.口座名義));
         await banks.DeleteAsync(Office, seq);
         Assert.DoesNotContain(await banks.GetListAsync(Office), r => r.取引銀行SEQ == seq);
+    }
+
+    [Fact]
+    public async Task Syotei_is_created_with_a_work_year_edited_and_deleted_and_a_taken_code_is_refused()
+    {
+        var sp = Host();
+        var syotei = sp.GetRequiredService<ISyoteiService>();
+        var work = sp.GetRequiredService<ISyoteiWorkService>();
+        var edit = new SyoteiEdit("3", "夜勤", "04", "0401", "0", "6", 420, BaseMonthOffset.当月);
+        var year = new SaveSyoteiWorkRequest { 新規年度 = true, 所定労働年度 = "2026", 年平均所定労働日数 = 20m, 年平均所定労働時間 = 8400, 年間休日数 = 120 };
+
+        var seq = await syotei.CreateWithYearsAsync(Office, CreateSyoteiRequest.FromInput(edit), [year]);
+        await syotei.UpdateWithYearsAsync(Office, seq, CreateSyoteiRequest.FromInput(edit with { 所定労働名称 = "夜間勤務" }), [year with { 年間休日数 = 125 }]);
+
+        var row = (await syotei.GetListAsync(Office)).Single(r => r.所定労働SEQ == seq);
+        Assert.Equal(("03", "夜間勤務", "2026"), (row.所定労働コード, row.所定労働名称, Assert.Single(row.年度設定区分).所定労働年度));
+        Assert.Equal(125, (await work.GetLatestAsync(Office, seq))!.Year.年間休日数);
+        var dup = await Assert.ThrowsAsync<SyoteiCodeDuplicateException>(() => syotei.CreateWithYearsAsync(Office, CreateSyoteiRequest.FromInput(edit with { 所定労働コード = "01" }), []));
+        Assert.Equal(SyoteiValidation.CodeDuplicateMessage, dup.Message);
+        await syotei.DeleteAsync(Office, seq);
+        Assert.DoesNotContain(await syotei.GetListAsync(Office), r => r.所定労働SEQ == seq);
     }
 }
