@@ -1,0 +1,100 @@
+using Bunit;
+using Lanletro.Shared.Components.Forms;
+using Lanletro.Shared.Enums;
+using Lanletro.Shared.Inputs;
+using Lanletro.Shared.ValueObjects;
+using Microsoft.AspNetCore.Components.Web;
+using Xunit;
+
+namespace Lanletro.Tests.Shared.Components;
+
+/// <summary>Input rules the detail pages rely on, driven through the components the pages use.</summary>
+public class FormInputTests : MudTestContext
+{
+    /// <summary>The limits reach the text box's input filter: (wrapper, maxBytes, digitsOnly, allowPattern, normalize, hankakuOnly).</summary>
+    private object?[] AttachArguments() => JSInterop.Invocations["NsTextBoxInterop.attach"].Last().Arguments.Skip(1).ToArray();
+
+    [Fact]
+    public void Code_box_limits_digits_and_commits_the_canonical_code_on_Enter()
+    {
+        KikinOrgCode committed = default;
+        var cut = Render<NsCodeBox<KikinOrgCode>>(p => p
+            .Add(c => c.MaxLength, 2)
+            .Add(c => c.DigitsOnly, true)
+            .Add(c => c.ValueChanged, v => committed = v));
+
+        // Character limits go to the filter; a character-count limit is no byte limit.
+        Assert.Equal(new object?[] { 0, true, null, true, false }, AttachArguments());
+        Assert.Equal("2", cut.Find("input").GetAttribute("maxlength"));
+
+        cut.Find("input").Input("1");
+        Assert.Equal(default, committed);   // typing only drafts
+        cut.Find("input").KeyDown(new KeyboardEventArgs { Key = "Enter" });
+        Assert.Equal("01", committed.Value);
+        Assert.Equal("01", cut.Find("input").GetAttribute("value"));
+    }
+
+    [Fact]
+    public void Byte_mode_and_character_kind_filter_reach_the_input_filter()
+    {
+        Render<NsCodeBox<KikinOrgCode>>(p => p
+            .Add(c => c.MaxLength, 40)
+            .Add(c => c.LengthMode, NsTextLengthMode.Bytes)
+            .Add(c => c.InputFilter, NsInputFilter.HankakuAlnum));
+
+        Assert.Equal(new object?[] { 40, false, "^[0-9A-Za-z]$", true, false }, AttachArguments());
+    }
+
+    [Fact]
+    public void Postal_code_overflow_fills_the_next_box_and_Backspace_returns_to_the_first()
+    {
+        string? value = null;
+        var cut = Render<NsPostNo>(p => p.Add(c => c.ValueChanged, v => value = v));
+        var boxes = cut.FindAll("input");
+        // Each box takes its share plus the boxes after it, so a pasted code fits.
+        Assert.Equal("7", boxes[0].GetAttribute("maxlength"));
+
+        cut.FindAll("input")[0].Input("1234567");
+        Assert.Equal("1234567", value);
+        Assert.Equal("123", cut.FindAll("input")[0].GetAttribute("value"));
+        Assert.Equal("4567", cut.FindAll("input")[1].GetAttribute("value"));
+
+        cut.FindAll("input")[1].Input("");
+        cut.FindAll("input")[1].KeyDown(new KeyboardEventArgs { Key = "Backspace" });
+        Assert.Equal("12", value);
+    }
+
+    [Fact]
+    public void Telephone_box_normalises_dashes_and_full_width_digits()
+    {
+        string? value = null;
+        var cut = Render<NsTelBox>(p => p.Add(c => c.ValueChanged, v => value = v));
+
+        Assert.Equal(new object?[] { 13, false, "^[0-9-]$", true, false }, AttachArguments());
+        cut.Find("input").Input("０３－1234ー5678");
+        Assert.Equal("03-1234-5678", value);
+    }
+
+    [Fact]
+    public void Required_box_shows_its_error_on_blur_unless_the_group_owns_it()
+    {
+        var cut = Render<NsTextBox>(p => p.Add(c => c.Required, true));
+        cut.Find("input").Blur();
+        Assert.Contains("入力は必須です。", cut.Markup);
+
+        var grouped = Render<NsTextBox>(p => p.Add(c => c.Required, true).Add(c => c.GroupOwnsRequired, true));
+        grouped.Find("input").Blur();
+        Assert.DoesNotContain("入力は必須です。", grouped.Markup);
+    }
+
+    [Fact]
+    public void Number_box_clamps_to_its_range()
+    {
+        decimal? value = null;
+        var cut = Render<NsNumber>(p => p.Add(c => c.MaxValue, 150m).Add(c => c.ValueChanged, v => value = v));
+
+        cut.Find("input").Input("200");
+        Assert.Equal(150m, value);
+        Assert.Equal("150", cut.Find("input").GetAttribute("value"));
+    }
+}

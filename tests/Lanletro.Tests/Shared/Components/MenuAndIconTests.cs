@@ -1,0 +1,48 @@
+using Bunit;
+using Lanletro.Shared.Components.ContextMenu;
+using Lanletro.Shared.Components.Icon;
+using Lanletro.Shared.Enums;
+using Xunit;
+
+namespace Lanletro.Tests.Shared.Components;
+
+public class MenuAndIconTests : MudTestContext
+{
+    [Fact]
+    public void Every_icon_key_but_None_draws_an_svg()
+    {
+        foreach (var key in Enum.GetValues<IconKey>())
+        {
+            var markup = Render<NsIcon>(p => p.Add(c => c.IconKey, key)).Markup;
+            Assert.True(key == IconKey.None ? markup.Length == 0 : markup.Contains("<svg"), key.ToString());
+        }
+    }
+
+    [Fact]
+    public void Context_menu_opens_from_its_trigger_and_runs_only_enabled_items()
+    {
+        var ran = new List<string>();
+        var items = new List<NsContextMenuItemData>
+        {
+            new() { Text = "印刷", OnClick = () => { ran.Add("印刷"); return Task.CompletedTask; } },
+            new() { Text = "削除", IsEnabled = false, OnClick = () => { ran.Add("削除"); return Task.CompletedTask; } },
+        };
+        var cut = Render<NsContextMenu>(p => p
+            .Add(c => c.Items, items)
+            .AddChildContent("<button id='trigger'>メニュー</button>"));
+        Assert.Empty(Popovers.FindAll(".ns-context-menu-item"));
+
+        cut.Find("#trigger").Click();
+        Popovers.FindAll(".ns-context-menu-item")[1].Click();
+        Assert.Empty(ran);                                  // disabled: stays open, runs nothing
+        Popovers.FindAll(".ns-context-menu-item")[0].Click();
+        Assert.Equal(["印刷"], ran);
+        Assert.Empty(Popovers.FindAll(".ns-context-menu-item"));  // closed after the choice
+
+        var disabled = Render<NsContextMenu>(p => p
+            .Add(c => c.Items, items).Add(c => c.Disabled, true)
+            .AddChildContent("<button id='off'>メニュー</button>"));
+        disabled.Find("#off").Click();
+        Assert.Empty(Popovers.FindAll(".ns-context-menu-item"));
+    }
+}
