@@ -3,6 +3,7 @@ using Lanletro.Shared.Components.Forms;
 using Lanletro.Shared.Enums;
 using Lanletro.Shared.Inputs;
 using Lanletro.Shared.ValueObjects;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Xunit;
 
@@ -62,6 +63,39 @@ public class FormInputTests : MudTestContext
         cut.FindAll("input")[1].Input("");
         cut.FindAll("input")[1].KeyDown(new KeyboardEventArgs { Key = "Backspace" });
         Assert.Equal("12", value);
+    }
+
+    [Fact]
+    public void Segment_scope_spreads_typing_over_its_text_boxes_and_Backspace_steps_back()
+    {
+        // The labour-insurance number boxes of CmnNsc004RohoTable: 2-1-2 digits.
+        int[] caps = [2, 1, 2];
+        var values = new string[3];
+        var cut = Render(b =>
+        {
+            b.OpenComponent<NsSegmentScope>(0);
+            b.AddAttribute(1, "ChildContent", (RenderFragment)(c =>
+            {
+                for (var i = 0; i < caps.Length; i++)
+                {
+                    var k = i;
+                    c.OpenComponent<NsTextBox>(2);
+                    c.AddAttribute(3, "MaxLength", caps[k]);
+                    c.AddAttribute(4, "InputFilter", NsInputFilter.Digits);
+                    c.AddAttribute(5, "ValueChanged", EventCallback.Factory.Create<string>(this, v => values[k] = v));
+                    c.CloseComponent();
+                }
+            }));
+            b.CloseComponent();
+        });
+        Assert.Equal("5", cut.FindAll("input")[0].GetAttribute("maxlength"));
+
+        cut.FindAll("input")[0].Input("12345");
+        Assert.Equal(["12", "3", "45"], values);
+
+        cut.FindAll("input")[2].Input("");
+        cut.FindAll("input")[2].KeyDown(new KeyboardEventArgs { Key = "Backspace" });
+        Assert.Equal(["12", "", ""], values);
     }
 
     [Fact]
