@@ -2,9 +2,12 @@ using Bunit;
 using Lanletro.Shared.Components.Forms;
 using Lanletro.Shared.Enums;
 using Lanletro.Shared.Inputs;
+using Lanletro.Shared.Settings;
+using Lanletro.Tests.MemoConverter;
 using Lanletro.Shared.ValueObjects;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Lanletro.Tests.Shared.Components;
@@ -12,6 +15,11 @@ namespace Lanletro.Tests.Shared.Components;
 /// <summary>Input rules the detail pages rely on, driven through the components the pages use.</summary>
 public class FormInputTests : MudTestContext
 {
+    public FormInputTests()
+    {
+        Services.AddSingleton<IAppSettingsService>(new AppSettingsService(new IniFolderLegacySystem(Path.GetTempPath())));
+    }
+
     /// <summary>The limits reach the text box's input filter: (wrapper, maxBytes, digitsOnly, allowPattern, normalize, hankakuOnly).</summary>
     private object?[] AttachArguments() => JSInterop.Invocations["NsTextBoxInterop.attach"].Last().Arguments.Skip(1).ToArray();
 
@@ -119,6 +127,28 @@ public class FormInputTests : MudTestContext
         var grouped = Render<NsTextBox>(p => p.Add(c => c.Required, true).Add(c => c.GroupOwnsRequired, true));
         grouped.Find("input").Blur();
         Assert.DoesNotContain("入力は必須です。", grouped.Markup);
+    }
+
+    [Fact]
+    public void Date_box_reads_western_and_era_dates_and_flags_bad_or_out_of_range_ones_on_blur()
+    {
+        DateTime? value = null;
+        var cut = Render<NsDate>(p => p.Add(c => c.MinYear, 2000).Add(c => c.ValueChanged, v => value = v));
+
+        cut.Find("input[type=text]").Input("2024/06/20");
+        Assert.Equal(new DateTime(2024, 6, 20), value);
+
+        cut.Find("input[type=checkbox]").Change(true);   // 和暦
+        cut.Find("input[type=text]").Input("平成31年04月30日");
+        Assert.Equal(new DateTime(2019, 4, 30), value);
+
+        cut.Find("input[type=checkbox]").Change(false);
+        cut.Find("input[type=text]").Input("1999/05/01");   // before MinYear
+        Assert.Null(value);
+        cut.Find("input[type=text]").Input("2024/13/40");
+        cut.Find("input[type=text]").Blur();
+        Assert.Null(value);
+        Assert.Contains("有効な日付ではありません。", cut.Markup);
     }
 
     [Fact]

@@ -2,12 +2,36 @@ using Bunit;
 using Lanletro.Shared.Components.ContextMenu;
 using Lanletro.Shared.Components.Icon;
 using Lanletro.Shared.Enums;
+using Lanletro.Shared.Startup;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Lanletro.Tests.Shared.Components;
 
-public class MenuAndIconTests : MudTestContext
+public class ShellComponentTests : MudTestContext
 {
+    private readonly SessionExpiryState _session = new();
+
+    public ShellComponentTests()
+    {
+        Services.AddSingleton<ISessionExpiryState>(_session);
+    }
+
+    [Fact]
+    public void Session_gate_keeps_its_content_and_shows_the_notice_only_while_expired()
+    {
+        var window = Render<SessionExpiryGate>(p => p.AddChildContent("<p id='page'>本文</p>"));
+        var main = Render<SessionExpiryGate>(p => p.Add(g => g.ShowNotice, false).AddChildContent("<p>本文</p>"));
+
+        _session.MarkExpired();
+        window.WaitForAssertion(() => Assert.Contains("セッションの有効期限が切れました", window.Markup));
+        Assert.NotNull(window.Find("#page"));
+        Assert.DoesNotContain("セッションの有効期限", main.Markup);
+
+        _session.Clear();
+        window.WaitForAssertion(() => Assert.DoesNotContain("セッションの有効期限", window.Markup));
+    }
+
     [Fact]
     public void Every_icon_key_but_None_draws_an_svg()
     {
