@@ -40,7 +40,7 @@ public partial class GallenoPermissionDialog : ComponentBase
 
     [Inject] private IGallenoAuthorityClient Authority { get; set; } = default!;
     [Inject] private IUserDirectoryClient UserDirectory { get; set; } = default!;
-    [Inject] private IGallenoListProvider GallenoList { get; set; } = default!;
+    [Inject] private ICustomerDbGallenoClient Gallenos { get; set; } = default!;
     [Inject] private ISnackbarService Snackbar { get; set; } = default!;
     [Inject] private IMessageBoxService MsgBox { get; set; } = default!;
     [Inject] private ILogger<GallenoPermissionDialog> Logger { get; set; } = default!;
@@ -73,7 +73,7 @@ public partial class GallenoPermissionDialog : ComponentBase
         try
         {
             _users = (await UserDirectory.GetUsersAsync()).Where(u => u.AccountEnabled).OrderBy(u => u.DisplayName).ToList();
-            _offices = await GallenoList.GetGallenoListAsync();
+            _offices = await Gallenos.GetAllGallenoAsync();
             await LoadSubjectAsync();
         }
         catch (Exception ex)

@@ -25,7 +25,7 @@ public class GallenoPermissionDialogTests : MudTestContext
         Services.AddLogging();
         Services.AddSingleton<IGallenoAuthorityClient>(_authority);
         Services.AddSingleton<IUserDirectoryClient>(new Directory());
-        Services.AddSingleton<IGallenoListProvider>(new Offices());
+        Services.AddSingleton<ICustomerDbGallenoClient>(new Offices());
         Services.AddScoped<ISnackbarService, Lanletro.Shared.Services.Snackbar.SnackbarService>();
         Services.AddScoped<IMessageBoxService, MessageBoxService>();
     }
@@ -97,9 +97,11 @@ public class GallenoPermissionDialogTests : MudTestContext
         ]);
     }
 
-    private sealed class Offices : IGallenoListProvider
+    private sealed class Offices : ICustomerDbGallenoClient
     {
-        public Task<IReadOnlyList<GallenoDto>> GetGallenoListAsync()
+        public Task<IReadOnlyList<GallenoDto>> GetAllGallenoAsync(CancellationToken ct = default)
             => Task.FromResult<IReadOnlyList<GallenoDto>>([new GallenoDto(Office, new GallenoCode(5), "本社")]);
+
+        public Task<IReadOnlyList<GallenoDto>> GetPermittedGallenoAsync(UserId userId, CancellationToken ct = default) => throw new NotSupportedException();
     }
 }
