@@ -122,10 +122,14 @@ public class FormInputTests : MudTestContext
     {
         var cut = Render<NsTextBox>(p => p.Add(c => c.Required, true));
         cut.Find("input").Blur();
-        Assert.Contains("入力は必須です。", cut.Markup);
+        cut.WaitForAssertion(() => Assert.Contains("入力は必須です。", cut.Markup));   // MudBlazor handles blur asynchronously
 
-        var grouped = Render<NsTextBox>(p => p.Add(c => c.Required, true).Add(c => c.GroupOwnsRequired, true));
+        var blurred = false;
+        var grouped = Render<NsTextBox>(p => p.Add(c => c.Required, true).Add(c => c.GroupOwnsRequired, true)
+            .Add(c => c.OnBlurred, () => blurred = true));
         grouped.Find("input").Blur();
+        grouped.WaitForAssertion(() => Assert.True(blurred));
+        grouped.Render();
         Assert.DoesNotContain("入力は必須です。", grouped.Markup);
     }
 
@@ -148,7 +152,7 @@ public class FormInputTests : MudTestContext
         cut.Find("input[type=text]").Input("2024/13/40");
         cut.Find("input[type=text]").Blur();
         Assert.Null(value);
-        Assert.Contains("有効な日付ではありません。", cut.Markup);
+        cut.WaitForAssertion(() => Assert.Contains("有効な日付ではありません。", cut.Markup));
     }
 
     [Fact]

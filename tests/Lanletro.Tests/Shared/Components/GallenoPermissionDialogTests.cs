@@ -64,7 +64,8 @@ public class GallenoPermissionDialogTests : MudTestContext
         host.FindAll("input[type=checkbox]")[1].Change(true);
         host.FindAll("button").Single(b => b.TextContent.Trim() == "保存").Click();
 
-        var (adds, removes) = Assert.Single(_authority.Applied);
+        host.WaitForAssertion(() => Assert.Single(_authority.Applied));
+        var (adds, removes) = _authority.Applied[0];
         Assert.Equal([new GallenoAuthorityKey(Bob, Office)], adds);
         Assert.Equal([new GallenoAuthorityKey(Alice, Office)], removes);
     }

@@ -3,6 +3,7 @@ using Lanletro.Shared.Components.ContextMenu;
 using Lanletro.Shared.Components.Icon;
 using Lanletro.Shared.Enums;
 using Lanletro.Shared.Startup;
+using MudBlazor;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -54,19 +55,23 @@ public class ShellComponentTests : MudTestContext
         var cut = Render<NsContextMenu>(p => p
             .Add(c => c.Items, items)
             .AddChildContent("<button id='trigger'>メニュー</button>"));
-        Assert.Empty(Popovers.FindAll(".ns-context-menu-item"));
+        bool Open(IRenderedComponent<NsContextMenu> menu) => menu.FindComponent<MudPopover>().Instance.Open;
+        Assert.False(Open(cut));
 
+        // MudBlazor updates its popovers asynchronously: each step waits for the menu to settle.
         cut.Find("#trigger").Click();
-        Popovers.FindAll(".ns-context-menu-item")[1].Click();
+        cut.WaitForAssertion(() => Assert.True(Open(cut)));
+        Popovers.WaitForElements(".ns-context-menu-item")[1].Click();
         Assert.Empty(ran);                                  // disabled: stays open, runs nothing
-        Popovers.FindAll(".ns-context-menu-item")[0].Click();
-        Assert.Equal(["印刷"], ran);
-        Assert.Empty(Popovers.FindAll(".ns-context-menu-item"));  // closed after the choice
+        Assert.True(Open(cut));
+        Popovers.WaitForElements(".ns-context-menu-item")[0].Click();
+        cut.WaitForAssertion(() => Assert.Equal(["印刷"], ran));
+        cut.WaitForAssertion(() => Assert.False(Open(cut)));   // closed after the choice
 
         var disabled = Render<NsContextMenu>(p => p
             .Add(c => c.Items, items).Add(c => c.Disabled, true)
             .AddChildContent("<button id='off'>メニュー</button>"));
         disabled.Find("#off").Click();
-        Assert.Empty(Popovers.FindAll(".ns-context-menu-item"));
+        Assert.False(Open(disabled));
     }
 }

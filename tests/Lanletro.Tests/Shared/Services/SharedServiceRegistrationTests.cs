@@ -28,7 +28,7 @@ public class SharedServiceRegistrationTests
     private static readonly Type[] HostOnly =
     [
         typeof(IJSRuntime), typeof(ISessionTokenService), typeof(ISubWindowService), typeof(IDomainMenuService), typeof(IOfficeAuthorityHubClient),
-        typeof(IGallenoListProvider), typeof(IFavoriteRepository), typeof(IFileOpenService), typeof(IImportDndService),
+        typeof(IGallenoListProvider), typeof(ICustomerDbGallenoClient), typeof(IFavoriteRepository), typeof(IFileOpenService), typeof(IImportDndService),
         typeof(IUserDirectoryClient), typeof(IKubunLoader), typeof(IImportPresetService), typeof(ISpreadItemSettingService),
         typeof(IFinanceInstService), typeof(IAddressSearchService), typeof(ITaxOfficeSearchService),
         typeof(IPensionOfficeSearchService), typeof(ILaborStandardsOfficeSearchService), typeof(IHelloWorkOfficeSearchService),
