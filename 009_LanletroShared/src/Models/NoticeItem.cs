@@ -11,4 +11,7 @@ public class NoticeItem
     public DateTime ReleaseDate { get; set; }
     public string? Title { get; set; }
     public bool IsRead { get; set; }
+
+    /// <summary>本文（HTML）。お知らせを開くと NoticeHtmlRenderer がページに組み込む。</summary>
+    public string? Body { get; set; }
 }
