@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using MudBlazor;
-using Lanletro.Domain.Home.Features.Detail.Memo;
 using Lanletro.Shared.Components.Forms;
 using Lanletro.Shared.Components.Icon;
 using Lanletro.Shared.Components.Loading;
@@ -492,7 +491,7 @@ public class MemoListPage : ComponentBase, IDisposable
             {
                 ["MemoId"] = 0,
                 ["StartDate"] = date
-            }, title: "メモ編集", windowKey: $"MemoDetail:new:{date:yyyyMMdd}",
+            }, title: "メモ編集", singleInstanceKey: $"MemoDetail:new:{date:yyyyMMdd}",
                 width: 480,
                 height: 720);
             if (outcome == SubWindowOpenOutcome.Reactivated)
@@ -515,7 +514,7 @@ public class MemoListPage : ComponentBase, IDisposable
         {
             parameters["StartDate"] = startDate;
         }
-        var outcome = SubWindowService.OpenWindow(typeof(MemoDetailPage), parameters: parameters, title: "メモ編集", windowKey: $"MemoDetail:{memoId}",
+        var outcome = SubWindowService.OpenWindow(typeof(MemoDetailPage), parameters: parameters, title: "メモ編集", singleInstanceKey: $"MemoDetail:{memoId}",
                 width: 480,
                 height: 720);
         if (outcome == SubWindowOpenOutcome.Reactivated)
@@ -718,7 +717,7 @@ public class MemoListPage : ComponentBase, IDisposable
         {
             ["MemoId"] = 0,
             ["StartDate"] = DateTime.Today
-        }, title: "メモ編集", windowKey: $"MemoDetail:new:{DateTime.Today:yyyyMMdd}",
+        }, title: "メモ編集", singleInstanceKey: $"MemoDetail:new:{DateTime.Today:yyyyMMdd}",
                 width: 480,
                 height: 720);
         if (outcome == SubWindowOpenOutcome.Reactivated)

@@ -97,13 +97,13 @@ public class HomeMenuService : IHomeMenuService
                 DomainId: def.DomainId,
                 Title: def.Title,
                 IconKey: def.IconKey,
-                Enabled: true,
+                Visible: true,
                 DisplayType: def.DisplayType,
                 Categories: categories,
                 DisplayNumber: def.DisplayNumber));
         }
 
-        // All domains come back as Enabled=true here, with no login, contract or MYMENU
+        // All domains come back as Visible=true here, with no login, contract or MYMENU
         // availability check.
         return domains.AsReadOnly();
     }
@@ -159,7 +159,7 @@ public class HomeMenuService : IHomeMenuService
                 DomainId: def.DomainId,
                 Title: def.Title,
                 IconKey: def.IconKey,
-                Enabled: enabled,
+                Visible: enabled,
                 DisplayType: def.DisplayType,
                 Categories: categories,
                 DisplayNumber: def.DisplayNumber));
@@ -170,14 +170,13 @@ public class HomeMenuService : IHomeMenuService
 
     public async Task<IReadOnlySet<string>> GetVisibleDomainIdsAsync()
     {
-        // This rebuilds the whole menu on every call. Visibility comes from HomeMenuDomain.Visible
-        // and is independent of Enabled.
+        // This rebuilds the whole menu on every call. Visibility comes from HomeMenuDomain.Visible.
         var domains = await GetMenuDomainsAsync();
         // The set is case-insensitive to match the ID comparisons made in this class.
         return domains.Where(d => d.Visible).Select(d => d.DomainId).ToHashSet(StringComparer.OrdinalIgnoreCase);
     }
 
-    // 未ログイン状態: 全定義ドメインを Enabled=false で返す
+    // 未ログイン状態: 全定義ドメインを Visible=false で返す
     private IReadOnlyList<HomeMenuDomain> BuildAllDisabledDomains()
     {
         // This keeps the same skip rule for empty accordion domains, so the logged-out list has
@@ -204,7 +203,7 @@ public class HomeMenuService : IHomeMenuService
                 DomainId: def.DomainId,
                 Title: def.Title,
                 IconKey: def.IconKey,
-                Enabled: false,
+                Visible: false,
                 DisplayType: def.DisplayType,
                 Categories: categories,
                 DisplayNumber: def.DisplayNumber));

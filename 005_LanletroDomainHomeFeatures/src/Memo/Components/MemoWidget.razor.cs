@@ -4,13 +4,9 @@ using Lanletro.Shared.Services.EventBus;
 using Lanletro.Shared.Services.Modal;
 using Lanletro.Shared.Models;
 using MudBlazor;
-using Lanletro.Domain.Home.Features.Memo.Models;
-using Lanletro.Domain.Home.Features.Memo.Views.Detail;
-using Lanletro.Domain.Home.Features.Memo.Views.List;
 using Lanletro.Shared.Enums;
 using Lanletro.Shared.Navigation;
 using Lanletro.Shared.Diagnostics;
-using Lanletro.Shared.Components.Domain;
 using Lanletro.Shared.Components.Forms;
 using Lanletro.Shared.Components.Layout;
 using Lanletro.Shared.Helpers;
@@ -111,8 +107,8 @@ public partial class MemoWidget : IDisposable
         };
         // 既に開いている場合はスナックバーで知らせる。
         if (SubWindowService.OpenWindow(typeof(MemoDetailPage), null, args, $"メモ編集",
-                key: $"MemoDetail:{item.MemoId}",
-                preferredWidth: 480, preferredHeight: 720) == SubWindowOpenOutcome.Reactivated)
+                singleInstanceKey: $"MemoDetail:{item.MemoId}",
+                width: 480, height: 720) == SubWindowOpenOutcome.Reactivated)
             SnackbarPresets.AlreadyOpen(SnkBar);
     }
 
@@ -128,8 +124,8 @@ public partial class MemoWidget : IDisposable
         };
         // 新規メモは SimpleLayout で開く。既に開いている場合はスナックバーで知らせる。
         if (SubWindowService.OpenWindow(typeof(MemoDetailPage), typeof(SimpleLayout), args, $"メモ編集",
-                key: $"MemoDetail:new:{DateTime.Today:yyyyMMdd}",
-                preferredWidth: 480, preferredHeight: 720) == SubWindowOpenOutcome.Reactivated)
+                singleInstanceKey: $"MemoDetail:new:{DateTime.Today:yyyyMMdd}",
+                width: 480, height: 720) == SubWindowOpenOutcome.Reactivated)
             SnackbarPresets.AlreadyOpen(SnkBar);
     }
 

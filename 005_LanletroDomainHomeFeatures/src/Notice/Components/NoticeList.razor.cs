@@ -138,11 +138,12 @@ public partial class NoticeList : ComponentBase, IDisposable
 
     private void OnSearchTextChanged(string? value) => _searchText = value ?? "";
 
-    private async Task HandleNoticeClick(int noticeId)
+    private async Task HandleNoticeClick(int noticeId, NoticeSourceType sourceType)
     {
         Logger.LogDebug("NoticeList clicked: {NoticeId}", noticeId);
 
-        var notice = NoticesService.Items.FirstOrDefault(n => n.NoticeId == noticeId);
+        // Ids repeat across sources, so the source type is matched too.
+        var notice = NoticesService.Items.FirstOrDefault(n => n.NoticeId == noticeId && n.SourceType == sourceType);
         if (notice == null)
             return;
 

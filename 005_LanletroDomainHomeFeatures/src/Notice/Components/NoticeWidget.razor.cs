@@ -98,13 +98,14 @@ public class NoticeWidget : ComponentBase, IDisposable
         _ = InvokeAsync(StateHasChanged);
     }
 
-    private async Task HandleNoticeClick(int noticeId)
+    private async Task HandleNoticeClick(int noticeId, NoticeSourceType sourceType)
     {
         Logger.LogDebug("Notice clicked: {NoticeId}", noticeId);
 
-        // Looks in the full Items list rather than DisplayedItems. If the id is no longer present,
-        // the click does nothing: no read mark and no open.
-        var notice = NoticesService.Items.FirstOrDefault(n => n.NoticeId == noticeId);
+        // Looks in the full Items list rather than DisplayedItems. Ids repeat across sources, so
+        // the source type is matched too. If the notice is no longer present, the click does
+        // nothing: no read mark and no open.
+        var notice = NoticesService.Items.FirstOrDefault(n => n.NoticeId == noticeId && n.SourceType == sourceType);
         if (notice is null)
         {
             return;
@@ -220,7 +221,7 @@ public class NoticeWidget : ComponentBase, IDisposable
                 // HandleNoticeClick.
                 __builder.OpenComponent<global::Lanletro.Domain.Home.Features.Notice.Components.NoticeItemRow>(35);
                 __builder.AddComponentParameter(36, "Item", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Lanletro.Shared.Models.NoticeItem>(notice));
-                __builder.AddComponentParameter(37, "OnClicked", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::System.Int32>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::System.Int32>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Func<global::System.Int32, global::System.Threading.Tasks.Task>>((global::System.Int32 noticeId) => HandleNoticeClick(noticeId)))));
+                __builder.AddComponentParameter(37, "OnClicked", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::System.Int32>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::System.Int32>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Func<global::System.Int32, global::System.Threading.Tasks.Task>>((global::System.Int32 noticeId) => HandleNoticeClick(noticeId, notice.SourceType)))));
                 __builder.CloseComponent();
             }
         }
