@@ -105,7 +105,8 @@ public class ApiMemoService : ApiClientBase, IMemoService
 
     public async Task RemoveRepeatRuleAsync(MemoId memoId)
     {
-        var response = await _httpClient.DeleteAsync($"api/customerdb/memos/{memoId}/repeat-rule");
+        var response = await _httpClient.DeleteAsync(
+            $"api/customerdb/memos/{memoId}/repeat-rule?userId={Uri.EscapeDataString(_appSettings.UserId.RequiredValue())}");
         response.EnsureSuccessStatusCode();
     }
 
@@ -527,7 +528,7 @@ public class ApiMemoService : ApiClientBase, IMemoService
 
         if (gallenoSeq.HasValue)
         {
-            return "部署メモ";
+            return "事業所メモ";
         }
 
         return "個人メモ";
