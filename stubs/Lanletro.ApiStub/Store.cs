@@ -31,6 +31,9 @@ public sealed class Store
     /// <summary>The customer's contract: sessions are refused until a test's own call sets this.</summary>
     public bool ContractValid { get; set; }
 
+    /// <summary>The domains the customer's contract holds: the base product (HOME) alone until a test's own call adds one.</summary>
+    public HashSet<string> ContractedDomains { get; } = new(StringComparer.OrdinalIgnoreCase) { "HOME" };
+
     public string CustomerId { get; }
 
     /// <summary>The user a bearer token stands for when it is no JWT carrying an oid.</summary>

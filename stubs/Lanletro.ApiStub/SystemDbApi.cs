@@ -1,4 +1,5 @@
-// Stand-in for the SystemDb API server: session, PC registration, login activity, help and the system-wide masters.
+// Stand-in for the SystemDb API server: session, PC registration, login activity, contract, notices, maintenance, app version, help
+// and the system-wide masters.
 using System.Text.Json.Nodes;
 
 namespace Lanletro.ApiStub;
@@ -54,6 +55,20 @@ internal static class SystemDbApi
             s.T("login-activity").Add(J.Node(new { userId = c.Me(), at = DateTime.UtcNow }));
             return Results.NoContent();
         }));
+
+        // Contract stand-in: the base product (HOME) alone until a test's own call adds to Store.ContractedDomains.
+        app.MapGet("/api/contract/domains", () => s.Do(() => J.Ok(s.ContractedDomains.Order())));
+        app.MapGet("/api/notices", () => s.Do(() => J.Ok(s.T("notices").OrderByDescending(n => J.D(n["releaseDate"])))));
+        app.MapGet("/api/maintenance/status", () => s.Do(() =>
+        {
+            var now = DateTime.Now;
+            var schedules = s.T("maintenance").Where(m => J.D(m["endTime"]) > now).OrderBy(m => J.D(m["startTime"])).ToList();
+            return J.Ok(new { isOngoing = schedules.Any(m => J.D(m["startTime"]) <= now), schedule = schedules.FirstOrDefault() });
+        }));
+        app.MapGet("/api/app-version", () => s.Do(() => J.Ok(new
+        {
+            latestVersion = s.T("app-versions").Select(v => J.S(v["version"])).MaxBy(v => Version.TryParse(v, out var x) ? x : null) ?? "",
+        })));
 
         MapHelp(app, s);
 
