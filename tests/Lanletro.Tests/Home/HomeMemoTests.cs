@@ -1,0 +1,71 @@
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
+using Lanletro.ApiStub;
+using Lanletro.Domain.Home.Extensions;
+using Lanletro.Domain.Home.Features.Memo;
+using Lanletro.Shared.Components.Forms;
+using Lanletro.Shared.Navigation;
+using Lanletro.Shared.Services.MessageBox;
+using Xunit;
+
+namespace Lanletro.Tests.Home;
+
+/// <summary>The memo detail page saving through the memo API (its stand-in expands the repeat rules) and the SkipLogin services.</summary>
+public sealed class HomeMemoTests
+{
+    private static readonly DateTime Monday = new(2026, 6, 1);
+
+    private static async Task SaveAsync(IRenderedComponent<MemoDetailPage> page, string title, string? repeatKey = null)
+    {
+        page.WaitForState(() => page.FindComponents<NsTextBox>().Count > 0);
+        var titleBox = page.FindComponent<NsTextBox>().Instance;
+        await page.InvokeAsync(() => titleBox.ValueChanged.InvokeAsync(title));
+        if (repeatKey != null)
+        {
+            var repeat = page.FindComponent<NsDropDown<RepeatOption>>().Instance;
+            var option = repeat.Items.Single(o => o.Key == repeatKey);
+            await page.InvokeAsync(() => repeat.ValueChanged.InvokeAsync(option));
+            await page.InvokeAsync(() => repeat.OnCommitted.InvokeAsync(option));
+        }
+        var save = page.FindComponents<NsButton>().Single(b => b.Instance.TestId == "memo-save").Instance;
+        await page.InvokeAsync(() => save.OnClick.InvokeAsync(new MouseEventArgs()));
+    }
+
+    [Fact]
+    public async Task Weekly_memo_falls_on_its_weekday_and_editing_one_occurrence_leaves_the_others()
+    {
+        await using var api = await StubServer.StartAsync();
+        api.Store.ContractValid = true;
+        await using var ctx = HomeTest.Create(s => s.AddHomeApiServices(api.BaseAddress.ToString(), api.BaseAddress.ToString()));
+        var memos = ctx.Services.GetRequiredService<IMemoService>();
+
+        await SaveAsync(ctx.Render<MemoDetailPage>(p => p.Add(x => x.MemoId, 0).Add(x => x.StartDate, Monday)), "定例会議", "weekly");
+
+        var month = await memos.GetMemoCalendarItemsAsync(Monday, Monday.AddDays(28));
+        Assert.Equal([Monday, Monday.AddDays(7), Monday.AddDays(14), Monday.AddDays(21)], month.Select(m => m.Start));
+        Assert.All(month, m => Assert.Equal("定例会議", m.Title));
+
+        // The third occurrence opened from the calendar, retitled, saved for "この予定のみ" (the default scope).
+        var third = Monday.AddDays(14);
+        await SaveAsync(ctx.Render<MemoDetailPage>(p => p.Add(x => x.MemoId, month[0].MemoId).Add(x => x.StartDate, third)), "定例会議（延長）");
+
+        var after = await memos.GetMemoCalendarItemsAsync(Monday, Monday.AddDays(28));
+        Assert.Equal(
+            [(Monday, "定例会議"), (Monday.AddDays(7), "定例会議"), (third, "定例会議（延長）"), (Monday.AddDays(21), "定例会議")],
+            after.OrderBy(m => m.Start).Select(m => (m.Start, m.Title)));
+    }
+
+    [Fact]
+    public async Task Memo_without_title_is_refused_and_the_window_stays_open()
+    {
+        await using var ctx = HomeTest.Create(s => s.AddHomeServices());
+
+        await SaveAsync(ctx.Render<MemoDetailPage>(p => p.Add(x => x.MemoId, 0).Add(x => x.StartDate, Monday)), "  ");
+
+        var warning = Assert.Single(ctx.Recorder<IMessageBoxService>().Calls);
+        Assert.Equal(("Warning", "タイトルを入力してください。"), (warning.Method, warning.Args[0]));
+        Assert.DoesNotContain(ctx.Recorder<ISubWindowService>().Calls, c => c.Method == nameof(ISubWindowService.CloseWindow));
+    }
+}
