@@ -1,6 +1,10 @@
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
+using System.Reflection;
+using Microsoft.AspNetCore.Components;
 using Lanletro.Domain.Home.Extensions;
+using Lanletro.Domain.Home.Features;
+using Lanletro.Domain.Home.Features.Memo.Components;
 using Lanletro.Domain.Home.Features.Favorite.Components;
 using Lanletro.Domain.Home.Features.Menu.Components;
 using Lanletro.Domain.Home.Features.Notice.Components;
@@ -18,6 +22,29 @@ public sealed class HomeWidgetTests
 {
     private static IEnumerable<string> AccordionTitles(IRenderedComponent<MenuWidget> menu)
         => menu.FindAll(".accordion-title").Select(e => e.TextContent);
+
+    [Fact]
+    public async Task Home_button_launch_lands_on_the_home_page_holding_the_four_widgets()
+    {
+        await using var ctx = HomeTest.Create(s =>
+        {
+            s.AddHomeServices();
+            s.AddScoped<ILaunchService, LaunchService>();
+            s.AddSingleton(Fake.Of<IExternalLauncher>());
+        });
+        var nav = ctx.Services.GetRequiredService<NavigationManager>();
+        ctx.Services.GetRequiredService<IContentAreaController>().Initialize(nav);
+
+        await ctx.Services.GetRequiredService<ILaunchService>().LaunchAsync(LaunchTarget.Page("HOME"));
+
+        Assert.Equal(nav.BaseUri + "home", nav.Uri);
+        Assert.Equal(["/", "/home"], typeof(HomePage).GetCustomAttributes<RouteAttribute>().Select(r => r.Template));
+        var home = ctx.Render<HomePage>();
+        Assert.Single(home.FindComponents<FavoriteWidget>());
+        Assert.Single(home.FindComponents<MenuWidget>());
+        Assert.Single(home.FindComponents<MemoWidget>());
+        Assert.Single(home.FindComponents<NoticeWidget>());
+    }
 
     [Fact]
     public async Task Menu_without_contract_shows_no_contract_bound_domain_until_one_is_contracted()
