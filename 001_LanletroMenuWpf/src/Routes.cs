@@ -14,23 +14,24 @@ public sealed class Routes : ComponentBase
 {
     [Inject] private IDomainRegistry DomainRegistry { get; set; } = null!;
 
+    /// <summary>ページは各パートにあり、本体には無い。共有ライブラリを起点に、各パートのアセンブリからページを探す。</summary>
+    public static Assembly AppAssembly => typeof(IDomainRegistry).Assembly;
+
     /// <summary>
-    /// ページを探すアセンブリ: 本体に加え、各ドメインモジュールのアセンブリと、モジュールを持たないパート
-    /// (共有・データ移行・メモ変換)のアセンブリ。
+    /// 各ドメインモジュールのアセンブリと、モジュールを持たないパート(データ移行・メモ変換)のアセンブリ。
     /// </summary>
     public static Assembly[] AdditionalAssemblies(IDomainRegistry registry) =>
         registry.GetDomainAssemblies()
-            .Append(typeof(IDomainRegistry).Assembly)
             .Append(typeof(Lanletro.Domain.DataMigration.Pages.MigrationPage).Assembly)
             .Append(typeof(Lanletro.Domain.NsMemoConverter.Pages.MemoConverterPage).Assembly)
-            .Where(a => a != typeof(Routes).Assembly)
+            .Where(a => a != AppAssembly)
             .Distinct()
             .ToArray();
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<Router>(0);
-        builder.AddComponentParameter(1, nameof(Router.AppAssembly), typeof(Routes).Assembly);
+        builder.AddComponentParameter(1, nameof(Router.AppAssembly), AppAssembly);
         builder.AddComponentParameter(2, nameof(Router.AdditionalAssemblies), AdditionalAssemblies(DomainRegistry));
         builder.AddComponentParameter(3, nameof(Router.Found), (RenderFragment<RouteData>)(routeData => view =>
         {
