@@ -1,6 +1,7 @@
 namespace Lanletro.Menu.Wpf.Favorites;
 
 using System.Linq;
+using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;

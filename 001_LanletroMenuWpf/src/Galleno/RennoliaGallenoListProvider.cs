@@ -4,6 +4,7 @@ using System.Data;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Lanletro.Shared.Data.AccessDb;
+using Lanletro.Shared.Galleno;
 using Lanletro.Shared.Models;
 using Lanletro.Shared.Settings;
 using Lanletro.Shared.ValueObjects;
@@ -99,8 +100,8 @@ public class RennoliaGallenoListProvider : IGallenoListProvider
                 Seq: GallenoSeq.Unset, // 事業所連番は未設定
                 Code: code,
                 Name: row["事業所名称"]?.ToString() ?? "",
-                KanaName: row["名称フリガナ"]?.ToString() ?? "",
-                IsSelected: false // 未選択
+                Kana: row["名称フリガナ"]?.ToString() ?? "",
+                契約満期: false // 現行型の一覧は契約満期を持たない
             ));
         }
         

@@ -64,8 +64,7 @@ public class LegacySystemService : ILegacySystemService
                 var aspDir = GetRegCurrentUser(@"SOFTWARE\Rennolia\Folder", "ExeFolder") ?? "";
                 if (!string.IsNullOrEmpty(aspDir)) dir = aspDir;
             }
-            // An empty result comes back as "\", not "", so callers that test for empty never see
-            // an empty folder from here.
+            // An empty result stays empty, so Validate reports a missing folder.
             return EnsureTrailingBackslash(dir);
         }
     }
@@ -273,7 +272,7 @@ public class LegacySystemService : ILegacySystemService
 
     public string ApiWebUrl => "";
     public string Kijunbi => "";
-    public DateFormat DateFormat => DateFormat.YYYMMDD;
+    public DateFormat DateFormat => DateFormat.Wareki;
 
     /// <summary>
     /// Returns the first failure message, or "" when every check passes. The checks run in order,
@@ -385,10 +384,10 @@ public class LegacySystemService : ILegacySystemService
     }
 
     /// <summary>
-    /// An empty path becomes "\".
+    /// An empty path stays empty (it names no folder).
     /// </summary>
     private static string EnsureTrailingBackslash(string path) =>
-        Path.EndsInDirectorySeparator(path) ? path : path + "\\";
+        path.Length == 0 || Path.EndsInDirectorySeparator(path) ? path : path + "\\";
 
     /// <summary>
     /// The decimal parse lets values such as "1.5" count as numeric as well as integers.

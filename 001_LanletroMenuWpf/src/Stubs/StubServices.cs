@@ -105,10 +105,9 @@ internal sealed class StubLegacySystemService : ILegacySystemService
 internal sealed class StubLogoutGuard : ILogoutGuard
 {
     /// <summary>
-    /// Always reports logout as allowed with nothing discarded from a child window, so logout is
-    /// never blocked.
+    /// Always reports logout as allowed with no confirmation shown, so logout is never blocked.
     /// </summary>
-    public Task<(bool Allowed, bool DiscardedFromChild)> ConfirmIfDirtyAsync() =>
+    public Task<(bool Proceed, bool ShowedConfirm)> ConfirmIfDirtyAsync() =>
         Task.FromResult((true, false));
 }
 

@@ -11,7 +11,6 @@ using Lanletro.Shared.Components.Help;
 using Lanletro.Shared.Components.Galleno;
 using Lanletro.Shared.Components.Layout;
 using Lanletro.Shared.Favorites;
-using Lanletro.Shared.Menu;
 using Lanletro.Shared.Models;
 using Lanletro.Shared.Services.Snackbar;
 using Lanletro.Shared.Settings;
@@ -41,6 +40,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
 
     private MudTheme? _theme;
     private bool _disposed;
+    private bool _startupCompleted;
 
     protected override void OnInitialized()
     {
@@ -78,15 +78,24 @@ public class MainLayout : LayoutComponentBase, IDisposable
         // 情報パネルの実測高を AppBar 取り分に反映（情報見切れ回避）。ここで一度観測を起こす。
         try { await JS.InvokeVoidAsync("nsApp.observeAppBarHeight"); } catch { }
         // Office selection waits for startup, and is skipped entirely unless startup reaches
-        // Completed.
+        // Completed. A start that only succeeds on the overlay's retry gets the same steps through
+        // StateChanged.
+        StartupService.StateChanged += OnStartupStateChanged;
         await StartupService.RunStartupAsync();
-        if (StartupService.CurrentPhase == StartupPhase.Ready)
-        {
-            // 起動完了時にネイティブ WebView2 へ Alt+↑↓←→ キーアクセラレータを注入
-            try { await JS.InvokeVoidAsync("nsNavKeyHook.install"); } catch { }
-            // 起動処理の完了を待って、拠点選択を表示する。
-            await OfficeSelectService.SelectAsync(LegacyOfficeSelectSource.AppStartup);
-        }
+        await OnStartupCompletedAsync();
+    }
+
+    private void OnStartupStateChanged() => _ = InvokeAsync(OnStartupCompletedAsync);
+
+    /// <summary>Runs once, the first time startup reaches Ready.</summary>
+    private async Task OnStartupCompletedAsync()
+    {
+        if (_startupCompleted || _disposed || StartupService.CurrentPhase != StartupPhase.Ready) return;
+        _startupCompleted = true;
+        // 起動完了時にネイティブ WebView2 へ Alt+↑↓←→ キーアクセラレータを注入
+        try { await JS.InvokeVoidAsync("nsNavKeyHook.install"); } catch { }
+        // 起動処理の完了を待って、拠点選択を表示する。
+        await OfficeSelectService.SelectAsync(LegacyOfficeSelectSource.AppStartup);
     }
 
     /// <summary>
@@ -124,6 +133,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
         _disposed = true;
         AppSettings.PropertyChanged -= OnSettingsChanged;
         FavoritesService.OnSaveCompleted -= OnFavoriteSaveCompleted;
+        StartupService.StateChanged -= OnStartupStateChanged;
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -666,14 +666,11 @@ public class MainHeader : ComponentBase, IDisposable
 
     private async Task SaveLayoutSizeAsync()
     {
-        // The preset's position in LayoutSizePresets.All is what gets saved, not the preset
-        // itself. Reordering or inserting presets changes what an already stored index means.
-        // IndexOf returns -1 for a preset that is not in the list.
-        var presetList = LayoutSizePresets.All.ToList();
-        var index = presetList.IndexOf(_selectedPreset);
+        // The preset's StoredValue is what gets saved, so reordering the presets keeps the meaning
+        // of values already stored.
         // The save is keyed by AppSettings.UserId, not the "oid" claim used for favourites and
         // notices.
-        await LayoutSizeService.SaveAsync(AppSettings.UserId, index);
+        await LayoutSizeService.SaveAsync(AppSettings.UserId, _selectedPreset.StoredValue);
     }
 
     // ---- 操作ボタン ----

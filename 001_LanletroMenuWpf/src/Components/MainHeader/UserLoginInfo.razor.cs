@@ -5,6 +5,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using Lanletro.Menu.Wpf.Definitions;
 using Lanletro.Menu.Wpf.Lifecycle;
+using Lanletro.Menu.Wpf.Versioning;
 using Lanletro.Shared.Components.ContextMenu;
 using Lanletro.Shared.Enums;
 using Lanletro.Shared.Models;
@@ -24,9 +25,9 @@ namespace Lanletro.Menu.Wpf.Components.MainHeader;
 public class UserLoginInfo : ComponentBase, IDisposable
 {
     /// <summary>
-    /// ASP 向けビルドかどうか。true のとき ASP 名の行を表示する。
+    /// ASP 向けビルドかどうか（バージョンの接尾辞 "-asp"）。true のとき ASP 名の行を表示する。
     /// </summary>
-    private static readonly bool IsAspBuild;
+    private static readonly bool IsAspBuild = AppVersion.InformationalVersion.EndsWith("-asp", StringComparison.Ordinal);
 
     /// <summary>
     /// ログアウト処理の重複起動 guard。

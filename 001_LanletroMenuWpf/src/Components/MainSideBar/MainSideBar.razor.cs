@@ -228,13 +228,13 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
 
     private void OpenMigrationWindow()
     {
-        // The fixed instanceKey keeps a single migration window; a second open returns Focused and
-        // only shows a notice.
+        // The fixed singleInstanceKey keeps a single migration window; a second open returns
+        // Reactivated and only shows a notice.
         var outcome = SubWindowService.OpenWindow(
             typeof(MigrationPage),
             title: "データ変換",
             width: 480, height: 360,
-            instanceKey: "DataMigration");
+            singleInstanceKey: "DataMigration");
         if (outcome == SubWindowOpenOutcome.Reactivated)
         {
             SnackbarPresets.AlreadyOpen(Snackbar);
@@ -318,6 +318,8 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
 
     protected override void OnInitialized()
     {
+        // ページ起動（LaunchService）はメインウィンドウの NavigationManager で本体を切り替える。
+        ContentAreaController.Initialize(Nav);
         AppSettingsService.LoginStateChanged += OnLoginStateChanged;
         NavigationHistory.HistoryChanged += OnHistoryChanged;
         Nav.LocationChanged += OnLocationChanged;
@@ -377,7 +379,7 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
         {
             SubWindowService.OpenWindow(
                 typeof(GallenoOfficeCopyProgressWindow),
-                options: new Dictionary<string, object?>
+                parameters: new Dictionary<string, object?>
                 {
                     ["JobId"] = e.JobId,
                     ["SourceInfo"] = $"{e.SourceCode}　{e.SourceName}",
@@ -387,7 +389,7 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
                 },
                 title: "事業所複写の進捗",
                 width: 480, height: 360,
-                instanceKey: $"GallenoOfficeCopyProgress:{e.JobId}");
+                singleInstanceKey: $"GallenoOfficeCopyProgress:{e.JobId}");
         });
     }
 
@@ -397,7 +399,7 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
         _ = CatchUpActiveGallenoCopyJobsAsync();
     }
 
-    /// <summary>ハブ再接続時の取りこぼし補完。既存の進捗ウィンドウは instanceKey による重複抑止で再オープンしない。</summary>
+    /// <summary>ハブ再接続時の取りこぼし補完。既存の進捗ウィンドウは singleInstanceKey による重複抑止で再オープンしない。</summary>
     private async Task CatchUpActiveGallenoCopyJobsAsync()
     {
         IReadOnlyList<OfficeActiveCopyJob> active;
@@ -419,7 +421,7 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
             await InvokeAsync(() =>
                 SubWindowService.OpenWindow(
                     typeof(GallenoOfficeCopyProgressWindow),
-                    options: new Dictionary<string, object?>
+                    parameters: new Dictionary<string, object?>
                     {
                         ["JobId"] = job.JobId,
                         ["SourceInfo"] = $"{job.SourceCode}　{job.SourceName}",
@@ -429,7 +431,7 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
                     },
                     title: "事業所複写の進捗",
                     width: 480, height: 360,
-                    instanceKey: $"GallenoOfficeCopyProgress:{job.JobId}"));
+                    singleInstanceKey: $"GallenoOfficeCopyProgress:{job.JobId}"));
         }
     }
 
@@ -449,7 +451,7 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
             {
                 SubWindowService.OpenWindow(
                     typeof(GallenoOfficeCopyProgressWindow),
-                    options: new Dictionary<string, object?>
+                    parameters: new Dictionary<string, object?>
                     {
                         ["JobId"] = e.JobId,
                         ["SourceInfo"] = own.SourceInfo,
@@ -459,7 +461,7 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
                     },
                     title: "事業所複写の進捗",
                     width: 480, height: 360,
-                    instanceKey: $"GallenoOfficeCopyProgress:{e.JobId}");
+                    singleInstanceKey: $"GallenoOfficeCopyProgress:{e.JobId}");
             }
         });
     }
@@ -951,7 +953,7 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
         builder.AddComponentParameter(30, "TriggerPivot", ContextMenuTriggerPivot.TopRight);
         builder.AddComponentParameter(31, "MenuAnchor", ContextMenuAnchor.TopLeft);
         builder.AddComponentParameter(32, "OffsetX", 10d);
-        builder.AddComponentParameter(33, "ChildContent", MenuButton("β版", OnMoreButtonClick, IconKey.NextGen));
+        builder.AddComponentParameter(33, "ChildContent", MenuButton("β版", null, IconKey.NextGen));
         builder.CloseComponent();
         builder.CloseElement();
 
@@ -1053,13 +1055,14 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
         builder.CloseElement();
     };
 
-    /// <summary>メニューを開く注記付きボタンを描画する。</summary>
-    private RenderFragment MenuButton(string annotation, Func<Task> onClick, IconKey iconKey) => builder =>
+    /// <summary>メニューを開く注記付きボタンを描画する。onClick が null のときはクリック処理を持たない（コンテキストメニューのトリガー用）。</summary>
+    private RenderFragment MenuButton(string annotation, Func<Task>? onClick, IconKey iconKey) => builder =>
     {
         builder.OpenComponent<NsButton>(0);
         builder.AddComponentParameter(1, "DropShadow", false);
         builder.AddComponentParameter(2, "Annotation", annotation);
-        builder.AddComponentParameter(3, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
+        if (onClick != null)
+            builder.AddComponentParameter(3, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
         builder.AddComponentParameter(4, "Width", NsRem.FromPx(40));
         builder.AddComponentParameter(5, "Disabled", !AppSettings.IsLoggedIn);
         builder.AddComponentParameter(6, "ChildContent", (RenderFragment)(icon =>

@@ -126,7 +126,7 @@ public class StartupOverlay : ComponentBase, IDisposable
  {
   builder.AddMarkupContent(0, "<img src=\"_content/Lanletro.Shared/images/logo/logo_lunoma.png\" class=\"startup-logo\">");
 
-  // PC 登録は PcRegistrationGateOrchestrator が MudDialog で出すので startup overlay には含めない。
+  // PC 登録は PcRegistrationGate が MudDialog で出すので startup overlay には含めない。
   switch (Startup.CurrentPhase)
   {
    case StartupPhase.CheckingMaintenance:

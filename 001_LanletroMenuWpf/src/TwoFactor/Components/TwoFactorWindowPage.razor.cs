@@ -173,14 +173,14 @@ namespace Lanletro.Menu.Wpf.TwoFactor.Components
             }
             if (ok)
             {
-                SnkBar.Success("再送リクエスト成功", optPara: new NsSnackbarOptions { VisibleStateDuration = 2000 });
+                SnkBar.Success("再送リクエスト成功", options: new NsSnackbarOptions { VisibleStateDuration = 2000 });
                 // The cooldown starts only after a successful resend, so a failed resend can be
                 // retried at once.
                 StartCooldown();
             }
             else
             {
-                SnkBar.Error("再送リクエスト失敗", optPara: new NsSnackbarOptions { VisibleStateDuration = 3000 });
+                SnkBar.Error("再送リクエスト失敗", options: new NsSnackbarOptions { VisibleStateDuration = 3000 });
             }
             _busy = false;
         }
