@@ -1,11 +1,13 @@
 using Microsoft.AspNetCore.Components.WebView.Wpf;
 using Microsoft.Extensions.DependencyInjection;
 using Lanletro.Menu.Wpf.Import;
+using Lanletro.Menu.Wpf.Lifecycle;
 using Lanletro.Menu.Wpf.Platform;
 using Lanletro.Menu.Wpf.Services;
 using Lanletro.Menu.Wpf.Startup;
 using Lanletro.Menu.Wpf.SubWindows;
 using Lanletro.Shared.Extensions;
+using Lanletro.Shared.Navigation;
 using Lanletro.Shared.Services.Import;
 using Lanletro.Shared.Settings;
 using Lanletro.Shared.Startup;
@@ -50,7 +52,15 @@ internal static class WpfHostServiceRegistration
         services.AddSingleton<IImportDndService, WpfImportDndService>();
 
         // ===== 起動・ホストサービス(issue 16 が登録する) =====
-        // IStartupService, ISubWindowService, IExternalLauncher, IMainWindowActivator, ILogoutTrigger …
+        // 起動フロー(WindowsSessionMonitor がルートから取り出すためシングルトン。フェーズの書き込み口も同じインスタンス)
+        services.AddSingleton<StartupService>();
+        services.AddSingleton<IStartupService>(sp => sp.GetRequiredService<StartupService>());
+        services.AddSingleton<IStartupPhaseHost>(sp => sp.GetRequiredService<StartupService>());
+        // サブウィンドウ・外部起動・メインウィンドウ前面化・× ボタンからのログアウト
+        services.AddSingleton<ISubWindowService, SubWindowService>();
+        services.AddSingleton<IExternalLauncher, ExternalLauncher>();
+        services.AddSingleton<IMainWindowActivator, MainWindowActivator>();
+        services.AddSingleton<ILogoutTrigger, LogoutTrigger>();
         // ===== ここまで =====
 
         return services;

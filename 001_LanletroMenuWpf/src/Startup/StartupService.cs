@@ -2,6 +2,7 @@ using System.Diagnostics;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Lanletro.Domain.AdminUser.Services.Abstractions;
+using Lanletro.Menu.Wpf.Auth;
 using Lanletro.Menu.Wpf.LayoutSize;
 using Lanletro.Menu.Wpf.TwoFactor;
 using Lanletro.Shared.Auth;
@@ -16,7 +17,7 @@ using Lanletro.Shared.ValueObjects;
 namespace Lanletro.Menu.Wpf.Startup;
 
 /// <summary>
-/// 起動フロー。メンテナンス確認 → サインイン（セッション・契約・PC 登録） → 二段階認証 →
+/// 起動フロー。メンテナンス確認 → サインイン（セッション・契約・PC 登録・利用者） → 二段階認証 →
 /// 情報取得（利用者・レイアウトサイズ・ハブ・ウォームアップ） → バージョン確認 → 起動完了、の順にフェーズを進め、
 /// 失敗したらそのフェーズで止まる。再試行は <see cref="RunStartupAsync"/> をもう一度呼ぶ。
 /// <para>
@@ -34,6 +35,7 @@ public sealed class StartupService : IStartupService, IStartupPhaseHost
     private const string ErrorMessageText = "起動処理中にエラーが発生しました。";
 
     private readonly IServiceProvider _services;
+    private readonly AuthConfig _authConfig;
     private readonly IAuthService _auth;
     private readonly ISessionTokenService _session;
     private readonly PcRegistrationCoordinator _pcRegistration;
@@ -53,6 +55,7 @@ public sealed class StartupService : IStartupService, IStartupPhaseHost
 
     public StartupService(
         IServiceProvider services,
+        AuthConfig authConfig,
         IAuthService auth,
         ISessionTokenService session,
         PcRegistrationCoordinator pcRegistration,
@@ -68,6 +71,7 @@ public sealed class StartupService : IStartupService, IStartupPhaseHost
         ILogger<StartupService> logger)
     {
         _services = services;
+        _authConfig = authConfig;
         _auth = auth;
         _session = session;
         _pcRegistration = pcRegistration;
@@ -152,14 +156,14 @@ public sealed class StartupService : IStartupService, IStartupPhaseHost
             {
                 _settings.Initialize(LayoutSizePresets.All[3].scale, _legacy.CustomerId);
             }
+            // Sign-in (interactive when needed). Auth:SkipLogin skips only this step: the session and
+            // its contract check below still decide.
             var accessToken = await _auth.GetApiAccessTokenAsync();
-            var claims = await _auth.GetClaimsAsync();
-            if (string.IsNullOrEmpty(accessToken) || !claims.TryGetValue("oid", out var oid) || string.IsNullOrEmpty(oid))
+            if (string.IsNullOrEmpty(accessToken) && !_authConfig.SkipLogin)
             {
                 Fail(StartupPhase.AuthFailed, AuthFailedMessage, isResume, stopwatch);
                 return;
             }
-            var userId = UserId.FromRaw(oid);
 
             // The session server also checks the contract; its refusal stops the start here.
             if (!await _session.RefreshAsync(force: true))
@@ -178,6 +182,13 @@ public sealed class StartupService : IStartupService, IStartupPhaseHost
                 Fail(StartupPhase.AuthFailed, PcUnavailableMessage, isResume, stopwatch);
                 return;
             }
+            var claims = await _auth.GetClaimsAsync();
+            if (!claims.TryGetValue("oid", out var oid) || string.IsNullOrEmpty(oid))
+            {
+                Fail(StartupPhase.AuthFailed, AuthFailedMessage, isResume, stopwatch);
+                return;
+            }
+            var userId = UserId.FromRaw(oid);
 
             ApplyPhase(StartupPhase.VerifyingTwoFactor, null);
             var twoFactor = await VerifyTwoFactorAsync(scoped, userId);
@@ -192,7 +203,7 @@ public sealed class StartupService : IStartupService, IStartupPhaseHost
             _settings.SetUserInfo(customerId, userId, claims.TryGetValue("name", out var name) ? name : string.Empty);
             // The steps below only add to a working start; a failure is logged and the start goes on.
             await TryAsync(() => scoped.GetRequiredService<ILayoutSizeService>().ApplyAsync(), "レイアウトサイズ適用");
-            await TryAsync(() => _notificationHub.ConnectAsync(accessToken), "NotificationHub 接続");
+            await TryAsync(() => _notificationHub.ConnectAsync(accessToken ?? string.Empty), "NotificationHub 接続");
             await TryAsync(() => _officeAuthorityHub.ConnectAsync(), "OfficeAuthorityHub 接続");
             await TryAsync(() => scoped.GetRequiredService<IAdminRevocationNotifier>().StartAsync(), "管理者通知の開始");
             foreach (var warmup in scoped.GetServices<IStartupWarmup>().Distinct())
