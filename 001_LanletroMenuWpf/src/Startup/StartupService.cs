@@ -17,7 +17,7 @@ using Lanletro.Shared.ValueObjects;
 namespace Lanletro.Menu.Wpf.Startup;
 
 /// <summary>
-/// 起動フロー。メンテナンス確認 → サインイン（セッション・契約・PC 登録・利用者） → 二段階認証 →
+/// 起動フロー。サインイン（セッション・契約・PC 登録・利用者） → メンテナンス確認 → 二段階認証 →
 /// 情報取得（利用者・レイアウトサイズ・ハブ・ウォームアップ） → バージョン確認 → 起動完了、の順にフェーズを進め、
 /// 失敗したらそのフェーズで止まる。再試行は <see cref="RunStartupAsync"/> をもう一度呼ぶ。
 /// <para>
@@ -142,15 +142,6 @@ public sealed class StartupService : IStartupService, IStartupPhaseHost
         var scoped = scope.ServiceProvider;
         try
         {
-            ApplyPhase(StartupPhase.CheckingMaintenance, null);
-            var maintenance = await scoped.GetRequiredService<IMaintenanceService>().GetCurrentStatusAsync();
-            MaintenanceInfo = maintenance.Schedule;
-            if (maintenance.IsOngoing)
-            {
-                ApplyPhase(StartupPhase.MaintenanceOngoing, null);
-                return;
-            }
-
             ApplyPhase(StartupPhase.Authenticating, null);
             if (!isResume)
             {
@@ -189,6 +180,16 @@ public sealed class StartupService : IStartupService, IStartupPhaseHost
                 return;
             }
             var userId = UserId.FromRaw(oid);
+
+            // The maintenance server is asked with the signed-in user's token.
+            ApplyPhase(StartupPhase.CheckingMaintenance, null);
+            var maintenance = await scoped.GetRequiredService<IMaintenanceService>().GetCurrentStatusAsync();
+            MaintenanceInfo = maintenance.Schedule;
+            if (maintenance.IsOngoing)
+            {
+                ApplyPhase(StartupPhase.MaintenanceOngoing, null);
+                return;
+            }
 
             ApplyPhase(StartupPhase.VerifyingTwoFactor, null);
             var twoFactor = await VerifyTwoFactorAsync(scoped, userId);
