@@ -145,5 +145,6 @@ public partial class MainWindow : Window
             _legacy.Version,
             _legacy.IsAsp,
             _legacy.AspUserName,
-            AppVersion.InformationalVersion);
+            AppVersion.InformationalVersion,
+            AppVersion.IsDebug);
 }
