@@ -12,6 +12,7 @@ public static class OfficeSelectDialogExtensions
 {
     /// <summary>
     /// ダイアログを開き、確定された事業所を返す。キャンセル・新規作成で閉じた場合は null。
+    /// 引数はダイアログのパラメータの宣言順に並ぶ。契約満期は次世代版の一覧（顧客DB）だけが持つ。
     /// </summary>
     /// <param name="onShown">表示したダイアログの参照を受け取る（呼出元からのクローズ用）。</param>
     public static async Task<GallenoDto?> ShowOfficeSelectDialogAsync(
