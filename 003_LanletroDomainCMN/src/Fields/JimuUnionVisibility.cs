@@ -35,12 +35,12 @@ public static class JimuUnionVisibility
     /// listed so a change to it re-evaluates the gate.
     /// </summary>
     public static VisibilityTable<JimuUnionVisibilitySource> Table { get; } = new(
-        ScreenId: ScreenId,
-        Gates:
+        screenId: ScreenId,
+        gates:
         [
             new(nameof(HoujinRegistered), HoujinRegistered,
-                Targets: [F.法人番号],
-                Sources: [F.法人番号登録有無]),
+                fields: [F.法人番号],
+                inputs: [F.法人番号登録有無]),
         ]);
 
     /// <summary>

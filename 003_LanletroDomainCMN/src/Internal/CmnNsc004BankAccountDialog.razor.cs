@@ -476,7 +476,7 @@ namespace Lanletro.Domain.CMN.Internal
                 null,
                 BankSearchParameters(),
                 SearchWindowTitle("銀行コード検索"),
-                key: BankSearchKey,
+                singleInstanceKey: BankSearchKey,
                 ownerWindowId: OwnerWindowId,
                 width: 640,
                 height: 540);
@@ -502,7 +502,7 @@ namespace Lanletro.Domain.CMN.Internal
                 null,
                 BranchSearchParameters(),
                 SearchWindowTitle("支店コード検索"),
-                key: BranchSearchKey,
+                singleInstanceKey: BranchSearchKey,
                 ownerWindowId: OwnerWindowId,
                 width: 640,
                 height: 540);

@@ -227,11 +227,11 @@ public class CmnNsc002Page : NsListPageBase<KenpoUnionDto>
         // The session key is per code, with "new" for an empty code, so a second open of the same
         // record reports AlreadyOpen instead of creating another window.
         var outcome = SubWindow.OpenWindow(
-            componentType: typeof(CmnNsc002DetailPage),
+            pageType: typeof(CmnNsc002DetailPage),
             parameters: new Dictionary<string, object?> { ["Code"] = code.Value ?? "" },
             title: SubWindowTitle.Detail("健康保険組合詳細", recordSegment: RecordSegment(code)),
-            sessionKey: $"cmn-nsc002-{code.Value ?? "new"}",
-            parentWindowId: WindowId == Guid.Empty ? null : WindowId,
+            singleInstanceKey: $"cmn-nsc002-{code.Value ?? "new"}",
+            ownerWindowId: WindowId == Guid.Empty ? null : WindowId,
             width: 1280,
             height: 720);
         if (outcome == SubWindowOpenOutcome.Reactivated) SnackbarPresets.AlreadyOpen(Snackbar);

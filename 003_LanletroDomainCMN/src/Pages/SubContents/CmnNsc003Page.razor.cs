@@ -187,10 +187,10 @@ public class CmnNsc003Page : NsListPageBase<KikinOrgDto>
         if (SubWindow.OpenWindow(typeof(CmnNsc003DetailPage),
                 parameters: new Dictionary<string, object?> { ["Code"] = code.Value ?? string.Empty },
                 title: SubWindowTitle.Detail("厚生年金基金団体詳細", recordSegment: RecordSegment(code)),
-                registrationKey: "cmn-nsc003-" + (code.Value ?? "new"),
+                singleInstanceKey: "cmn-nsc003-" + (code.Value ?? "new"),
                 width: 1280d,
                 height: 720d,
-                parentWindowId: WindowId == Guid.Empty ? default(Guid?) : WindowId) == SubWindowOpenOutcome.Reactivated)
+                ownerWindowId: WindowId == Guid.Empty ? default(Guid?) : WindowId) == SubWindowOpenOutcome.Reactivated)
             SnackbarPresets.AlreadyOpen(Snackbar);
     }
 
@@ -325,7 +325,7 @@ public class CmnNsc003Page : NsListPageBase<KikinOrgDto>
                 return;
             }
 
-            var result = await Service.ImportAsync(rows, DuplicateHandling.Overwrite, existing: [.. existingKeys]);
+            var result = await Service.ImportAsync(rows, DuplicateHandling.Overwrite, boundFieldIds: [.. existingKeys]);
             // The list is reloaded before results are shown, so rows that were imported appear
             // even when some rows failed.
             await LoadAsync();                                              // 一覧を再取得

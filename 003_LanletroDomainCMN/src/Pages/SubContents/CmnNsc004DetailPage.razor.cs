@@ -19,6 +19,11 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
+using System.Text.Json;
+using Microsoft.JSInterop;
+using Lanletro.Shared.Enums.NsModal;
+using Lanletro.Shared.Models;
+using Lanletro.Shared.SubWindows;
 
 namespace Lanletro.Domain.CMN.Pages.SubContents;
 
@@ -117,6 +122,26 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
         b.AddContent(24, Title);
         b.CloseElement();
         b.CloseElement();
+    }
+
+    /// <summary>郵便番号（入力完了・フォーカス離脱で住所を自動検索、検索ボタンで住所検索画面）。</summary>
+    private void RenderPostalCodeRow(RenderTreeBuilder r)
+    {
+        r.OpenComponent<NsPostNo>(198);
+        r.AddComponentParameter(199, "FieldName", nameof(JimuUnionField.PostalCode));
+        r.AddComponentParameter(200, "OnSearch", EventCallback.Factory.Create(this, _postalSearch.OpenAddressSearchAsync));
+        r.AddComponentParameter(201, "OnGroupFocusIn", EventCallback.Factory.Create<FocusEventArgs>(this, _postalSearch.OnFocusIn));
+        r.AddComponentParameter(202, "OnGroupFocusOut", EventCallback.Factory.Create<FocusEventArgs>(this, _postalSearch.OnFocusOut));
+        r.AddComponentParameter(203, "OnInputCompleted", EventCallback.Factory.Create(this, _postalSearch.OnInputCompleted));
+        r.AddComponentParameter(204, "CustomErrorTexts", FieldErrors(JimuUnionField.PostalCode));
+        r.AddComponentParameter(205, "CollapseErrors", true);
+        r.AddComponentParameter(206, "Value", _work.Master.郵便番号);
+        r.AddComponentParameter(207, "ValueChanged", EventCallback.Factory.Create<string>(this, v =>
+        {
+            _work.Master.郵便番号 = v;
+            ClearFieldError(JimuUnionField.PostalCode);
+        }));
+        r.CloseComponent();
     }
 
     /// <summary>左側のセクションナビ（開閉トグル＋アンカー）。</summary>
@@ -338,9 +363,9 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
 
                 f.OpenComponent<NsFormRow>(195);
                 f.AddComponentParameter(196, "Label", "郵便番号");
-                // The postal code row's content comes from the PostalCodeField method group and is
-                // not built inline like the other rows.
-                f.AddAttribute(197, "ChildContent", (RenderFragment)PostalCodeField);
+                // The postal code row's content comes from the RenderPostalCodeRow method group and
+                // is not built inline like the other rows.
+                f.AddAttribute(197, "ChildContent", (RenderFragment)RenderPostalCodeRow);
                 f.CloseComponent();
 
                 f.OpenComponent<NsFormRow>(209);
@@ -1218,5 +1243,90 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
         b.AddComponentParameter(797, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnSave));
         b.CloseComponent();
         b.CloseElement();
+    }
+
+
+
+    internal readonly JimuUnionEditWork _work = new();
+
+    private bool _expBasic = true;
+    private bool _expRoho = true;
+    private bool _expBank = true;
+    private bool _expYobi = true;
+
+    /// <summary>
+    /// Ordinal comparison, so codes differing only by case or culture rules count as distinct.
+    /// </summary>
+    private IReadOnlySet<string> _bankDupCodes = new HashSet<string>(StringComparer.Ordinal);
+    /// <summary>
+    /// Keyed by row id; each entry holds the byte-length fields that are too long for that row.
+    /// </summary>
+    private readonly Dictionary<int, IReadOnlySet<JimuUnionBankByteField>> _bankOverlongByRowId = new();
+
+    private List<string> _prefCodes = CmnFormat.PrefectureCodes.ToList();
+    private Func<string, string> _prefLabel = c => CmnFormat.Prefecture(c);
+
+    /// <summary>
+    /// A null rowId means a new account; the dialog title and the cancel handling below both depend
+    /// on it.
+    /// </summary>
+    private async Task OpenBankDialogAsync(int? rowId, JimuUnionBankAccountDto item, bool initiallyDeleted)
+    {
+        var bridge = new NsModalDelegationBridge();
+        var opts = new NsModalOptions
+        {
+            Title = rowId is null ? "銀行口座登録 — 新規" : "銀行口座登録 — 編集",
+            TitleAccentColor = "#416DBF",
+            ShowFooter = false,
+            ShowCloseButton = false,
+            DialogFullCreated = true,
+            Width = "44rem",
+            OnBackdropClick = bridge.RequestCloseAsync,
+        };
+        // Set only by the OnConfirmed callback, so it stays false when the dialog is closed by the
+        // backdrop or cancelled.
+        var confirmed = false;
+        // The bridge is exposed while the dialog is open so other code can close it; the finally
+        // block clears it even if the dialog throws.
+        _activeModalCloseBridge = bridge;
+        try
+        {
+            await NsModal.ShowAsync<CmnNsc004BankAccountDialog>(opts, new Dictionary<string, object?>
+            {
+                ["RowId"] = rowId,
+                ["Item"] = item,
+                ["InitiallyDeleted"] = initiallyDeleted,
+                ["OwnerWindowId"] = WindowId,
+                ["ParentWindowTitle"] = WindowTitle,
+                ["CloseBridge"] = bridge,
+                ["OnConfirmed"] = EventCallback.Factory.Create<CmnBankEditResult>(
+                  this, r => { confirmed = true; OnBankConfirmed(r); }),
+            });
+        }
+        finally
+        {
+            _activeModalCloseBridge = null;
+        }
+
+        // A new entry that closes without confirmation reopens the reserve section and asks for
+        // focus there; edits and confirmed entries leave sections as they are.
+        if (rowId is null && !confirmed) { _expYobi = true; _pendingYobiFocus = true; }
+        StateHasChanged();
+    }
+
+    private enum RohoView
+    {
+        Standard = 0,
+        Ex1 = 1,
+        Ex2 = 2,
+        Ex3 = 3,
+    }
+
+    private enum Section
+    {
+        Basic = 0,
+        Roho = 1,
+        Bank = 2,
+        Yobi = 3,
     }
 }

@@ -193,10 +193,10 @@ public partial class CmnNsc004Page
             typeof(CmnNsc004DetailPage),
             parameters: new Dictionary<string, object?> { ["Code"] = code.Value ?? "" },
             title: SubWindowTitle.Detail("労働保険事務組合詳細", recordSegment: RecordSegment(code)),
-            id: $"cmn-nsc004-{code.Value ?? "new"}",
-            parentWindowId: WindowId != Guid.Empty ? WindowId : null,
-            minWidth: 1280,
-            minHeight: 720
+            singleInstanceKey: $"cmn-nsc004-{code.Value ?? "new"}",
+            ownerWindowId: WindowId != Guid.Empty ? WindowId : null,
+            width: 1280,
+            height: 720
         );
         if (outcome == SubWindowOpenOutcome.Reactivated) SnackbarPresets.AlreadyOpen(Snackbar);
     }

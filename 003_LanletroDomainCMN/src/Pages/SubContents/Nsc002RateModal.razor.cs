@@ -239,7 +239,7 @@ public class Nsc002RateModalBody : ComponentBase, IDisposable
     private RenderFragment RateField(KenpoUnionRateCell cell)
     {
         // Any row other than 自社 edits the employee-side burden.
-        var b = cell.Row == KenpoUnionRateRow.自社 ? Own : Emp;
+        var b = cell.Row == KenpoUnionRateRow.事業主 ? Own : Emp;
         // The subtotal and total items are derived values, so they are rendered disabled and
         // without the range tooltip.
         var editable = !(cell.Item == KenpoUnionRateItem.小計 || cell.Item == KenpoUnionRateItem.合計);

@@ -31,8 +31,9 @@ public sealed record UpdateJimuUnionRequest
     public string? 予備欄02 { get; init; }
     public string? 予備欄03 { get; init; }
     /// <summary>
-    /// Both collections also default to empty.
+    /// Both collections default to null, which the services read as "unchanged"; a list (even an
+    /// empty one) replaces the stored rows.
     /// </summary>
-    public IReadOnlyList<JimuUnionRohoDto> RohoNumbers { get; init; } = [];
-    public IReadOnlyList<JimuUnionBankAccountDto> BankAccounts { get; init; } = [];
+    public IReadOnlyList<JimuUnionRohoDto>? RohoNumbers { get; init; }
+    public IReadOnlyList<JimuUnionBankAccountDto>? BankAccounts { get; init; }
 }

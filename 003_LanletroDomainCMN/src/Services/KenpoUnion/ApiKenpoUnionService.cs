@@ -4,7 +4,6 @@ using Microsoft.Extensions.Logging;
 using Lanletro.Domain.CMN.Services.Import;
 using Lanletro.Shared.ApiClient;
 using Lanletro.Shared.Import;
-using Lanletro.Shared.Local;
 using Lanletro.Shared.Settings;
 using Lanletro.Shared.ValueObjects;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using Lanletro.Shared.ValueObjects.KenpoUnion;
 using Lanletro.Shared.Messages;
 using Lanletro.Shared.ValueObjects;
 

@@ -66,3 +66,22 @@ public class SyahoRatePeriodDto
 {
     public string 適用開始日 { get; set; }
 }
+
+/// <summary>料率1期間の保存内容。</summary>
+public class SaveSyahoRateRequest
+{
+    public KenpoUnionRateSeq 健保組合料率SEQ { get; set; }
+    public string 適用開始日 { get; set; } = "";
+    /// <summary>新しい適用期間として登録するか（既存期間の訂正なら false）。</summary>
+    public bool IsNewPeriod { get; set; }
+    public SyahoRateBurden 従業員 { get; set; } = new();
+    public SyahoRateBurden 事業主 { get; set; } = new();
+}
+
+/// <summary>料率の差分（追加・変更・削除する SEQ）。</summary>
+public class SaveSyahoRateChanges
+{
+    public List<SaveSyahoRateRequest> Adds { get; set; } = [];
+    public List<SaveSyahoRateRequest> Updates { get; set; } = [];
+    public List<int> DeleteSeqs { get; set; } = [];
+}

@@ -256,7 +256,7 @@ public class InMemoryKikinOrgService : IKikinOrgService
             // 削除: DELETE 対象の SEQ に一致する行を除去
             var deleteSet = diff.DeleteSeqs.ToHashSet();
             // Rows without a SEQ can never match a delete request and are always kept.
-            list.RemoveAll(p => !p.基金団体料率SEQ.IsUnset && deleteSet.Contains(p.基金団体料率SEQ.Value));
+            list.RemoveAll(p => !p.基金団体料率SEQ.IsUnset() && deleteSet.Contains(p.基金団体料率SEQ.Value));
 
             // 変更: SEQ 一致の行を差分で上書き
             foreach (var upd in diff.Updates)
@@ -320,7 +320,7 @@ public class InMemoryKikinOrgService : IKikinOrgService
         foreach (var rate in rates)
         {
             var copy = rate.Clone();
-            if (copy.基金団体料率SEQ.IsUnset)
+            if (copy.基金団体料率SEQ.IsUnset())
             {
                 copy.基金団体料率SEQ = KikinOrgRateSeq.Existing(_nextRateSeq++);
             }
