@@ -93,8 +93,7 @@ public class CMNModule : IDomainModule
         {
             // インメモリ実装へのフォールバック
             services.AddSingleton<ICodeMasterService, InMemoryCodeMasterService>();
-            // Without SystemDbApi there is no prefecture master registration at all, so any
-            // consumer of IPrefectureMasterService fails to resolve in that configuration.
+            services.AddSingleton<IPrefectureMasterService, InMemoryPrefectureMasterService>();
             services.AddSingleton<IKubunLoader, InMemoryKubunLoader>();
         }
 

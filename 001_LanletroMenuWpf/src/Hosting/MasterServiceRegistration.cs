@@ -105,6 +105,7 @@ internal static class MasterServiceRegistration
             // Shared.Wpf 側サービスを InMemory で補完。
             services.AddSingleton<IMasterLookupService, InMemoryMasterLookupService>();
             services.AddSingleton<IAddressSearchService, InMemoryAddressSearchService>();
+            services.AddSingleton<IPrefectureMasterService, InMemoryPrefectureMasterService>();
             services.AddSingleton<IPensionOfficeSearchService, InMemoryPensionOfficeSearchService>();
             services.AddSingleton<ITaxOfficeSearchService, InMemoryTaxOfficeSearchService>();
             services.AddSingleton<ILaborStandardsOfficeSearchService, InMemoryLaborStandardsOfficeSearchService>();
