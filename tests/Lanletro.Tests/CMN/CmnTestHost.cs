@@ -1,0 +1,123 @@
+using Bunit;
+using Xunit;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using MudBlazor.Services;
+using Lanletro.Domain.CMN;
+using Lanletro.Domain.CMN.Services.JimuUnion;
+using Lanletro.Domain.CMN.Services.KenpoUnion;
+using Lanletro.Domain.CMN.Services.KikinOrg;
+using Lanletro.Shared.Abstractions;
+using Lanletro.Shared.Extensions;
+using Lanletro.Shared.Models;
+using Lanletro.Shared.Navigation;
+using Lanletro.Shared.Services.AddressSearch;
+using Lanletro.Shared.Services.CodeMaster;
+using Lanletro.Shared.Services.DomainMenu;
+using Lanletro.Shared.Services.FinanceInst;
+using Lanletro.Shared.Services.Import;
+using Lanletro.Shared.Services.PrefectureMaster;
+using Lanletro.Shared.Services.SpreadItem;
+
+namespace Lanletro.Tests.CMN;
+
+/// <summary>
+/// A bUnit context with the CMN pages' services as the host registers them under Auth:SkipLogin
+/// (Shared services, MudBlazor, the in-memory masters), and the dialog provider rendered. The WPF
+/// host's window and file services are replaced by <see cref="HostWindows"/>.
+/// </summary>
+internal sealed class CmnTestHost : IAsyncDisposable
+{
+    public BunitContext Ctx { get; } = new();
+    public HostWindows Windows { get; } = new();
+    public IRenderedComponent<MudDialogProvider> Dialogs { get; }
+    public IRenderedComponent<MudSnackbarProvider> Snackbars { get; }
+
+    public CmnTestHost()
+    {
+        Ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        var s = Ctx.Services;
+        s.AddLogging();
+        s.AddMudServices();
+        s.AddSharedServices();
+        // 001 Hosting: DomainModuleRegistration and the SkipLogin branch of MasterServiceRegistration
+        s.AddSingleton<IDomainModule, CMNModule>();
+        s.AddSingleton<IDomainRegistry, DomainRegistry>();
+        s.AddSingleton<InMemorySpreadItemSettingService>();
+        s.AddSingleton<ISpreadItemSettingService>(sp => sp.GetRequiredService<InMemorySpreadItemSettingService>());
+        s.AddSingleton<ICodeMasterService, InMemoryCodeMasterService>();
+        s.AddSingleton<IKubunLoader, InMemoryKubunLoader>();
+        s.AddSingleton<IImportPresetService, InMemoryImportPresetService>();
+        s.AddSingleton<IAddressSearchService, InMemoryAddressSearchService>();
+        s.AddSingleton<IPrefectureMasterService, InMemoryPrefectureMasterService>();
+        s.AddSingleton<IFinanceInstService, InMemoryFinanceInstService>();
+        s.AddSingleton<IKenpoUnionService, InMemoryKenpoUnionService>();
+        s.AddSingleton<IKikinOrgService, InMemoryKikinOrgService>();
+        s.AddSingleton<IJimuUnionService, InMemoryJimuUnionService>();
+        s.AddSingleton<ISubWindowService>(Windows);
+        s.AddSingleton<IFileOpenService>(Windows);
+        s.AddSingleton<IDomainMenuService>(Windows);
+        s.AddSingleton<IExternalLauncher>(Windows);
+        s.AddSingleton<IArgumentResolver>(Windows);
+        Ctx.Render<MudPopoverProvider>();
+        Dialogs = Ctx.Render<MudDialogProvider>();
+        Snackbars = Ctx.Render<MudSnackbarProvider>();
+    }
+
+    public T Get<T>() where T : notnull => Ctx.Services.GetRequiredService<T>();
+
+    /// <summary>Renders a page in a sub-window of its own id.</summary>
+    public IRenderedComponent<TPage> Open<TPage>(string code = "") where TPage : Microsoft.AspNetCore.Components.IComponent
+        => Ctx.Render<TPage>(p => p.AddCascadingValue(Windows.NewWindowId()).TryAdd("Code", code));
+
+    /// <summary>Clicks the button of the open message box or modal whose text is <paramref name="text"/>.</summary>
+    public void Answer(string text)
+    {
+        Dialogs.WaitForAssertion(() => Assert.Contains(Dialogs.FindAll("button"), b => b.TextContent.Trim() == text));
+        Dialogs.FindAll("button").First(b => b.TextContent.Trim() == text).Click();
+    }
+
+    public ValueTask DisposeAsync() => Ctx.DisposeAsync();
+}
+
+/// <summary>The WPF host's sub-window, file-open, menu, launcher and argument services, recorded instead of shown.</summary>
+internal sealed class HostWindows : ISubWindowService, IFileOpenService, IDomainMenuService, IExternalLauncher, IArgumentResolver
+{
+    public List<(Type Page, Dictionary<string, object?>? Parameters)> Opened { get; } = new();
+    public List<Guid> Closed { get; } = new();
+    public FileOpenResult? NextFile { get; set; }
+    private Guid _last;
+
+    public Guid NewWindowId() => _last = Guid.NewGuid();
+
+    public SubWindowOpenOutcome OpenWindow(Type pageType, Type? layoutType = null, Dictionary<string, object?>? parameters = null, string? title = null, double? sizeRatio = null, string? singleInstanceKey = null, double? width = null, double? height = null, bool ownerless = false, Guid? ownerWindowId = null, double? clientWidth = null, double? clientHeight = null)
+    {
+        Opened.Add((pageType, parameters));
+        return SubWindowOpenOutcome.Opened;
+    }
+
+    public void CloseWindow(Guid windowId) => Closed.Add(windowId);
+    public void CloseCurrentWindow() => Closed.Add(_last);
+    public void CloseWindowsWhere(Func<Type?, bool> pageTypeMatches) { }
+    public void UpdateWindowTitle(Guid windowId, string title) { }
+    public void UpdateSingleInstanceKey(Guid windowId, string? newKey) { }
+    public void RefreshWindowParameters(string singleInstanceKey, Dictionary<string, object?>? parameters) { }
+    public void CloseWindowByKey(string singleInstanceKey) { }
+    public bool IsShuttingDown => false;
+    public void BeginShutdown() { }
+    public void RegisterCloseHandler(Guid windowId, ISubWindowCloseHandler handler) { }
+    public void UnregisterCloseHandler(Guid windowId) { }
+    public void RegisterChildWindow(Guid parentId, Guid childId) { }
+
+    public Task<FileOpenResult?> OpenAsync() => Task.FromResult(NextFile);
+
+    public IEnumerable<MenuItem> GetDomainMenuLayout(string domainId) => [];
+    public string? GetMenuCategory(string categoryId) => null;
+
+    public Task OpenUrlAsync(string url) => Task.CompletedTask;
+    public Task OpenFileAsync(string filePath) => Task.CompletedTask;
+    public Task OpenAppAsync(string path, string? arguments) => Task.CompletedTask;
+    public string? Resolve(MenuItem menuItem) => menuItem.Arguments;
+    public string? Resolve(string? arguments) => arguments;
+    public void Register(string menuId, Func<MenuItem, string?> factory) { }
+}
