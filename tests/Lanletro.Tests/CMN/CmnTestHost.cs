@@ -18,13 +18,15 @@ using Lanletro.Shared.Services.FinanceInst;
 using Lanletro.Shared.Services.Import;
 using Lanletro.Shared.Services.PrefectureMaster;
 using Lanletro.Shared.Services.SpreadItem;
+using Lanletro.Shared.Settings;
+using Lanletro.Tests.Shared.Services;
 
 namespace Lanletro.Tests.CMN;
 
 /// <summary>
 /// A bUnit context with the CMN pages' services as the host registers them under Auth:SkipLogin
 /// (Shared services, MudBlazor, the in-memory masters), and the dialog provider rendered. The WPF
-/// host's window and file services are replaced by <see cref="HostWindows"/>.
+/// host's window and file services are replaced by <see cref="HostWindows"/>, its menu and launcher by do-nothing fakes.
 /// </summary>
 internal sealed class CmnTestHost : IAsyncDisposable
 {
@@ -56,9 +58,7 @@ internal sealed class CmnTestHost : IAsyncDisposable
         s.AddSingleton<IJimuUnionService, InMemoryJimuUnionService>();
         s.AddSingleton<ISubWindowService>(Windows);
         s.AddSingleton<IFileOpenService>(Windows);
-        s.AddSingleton<IDomainMenuService>(Windows);
-        s.AddSingleton<IExternalLauncher>(Windows);
-        s.AddSingleton<IArgumentResolver>(Windows);
+        SharedServicesHost.AddHostFakes(s, typeof(IDomainMenuService), typeof(IExternalLauncher), typeof(IArgumentResolver), typeof(ILegacySystemService));
         Ctx.Render<MudPopoverProvider>();
         Dialogs = Ctx.Render<MudDialogProvider>();
         Snackbars = Ctx.Render<MudSnackbarProvider>();
@@ -80,8 +80,8 @@ internal sealed class CmnTestHost : IAsyncDisposable
     public ValueTask DisposeAsync() => Ctx.DisposeAsync();
 }
 
-/// <summary>The WPF host's sub-window, file-open, menu, launcher and argument services, recorded instead of shown.</summary>
-internal sealed class HostWindows : ISubWindowService, IFileOpenService, IDomainMenuService, IExternalLauncher, IArgumentResolver
+/// <summary>The WPF host's sub-window and file-open services, recorded instead of shown.</summary>
+internal sealed class HostWindows : ISubWindowService, IFileOpenService
 {
     public List<(Type Page, Dictionary<string, object?>? Parameters)> Opened { get; } = new();
     public List<Guid> Closed { get; } = new();
@@ -110,14 +110,4 @@ internal sealed class HostWindows : ISubWindowService, IFileOpenService, IDomain
     public void RegisterChildWindow(Guid parentId, Guid childId) { }
 
     public Task<FileOpenResult?> OpenAsync() => Task.FromResult(NextFile);
-
-    public IEnumerable<MenuItem> GetDomainMenuLayout(string domainId) => [];
-    public string? GetMenuCategory(string categoryId) => null;
-
-    public Task OpenUrlAsync(string url) => Task.CompletedTask;
-    public Task OpenFileAsync(string filePath) => Task.CompletedTask;
-    public Task OpenAppAsync(string path, string? arguments) => Task.CompletedTask;
-    public string? Resolve(MenuItem menuItem) => menuItem.Arguments;
-    public string? Resolve(string? arguments) => arguments;
-    public void Register(string menuId, Func<MenuItem, string?> factory) { }
 }
