@@ -58,7 +58,7 @@ internal sealed class CmnTestHost : IAsyncDisposable
         s.AddSingleton<IJimuUnionService, InMemoryJimuUnionService>();
         s.AddSingleton<ISubWindowService>(Windows);
         s.AddSingleton<IFileOpenService>(Windows);
-        SharedServicesHost.AddHostFakes(s, typeof(IDomainMenuService), typeof(IExternalLauncher), typeof(IArgumentResolver), typeof(ILegacySystemService));
+        SharedServicesHost.AddHostFakes(s, typeof(IDomainMenuService), typeof(IExternalLauncher), typeof(IArgumentResolver), typeof(ILegacySystemService), typeof(IImportDndService));
         Ctx.Render<MudPopoverProvider>();
         Dialogs = Ctx.Render<MudDialogProvider>();
         Snackbars = Ctx.Render<MudSnackbarProvider>();

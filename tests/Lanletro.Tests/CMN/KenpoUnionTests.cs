@@ -14,6 +14,8 @@ public sealed class KenpoUnionTests
         await using var host = new CmnTestHost();
         var service = host.Get<IKenpoUnionService>();
         var code = KenpoUnionCode.FromRaw("31");
+        var list = host.Ctx.Render<CmnNsc002Page>();
+        list.WaitForAssertion(() => Assert.Contains("東京デモ健康保険組合", list.Markup));
 
         var create = host.Open<CmnNsc002DetailPage>();
         create.WaitForAssertion(() => create.Find("[data-ns-field=Code] input"));
@@ -31,6 +33,8 @@ public sealed class KenpoUnionTests
         create.WaitForAssertion(() => Assert.Single(host.Windows.Closed));
         Assert.Equal("テスト健康保険組合", (await service.GetAsync(code)).健保組合名称);
         Assert.Single(await service.GetRatesAsync(code));
+        // the list reloads on the detail's change event
+        list.WaitForAssertion(() => Assert.Contains("テスト健康保険組合", list.Markup));
 
         var edit = host.Open<CmnNsc002DetailPage>("31");
         edit.WaitForAssertion(() => Assert.Contains("テスト健康保険組合", edit.Markup));
