@@ -1245,8 +1245,6 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
         b.CloseElement();
     }
 
-
-
     internal readonly JimuUnionEditWork _work = new();
 
     private bool _expBasic = true;
