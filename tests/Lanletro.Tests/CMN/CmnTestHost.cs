@@ -38,6 +38,8 @@ internal sealed class CmnTestHost : IAsyncDisposable
     public CmnTestHost()
     {
         Ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        // Saves go through message boxes and reloads; give a loaded CI machine time to render them.
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         var s = Ctx.Services;
         s.AddLogging();
         s.AddMudServices();
