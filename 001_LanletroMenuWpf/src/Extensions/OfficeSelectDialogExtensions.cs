@@ -6,14 +6,15 @@ using Lanletro.Shared.Models;
 namespace Lanletro.Menu.Wpf.Extensions;
 
 /// <summary>
-/// 事業所選択ダイアログ(<see cref="OfficeSelectDialog"/>)を開く拡張メソッド。
+/// 事業所選択ダイアログ（<see cref="OfficeSelectDialog"/>）を開く。現行版・次世代版の選択サービスが共用する。
 /// </summary>
 public static class OfficeSelectDialogExtensions
 {
     /// <summary>
-    /// 事業所選択ダイアログを開き、確定された事業所を返す(キャンセル時は null)。
-    /// <paramref name="onDialogReference"/> には表示したダイアログの参照が渡される(呼出元から閉じるため)。
+    /// ダイアログを開き、確定された事業所を返す。キャンセル・新規作成で閉じた場合は null。
+    /// 引数はダイアログのパラメータの宣言順に並ぶ。契約満期は次世代版の一覧（顧客DB）だけが持つ。
     /// </summary>
+    /// <param name="onShown">表示したダイアログの参照を受け取る（呼出元からのクローズ用）。</param>
     public static async Task<GallenoDto?> ShowOfficeSelectDialogAsync(
         this IDialogService dialogService,
         IReadOnlyList<GallenoDto> offices,
@@ -23,36 +24,28 @@ public static class OfficeSelectDialogExtensions
         Func<Task<IReadOnlyList<GallenoDto>>>? officesReloader,
         Func<Task>? onCreateNew,
         bool closeAfterCreateNew,
-        bool showContractExpiry,
+        bool showRefreshButton,
         OfficeSelectSystem logSystem,
-        Action<IDialogReference>? onDialogReference,
-        bool showRefreshButton)
+        Action<IDialogReference>? onShown,
+        bool showContractExpiry)
     {
         var parameters = new DialogParameters<OfficeSelectDialog>
         {
-            { x => x.Offices, offices },
-            { x => x.SelectedOffice, selectedOffice },
-            { x => x.Title, title },
-            { x => x.ShowAdminBadge, showAdminBadge },
-            { x => x.OfficesReloader, officesReloader },
-            { x => x.OnCreateNew, onCreateNew },
-            { x => x.CloseAfterCreateNew, closeAfterCreateNew },
-            { x => x.ShowContractExpiry, showContractExpiry },
-            { x => x.LogSystem, logSystem },
-            { x => x.ShowRefreshButton, showRefreshButton },
+            { d => d.Offices, offices },
+            { d => d.SelectedOffice, selectedOffice },
+            { d => d.Title, title },
+            { d => d.ShowAdminBadge, showAdminBadge },
+            { d => d.OfficesReloader, officesReloader },
+            { d => d.OnCreateNew, onCreateNew },
+            { d => d.CloseAfterCreateNew, closeAfterCreateNew },
+            { d => d.ShowRefreshButton, showRefreshButton },
+            { d => d.LogSystem, logSystem },
+            { d => d.ShowContractExpiry, showContractExpiry },
         };
-        // The dialog draws its own header and handles Escape and its buttons itself.
-        var options = new DialogOptions
-        {
-            NoHeader = true,
-            MaxWidth = MaxWidth.False,
-            CloseOnEscapeKey = false,
-            BackdropClick = false,
-            Position = DialogPosition.Center,
-        };
-
+        // The dialog draws its own title row and handles Escape through its key hook.
+        var options = new DialogOptions { NoHeader = true, MaxWidth = MaxWidth.False, CloseOnEscapeKey = false };
         var dialog = await dialogService.ShowAsync<OfficeSelectDialog>(title, parameters, options);
-        onDialogReference?.Invoke(dialog);
+        onShown?.Invoke(dialog);
         var result = await dialog.Result;
         return result is { Canceled: false, Data: GallenoDto office } ? office : null;
     }
