@@ -9,12 +9,12 @@ using Lanletro.Shared.TwoFactor;
 namespace Lanletro.Menu.Wpf.Hosting;
 
 /// <summary>
-/// セッショントークン/認証(2FA・メール OTP)系サービスと Microsoft 認証設定の登録を担う内部クラス。
+/// 認証(2FA・メール OTP)系サービスと Microsoft 認証設定の登録を担う内部クラス。
 /// </summary>
 internal static class AuthServiceRegistration
 {
     /// <summary>
-    /// 2FA 連携コーディネーター・認証設定・セッショントークン・
+    /// 2FA 連携コーディネーター・認証設定・
     /// 2FA 検証状態・Microsoft 認証サービス・BearerAuthHandler(セッショントークン/顧客DBトークン)・
     /// 2FA/メール OTP の HttpClient を DI へ登録する(AddWpfAuthServices)。
     /// </summary>
@@ -43,15 +43,7 @@ internal static class AuthServiceRegistration
         // Message handlers are transient because each HttpClient pipeline takes its own handler
         // instance.
         services.AddTransient<Lanletro.Shared.Auth.CustomerDbBearerAuthHandler>();
-        // セッショントークンサービス
-        services.AddSingleton<Lanletro.Shared.Auth.ISessionTokenService, Lanletro.Shared.Auth.ApiSessionTokenService>();
-        services.AddHttpClient("SessionTokenClient", (client) =>
-            {
-                // Throws when the endpoint is not an absolute URI; this runs when the client is
-                // created, not when it is registered.
-                client.BaseAddress = new Uri(endpoints.SystemDb);
-            })
-            .AddHttpMessageHandler<BearerAuthHandler>();
+        // セッショントークンサービスはモードごとのホーム用サービス(AddHomeServices / AddHomeApiServices)が登録する。
         // 2FA/メール OTP クライアント(ITwoFactorClient は顧客DB API、IMailOtpClient はメール OTP API)
         services.AddHttpClient<Lanletro.Shared.TwoFactor.ITwoFactorClient, TwoFactor.TwoFactorApiClient>((client) =>
             {
