@@ -341,9 +341,9 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
             typeof(GallenoNsj002DetailPage),
             parameters: dict,
             title: SubWindowTitle.Detail("年間所定労働詳細", OfficeSegment, RecordSegment(seq)),
-            id: $@"{fragmentId}-{(seq?.ToString() ?? "new")}",
+            singleInstanceKey: $@"{fragmentId}-{(seq?.ToString() ?? "new")}",
             width: 640, height: 720,
-            openerWindowId: WindowId == Guid.Empty ? null : WindowId);
+            ownerWindowId: WindowId == Guid.Empty ? null : (Guid?)WindowId);
         // When the window was already open it is focused and the user is told.
         if (outcome == Lanletro.Shared.Navigation.SubWindowOpenOutcome.Reactivated) Snackbar.AlreadyOpen();
     }

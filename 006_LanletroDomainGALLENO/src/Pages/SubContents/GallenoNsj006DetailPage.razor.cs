@@ -662,7 +662,7 @@ public class GallenoNsj006DetailPage : ComponentBase, IDirtyAware, ISubWindowClo
         {
             [TransBankField.Code] = new List<string> { TransBankValidation.CodeDuplicateMessage }
         });
-        _errorFocus.Request(retry: false);
+        _errorFocus.Request(false);
         Snackbar.ErrorInputInvalid();
         StateHasChanged();
     }
@@ -723,7 +723,7 @@ public class GallenoNsj006DetailPage : ComponentBase, IDirtyAware, ISubWindowClo
         if (_fieldErrors.HasErrors)
         {
             Snackbar.ErrorInputInvalid();
-            _errorFocus.Request(retry: false);
+            _errorFocus.Request(false);
             return;
         }
 
@@ -935,7 +935,7 @@ public class GallenoNsj006DetailPage : ComponentBase, IDirtyAware, ISubWindowClo
             title: BankSubWindowTitle("銀行コード検索"),
             width: 640, height: 540,
             parameters: BankSearchParameters(),
-            key: $"galleno-nsj006-bank-search-{WindowId}",
+            singleInstanceKey: $"galleno-nsj006-bank-search-{WindowId}",
             ownerWindowId: WindowId);
 
         if (response == SubWindowOpenOutcome.Reactivated)
@@ -956,7 +956,7 @@ public class GallenoNsj006DetailPage : ComponentBase, IDirtyAware, ISubWindowClo
             title: BankSubWindowTitle("支店コード検索"),
             width: 640, height: 540,
             parameters: BranchSearchParameters(),
-            key: BranchSearchKey,
+            singleInstanceKey: BranchSearchKey,
             ownerWindowId: WindowId);
 
         if (response == SubWindowOpenOutcome.Reactivated)
@@ -1045,7 +1045,7 @@ public class GallenoNsj006DetailPage : ComponentBase, IDirtyAware, ISubWindowClo
         try
         {
             using var stream = picked.OpenStream();
-            data = ImportFileParser.Parse(stream, picked.FileName, ImportHeadMode.AsName, maxRows: 1);
+            data = ImportFileParser.Parse(stream, picked.FileName, ImportHeadMode.AsName);
         }
         catch (ImportFileFormatException ex)
         {

@@ -291,7 +291,7 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
         protected override async Task OnInitializedAsync()
         {
             // Focusing the first error waits 250 ms.
-            _errorFocus = new FirstErrorFocusController(JS, delayMs: 250);
+            _errorFocus = new FirstErrorFocusController(JS, sectionExpandDelayMs: 250);
             DirtyRegistry.Register(this, WindowId);
             SubWindow.RegisterCloseHandler(WindowId, this);
             // The title depends on the selected office only when no segment is passed in, so only
@@ -463,10 +463,10 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
                 null,
                 args,
                 GeoSubWindowTitle("市区町村コード検索"),
-                windowId: $"galleno-nsj007-search-{WindowId}",
-                windowWidth: 640,
-                windowHeight: 540,
-                parentWindowId: WindowId);
+                singleInstanceKey: $"galleno-nsj007-search-{WindowId}",
+                width: 640,
+                height: 540,
+                ownerWindowId: WindowId);
 
             if (result == SubWindowOpenOutcome.Reactivated)
                 SnackbarPresets.AlreadyOpen(Snackbar);
@@ -557,7 +557,7 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
             if (_fieldErrors.HasErrors)
             {
                 SnackbarPresets.ErrorInputInvalid(Snackbar);
-                _errorFocus.Request();
+                _errorFocus.Request(false);
                 return;
             }
 

@@ -4,7 +4,6 @@ using Microsoft.Extensions.Logging;
 using MudBlazor;
 using Lanletro.Domain.GALLENO.Components.MasterList;
 using Lanletro.Domain.GALLENO.Services.JobPost;
-using Lanletro.Shared.Components.Dialog;
 using Lanletro.Shared.Components.Grid;
 using Lanletro.Shared.Components.Import;
 using Lanletro.Shared.Enums;
@@ -14,7 +13,6 @@ using Lanletro.Shared.Import;
 using Lanletro.Shared.Messages;
 using Lanletro.Shared.Models;
 using Lanletro.Shared.Models.Import;
-using Lanletro.Shared.Services.Form;
 using Lanletro.Shared.Services.Modal;
 using Lanletro.Shared.ValueObjects;
 

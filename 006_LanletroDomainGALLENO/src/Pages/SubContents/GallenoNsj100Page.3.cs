@@ -3,21 +3,14 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using MudBlazor;
 using Lanletro.Domain.GALLENO.Fields;
-using Lanletro.Domain.GALLENO.Fields.Masters;
-using Lanletro.Domain.GALLENO.Fields.Options;
 using Lanletro.Domain.GALLENO.Messages;
-using Lanletro.Domain.GALLENO.Services.Master;
 using Lanletro.Domain.GALLENO.Services.Office;
 using Lanletro.Domain.GALLENO.Services.PayrollSystemGroup;
 using Lanletro.Shared.ApiClient;
 using Lanletro.Shared.Context;
 using Lanletro.Shared.Import;
-using Lanletro.Shared.Layouts.Base;
-using Lanletro.Shared.Layouts.Base.NsjMaster;
-using Lanletro.Shared.Models.NsjMaster;
 using Lanletro.Shared.Models;
 using Lanletro.Shared.Models.Import;
-using Lanletro.Shared.Pages;
 using Lanletro.Shared.Services.MessageBox;
 using Lanletro.Shared.Messages;                    // MsgBoxPresets（エラーログ付きバリデーションダイアログ）
 
@@ -28,7 +21,9 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents;
 /// </summary>
 public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
 {
-    protected override async Task OnInitializedAsync()
+    // --- データ読み込み ---
+
+    private async Task LoadAsync()
     {
         _loading = true;
         try
@@ -62,9 +57,10 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
             _loading = false;
         }
     }
-    async Task OnOfficeExcelExport(
-
-               ImportConfirmedArgs args)
+    /// <summary>
+    /// 事業所情報（基本・給与・社保・労保の 4 表）の取込確定：変換・正規化・検証のうえ、ブロック単位で取込んで再読込・通知する。
+    /// </summary>
+    private async Task HandleOfficeImportConfirmedAsync(ImportConfirmedArgs args)
     {
         try
         {

@@ -2,8 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Lanletro.Domain.GALLENO.Services.Office;
 using Lanletro.Shared.Components.ContextMenu;
 using Lanletro.Shared.Components.Grid;
-using Lanletro.Domain.GALLENO.Services.Settings;
-using Lanletro.Shared.Forms.Models;
 using Lanletro.Shared.Models;
 using Lanletro.Shared.Services.Snackbar;
 using Lanletro.Shared.ValueObjects;
@@ -11,7 +9,6 @@ using Lanletro.Shared.ValueObjects;
 namespace Lanletro.Domain.GALLENO.Pages.SubContents;
 
 // 事業所マスタ（NSJ100）メインページ。
-[Route("/galleno/nsj100")]
 public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
 {
     [Inject] private ISnackbarService Snackbar { get; set; } = default!;

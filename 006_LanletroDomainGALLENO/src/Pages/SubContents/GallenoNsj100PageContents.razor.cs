@@ -71,7 +71,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
         }
 
         // The cursor is synced on every render. It is disabled in bulk mode and while loading.
-        await _cursor.SyncAsync(enabled: _mode != NsListSelectMode.Bulk, loading: _loading);
+        await _cursor.SyncAsync(want: _mode != NsListSelectMode.Bulk, loading: _loading);
 
         // 一括編集の保存後: 最初のエラーセルへフォーカスを移す
         if (_focusFirstErrorPending)
@@ -247,15 +247,6 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
         GC.SuppressFinalize(this);
     }
 
-    // --- データ読み込み ---
-
-    private async Task LoadAsync()
-    {
-        var loaded = await OfficeList.LoadPageAsync(GallenoNsj100ColumnNaming.Abbr);
-        _allOffices = loaded.Offices;
-        _columnLabelMap = loaded.ColumnLabelMap;
-    }
-
     /// <summary>
     /// エディタ・検索の選択肢をマスタから構築する。
     /// </summary>
@@ -267,7 +258,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
         _nenchoCodes = [.. MasterCache.CodeMap("nencyo_flg").Keys];
         _incomeTaxCodes = [.. MasterCache.CodeMap("income_tax_calc_id").Keys];
         _deptUseCodes = [.. MasterCache.CodeMap("dept_use_flg").Keys];
-        _kenpoCodes = KenpoTekiyoChoices.Offer(MasterCache.CodeMap("galleno_kenpo_insurer_id").Keys);
+        _kenpoCodes = KenpoTekiyoChoices.Offer(MasterCache.CodeMap("galleno_kenpo_insurer_id").Keys, current: "");
         _konenCodes = [.. MasterCache.CodeMap("galleno_konen_id").Keys];
         _specCodes = [.. MasterCache.CodeMap("spec_galleno_id").Keys];
         _prefCodes = [.. MasterCache.PrefMap.Keys];
@@ -447,8 +438,8 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     {
         var targets = new List<ImportTargetOption>
         {
-            new("事業所情報", EventCallback.Factory.Create(this, OpenOfficeMasterImportAsync)),
-            new("労働保険情報", EventCallback.Factory.Create(this, OpenOfficeLabourInsuranceImportAsync)),
+            new("事業所情報", EventCallback.Factory.Create(this, Button_OnClickShowOfficeImportModal)),
+            new("労働保険情報", EventCallback.Factory.Create(this, Button_OnClickShowRouhoImportModal)),
         };
         await NsModal.ShowAsync<ImportTargetSelectDialog>(new NsModalOptions
         {
@@ -462,91 +453,6 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
         {
             [nameof(ImportTargetSelectDialog.Options)] = targets,
         });
-    }
-
-    /// <summary>事業所情報の取込ダイアログを開く。</summary>
-    private async Task OpenOfficeMasterImportAsync()
-    {
-        await NsModal.ShowAsync<ImportDialog>(new NsModalOptions
-        {
-            Title = Fld(OfficeFields.基本情報表示名).Import!.DisplayName!,
-            ShowCloseButton = true,
-            ShowFooter = false,
-            Width = "64rem",
-            Icon = IconKey.Person,
-        },
-        new Dictionary<string, object?>
-        {
-            [nameof(ImportDialog.EntityName)] = null,
-            [nameof(ImportDialog.Fields)] = OfficeImportFields,
-            [nameof(ImportDialog.ColumnOrder)] = OfficeViews.ColumnOrder,
-            [nameof(ImportDialog.ListAvailableColumns)] = OfficeViews.ListAvailableColumns,
-            [nameof(ImportDialog.DetailAvailableColumns)] = OfficeViews.DetailAvailableColumns,
-            [nameof(ImportDialog.KeyFieldIds)] = OfficeDto.ImportKeyFieldIds,
-            [nameof(ImportDialog.ReadRows)] = EventCallback.Factory.Create<ApplyImportColumnsArgs>(this, async args =>
-            {
-                var rows = ImportMapper.Map<OfficeImportRowDto>(args.FileData, args.BindPerTable[OfficeTable.Label], args.ChoicesPerTable.GetValueOrDefault(OfficeTable.Label), args.LinkPerTable.GetValueOrDefault(OfficeTable.Label));
-                // 既存キーとの照合で新規/更新を数え分ける（取得失敗時は数え分けない）
-                args.ReportClassification(ImportRowClassifier.Classify(rows, OfficeImportIdentityKeyFieldIds, await ExistingRouhoImportKeysAsync()));
-            }),
-            [nameof(ImportDialog.OnConfirmed)] = EventCallback.Factory.Create<ImportConfirmedArgs>(this, HandleOfficeImportConfirmedAsync),
-        });
-    }
-
-    /// <summary>労働保険情報の取込ダイアログを開く。</summary>
-    private async Task OpenOfficeLabourInsuranceImportAsync()
-    {
-        await NsModal.ShowAsync<ImportDialog>(new NsModalOptions
-        {
-            Title = Fld(OfficeFields.労働保険情報表示名).Import!.DisplayName!,
-            ShowCloseButton = true,
-            ShowFooter = false,
-            Width = "64rem",
-            Icon = IconKey.Person,
-        },
-        new Dictionary<string, object?>
-        {
-            [nameof(ImportDialog.EntityName)] = null,
-            [nameof(ImportDialog.Fields)] = OfficeRouhoImportFields,
-            [nameof(ImportDialog.ColumnOrder)] = OfficeViews.RouhoColumnOrder,
-            [nameof(ImportDialog.ListAvailableColumns)] = OfficeViews.RouhoListAvailableColumns,
-            [nameof(ImportDialog.DetailAvailableColumns)] = OfficeViews.RouhoDetailAvailableColumns,
-            [nameof(ImportDialog.KeyFieldIds)] = OfficeViews.RouhoImportKeyFieldIds,
-            [nameof(ImportDialog.ReadRows)] = EventCallback.Factory.Create<ApplyImportColumnsArgs>(this, async args =>
-            {
-                var rows = ImportMapper.Map<OfficeRouhoImportRowDto>(args.FileData, args.BindPerTable[OfficeRouhoTable.Label], args.ChoicesPerTable.GetValueOrDefault(OfficeRouhoTable.Label), args.LinkPerTable.GetValueOrDefault(OfficeRouhoTable.Label));
-                // 既存キーとの照合で新規/更新を数え分ける（取得失敗時は数え分けない）
-                args.ReportClassification(ImportRowClassifier.Classify(rows, OfficeRouhoImportKeyFieldIds, await ExistingRouhoImportKeysAsync()));
-            }),
-            [nameof(ImportDialog.OnConfirmed)] = EventCallback.Factory.Create<ImportConfirmedArgs>(this, HandleGallenoDetailRouhoImportConfirmedAsync),
-        });
-    }
-
-    /// <summary>
-    /// 事業所情報の取込確定：行を変換して反映し、エラーがあれば報告、なければ再読込して通知する。
-    /// </summary>
-    private async Task HandleOfficeImportConfirmedAsync(ImportConfirmedArgs args)
-    {
-        try
-        {
-            IReadOnlyList<OfficeDto> rows = ImportMapper.Map<OfficeDto>(args.FileData, args.BindPerTable[OfficeTable.Label], args.ChoicesPerTable.GetValueOrDefault(OfficeTable.Label), args.LinkPerTable.GetValueOrDefault(OfficeTable.Label));
-            // Any error stops the import here, before the reload and the completion notice. The
-            // errors go both to the dialog and to the message box.
-            List<ImportError> allErrors = await ApplyOfficeRows(rows, args.Mapping.DataRows);
-            if (allErrors.Count > 0)
-            {
-                args.ReportValidationFailed(allErrors);
-                await MsgBoxPresets.ShowImportValidationErrorsAsync(MsgBox, allErrors, Logger, "Galleno.Nsj100.Import");
-                return;
-            }
-
-            // 再読込して完了を通知する
-            await ImportNotifier.ReloadAndNotifyAsync(null, LoadAsync, Snackbar, MsgBox, Logger, "Galleno.Nsj100.Import", "事業所情報", args.FileData.DataRowNumbers());
-        }
-        catch (Exception ex)
-        {
-            SnackbarPresets.ErrorImportFailed(Snackbar, ex);
-        }
     }
 
     // 再読込後に選択中の事業所の行を返す

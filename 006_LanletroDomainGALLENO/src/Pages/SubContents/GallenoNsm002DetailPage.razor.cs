@@ -28,7 +28,7 @@ public class GallenoNsm002DetailPage : ComponentBase, Shared.Dirty.IDirtyAware, 
         JapanPrefectures.All.Select(p => p.Code).ToList();
 
     private static readonly IReadOnlyDictionary<string, string> _prefMap =
-        JapanPrefectures.All.ToDictionary(p => p.Code, p => p.Label);
+        JapanPrefectures.All.ToDictionary(p => p.Code, p => p.Name);
 
     private static readonly Shared.Export.ExportDefinition<LocationDto> _exportDefinition =
         new Shared.Export.ExportDefinition<LocationDto>()
@@ -486,7 +486,7 @@ public class GallenoNsm002DetailPage : ComponentBase, Shared.Dirty.IDirtyAware, 
     /// the null-forgiving operator.
     /// </summary>
     private static string PrefLabel(string? code)
-        => JapanPrefectures.All.Where(p => p.Code == code).Select(p => p.Label).FirstOrDefault() ?? code!;
+        => JapanPrefectures.All.Where(p => p.Code == code).Select(p => p.Name).FirstOrDefault() ?? code!;
     #endregion
 
     #region エラー / ラベル

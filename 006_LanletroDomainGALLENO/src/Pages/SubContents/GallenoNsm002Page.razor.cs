@@ -270,7 +270,7 @@ public class GallenoNsm002Page : NsListPageBase<LocationDto>
                 return Task.CompletedTask;
 
             if (FindByKey(key) is { } item)
-                OpenDetail(item.事業場SEQ);
+                OpenDetail(item.事業場SEQ.Value);
             return Task.CompletedTask;
         }
 
@@ -301,7 +301,7 @@ public class GallenoNsm002Page : NsListPageBase<LocationDto>
                 return;
             // A record opens only on a double click. Detail 2 is the browser's click count.
             if (e.MouseEventArgs.Detail == 2)
-                OpenDetail(e.Item.事業場SEQ);
+                OpenDetail(e.Item.事業場SEQ.Value);
         }
 
         private void OpenDetail(int? seq = null)
@@ -475,7 +475,7 @@ public class GallenoNsm002Page : NsListPageBase<LocationDto>
         {
             // Editing a cell clears that row's error mark at once, before the row is validated
             // again on the next save.
-            _bulkErrorSeqs.Remove(item.事業場SEQ);
+            _bulkErrorSeqs.Remove(item.事業場SEQ.Value);
             StateHasChanged();
         }
 
@@ -483,7 +483,7 @@ public class GallenoNsm002Page : NsListPageBase<LocationDto>
         {
             if (_mode != NsListSelectMode.Bulk)
                 return "";
-            if (_bulkErrorSeqs.Contains(item.事業場SEQ))
+            if (_bulkErrorSeqs.Contains(item.事業場SEQ.Value))
                 return "nsj-bulk-error";
             if (IsDirty(item))
                 return "nsj-bulk-dirty";
@@ -526,19 +526,19 @@ public class GallenoNsm002Page : NsListPageBase<LocationDto>
                           ?? LocationValidation.ValidateOptionalText(r.事業場カナ名, "事業場カナ名", 50,
                               TextLengthCharKind.Katakana)
                           ?? LocationValidation.ValidatePostalCode(r.郵便番号)
-                          ?? LocationValidation.ValidateOptionalText(r.住所1, "住所", 50)
+                          ?? LocationValidation.ValidateOptionalText(r.住所1, "住所", 50, TextLengthCharKind.HalfAndFull)
                           ?? LocationValidation.ValidateOptionalText(r.住所カナ1, "住所カナ", 50,
                               TextLengthCharKind.Katakana)
                           ?? LocationValidation.ValidateOptionalText(r.電話番号, "電話番号", 13,
                               TextLengthCharKind.Katakana)
                           ?? LocationValidation.ValidateOptionalText(r.FAX番号, "FAX番号", 13,
                               TextLengthCharKind.Katakana)
-                          ?? LocationValidation.ValidateOptionalText(r.代表者氏名, "代表者氏名", 20)
+                          ?? LocationValidation.ValidateOptionalText(r.代表者氏名, "代表者氏名", 20, TextLengthCharKind.HalfAndFull)
                           ?? LocationValidation.ValidateOptionalText(r.代表者カナ氏名, "代表者カナ名", 20,
                               TextLengthCharKind.Katakana)
-                          ?? LocationValidation.ValidateOptionalText(r.代表者職名, "代表者職名", 20);
+                          ?? LocationValidation.ValidateOptionalText(r.代表者職名, "代表者職名", 20, TextLengthCharKind.HalfAndFull);
                 if (err is not null)
-                    _bulkErrorSeqs.Add(r.事業場SEQ);
+                    _bulkErrorSeqs.Add(r.事業場SEQ.Value);
             }
 
             // Nothing is saved if any row fails. Focus moves to the first error cell after the

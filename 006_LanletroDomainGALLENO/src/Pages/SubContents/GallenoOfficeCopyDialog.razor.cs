@@ -12,6 +12,7 @@ using Lanletro.Shared.Components.Icon;
 using Lanletro.Shared.Components.Loading;
 using Lanletro.Shared.Enums;
 using Lanletro.Shared.Inputs;
+using Lanletro.Shared.Messages;
 using Lanletro.Shared.Models;
 using Lanletro.Shared.Navigation;
 using Lanletro.Shared.Services.MessageBox;
@@ -576,5 +577,54 @@ public partial class GallenoOfficeCopyDialog : ComponentBase, IDisposable
         }
 
         MudDialog.Cancel();
+    }
+
+    /// <summary>
+    /// 複写（入力検証と複写先コードの重複確認のうえ複写ジョブを開始し、自分のジョブとして登録して閉じる）。
+    /// </summary>
+    private async Task OnOk()
+    {
+        if (_processing) return;
+        _fieldErrors.Replace(OfficeCopyValidation.ValidateAllDetailed(_code, _name, _kana));
+        if (_fieldErrors.HasErrors)
+        {
+            Snackbar.ErrorInputInvalid();
+            _errorFocus?.Request(false);
+            return;
+        }
+
+        var code = _code!.Value.ToString("F0");
+        _processing = true;
+        StateHasChanged();
+        try
+        {
+            if (await OfficeService.IsCodeDuplicateAsync(code, GallenoSeq.Unset))
+            {
+                _fieldErrors.Set(OfficeCopyField.Code, OfficeCopyValidation.CodeDuplicateMessage);
+                Snackbar.ErrorInputInvalid();
+                _errorFocus?.Request(false);
+                return;
+            }
+
+            var jobId = await OfficeService.StartCopyAsync(SourceSeq, new OfficeCopyRequest
+            {
+                事業所コード = code,
+                事業所名称 = _name,
+                事業所カナ名 = _kana,
+                事業所略称 = _ryaku,
+                事業所カナ略称 = _kanaRyaku,
+            });
+            // 進捗ウィンドウと完了通知が「自分の複写」と判別できるよう、開始したジョブを登録する。
+            Notifications.RegisterOwnJob(jobId, $"{Source事業所コード}　{Source事業所名称}", code, _name);
+            MudDialog.Close(DialogResult.Ok(jobId));
+        }
+        catch (Exception ex)
+        {
+            Snackbar.Error(ex.Message);
+        }
+        finally
+        {
+            _processing = false;
+        }
     }
 }

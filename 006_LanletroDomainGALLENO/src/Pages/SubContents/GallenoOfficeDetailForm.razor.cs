@@ -50,6 +50,8 @@ public partial class GallenoOfficeDetailForm : ComponentBase, IAsyncDisposable
     private ElementReference _secContract;
     private OfficeSection? _initialSection;
     private bool _initialSectionApplied;
+    // 初期セクションへのジャンプが要求されているか（その間は初期フォーカスをジャンプに任せる）
+    private bool HasInitialSection => _initialSection is not null;
     private ElementReference _formRoot;
     private ElementReference _pageRoot;
     private GallenoOfficeBasicSection? _basicSection;
@@ -178,7 +180,7 @@ public partial class GallenoOfficeDetailForm : ComponentBase, IAsyncDisposable
     private static readonly Dictionary<string, string> _rouhoCalcOpts = new() { ["1"] = "賃金集計より算出", ["2"] = "請負金額より算出" };
 
     /// <summary>セクション一覧(セクション・見出し・1 文字略称)。</summary>
-    public static readonly IReadOnlyList<(OfficeSection Section, string Title, string Initial)> Sections =
+    public static readonly IReadOnlyList<(OfficeSection Section, string FullLabel, string IconGlyph)> Sections =
     [
         (OfficeSection.Basic, "基本情報", "基"),
         (OfficeSection.Setting, "給与情報", "給"),
@@ -729,7 +731,7 @@ public partial class GallenoOfficeDetailForm : ComponentBase, IAsyncDisposable
             },
             title: AddressSearchTitle("事業所住所"),
             null,
-            key: OfficeAddressSearchKey,
+            singleInstanceKey: OfficeAddressSearchKey,
             null,
             null,
             false,
@@ -762,7 +764,7 @@ public partial class GallenoOfficeDetailForm : ComponentBase, IAsyncDisposable
             },
             title: AddressSearchTitle("代表者住所"),
             null,
-            key: RepAddressSearchKey,
+            singleInstanceKey: RepAddressSearchKey,
             null,
             null,
             false,
@@ -1028,7 +1030,7 @@ public partial class GallenoOfficeDetailForm : ComponentBase, IAsyncDisposable
             parameters: parameters,
             title: OfficeSubWindowTitle("管轄年金事務所検索"),
             null,
-            key: PensionOfficeSearchKey,
+            singleInstanceKey: PensionOfficeSearchKey,
             null,
             null,
             false,
@@ -1070,7 +1072,7 @@ public partial class GallenoOfficeDetailForm : ComponentBase, IAsyncDisposable
             parameters: parameters,
             title: OfficeSubWindowTitle("管轄税務署検索"),
             null,
-            key: TaxOfficeSearchKey,
+            singleInstanceKey: TaxOfficeSearchKey,
             null,
             null,
             false,

@@ -585,7 +585,7 @@ public class GallenoProvisionalLocationDialog : ComponentBase, IDisposable
             {
                 SnackbarPresets.ErrorInputInvalid(Snackbar);  // FR-6.1: 親画面へは反映しない
                                                               // SPEC(.3): 入力不正エラー後はエラー箇所へフラグ(ユーザー操作起因)。
-                _errorFocus!.Request(fromAutomation: false);
+                _errorFocus!.Request(false);
                 return false;
             }
 

@@ -14,7 +14,6 @@ using Lanletro.Domain.GALLENO.Services.Office;
 using Lanletro.Domain.GALLENO.Services.Location;
 using Lanletro.Shared.Dirty;
 using Lanletro.Shared.Galleno;
-using Lanletro.Shared.SessionAuth;
 
 namespace Lanletro.Domain.GALLENO.Pages.SubContents;
 
@@ -225,9 +224,9 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
         // One location-check window exists per owner window, because the singleton key includes
         // OwnerWindowId. A second open shows a snackbar instead of creating a new window.
         switch (SubWindow.OpenWindow(typeof(GallenoProvisionalLocationWindow),
-                caption: "事業場確認", singletonKey: LocationCheckKey,
+                title: "事業場確認", singleInstanceKey: LocationCheckKey,
                 ownerWindowId: OwnerWindowId, parameters: parameters,
-                initialWidthPx: 640, initialHeightPx: 720))
+                width: 640, height: 720))
         {
             case SubWindowOpenOutcome.Opened:
                 break;
@@ -342,6 +341,37 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
             RouhoEntryValidation.CanonicalizeCode(_code),
             StringComparison.Ordinal);
 
+    /// <summary>現在の入力値から検証入力を組み立てる（OK 時の全項目検証と blur 時の 1 項目検証で共用）。</summary>
+    private RouhoEntryValidationInput BuildValidationInput() => new()
+    {
+        Code = _code,
+        Name = _name,
+        Seiritsu = _seiritsu,
+        EnforceCodeRange = EnforcesCodeRange,
+        IsNotJoin = IsNotJoin,
+        IsAdmin = IsAdmin,
+        Tekiyo = _tekiyo,
+        Calc = _calc,
+        JimuUnionSeq = _jimuUnionSeq,
+        Matsubi = _matsubi,
+        Pay = _pay,
+        SyometsuRea = _syometsuRea,
+        HasSyometsuDate = _syometsuDate is not null,
+        Kantoku = _kantokuCode,
+        TekiyoHasRousai = TekiyoHasRousai,
+        RosaiCode = _rosaiCode,
+        Saimoku = _saimoku,
+        TekiyoHasKoyo = TekiyoHasKoyo,
+        Anteijo = _anteijoCode,
+        Koho1 = _koho1,
+        Koho2 = _koho2,
+        Koho3 = _koho3,
+        KohoKbn = _kohoKbn,
+        KantokuMap = MasterCache.KantokuMap,
+        AnteijoMap = MasterCache.AnteijoMap,
+        RosaiMap = MasterCache.RosaiMap,
+    };
+
     private IEnumerable<string> FieldErrors(RouhoEntryField f) => _fieldErrors.Errors(f);
     private void ClearFieldError(RouhoEntryField f) => _fieldErrors.Clear(f);
 
@@ -416,7 +446,7 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
         // Only 振込 loads the union banks. Switching to another method keeps the current
         // _jimuBankSeq.
         if (_pay == PayTransfer)
-            await LoadJimuBanksAsync(forceSelect: true);
+            await LoadJimuBanksAsync(resetSelection: true);
     }
 
     private void OnDeleteToggle() => _deleteMarked = true;

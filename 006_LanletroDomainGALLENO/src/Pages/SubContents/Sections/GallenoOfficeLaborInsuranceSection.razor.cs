@@ -515,7 +515,7 @@ public partial class GallenoOfficeLaborInsuranceSection : ComponentBase, IAsyncD
             ["OnRestoreExisting"] = EventCallback.Factory.Create<int>(this, RestoreExistingLocation),
             ["OnMarkDeleteProvisional"] = EventCallback.Factory.Create<int>(this, MarkDeleteProvisionalLocation),
             ["OnRestoreProvisional"] = EventCallback.Factory.Create<int>(this, RestoreProvisionalLocation),
-        }, title: "事業場確認", maxWidth: 640, height: 720, key: LocationCheckKey, ownerWindowId: OwnerWindowId);
+        }, title: "事業場確認", width: 640, height: 720, singleInstanceKey: LocationCheckKey, ownerWindowId: OwnerWindowId);
         // The key holds the owner window ID, so only a second open from the same main window
         // reports AlreadyOpen.
         if (result == SubWindowOpenOutcome.Reactivated)

@@ -4,7 +4,6 @@ using Lanletro.Domain.GALLENO.Messages;
 using Lanletro.Domain.GALLENO.Services.Office;
 using Lanletro.Shared.Components.Display;
 using Lanletro.Shared.Components.Forms;
-using Lanletro.Shared.Components.Interactions;
 using Lanletro.Shared.Enums;
 using Lanletro.Shared.Messages;
 using MudBlazor;

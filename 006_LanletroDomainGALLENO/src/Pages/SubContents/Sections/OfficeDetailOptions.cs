@@ -15,11 +15,11 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents.Sections
 
         /// <summary>可視判定用のラベル解決束。null の code は空文字として解決する。</summary>
         public Fields.OfficeVisibilityLabels VisibilityLabels => new(
-            BizTypeLabel: c => BizTypeLabel(c ?? string.Empty),
-            KyCalcLabel: c => KyCalcLabel(c ?? string.Empty),
-            KonenTekiyoLabel: c => KonenTekiyoLabel(c ?? string.Empty),
-            HasuLabel: c => HasuLabel(c ?? string.Empty),
-            HasuSiteiLabel: c => HasuSiteiLabel(c ?? string.Empty));
+            BizType: c => BizTypeLabel(c ?? string.Empty),
+            KyCalc: c => KyCalcLabel(c ?? string.Empty),
+            KonenTekiyo: c => KonenTekiyoLabel(c ?? string.Empty),
+            RoundLegal: c => HasuLabel(c ?? string.Empty),
+            RoundSitei: c => HasuSiteiLabel(c ?? string.Empty));
 
         /// <summary>現在値から可視判定インスタンスを得る便益メソッド。</summary>
         public Fields.OfficeVisibilitySource VisibilityFor(Services.Office.OfficeDetailWork work)
