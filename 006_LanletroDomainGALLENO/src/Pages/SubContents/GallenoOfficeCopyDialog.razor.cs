@@ -616,7 +616,7 @@ public partial class GallenoOfficeCopyDialog : ComponentBase, IDisposable
             });
             // 進捗ウィンドウと完了通知が「自分の複写」と判別できるよう、開始したジョブを登録する。
             Notifications.RegisterOwnJob(jobId, $"{Source事業所コード}　{Source事業所名称}", code, _name);
-            MudDialog.Close(DialogResult.Ok(jobId));
+            MudDialog.Close();
         }
         catch (Exception ex)
         {

@@ -260,7 +260,7 @@ public static class OfficeDetailWorkMapper
         if (w.Syaho.健保_社会保険事業所整理記号_協会けんぽ_後 == null) { w.Syaho.健保_社会保険事業所整理記号_協会けんぽ_後 = "555"; }
         if (w.Syaho.健保_社会保険事業所整理記号_CSV用_数字 == null) { w.Syaho.健保_社会保険事業所整理記号_CSV用_数字 = "20"; }
         if (w.Syaho.健保_社会保険事業所整理記号_CSV用_カナ == null) { w.Syaho.健保_社会保険事業所整理記号_CSV用_カナ = "20AAY"; }
-        if (w.Syaho.管轄年金事務所コード == null) { w.Syaho.管轄年金事務所コード = "0113"; }
+        if (w.Syaho.管轄年金事務所コード == null) { w.Syaho.管轄年金事務所コード = "1310"; }
         if (w.Syaho.健保_社会保険事業所番号 == null) { w.Syaho.健保_社会保険事業所番号 = "123456"; }
         if (w.Syaho.特定適用事業所区分 == null) { w.Syaho.特定適用事業所区分 = "1"; }
         // The fund organisation key is a value object, so it is tested with IsUnset instead of a

@@ -104,10 +104,10 @@ public static class OfficeValidation
             : MsgText.NumberRange("決算月", 1, 12);
     }
 
-    /// <summary>郵便番号形式検証 (7桁、ハイフン可)。</summary>
+    /// <summary>郵便番号形式検証 (7桁、ハイフン可)。空欄は形式の誤りとしない (必須は ValidateRequired で判定)。</summary>
     public static string? ValidatePostalCode(string label, string? value)
     {
-        return Lanletro.Shared.ValueObjects.PostalCode.IsValid(value, true)
+        return Lanletro.Shared.ValueObjects.PostalCode.IsValid(value, required: false)
             ? null
             : $"{label}は 7 桁の数字で入力してください (ハイフンは省略可)。";
     }

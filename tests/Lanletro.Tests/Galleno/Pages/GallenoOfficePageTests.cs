@@ -1,0 +1,84 @@
+using Bunit;
+using Lanletro.Domain.GALLENO.Pages.SubContents;
+using Lanletro.Domain.GALLENO.Services.Office;
+using Lanletro.Shared.Definitions;
+using Microsoft.AspNetCore.Components;
+using Xunit;
+
+namespace Lanletro.Tests.Galleno.Pages;
+
+/// <summary>The office list (NSJ100) and the office detail window over the in-memory offices.</summary>
+public sealed class GallenoOfficePageTests : GallenoPageContext
+{
+    private IRenderedComponent<GallenoNsj100Page> RenderList()
+    {
+        var cut = RenderInWindow<GallenoNsj100Page>();
+        cut.WaitForAssertion(() => Assert.Contains("株式会社北山テスト", cut.Markup));
+        return cut;
+    }
+
+    private async Task<IRenderedComponent<GallenoOfficeCrossDomainWindow>> RenderDetailAsync(string code)
+    {
+        var office = (await Offices.GetListAsync()).Single(o => o.事業所コード == code);
+        var cut = RenderInWindow<GallenoOfficeCrossDomainWindow>(p => p.Add(x => x.Office, office));
+        cut.WaitForAssertion(() => Assert.Contains("data-ns-field=\"Name\"", cut.Markup));
+        return cut;
+    }
+
+    [Fact]
+    public void Office_list_filters_by_keyword_and_leaves_expired_contracts_out_by_default()
+    {
+        var cut = RenderList();
+        Assert.Contains("帝愛グループ", cut.Markup);
+        Assert.DoesNotContain("年調テクノ山川", cut.Markup); // 契約満期: 含めない
+
+        cut.Find("input[placeholder='検索']").Input("北山");
+
+        cut.WaitForAssertion(() => Assert.DoesNotContain("帝愛グループ", cut.Markup));
+        Assert.Contains("株式会社北山テスト", cut.Markup);
+    }
+
+    [Fact]
+    public async Task Bulk_edit_of_two_rows_is_saved()
+    {
+        var cut = RenderList();
+        Button(cut, "一括変更").Click();
+        cut.Find("input[value='株式会社北山テスト']").Input("北山商事");
+        cut.Find("input[value='帝愛グループ']").Input("帝愛商事");
+
+        Button(cut, "保存する").Click();
+        Dialogs.WaitForAssertion(() => Button(Dialogs, "はい").Click());
+
+        cut.WaitForAssertion(() =>
+        {
+            var names = Offices.GetListAsync().Result.Select(o => o.事業所名称).ToList();
+            Assert.Contains("北山商事", names);
+            Assert.Contains("帝愛商事", names);
+        });
+    }
+
+    [Fact]
+    public async Task Office_detail_saved_with_a_changed_name_is_reloaded_with_it()
+    {
+        var cut = await RenderDetailAsync("000010");
+        cut.Find("[data-ns-field='Name'] input").Input("テスト商事");
+        Button(cut, "保存").Click();
+        Dialogs.WaitForAssertion(() => Button(Dialogs, "はい").Click());
+
+        var seq = (await Offices.GetListAsync()).Single(o => o.事業所コード == "000010").事業所SEQ;
+        cut.WaitForAssertion(() => Assert.Equal("テスト商事", Offices.GetDetailAsync(seq).Result.Basic.事業所名称));
+        var reopened = await RenderDetailAsync("000010");
+        Assert.Equal("テスト商事", reopened.Find("[data-ns-field='Name'] input").GetAttribute("value"));
+    }
+
+    [Fact]
+    public async Task Office_detail_with_the_name_left_empty_reports_it_and_saves_nothing()
+    {
+        var cut = await RenderDetailAsync("000010");
+        cut.Find("[data-ns-field='Name'] input").Input("");
+        Button(cut, "保存").Click();
+
+        cut.WaitForAssertion(() => Assert.Contains(NsValidationMessages.Required, cut.Find("[data-ns-field='Name']").TextContent));
+        Assert.Equal("テスト事業所", (await Offices.GetListAsync()).Single(o => o.事業所コード == "000010").事業所名称);
+    }
+}
