@@ -17,14 +17,6 @@ public sealed class GallenoOfficePageTests : GallenoPageContext
         return cut;
     }
 
-    private async Task<IRenderedComponent<GallenoOfficeCrossDomainWindow>> RenderDetailAsync(string code)
-    {
-        var office = (await Offices.GetListAsync()).Single(o => o.事業所コード == code);
-        var cut = RenderInWindow<GallenoOfficeCrossDomainWindow>(p => p.Add(x => x.Office, office));
-        cut.WaitForAssertion(() => Assert.Contains("data-ns-field=\"Name\"", cut.Markup));
-        return cut;
-    }
-
     [Fact]
     public void Office_list_filters_by_keyword_and_leaves_expired_contracts_out_by_default()
     {

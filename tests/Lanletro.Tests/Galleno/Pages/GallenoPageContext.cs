@@ -1,5 +1,6 @@
 using Bunit;
 using Lanletro.Domain.GALLENO;
+using Lanletro.Domain.GALLENO.Pages.SubContents;
 using Lanletro.Domain.GALLENO.Services;
 using Lanletro.Domain.GALLENO.Services.Department;
 using Lanletro.Domain.GALLENO.Services.GallenoCopyNotification;
@@ -38,6 +39,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
+using Xunit;
 
 namespace Lanletro.Tests.Galleno.Pages;
 
@@ -117,4 +119,12 @@ public abstract class GallenoPageContext : MudTestContext
     /// <summary>The first button of the rendered markup whose text is exactly <paramref name="text"/>.</summary>
     protected static AngleSharp.Dom.IElement Button<T>(IRenderedComponent<T> cut, string text) where T : IComponent
         => cut.WaitForElements("button").First(b => b.TextContent.Trim() == text);
+
+    protected async Task<IRenderedComponent<GallenoOfficeCrossDomainWindow>> RenderDetailAsync(string code)
+    {
+        var office = (await Offices.GetListAsync()).Single(o => o.事業所コード == code);
+        var cut = RenderInWindow<GallenoOfficeCrossDomainWindow>(p => p.Add(x => x.Office, office));
+        cut.WaitForAssertion(() => Assert.Contains("data-ns-field=\"Name\"", cut.Markup));
+        return cut;
+    }
 }

@@ -1,0 +1,58 @@
+using System.Reflection;
+using Bunit;
+using Lanletro.Domain.GALLENO.Pages.SubContents;
+using Lanletro.Domain.GALLENO.Services.GallenoCopyNotification;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Lanletro.Tests.Galleno.Pages;
+
+/// <summary>The copy dialog opened from the office detail window.</summary>
+public sealed class GallenoOfficeCopyTests : GallenoPageContext
+{
+    /// <summary>Forwards every call to the real service and records it.</summary>
+    public class Recording<T> : DispatchProxy where T : class
+    {
+        public T Inner { get; set; } = default!;
+        public List<(string Name, object?[] Args)> Calls { get; } = [];
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            Calls.Add((method!.Name, args ?? []));
+            return method.Invoke(Inner, args);
+        }
+    }
+
+    private readonly Recording<IGallenoCopyNotificationCoordinator> _coordinator;
+
+    public GallenoOfficeCopyTests()
+    {
+        var coordinator = DispatchProxy.Create<IGallenoCopyNotificationCoordinator, Recording<IGallenoCopyNotificationCoordinator>>();
+        _coordinator = (Recording<IGallenoCopyNotificationCoordinator>)(object)coordinator;
+        Services.AddSingleton(sp =>
+        {
+            _coordinator.Inner = ActivatorUtilities.CreateInstance<GallenoCopyNotificationCoordinator>(sp);
+            return coordinator;
+        });
+    }
+
+    [Fact]
+    public async Task Copy_started_from_the_copy_dialog_creates_the_office_and_is_registered_as_this_users_job()
+    {
+        var cut = await RenderDetailAsync("000010");
+        Button(cut, "複写").Click();
+
+        Dialogs.WaitForAssertion(() => Dialogs.FindAll("button").First(b => b.TextContent.Contains("未使用")).Click());
+        Dialogs.WaitForAssertion(() => Assert.Contains("value=\"4\"", Dialogs.Markup)); // codes 1, 2, 3 are taken
+        Button(Dialogs, "複写元の名称をセット").Click();
+        Button(Dialogs, "複写").Click();
+
+        Dialogs.WaitForAssertion(() => Assert.Empty(Dialogs.FindAll(".mud-dialog")));
+        var register = Assert.Single(_coordinator.Calls, c => c.Name == nameof(IGallenoCopyNotificationCoordinator.RegisterOwnJob));
+        Assert.Equal(["000010　テスト事業所", "4", "テスト事業所"], register.Args.Skip(1));
+        var job = (Guid)register.Args[0]!;
+        Assert.Equal("成功", (await Offices.GetCopyJobStatusAsync(job))!.状態);
+        Assert.Contains(await Offices.GetListAsync(), o => o.事業所コード == "4" && o.事業所名称 == "テスト事業所");
+        Assert.True(_coordinator.Inner.TryTakeOwnJob(job, out _));
+    }
+}
