@@ -1,8 +1,12 @@
+using System.Reflection;
 using Bunit;
+using Lanletro.Domain.GALLENO.Pages;
 using Lanletro.Domain.GALLENO.Pages.SubContents;
 using Lanletro.Domain.GALLENO.Services.Office;
 using Lanletro.Shared.Definitions;
+using Lanletro.Shared.Navigation;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Lanletro.Tests.Galleno.Pages;
@@ -15,6 +19,18 @@ public sealed class GallenoOfficePageTests : GallenoPageContext
         var cut = RenderInWindow<GallenoNsj100Page>();
         cut.WaitForAssertion(() => Assert.Contains("株式会社北山テスト", cut.Markup));
         return cut;
+    }
+
+    [Fact]
+    public void Galleno_menu_opens_the_office_list_as_the_domain_default()
+    {
+        var navigation = Services.GetRequiredService<NavigationManager>();
+        Services.GetRequiredService<IContentAreaController>().Initialize(navigation);
+
+        Render<GallenoMenuPage>(); // what the sidebar's β menu launches: LaunchTarget.Page("GALLENO")
+
+        var route = typeof(GallenoNsj100Page).GetCustomAttribute<RouteAttribute>()!.Template;
+        Assert.Equal(route, new Uri(navigation.Uri).AbsolutePath, ignoreCase: true);
     }
 
     [Fact]
