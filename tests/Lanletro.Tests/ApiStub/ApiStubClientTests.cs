@@ -1,0 +1,99 @@
+using Lanletro.ApiStub;
+using Lanletro.Domain.DataMigration.Extensions;
+using Lanletro.Domain.DataMigration.Services.Abstractions;
+using Lanletro.Domain.DataMigration.Shaping;
+using Lanletro.Domain.GALLENO.Services.Office;
+using Lanletro.Shared.Auth;
+using Lanletro.Shared.Extensions;
+using Lanletro.Shared.Navigation;
+using Lanletro.Shared.Services.EventBus;
+using Lanletro.Shared.Settings;
+using Lanletro.Tests.DataMigration;
+using Lanletro.Tests.Home;
+using Lanletro.Tests.Shared.Services;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Lanletro.Tests.ApiStub;
+
+/// <summary>
+/// The Api clients as the host registers them, against the API stand-in started in-process: HTTP and SignalR on loopback.
+/// Only sign-in is the host's: any token stands for the stand-in's seeded admin. (A memo's repeat rule through the
+/// stand-in is HomeMemoTests' weekly memo.)
+/// </summary>
+public sealed class ApiStubClientTests
+{
+    private static ServiceProvider Host(StubServer stub, Action<IServiceCollection, IConfiguration> add)
+    {
+        var api = stub.BaseAddress.ToString();
+        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["ApiEndpoints:SystemDbApi"] = api,
+            ["ApiEndpoints:CustomerDbApi"] = api,
+            ["ApiEndpoints:MailOtpApi"] = api,
+        }).Build();
+        var s = new ServiceCollection();
+        s.AddSingleton<IConfiguration>(config);
+        s.AddLogging();
+        s.AddSharedServices();
+        s.AddSingleton(Fake.Of<IAuthService>(Task.FromResult<string?>("entra-token")));
+        s.AddSingleton(Fake.Of<ISessionTokenService>(Task.FromResult("session-token")));
+        SharedServicesHost.AddHostFakes(s, typeof(ILegacySystemService));
+        add(s, config);
+        return s.BuildServiceProvider();
+    }
+
+    [Fact]
+    public async Task An_office_created_over_the_api_is_in_the_list_read_after_it()
+    {
+        await using var stub = await StubServer.StartAsync();
+        // As MasterServiceRegistration registers it in normal mode (that file is not in the build yet).
+        await using var sp = Host(stub, (s, _) =>
+        {
+            s.AddTransient<CustomerDbBearerAuthHandler>();
+            s.AddHttpClient<ApiOfficeService>(c => c.BaseAddress = new Uri(stub.BaseAddress.ToString()))
+                .AddHttpMessageHandler<CustomerDbBearerAuthHandler>();
+            s.AddScoped<IOfficeService>(p => p.GetRequiredService<ApiOfficeService>());
+        });
+        var offices = sp.CreateScope().ServiceProvider.GetRequiredService<IOfficeService>();
+
+        var work = new OfficeDetailWork { Basic = { 事業所コード = "000900", 事業所名称 = "新宿事業所" } };
+        var saved = await offices.SaveDetailAsync(work, new OfficeDetailWork(), [], [], []);
+
+        var created = Assert.Single(await offices.GetListAsync(), o => o.事業所コード == "000900");
+        Assert.Equal((saved.事業所SEQ, "新宿事業所"), (created.事業所SEQ, created.事業所名称));
+    }
+
+    [Fact]
+    public async Task A_migration_uploaded_in_chunks_and_imported_reports_its_completion_over_the_hub()
+    {
+        await using var stub = await StubServer.StartAsync();
+        await using var sp = Host(stub, (s, config) =>
+        {
+            s.AddDataMigrationPlugin(config);
+            // The Access file is read through OleDb on Windows only.
+            s.AddScoped<IMigrationAccessReader>(_ => new AccessShapedReader());
+        });
+        var coordinator = sp.GetRequiredService<IMigrationCoordinator>();
+        MigrationCompletedNotice? notice = null;
+        sp.GetRequiredService<IAppEventBus>().Subscribe<MigrationCompletedNotice>(n => notice = n);
+        var imported = new List<(int?, int?)>();
+        coordinator.StateChanged += () =>
+        {
+            if (coordinator.State.Phase == MigrationUiPhase.ServerImporting) imported.Add((coordinator.State.Completed, coordinator.State.Total));
+        };
+        await coordinator.StartMonitoringAsync();
+        Assert.Equal(MigrationUiPhase.NotStarted, coordinator.State.Phase);
+        var succeeded = MigrationCoordinatorTests.Reached(coordinator, MigrationUiPhase.Succeeded);
+
+        await coordinator.StartAsync();
+        await succeeded;
+
+        Assert.Equal(new MigrationCompletedNotice(true, ""), notice);
+        var tables = sp.GetServices<ITableExporter>().Count();
+        // Every uploaded table was imported, as the hub's progress told.
+        Assert.Equal<(int?, int?)>((tables, tables), imported[^1]);
+        Assert.False(coordinator.IsLockedOut);
+    }
+}
