@@ -76,8 +76,8 @@ public sealed class ApiStubClientTests
             s.AddScoped<IMigrationAccessReader>(_ => new AccessShapedReader());
         });
         var coordinator = sp.GetRequiredService<IMigrationCoordinator>();
-        MigrationCompletedNotice? notice = null;
-        sp.GetRequiredService<IAppEventBus>().Subscribe<MigrationCompletedNotice>(n => notice = n);
+        var notice = new TaskCompletionSource<MigrationCompletedNotice>(TaskCreationOptions.RunContinuationsAsynchronously);
+        sp.GetRequiredService<IAppEventBus>().Subscribe<MigrationCompletedNotice>(n => notice.TrySetResult(n));
         var imported = new List<(int?, int?)>();
         coordinator.StateChanged += () =>
         {
@@ -85,12 +85,11 @@ public sealed class ApiStubClientTests
         };
         await coordinator.StartMonitoringAsync();
         Assert.Equal(MigrationUiPhase.NotStarted, coordinator.State.Phase);
-        var succeeded = MigrationCoordinatorTests.Reached(coordinator, MigrationUiPhase.Succeeded);
 
         await coordinator.StartAsync();
-        await succeeded;
 
-        Assert.Equal(new MigrationCompletedNotice(true, ""), notice);
+        Assert.Equal(new MigrationCompletedNotice(true, ""), await notice.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+        Assert.Equal(MigrationUiPhase.Succeeded, coordinator.State.Phase);
         var tables = sp.GetServices<ITableExporter>().Count();
         // Every uploaded table was imported, as the hub's progress told.
         Assert.Equal<(int?, int?)>((tables, tables), imported[^1]);

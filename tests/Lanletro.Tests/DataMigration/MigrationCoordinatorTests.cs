@@ -10,7 +10,7 @@ public class MigrationCoordinatorTests
 {
     private static readonly Guid JobId = MigrationApiHandler.JobId;
 
-    internal static Task Reached(IMigrationCoordinator coordinator, MigrationUiPhase phase)
+    private static Task Reached(IMigrationCoordinator coordinator, MigrationUiPhase phase)
     {
         var reached = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         coordinator.StateChanged += () =>
