@@ -164,7 +164,7 @@ public sealed class UserListPageTests : IAsyncLifetime
     }
 
     /// <summary>An unsigned token whose oid the stand-in takes as the caller.</summary>
-    private static string Jwt(string oid)
+    internal static string Jwt(string oid)
     {
         static string B64(object o) => Convert.ToBase64String(JsonSerializer.SerializeToUtf8Bytes(o)).TrimEnd('=');
         return $"{B64(new { alg = "none" })}.{B64(new { oid })}.x";

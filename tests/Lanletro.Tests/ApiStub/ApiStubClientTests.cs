@@ -1,13 +1,19 @@
 using Lanletro.ApiStub;
+using Lanletro.Domain.AdminUser.Extensions;
+using Lanletro.Domain.AdminUser.Services.Abstractions;
 using Lanletro.Domain.DataMigration.Extensions;
 using Lanletro.Domain.DataMigration.Services.Abstractions;
 using Lanletro.Domain.DataMigration.Shaping;
 using Lanletro.Domain.GALLENO.Services.Office;
+using Lanletro.Menu.Wpf.Startup;
 using Lanletro.Shared.Auth;
 using Lanletro.Shared.Extensions;
 using Lanletro.Shared.Navigation;
 using Lanletro.Shared.Services.EventBus;
 using Lanletro.Shared.Settings;
+using Lanletro.Shared.Startup;
+using Lanletro.Shared.ValueObjects;
+using Lanletro.Tests.AdminUser;
 using Lanletro.Tests.DataMigration;
 using Lanletro.Tests.Home;
 using Lanletro.Tests.Shared.Services;
@@ -94,5 +100,30 @@ public sealed class ApiStubClientTests
         // Every uploaded table was imported, as the hub's progress told.
         Assert.Equal<(int?, int?)>((tables, tables), imported[^1]);
         Assert.False(coordinator.IsLockedOut);
+    }
+
+    [Fact]
+    public async Task An_admin_granted_over_the_api_reaches_the_users_subscribed_client_as_a_hub_message()
+    {
+        const string member = "22222222-2222-2222-2222-222222222222";
+        await using var stub = await StubServer.StartAsync();
+        await using var sp = Host(stub, (s, config) =>
+        {
+            s.AddAdminUserDomainServices(config);
+            // As AddWpfHostServices registers it.
+            s.AddSingleton<INotificationHubClient, NotificationHubClient>();
+        });
+        sp.GetRequiredService<IAppSettingsInitializer>().SetUserInfo(CustomerId.FromRaw("C0001"), UserId.FromRaw(member), "一般 花子");
+        var received = new TaskCompletionSource<AdminStatusChangedEvent>(TaskCreationOptions.RunContinuationsAsynchronously);
+        sp.GetRequiredService<IAdminRevocationNotifier>().AdminStatusChanged += (_, e) => received.TrySetResult(e);
+        // The member's session joins the notification hub; the stand-in names the connection by the token's oid.
+        await sp.GetRequiredService<INotificationHubClient>().ConnectAsync(UserListPageTests.Jwt(member));
+
+        var granted = await sp.CreateScope().ServiceProvider.GetRequiredService<IAdminAuthorizationService>()
+            .GrantAdminAsync([UserId.FromRaw(member)]);
+
+        Assert.Equal(1, granted.AffectedCount);
+        var message = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal((member, true), (message.UserId.Value, message.IsAdmin));
     }
 }
