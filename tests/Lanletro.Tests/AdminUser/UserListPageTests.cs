@@ -192,7 +192,7 @@ public sealed class UserListPageTests : IAsyncLifetime
         public Task<IReadOnlyDictionary<string, string>> GetClaimsAsync() => Task.FromResult<IReadOnlyDictionary<string, string>>(new Dictionary<string, string>());
         public Task SignOutAsync(bool selectAccount = true) => Task.CompletedTask;
         public Task<bool> RefreshAsync(bool force = false, CancellationToken ct = default) => Task.FromResult(true);
-        public bool IsContractValid => true;
+        public bool IsContractValid => false;
         public SessionTokenFailureReason LastFailureReason => default;
         public PcLinkVerificationStatus LastPcLinkStatus => default;
         public string DbName => "";

@@ -5,6 +5,8 @@ using Lanletro.Domain.DataMigration.Extensions;
 using Lanletro.Domain.DataMigration.Services.Abstractions;
 using Lanletro.Domain.DataMigration.Shaping;
 using Lanletro.Domain.GALLENO.Services.Office;
+using Lanletro.Menu.Wpf.Auth;
+using Lanletro.Menu.Wpf.Hosting;
 using Lanletro.Menu.Wpf.Startup;
 using Lanletro.Shared.Auth;
 using Lanletro.Shared.Extensions;
@@ -54,14 +56,9 @@ public sealed class ApiStubClientTests
     public async Task An_office_created_over_the_api_is_in_the_list_read_after_it()
     {
         await using var stub = await StubServer.StartAsync();
-        // As MasterServiceRegistration registers it in normal mode (that file is not in the build yet).
-        await using var sp = Host(stub, (s, _) =>
-        {
-            s.AddTransient<CustomerDbBearerAuthHandler>();
-            s.AddHttpClient<ApiOfficeService>(c => c.BaseAddress = new Uri(stub.BaseAddress.ToString()))
-                .AddHttpMessageHandler<CustomerDbBearerAuthHandler>();
-            s.AddScoped<IOfficeService>(p => p.GetRequiredService<ApiOfficeService>());
-        });
+        // As the host registers it in normal mode (the bearer handler is AddWpfAuthServices', whose sign-in is MSAL).
+        await using var sp = Host(stub, (s, config) => s.AddTransient<CustomerDbBearerAuthHandler>()
+            .AddGallenoCmnMasterServices(HostApiEndpoints.Resolve(config), new AuthConfig(), false));
         var offices = sp.CreateScope().ServiceProvider.GetRequiredService<IOfficeService>();
 
         var work = new OfficeDetailWork { Basic = { 事業所コード = "000900", 事業所名称 = "新宿事業所" } };
@@ -84,6 +81,8 @@ public sealed class ApiStubClientTests
         var coordinator = sp.GetRequiredService<IMigrationCoordinator>();
         var notice = new TaskCompletionSource<MigrationCompletedNotice>(TaskCreationOptions.RunContinuationsAsynchronously);
         sp.GetRequiredService<IAppEventBus>().Subscribe<MigrationCompletedNotice>(n => notice.TrySetResult(n));
+        var lockouts = new List<MigrationLockoutChanged>();
+        coordinator.LockoutChanged += lockouts.Add;
         var imported = new List<(int?, int?)>();
         coordinator.StateChanged += () =>
         {
@@ -96,10 +95,12 @@ public sealed class ApiStubClientTests
 
         Assert.Equal(new MigrationCompletedNotice(true, ""), await notice.Task.WaitAsync(TimeSpan.FromSeconds(30)));
         Assert.Equal(MigrationUiPhase.Succeeded, coordinator.State.Phase);
+        Assert.NotNull(coordinator.State.CompletedAt);
         var tables = sp.GetServices<ITableExporter>().Count();
         // Every uploaded table was imported, as the hub's progress told.
         Assert.Equal<(int?, int?)>((tables, tables), imported[^1]);
-        Assert.False(coordinator.IsLockedOut);
+        // The run locked the β menus of this session and its completion released them with the result.
+        Assert.Equal([new(true, true), new(false, true, true)], lockouts);
     }
 
     [Fact]

@@ -3,21 +3,13 @@ using Xunit;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using MudBlazor.Services;
-using Lanletro.Domain.CMN;
-using Lanletro.Domain.CMN.Services.JimuUnion;
-using Lanletro.Domain.CMN.Services.KenpoUnion;
-using Lanletro.Domain.CMN.Services.KikinOrg;
-using Lanletro.Shared.Abstractions;
+using Lanletro.Menu.Wpf.Auth;
+using Lanletro.Menu.Wpf.Hosting;
 using Lanletro.Shared.Extensions;
 using Lanletro.Shared.Models;
 using Lanletro.Shared.Navigation;
-using Lanletro.Shared.Services.AddressSearch;
-using Lanletro.Shared.Services.CodeMaster;
 using Lanletro.Shared.Services.DomainMenu;
-using Lanletro.Shared.Services.FinanceInst;
 using Lanletro.Shared.Services.Import;
-using Lanletro.Shared.Services.PrefectureMaster;
-using Lanletro.Shared.Services.SpreadItem;
 using Lanletro.Shared.Settings;
 using Lanletro.Tests.Shared.Services;
 
@@ -44,20 +36,9 @@ internal sealed class CmnTestHost : IAsyncDisposable
         s.AddLogging();
         s.AddMudServices();
         s.AddSharedServices();
-        // 001 Hosting: DomainModuleRegistration and the SkipLogin branch of MasterServiceRegistration
-        s.AddSingleton<IDomainModule, CMNModule>();
-        s.AddSingleton<IDomainRegistry, DomainRegistry>();
-        s.AddSingleton<InMemorySpreadItemSettingService>();
-        s.AddSingleton<ISpreadItemSettingService>(sp => sp.GetRequiredService<InMemorySpreadItemSettingService>());
-        s.AddSingleton<ICodeMasterService, InMemoryCodeMasterService>();
-        s.AddSingleton<IKubunLoader, InMemoryKubunLoader>();
-        s.AddSingleton<IImportPresetService, InMemoryImportPresetService>();
-        s.AddSingleton<IAddressSearchService, InMemoryAddressSearchService>();
-        s.AddSingleton<IPrefectureMasterService, InMemoryPrefectureMasterService>();
-        s.AddSingleton<IFinanceInstService, InMemoryFinanceInstService>();
-        s.AddSingleton<IKenpoUnionService, InMemoryKenpoUnionService>();
-        s.AddSingleton<IKikinOrgService, InMemoryKikinOrgService>();
-        s.AddSingleton<IJimuUnionService, InMemoryJimuUnionService>();
+        // 001 Hosting as AppHostBuilder calls it: the domain modules and the SkipLogin branch of the master services
+        s.AddWpfDomainModules();
+        s.AddGallenoCmnMasterServices(new HostApiEndpoints("", "", ""), new AuthConfig { SkipLogin = true }, false);
         s.AddSingleton<ISubWindowService>(Windows);
         s.AddSingleton<IFileOpenService>(Windows);
         SharedServicesHost.AddHostFakes(s, typeof(IDomainMenuService), typeof(IExternalLauncher), typeof(IArgumentResolver), typeof(ILegacySystemService), typeof(IImportDndService));

@@ -48,33 +48,6 @@ public class MigrationCoordinatorTests
     }
 
     [Fact]
-    public async Task Own_run_goes_from_converting_to_server_import_and_completes_on_the_hub_notice()
-    {
-        var api = new MigrationApiHandler();
-        var hub = new FakeMigrationHub();
-        using var sp = MigrationTestHost.Build(new AccessShapedReader(), api, hub);
-        var coordinator = sp.GetRequiredService<IMigrationCoordinator>();
-        var lockouts = new List<MigrationLockoutChanged>();
-        coordinator.LockoutChanged += lockouts.Add;
-        MigrationCompletedNotice? notice = null;
-        sp.GetRequiredService<IAppEventBus>().Subscribe<MigrationCompletedNotice>(n => notice = n);
-        var importing = Reached(coordinator, MigrationUiPhase.ServerImporting);
-
-        await coordinator.StartAsync();
-        Assert.Equal(MigrationUiPhase.Converting, coordinator.State.Phase);
-        Assert.True(coordinator.IsLockedOut);
-        await importing;
-        hub.Progress(JobId, 2, 3);
-        Assert.Equal((2, 3), (coordinator.State.Completed, coordinator.State.Total));
-        hub.Completed(JobId, success: true);
-
-        Assert.Equal(MigrationUiPhase.Succeeded, coordinator.State.Phase);
-        Assert.NotNull(coordinator.State.CompletedAt);
-        Assert.Equal(new MigrationCompletedNotice(true, ""), notice);
-        Assert.Equal([new(true, true), new(false, true, true)], lockouts);
-    }
-
-    [Fact]
     public async Task Another_users_run_locks_out_and_its_end_releases_with_the_result()
     {
         var hub = new FakeMigrationHub();

@@ -124,11 +124,10 @@ internal sealed class FakeMigrationHub : IMigrationHubClient
     public bool IsConnected => true;
     public event Action<MigrationStartedEvent>? OnStarted;
     public event Action<MigrationCancelledEvent>? OnCancelled { add { } remove { } }
-    public event Action<MigrationProgressEvent>? OnProgress;
+    public event Action<MigrationProgressEvent>? OnProgress { add { } remove { } }
     public event Action<MigrationCompletedEvent>? OnCompleted;
 
     public void Started(Guid jobId) => OnStarted?.Invoke(new MigrationStartedEvent(jobId));
-    public void Progress(Guid jobId, int done, int total) => OnProgress?.Invoke(new MigrationProgressEvent(jobId, done, total, "個人マスタ"));
     public void Completed(Guid jobId, bool success) => OnCompleted?.Invoke(new MigrationCompletedEvent(jobId, success, success ? null : "取込エラー"));
 
     public Task ConnectAsync(CancellationToken ct = default) => Task.CompletedTask;

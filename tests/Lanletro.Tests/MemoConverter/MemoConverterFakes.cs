@@ -65,7 +65,7 @@ internal sealed class IniFolderLegacySystem(string helpDirectory) : ILegacySyste
     public bool IsDemoMode => false;
     public string Galleno => "";
     public string Version => "";
-    public string DateCheck => "0";
+    public string DateCheck => "1";
     public string ExpirationDate => "";
     public string AspUserName => "";
     public string ClientPcName => "";
