@@ -1,6 +1,5 @@
 using System.Net;
 using Lanletro.Domain.DataMigration.Services.Abstractions;
-using Lanletro.Shared.Services.EventBus;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -8,45 +7,6 @@ namespace Lanletro.Tests.DataMigration;
 
 public class MigrationCoordinatorTests
 {
-    private static readonly Guid JobId = MigrationApiHandler.JobId;
-
-    private static Task Reached(IMigrationCoordinator coordinator, MigrationUiPhase phase)
-    {
-        var reached = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        coordinator.StateChanged += () =>
-        {
-            if (coordinator.State.Phase == phase) reached.TrySetResult();
-        };
-        if (coordinator.State.Phase == phase) reached.TrySetResult();
-        return reached.Task.WaitAsync(TimeSpan.FromSeconds(30));
-    }
-
-    [Fact]
-    public async Task A_cancel_during_upload_stops_it_and_calls_cancel()
-    {
-        var api = new MigrationApiHandler { UploadGate = new() };
-        using var sp = MigrationTestHost.Build(new AccessShapedReader(), api);
-        var coordinator = sp.GetRequiredService<IMigrationCoordinator>();
-        var lockouts = new List<MigrationLockoutChanged>();
-        coordinator.LockoutChanged += lockouts.Add;
-        var notices = 0;
-        sp.GetRequiredService<IAppEventBus>().Subscribe<MigrationCancelledNotice>(_ => notices++);
-        var cancelled = Reached(coordinator, MigrationUiPhase.Cancelled);
-
-        await coordinator.StartAsync();
-        await api.UploadStarted.Task.WaitAsync(TimeSpan.FromSeconds(30));
-        // As the page does while its cancel box is open: the upload holds, then the cancel is asked for.
-        sp.GetRequiredService<IMigrationUploadPause>().Pause();
-        await coordinator.RequestCancelAsync();
-        await cancelled;
-
-        Assert.Single(api.To("/upload"));
-        Assert.Contains(JobId.ToString(), Assert.Single(api.To("/cancel")).Query);
-        Assert.Empty(api.To("/import"));
-        Assert.Equal(1, notices);
-        Assert.Equal([new(true, true), new(false, true)], lockouts);
-    }
-
     [Fact]
     public async Task Another_users_run_locks_out_and_its_end_releases_with_the_result()
     {

@@ -4,6 +4,7 @@ using Lanletro.Domain.DataMigration.Pages;
 using Lanletro.Domain.DataMigration.Services.Abstractions;
 using Lanletro.Shared.Enums;
 using Lanletro.Shared.Navigation;
+using Lanletro.Shared.Services.EventBus;
 using Lanletro.Shared.Services.MessageBox;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor.Services;
@@ -37,6 +38,10 @@ public class MigrationPageTests
         var (ctx, windows, box) = Host(sp);
         using var _ = ctx;
         var coordinator = sp.GetRequiredService<IMigrationCoordinator>();
+        var lockouts = new List<MigrationLockoutChanged>();
+        coordinator.LockoutChanged += lockouts.Add;
+        var notices = 0;
+        sp.GetRequiredService<IAppEventBus>().Subscribe<MigrationCancelledNotice>(_ => notices++);
         await coordinator.StartAsync();
         await api.UploadStarted.Task.WaitAsync(TimeSpan.FromSeconds(30));
         var cut = ctx.Render<MigrationPage>();
@@ -46,7 +51,11 @@ public class MigrationPageTests
         cut.WaitForAssertion(() => Assert.Equal(MigrationUiPhase.Cancelled, coordinator.State.Phase), TimeSpan.FromSeconds(30));
         Assert.Single(box.Calls, c => c.Method == "ShowCustom");
         Assert.False(sp.GetRequiredService<IMigrationUploadPause>().WaitWhilePausedAsync(default).IsCompleted);
-        Assert.Single(api.To("/cancel"));
+        Assert.Single(api.To("/upload"));
+        Assert.Contains(MigrationApiHandler.JobId.ToString(), Assert.Single(api.To("/cancel")).Query);
+        Assert.Empty(api.To("/import"));
+        Assert.Equal(1, notices);
+        Assert.Equal([new(true, true), new(false, true)], lockouts);
         Assert.Contains(windows.Calls, c => c.Method == "CloseWindow");
     }
 
