@@ -1,18 +1,12 @@
 using Bunit;
-using Lanletro.Domain.AdminUser.Extensions;
-using Lanletro.Domain.AdminUser.Services.Abstractions;
 using Lanletro.Menu.Wpf.Components.MainHeader;
 using Lanletro.Menu.Wpf.Lifecycle;
-using Lanletro.Menu.Wpf.Navigation;
 using Lanletro.Menu.Wpf.OfficeSelect;
-using Lanletro.Menu.Wpf.Platform;
 using Lanletro.Menu.Wpf.SubWindows;
-using Lanletro.Shared.Abstractions;
 using Lanletro.Shared.Auth;
 using Lanletro.Shared.Context;
 using Lanletro.Shared.Dirty;
 using Lanletro.Shared.Enums;
-using Lanletro.Shared.Extensions;
 using Lanletro.Shared.Galleno;
 using Lanletro.Shared.Models;
 using Lanletro.Shared.Navigation;
@@ -20,19 +14,16 @@ using Lanletro.Shared.Settings;
 using Lanletro.Shared.Startup;
 using Lanletro.Shared.ValueObjects;
 using Lanletro.Tests.DataMigration;
-using Lanletro.Tests.Shared.Services;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
-using MudBlazor.Services;
 using Xunit;
 
 namespace Lanletro.Tests.Host;
 
 /// <summary>
-/// The header's jobs through the shell's own services and components (bUnit, no WPF): the legacy office
-/// select and logout. The host's outside pieces are answered: the office list read from the legacy
-/// Access database, the sign-in, the app shutdown and the legacy system.
+/// The header's jobs through the shell's own services and components (bUnit, no WPF) in the host's SkipLogin
+/// container: the legacy office select and logout. The host's outside pieces are answered: the office list
+/// read from the legacy Access database, the sign-in and the app shutdown.
 /// </summary>
 public sealed class HostJobsTests : IAsyncDisposable
 {
@@ -43,29 +34,13 @@ public sealed class HostJobsTests : IAsyncDisposable
     public HostJobsTests()
     {
         _ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["ApiEndpoints:SystemDbApi"] = "http://127.0.0.1:9/",
-            ["ApiEndpoints:CustomerDbApi"] = "http://127.0.0.1:9/",
-        }).Build();
         var s = _ctx.Services;
-        s.AddSingleton<IConfiguration>(config);
-        s.AddLogging();
-        s.AddMudServices();
-        s.AddSharedServices();
-        s.AddAdminUserDomainServices(config, true);
-        s.AddSingleton<IDomainRegistry, DomainRegistry>();
-        s.AddSingleton<IArgumentResolver, ArgumentResolver>();
-        s.AddSingleton<IExternalLauncher, ExternalLauncher>();
-        s.AddSingleton<ILogoutTrigger, LogoutTrigger>();
-        s.AddScoped<IOfficeSelectService, OfficeSelectService>();
+        HostServices.AddAsHost(s);
         s.AddSingleton<IGallenoListProvider>(new LegacyOffices());
         (var lifecycle, _lifecycle) = CallRecorder<IAppLifecycleService>.Create();
         (var auth, _auth) = CallRecorder<IAuthService>.Create();
         s.AddSingleton(lifecycle);
         s.AddSingleton(auth);
-        SharedServicesHost.AddHostFakes(s, typeof(ILegacySystemService), typeof(INotificationHubClient),
-            typeof(IOfficeAuthorityHubClient), typeof(IAdminStatusProvider));
     }
 
     public ValueTask DisposeAsync() => _ctx.DisposeAsync();

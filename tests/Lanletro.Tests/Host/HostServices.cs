@@ -16,8 +16,9 @@ namespace Lanletro.Tests.Host;
 /// <summary>
 /// The container as AppHostBuilder builds it in SkipLogin mode: the embedded appsettings with
 /// Auth:SkipLogin=true, then the same registration calls. AddWpfHostServices registers WPF windows,
-/// so only its WPF-free part (MudBlazor, AddSharedServices, the startup service) is called here and
-/// the window-, OS- and hub-bound classes it registers are do-nothing fakes.
+/// so only its WPF-free part (MudBlazor, AddSharedServices, the startup service, the logout trigger) is
+/// called here and the window-, OS- and hub-bound classes it registers are do-nothing fakes. A test's own
+/// settings (another mode, the API stand-in's address) go over the embedded ones.
 /// </summary>
 internal static class HostServices
 {
@@ -25,14 +26,14 @@ internal static class HostServices
     [
         typeof(ILegacySystemService), typeof(IAppLifecycleService), typeof(INotificationHubClient),
         typeof(IOfficeAuthorityHubClient), typeof(IFileOpenService), typeof(IImportDndService),
-        typeof(ISubWindowService), typeof(IExternalLauncher), typeof(IMainWindowActivator), typeof(ILogoutTrigger),
+        typeof(ISubWindowService), typeof(IExternalLauncher), typeof(IMainWindowActivator),
     ];
 
-    public static void AddAsHost(IServiceCollection services)
+    public static void AddAsHost(IServiceCollection services, Dictionary<string, string?>? settings = null)
     {
         var configuration = new ConfigurationManager();
         AppConfigurationLoader.Load(configuration);
-        configuration.AddInMemoryCollection(new Dictionary<string, string?> { ["Auth:SkipLogin"] = "true" });
+        configuration.AddInMemoryCollection(settings ?? new Dictionary<string, string?> { ["Auth:SkipLogin"] = "true" });
         AppConfigurationLoader.ApplyLocalApiOverride(configuration);
         services.AddSingleton<IConfiguration>(configuration);
         services.AddLogging();
@@ -43,6 +44,7 @@ internal static class HostServices
         services.AddSingleton<StartupService>();
         services.AddSingleton<IStartupService>(sp => sp.GetRequiredService<StartupService>());
         services.AddSingleton<IStartupPhaseHost>(sp => sp.GetRequiredService<StartupService>());
+        services.AddSingleton<ILogoutTrigger, LogoutTrigger>();
         SharedServicesHost.AddHostFakes(services, WpfHostOnly);
 
         // AppHostBuilder.ConfigureServices, after AddWpfHostServices

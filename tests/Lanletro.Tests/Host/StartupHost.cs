@@ -1,93 +1,57 @@
 using Lanletro.ApiStub;
-using Lanletro.Domain.AdminUser.Extensions;
-using Lanletro.Domain.Home.Extensions;
-using Lanletro.Menu.Wpf.Auth;
-using Lanletro.Menu.Wpf.LayoutSize;
 using Lanletro.Menu.Wpf.Startup;
-using Lanletro.Menu.Wpf.TwoFactor;
-using Lanletro.Shared.Auth;
-using Lanletro.Shared.Extensions;
 using Lanletro.Shared.Navigation;
 using Lanletro.Shared.Settings;
 using Lanletro.Shared.Startup;
 using Lanletro.Shared.TwoFactor;
-using Lanletro.Shared.ValueObjects;
 using Lanletro.Tests.DataMigration;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using MudBlazor.Services;
 
 namespace Lanletro.Tests.Host;
 
 /// <summary>
-/// The shell's container for the startup path, joined as the host joins it: AddSharedServices, the Home
-/// services of the mode (SkipLogin stand-ins, or the Api services against the API stand-in started
-/// in-process), the AdminUser services and 001's own startup, session, two-factor, layout-size and hub
-/// classes. Only the host's outside pieces are answered here: the sign-in (MSAL), the two-factor window,
-/// the app shutdown (WPF) and the legacy system (Windows registry; an RDP user names this PC).
+/// The shell's container for the startup path in normal mode, built with AppHostBuilder's registration
+/// calls (<see cref="HostServices"/>) against the API stand-in started in-process, with the hubs joined for
+/// real. Only the host's outside pieces are answered here: the sign-in (MSAL), the two-factor window and the
+/// legacy system (Windows registry; an RDP user names this PC); the app shutdown (WPF) is HostServices' fake.
 /// </summary>
 internal sealed class StartupHost : IAsyncDisposable
 {
     public const string UserOid = "11111111-1111-1111-1111-111111111111";
     public const string RdpUser = "HOST-TEST";
 
-    public StubServer? Server { get; private set; }
+    public StubServer Server { get; private set; } = null!;
     public ServiceProvider Provider { get; private set; } = null!;
     public SignIn Auth { get; } = new();
     public CallRecorder<ITwoFactorPrompt> Prompt { get; private set; } = null!;
-    public CallRecorder<IAppLifecycleService> Lifecycle { get; private set; } = null!;
     public List<StartupPhase> Phases { get; } = [];
 
     public IStartupService Startup => Provider.GetRequiredService<IStartupService>();
     public IAppSettingsService Settings => Provider.GetRequiredService<IAppSettingsService>();
 
-    /// <summary>SkipLogin mode: no server, the Home stand-ins answer.</summary>
-    public static StartupHost SkipLogin()
-    {
-        var host = new StartupHost();
-        host.Build("http://127.0.0.1:9/", skipLogin: true);
-        return host;
-    }
-
     /// <summary>Normal mode against the API stand-in, whose contract the test's own call makes valid.</summary>
     public static async Task<StartupHost> WithServerAsync()
     {
         var host = new StartupHost { Server = await StubServer.StartAsync() };
-        host.Build(host.Server.BaseAddress.ToString(), skipLogin: false);
+        host.Build(host.Server.BaseAddress.ToString());
         return host;
     }
 
-    private void Build(string api, bool skipLogin)
+    private void Build(string api)
     {
-        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        var s = new ServiceCollection();
+        HostServices.AddAsHost(s, new Dictionary<string, string?>
         {
+            ["Auth:SkipLogin"] = "false",
             ["ApiEndpoints:SystemDbApi"] = api,
             ["ApiEndpoints:CustomerDbApi"] = api,
             ["ApiEndpoints:MailOtpApi"] = api,
-        }).Build();
-        var s = new ServiceCollection();
-        s.AddSingleton<IConfiguration>(config);
-        s.AddLogging();
-        s.AddMudServices();
-        s.AddSharedServices();
-        if (skipLogin) s.AddHomeServices(); else s.AddHomeApiServices(api, api);
-        s.AddAdminUserDomainServices(config, false);
-        s.AddSingleton(new AuthConfig { SkipLogin = skipLogin });
-        s.AddSingleton<StartupService>();
-        s.AddSingleton<IStartupService>(sp => sp.GetRequiredService<StartupService>());
-        s.AddSingleton<IStartupPhaseHost>(sp => sp.GetRequiredService<StartupService>());
-        s.AddSingleton<ITwoFactorVerificationState, TwoFactorVerificationState>();
-        s.AddHttpClient<ITwoFactorClient, TwoFactorApiClient>(c => c.BaseAddress = new Uri(api))
-            .AddHttpMessageHandler<CustomerDbBearerAuthHandler>();
-        s.AddHttpClient<LayoutSizeApiClient>(c => c.BaseAddress = new Uri(api))
-            .AddHttpMessageHandler<CustomerDbBearerAuthHandler>();
-        s.AddScoped<ILayoutSizeService, LayoutSizeService>();
+        });
         s.AddSingleton<INotificationHubClient, NotificationHubClient>();
         s.AddSingleton<IOfficeAuthorityHubClient, OfficeAuthorityHubClient>();
         // The host's outside pieces.
         s.AddSingleton<IAuthService>(Auth);
         var (prompt, promptCalls) = CallRecorder<ITwoFactorPrompt>.Create();
-        var (lifecycle, lifecycleCalls) = CallRecorder<IAppLifecycleService>.Create();
         var (legacy, legacyCalls) = CallRecorder<ILegacySystemService>.Create();
         legacyCalls.Answer = m => m.Name switch
         {
@@ -95,9 +59,8 @@ internal sealed class StartupHost : IAsyncDisposable
             "GetRdpUserName" => RdpUser,
             _ => null,
         };
-        (Prompt, Lifecycle) = (promptCalls, lifecycleCalls);
+        Prompt = promptCalls;
         s.AddSingleton(prompt);
-        s.AddSingleton(lifecycle);
         s.AddSingleton(legacy);
         Provider = s.BuildServiceProvider(new ServiceProviderOptions { ValidateScopes = true });
         Startup.StateChanged += () => Phases.Add(Startup.CurrentPhase);
@@ -106,7 +69,7 @@ internal sealed class StartupHost : IAsyncDisposable
     /// <summary>The stand-in's directory user behind the sign-in, with this PC registered to it.</summary>
     public void RegisterThisPc()
     {
-        lock (Server!.Store)
+        lock (Server.Store)
         {
             Server.Store.T("users").Single(u => (string?)u["userId"] == UserOid)["pcKey"] = RdpUser;
         }
@@ -115,7 +78,7 @@ internal sealed class StartupHost : IAsyncDisposable
     public async ValueTask DisposeAsync()
     {
         await Provider.DisposeAsync();
-        if (Server is not null) await Server.DisposeAsync();
+        await Server.DisposeAsync();
     }
 
     /// <summary>The sign-in (MSAL in the shell): a signed-in Entra user, or a refused sign-in.</summary>

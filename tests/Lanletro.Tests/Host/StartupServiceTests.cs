@@ -7,28 +7,16 @@ namespace Lanletro.Tests.Host;
 
 /// <summary>
 /// The startup pipeline (IStartupService) through the shell's own classes. The customer's contract is
-/// checked by the session server: in SkipLogin mode its stand-in refuses it, and against the API stand-in
-/// only the test's own call makes it valid.
+/// checked by the session server: against the API stand-in only the test's own call makes it valid (the
+/// SkipLogin stand-in, which always refuses it, is HomeRouteTests' start).
 /// </summary>
 public class StartupServiceTests
 {
     [Fact]
-    public async Task SkipLogin_start_stops_at_the_contract_check()
-    {
-        await using var host = StartupHost.SkipLogin();
-        host.Auth.Refused = true; // SkipLogin: no MSAL sign-in, no token
-
-        await host.Startup.RunStartupAsync();
-
-        Assert.Equal(StartupPhase.ContractInvalid, host.Startup.CurrentPhase);
-        Assert.False(host.Settings.IsLoggedIn);
-    }
-
-    [Fact]
     public async Task A_signed_in_user_with_a_valid_contract_goes_from_the_first_phase_to_ready()
     {
         await using var host = await StartupHost.WithServerAsync();
-        var store = host.Server!.Store;
+        var store = host.Server.Store;
         lock (store)
         {
             store.ContractValid = true;
@@ -55,7 +43,7 @@ public class StartupServiceTests
     public async Task A_refused_sign_in_ends_in_AuthFailed()
     {
         await using var host = await StartupHost.WithServerAsync();
-        lock (host.Server!.Store) host.Server.Store.ContractValid = true;
+        lock (host.Server.Store) host.Server.Store.ContractValid = true;
         host.Auth.Refused = true;
 
         await host.Startup.RunStartupAsync();
@@ -69,7 +57,7 @@ public class StartupServiceTests
     public async Task Two_factor_required_and_not_verified_asks_the_prompt_and_a_refusal_stops_there()
     {
         await using var host = await StartupHost.WithServerAsync();
-        var store = host.Server!.Store;
+        var store = host.Server.Store;
         lock (store)
         {
             store.ContractValid = true;
