@@ -3,6 +3,7 @@ using Lanletro.Domain.GALLENO.Services.Office;
 using Lanletro.Shared.ValueObjects;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Lanletro.Tests.Galleno.Pages;
 using Xunit;
 
 namespace Lanletro.Tests.Galleno;
@@ -30,10 +31,8 @@ public class GallenoCopyNotificationTests
     public async Task Office_copy_started_by_this_user_ends_in_its_completion_notice()
     {
         var hub = new HubClient();
-        var sp = new ServiceCollection().AddLogging()
-            .AddSingleton<IOfficeService, InMemoryOfficeService>()
+        var sp = GallenoPageContext.AddHostServices(new ServiceCollection().AddLogging())
             .AddSingleton<IGallenoCopyHubClient>(hub)
-            .AddSingleton<IGallenoCopyNotificationCoordinator, GallenoCopyNotificationCoordinator>()
             .BuildServiceProvider();
         var offices = sp.GetRequiredService<IOfficeService>();
         var coordinator = sp.GetRequiredService<IGallenoCopyNotificationCoordinator>();

@@ -3,6 +3,7 @@ using Lanletro.Domain.GALLENO.Services.Syotei;
 using Lanletro.Domain.GALLENO.Services.TransBank;
 using Lanletro.Shared.ValueObjects;
 using Microsoft.Extensions.DependencyInjection;
+using Lanletro.Tests.Galleno.Pages;
 using Xunit;
 
 namespace Lanletro.Tests.Galleno;
@@ -12,12 +13,7 @@ public class GallenoMasterSaveTests
 {
     private static readonly GallenoSeq Office = GallenoSeq.Existing(1);
 
-    private static ServiceProvider Host() => new ServiceCollection()
-        .AddSingleton<ILocationService, InMemoryLocationService>()
-        .AddSingleton<ITransBankService, InMemoryTransBankService>()
-        .AddSingleton<ISyoteiService, InMemorySyoteiService>()
-        .AddSingleton<ISyoteiWorkService, InMemorySyoteiWorkService>()
-        .BuildServiceProvider();
+    private static ServiceProvider Host() => GallenoPageContext.AddHostServices(new ServiceCollection()).BuildServiceProvider();
 
     [Fact]
     public async Task Location_is_created_edited_and_deleted_and_a_taken_code_is_refused()

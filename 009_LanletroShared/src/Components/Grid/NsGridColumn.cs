@@ -23,7 +23,7 @@ public sealed class NsGridColumn<TRow>
     public Func<TRow, DateTime?>? DateGet { get; init; }
     public Action<TRow, DateTime?>? DateSet { get; init; }
 
-    /// <summary>セルの表示文字（エクスポートもこれを使う）。</summary>
+    /// <summary>セルの表示文字（ExportUsesDisplay の列はエクスポートもこれを使う）。</summary>
     public Func<TRow, string> Display { get; init; } = _ => "";
 
     /// <summary>整数 Select 列の行ごとの選択肢。</summary>

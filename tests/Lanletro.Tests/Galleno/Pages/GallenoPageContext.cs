@@ -1,36 +1,15 @@
 using Bunit;
-using Lanletro.Domain.GALLENO;
 using Lanletro.Domain.GALLENO.Pages.SubContents;
-using Lanletro.Domain.GALLENO.Services;
-using Lanletro.Domain.GALLENO.Services.Department;
-using Lanletro.Domain.GALLENO.Services.GallenoCopyNotification;
-using Lanletro.Domain.GALLENO.Services.Geography;
-using Lanletro.Domain.GALLENO.Services.Housing;
-using Lanletro.Domain.GALLENO.Services.JobPost;
-using Lanletro.Domain.GALLENO.Services.LocalGovOrg;
-using Lanletro.Domain.GALLENO.Services.Location;
-using Lanletro.Domain.GALLENO.Services.MasterCache;
-using Lanletro.Domain.GALLENO.Services.MasterLookup;
 using Lanletro.Domain.GALLENO.Services.Office;
-using Lanletro.Domain.GALLENO.Services.PayrollSystemGroup;
-using Lanletro.Domain.GALLENO.Services.Qualification;
-using Lanletro.Domain.GALLENO.Services.Syotei;
-using Lanletro.Domain.GALLENO.Services.TransBank;
+using Lanletro.Menu.Wpf.Auth;
+using Lanletro.Menu.Wpf.Hosting;
 using Lanletro.Shared.Abstractions;
 using Lanletro.Shared.Auth;
 using Lanletro.Shared.Extensions;
 using Lanletro.Shared.Galleno;
 using Lanletro.Shared.Navigation;
-using Lanletro.Shared.Services.AddressSearch;
-using Lanletro.Shared.Services.CodeMaster;
 using Lanletro.Shared.Services.DomainMenu;
-using Lanletro.Shared.Services.FinanceInst;
-using Lanletro.Shared.Services.HelloWorkOfficeSearch;
 using Lanletro.Shared.Services.Import;
-using Lanletro.Shared.Services.LaborStandardsOfficeSearch;
-using Lanletro.Shared.Services.PensionOfficeSearch;
-using Lanletro.Shared.Services.SpreadItem;
-using Lanletro.Shared.Services.TaxOfficeSearch;
 using Lanletro.Shared.Settings;
 using Lanletro.Shared.Startup;
 using Lanletro.Tests.Shared.Components;
@@ -44,9 +23,8 @@ using Xunit;
 namespace Lanletro.Tests.Galleno.Pages;
 
 /// <summary>
-/// The GALLENO pages in SkipLogin mode: AddSharedServices, the InMemory services as the host's
-/// AddGallenoCmnMasterServices registers them with SkipLogin, and the host's GALLENO module,
-/// notifier and copy coordinator. The host's own windows, hubs and sign-in are do-nothing stand-ins.
+/// The GALLENO pages in SkipLogin mode: AddSharedServices and the host's registrations (<see cref="AddHostServices"/>).
+/// The host's own windows, hubs and sign-in are do-nothing stand-ins.
 /// </summary>
 public abstract class GallenoPageContext : MudTestContext
 {
@@ -64,44 +42,20 @@ public abstract class GallenoPageContext : MudTestContext
         Services.AddSharedServices();
         Services.AddGallenoPermissionClients(config);
 
-        Services.AddSingleton<IHousingService, InMemoryHousingService>();
-        Services.AddSingleton<IJobPostService, InMemoryJobPostService>();
-        Services.AddSingleton<IQualificationService, InMemoryQualificationService>();
-        Services.AddSingleton<InMemorySpreadItemSettingService>();
-        Services.AddSingleton<ISpreadItemSettingService>(sp => sp.GetRequiredService<InMemorySpreadItemSettingService>());
-        Services.AddSingleton<IDepartmentService, InMemoryDepartmentService>();
-        Services.AddSingleton<IPayrollSystemGroupService, InMemoryPayrollSystemGroupService>();
-        Services.AddSingleton<ILocalGovOrgService, InMemoryLocalGovOrgService>();
-        Services.AddSingleton<IOfficeService, InMemoryOfficeService>();
-        Services.AddSingleton<IGeographyService, InMemoryGeographyService>();
-        Services.AddSingleton<ISyoteiService, InMemorySyoteiService>();
-        Services.AddSingleton<ISyoteiWorkService, InMemorySyoteiWorkService>();
-        Services.AddSingleton<ILocationService, InMemoryLocationService>();
-        Services.AddSingleton<ICodeMasterService, InMemoryCodeMasterService>();
-        Services.AddSingleton<IKubunLoader, InMemoryKubunLoader>();
-        Services.AddSingleton<IImportPresetService, InMemoryImportPresetService>();
-        Services.AddSingleton<IMasterLookupService, InMemoryMasterLookupService>();
-        Services.AddSingleton<IAddressSearchService, InMemoryAddressSearchService>();
-        Services.AddSingleton<IPensionOfficeSearchService, InMemoryPensionOfficeSearchService>();
-        Services.AddSingleton<ITaxOfficeSearchService, InMemoryTaxOfficeSearchService>();
-        Services.AddSingleton<ILaborStandardsOfficeSearchService, InMemoryLaborStandardsOfficeSearchService>();
-        Services.AddSingleton<IHelloWorkOfficeSearchService, InMemoryHelloWorkOfficeSearchService>();
-        Services.AddSingleton<StaticMasterCache>();
-        Services.AddSingleton<IStaticMasterCache>(sp => sp.GetRequiredService<StaticMasterCache>());
-        Services.AddSingleton<ITransBankService, InMemoryTransBankService>();
-        Services.AddSingleton<IFinanceInstService, InMemoryFinanceInstService>();
-
-        Services.AddSingleton<IDomainModule, GALLENOModule>();
-        Services.AddSingleton<IGallenoMasterChangeNotifier, GallenoMasterChangeNotifier>();
-        Services.AddSingleton<IGallenoCopyHubClient, GallenoCopyHubClient>();
-        Services.AddSingleton<IGallenoCopyNotificationCoordinator, GallenoCopyNotificationCoordinator>();
-        Services.AddSingleton<IDomainRegistry, DomainRegistry>();
+        AddHostServices(Services);
 
         SharedServicesHost.AddHostFakes(Services, typeof(ISubWindowService), typeof(INotificationHubClient),
             typeof(IOfficeAuthorityHubClient), typeof(ISessionTokenService), typeof(IAdminStatusProvider),
             typeof(IMainWindowActivator), typeof(IArgumentResolver), typeof(IDomainMenuService),
             typeof(IFileOpenService), typeof(IExternalLauncher), typeof(ILegacySystemService));
     }
+
+    /// <summary>
+    /// The GALLENO services as the host registers them with Auth:SkipLogin: 001's AddWpfDomainModules (the domain
+    /// modules, the master change notifier, the copy hub client and coordinator) and AddGallenoCmnMasterServices.
+    /// </summary>
+    internal static IServiceCollection AddHostServices(IServiceCollection services) => services.AddWpfDomainModules()
+        .AddGallenoCmnMasterServices(new HostApiEndpoints("", "", ""), new AuthConfig { SkipLogin = true }, isE2EMode: false);
 
     protected IOfficeService Offices => Services.GetRequiredService<IOfficeService>();
 
