@@ -108,10 +108,9 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
         YesButtonText = "OK",
         CancelButtonText = "キャンセル",
     };
-    // 一括変更/インポート/エクスポートのモード定義。
+    // インポート/エクスポートのモード定義。
     private static readonly NsModeDefinition<NsListSelectMode>[] ModeDefs =
     [
-        new(NsListSelectMode.Bulk, "一括変更", IconKey.Edit),
         new(NsListSelectMode.Import, "インポート", IconKey.Import),
         new(NsListSelectMode.Export, "エクスポート", IconKey.Export),
     ];

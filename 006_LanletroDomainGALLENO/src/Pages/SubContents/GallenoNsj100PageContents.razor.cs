@@ -376,7 +376,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
     };
 
     /// <summary>インポートは取込対象選択モーダルを開いて通常モードに戻す。
-    /// それ以外はモードを切り替え、選択をリセットする（一括変更の出入りは ToggleMode が扱う）。</summary>
+    /// それ以外はモードを切り替え、選択をリセットする。</summary>
     private async Task ToggleModeAsync(NsListSelectMode mode)
     {
         if (mode == NsListSelectMode.Import)
@@ -387,7 +387,8 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
             _mode = NsListSelectMode.None;
             return;
         }
-        await ToggleMode(mode);
+        _mode = _mode == mode ? NsListSelectMode.None : mode;
+        _selectedItems = [];
     }
 
     private void Stub(string label)

@@ -47,25 +47,6 @@ public sealed class GallenoOfficePageTests : GallenoPageContext
     }
 
     [Fact]
-    public async Task Bulk_edit_of_two_rows_is_saved()
-    {
-        var cut = RenderList();
-        Button(cut, "一括変更").Click();
-        cut.Find("input[value='株式会社北山テスト']").Input("北山商事");
-        cut.Find("input[value='帝愛グループ']").Input("帝愛商事");
-
-        Button(cut, "保存する").Click();
-        Dialogs.WaitForAssertion(() => Button(Dialogs, "はい").Click());
-
-        cut.WaitForAssertion(() =>
-        {
-            var names = Offices.GetListAsync().Result.Select(o => o.事業所名称).ToList();
-            Assert.Contains("北山商事", names);
-            Assert.Contains("帝愛商事", names);
-        });
-    }
-
-    [Fact]
     public async Task Office_detail_saved_with_a_changed_name_is_reloaded_with_it()
     {
         var cut = await RenderDetailAsync("000010");
