@@ -3,7 +3,7 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor.Services;
-using Lanletro.Domain.Home;
+using Lanletro.Menu.Wpf.Hosting;
 using Lanletro.Shared.Enums;
 using Lanletro.Shared.Enums.NsModal;
 using Lanletro.Shared.Extensions;
@@ -50,8 +50,7 @@ internal static class HomeTest
         s.AddSingleton<IFavoriteRepository, MemoryFavorites>();
         s.AddSingleton<IDomainMenuService, OneItemMenus>();
         s.AddSingleton(new NoticeThemeOptions());
-        s.AddSingleton<IDomainModule, HomeModule>();
-        s.AddSingleton<IDomainRegistry, DomainRegistry>();
+        s.AddWpfDomainModules();
         addHome(s);
 
         var settings = ctx.Services.GetRequiredService<IAppSettingsInitializer>();
