@@ -58,6 +58,26 @@ public sealed class HomeMemoTests
     }
 
     [Fact]
+    public async Task Memo_list_shows_the_users_own_filter_apart_and_hiding_it_is_saved_and_announced()
+    {
+        await using var api = await StubServer.StartAsync();
+        api.Store.ContractValid = true;
+        await using var ctx = HomeTest.Create(s => s.AddHomeApiServices(api.BaseAddress.ToString(), api.BaseAddress.ToString()));
+        var changes = 0;
+        ctx.Services.GetRequiredService<IMemoFilterChangeNotifier>().OnChanged += () => changes++;
+
+        var list = ctx.Render<MemoListPage>();
+        var self = $".memo-filter-item[data-filter-key='U|{HomeTest.User}']";
+        list.WaitForAssertion(() => Assert.Single(list.FindAll(self)));
+        Assert.Empty(list.FindAll($".memo-filter-accordion {self}")); // not among the other users
+        list.Find($"{self} input").Change(false);
+
+        list.WaitForAssertion(() => Assert.Equal(1, changes));
+        var saved = await ctx.Services.GetRequiredService<IMemoService>().GetMemoFilterItemsAsync();
+        Assert.False(saved.Single(f => f.FilterKey == $"U|{HomeTest.User}").Visible);
+    }
+
+    [Fact]
     public async Task Memo_without_title_is_refused_and_the_window_stays_open()
     {
         await using var ctx = HomeTest.Create(s => s.AddHomeServices());
