@@ -4,6 +4,7 @@ using Lanletro.Domain.GALLENO.Pages;
 using Lanletro.Domain.GALLENO.Pages.SubContents;
 using Lanletro.Domain.GALLENO.Services.Office;
 using Lanletro.Shared.Definitions;
+using Lanletro.Shared.Export;
 using Lanletro.Shared.Navigation;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
@@ -14,6 +15,10 @@ namespace Lanletro.Tests.Galleno.Pages;
 /// <summary>The office list (NSJ100) and the office detail window over the in-memory offices.</summary>
 public sealed class GallenoOfficePageTests : GallenoPageContext
 {
+    private readonly SavedExport _export = new();
+
+    public GallenoOfficePageTests() => Services.AddSingleton<IExportService>(_export);
+
     private IRenderedComponent<GallenoNsj100Page> RenderList()
     {
         var cut = RenderInWindow<GallenoNsj100Page>();
@@ -44,6 +49,34 @@ public sealed class GallenoOfficePageTests : GallenoPageContext
 
         cut.WaitForAssertion(() => Assert.DoesNotContain("帝愛グループ", cut.Markup));
         Assert.Contains("株式会社北山テスト", cut.Markup);
+    }
+
+    /// <summary>The host's save dialog: keeps the file the export would write.</summary>
+    private sealed class SavedExport : IExportService
+    {
+        public ExportFileEntry? File { get; private set; }
+
+        public Task<bool> ExportWithFormatChoiceAsync<T>(IEnumerable<T> rows, ExportDefinition<T> definition, string fileName)
+        {
+            File = ExportFileEntry.Of(fileName, rows, definition);
+            return Task.FromResult(true);
+        }
+    }
+
+    [Fact]
+    public void Export_writes_the_checked_offices_with_the_list_columns()
+    {
+        var cut = RenderList();
+        Button(cut, "エクスポート").Click();
+        foreach (var name in new[] { "株式会社北山テスト", "帝愛グループ" })
+            cut.WaitForElements("tbody tr").First(r => r.TextContent.Contains(name)).QuerySelector("input[type=checkbox]")!.Change(true);
+
+        Button(cut, "実行").Click();
+        Dialogs.WaitForAssertion(() => Button(Dialogs, "実行").Click());
+
+        cut.WaitForAssertion(() => Assert.NotNull(_export.File));
+        var nameColumn = _export.File!.Headers.ToList().IndexOf("事業所名称");
+        Assert.Equal(new[] { "株式会社北山テスト", "帝愛グループ" }.Order(), _export.File.Rows.Select(r => (string)r[nameColumn]!).Order());
     }
 
     [Fact]
