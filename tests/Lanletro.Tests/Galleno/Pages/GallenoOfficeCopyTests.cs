@@ -2,6 +2,8 @@ using System.Reflection;
 using Bunit;
 using Lanletro.Domain.GALLENO.Pages.SubContents;
 using Lanletro.Domain.GALLENO.Services.GallenoCopyNotification;
+using Lanletro.Domain.GALLENO.Services.Office;
+using Lanletro.Shared.ValueObjects;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -54,5 +56,15 @@ public sealed class GallenoOfficeCopyTests : GallenoPageContext
         Assert.Equal("成功", (await Offices.GetCopyJobStatusAsync(job))!.状態);
         Assert.Contains(await Offices.GetListAsync(), o => o.事業所コード == "4" && o.事業所名称 == "テスト事業所");
         Assert.True(_coordinator.Inner.TryTakeOwnJob(job, out _));
+    }
+
+    [Fact]
+    public async Task Progress_window_opened_for_a_finished_copy_shows_its_result_to_the_user_who_started_it()
+    {
+        var job = await Offices.StartCopyAsync(GallenoSeq.Existing(1), new OfficeCopyRequest { 事業所コード = "000900", 事業所名称 = "複写先" });
+
+        var cut = RenderInWindow<GallenoOfficeCopyProgressWindow>(p => p.Add(x => x.JobId, job).Add(x => x.IsOwnJob, true));
+
+        cut.WaitForAssertion(() => Assert.Contains("複写が完了しました。", cut.Markup));
     }
 }
