@@ -2,6 +2,7 @@ using System.Text.Json;
 using Bunit;
 using Bunit.Rendering;
 using Lanletro.ApiStub;
+using Lanletro.Domain.AdminUser.Components;
 using Lanletro.Domain.AdminUser.Extensions;
 using Lanletro.Domain.AdminUser.Pages;
 using Lanletro.Shared.Auth;
@@ -80,7 +81,12 @@ public sealed class UserListPageTests : IAsyncLifetime
             b.CloseComponent();
             b.OpenComponent<MudDialogProvider>(1);
             b.CloseComponent();
-            b.OpenComponent<UserListPage>(2);
+            b.OpenComponent<MudSnackbarProvider>(2);
+            b.CloseComponent();
+            // MainLayout's snackbar notifier, beside the page
+            b.OpenComponent<AdminStatusNotifier>(3);
+            b.CloseComponent();
+            b.OpenComponent<UserListPage>(4);
             b.CloseComponent();
         });
         if (loaded) cut.WaitForAssertion(() => Assert.Contains("一般 花子", cut.Markup));
@@ -163,6 +169,21 @@ public sealed class UserListPageTests : IAsyncLifetime
         Assert.DoesNotContain("一般 花子", page.Markup);
     }
 
+    [Fact]
+    public void A_remote_revocation_is_told_in_the_snackbar_and_the_open_page_goes_home()
+    {
+        var cut = RenderPage();
+        _host.RaiseAdminStatusChanged(new AdminStatusChangedEvent(UserId.FromRaw(Admin), DateTime.UtcNow, false, "revoked"));
+
+        cut.WaitForAssertion(() => Assert.Contains("管理者権限が解除されました。ホーム画面に戻ります。", cut.Markup));
+        Assert.Contains("管理者権限が解除されました。", cut.Find(".mud-snackbar").TextContent);
+        Assert.Empty(_host.Launched);
+        ClickButton(cut, "OK");
+
+        cut.WaitForAssertion(() => Assert.Single(_host.Launched));
+        Assert.Equal(("HOME", ""), (_host.Launched[0].DomainId, _host.Launched[0].Destination));
+    }
+
     /// <summary>An unsigned token whose oid the stand-in takes as the caller.</summary>
     internal static string Jwt(string oid)
     {
@@ -201,7 +222,8 @@ public sealed class UserListPageTests : IAsyncLifetime
         public event Action OnContractInvalid { add { } remove { } }
         public event Action? OnNotificationReceived { add { } remove { } }
         public event Action? OnAccountDeleted { add { } remove { } }
-        public event Action<AdminStatusChangedEvent>? OnAdminStatusChanged { add { } remove { } }
+        public event Action<AdminStatusChangedEvent>? OnAdminStatusChanged;
+        public void RaiseAdminStatusChanged(AdminStatusChangedEvent e) => OnAdminStatusChanged?.Invoke(e);
         public event Action<PcUnlinkedEvent>? OnPcUnlinked { add { } remove { } }
         public bool IsConnected => false;
         public Task ConnectAsync(string accessToken) => Task.CompletedTask;
