@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Net;
 using System.Text;
 using Lanletro.Shared.Settings;
@@ -75,19 +74,4 @@ internal sealed class IniFolderLegacySystem(string helpDirectory) : ILegacySyste
     public bool HasCustomerSpecificMenu(CustomerId customerId) => false;
     public string GetCustomerSpecificMenuName(CustomerId customerId) => "";
     public string GetRdpUserName() => "";
-}
-
-/// <summary>The signed-in user's settings.</summary>
-internal sealed class SignedInSettings(string userId) : IAppSettingsService
-{
-    public double CurrentScale => 1.0;
-    public void ChangeScale(double scale) { }
-    public CustomerId CustomerId => CustomerId.FromRaw("C001");
-    public UserId UserId => UserId.FromRaw(userId);
-    public string DisplayName => "";
-    public string AspName => "";
-    public bool IsAsp => false;
-    public bool IsLoggedIn => true;
-    public event Action? LoginStateChanged { add { } remove { } }
-    public event PropertyChangedEventHandler? PropertyChanged { add { } remove { } }
 }

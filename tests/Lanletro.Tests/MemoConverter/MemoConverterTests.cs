@@ -8,8 +8,10 @@ using Lanletro.Domain.NsMemoConverter.Pages;
 using Lanletro.Domain.NsMemoConverter.Services.Abstractions;
 using Lanletro.Domain.NsMemoConverter.Services.Api.Dtos;
 using Lanletro.Shared.Auth;
+using Lanletro.Shared.Extensions;
 using Lanletro.Shared.Services.EventBus;
 using Lanletro.Shared.Settings;
+using Lanletro.Shared.ValueObjects;
 using Xunit;
 
 namespace Lanletro.Tests.MemoConverter;
@@ -28,6 +30,7 @@ public sealed class MemoConverterTests : IDisposable
             .AddInMemoryCollection(new Dictionary<string, string?> { ["ApiEndpoints:CustomerDbApi"] = "http://localhost:5000/" })
             .Build();
         services.AddLogging();
+        services.AddSharedServices();
         services.AddNsMemoConverterPlugin(config);
         // the sign-in handler is built but taken out of the chain: no session here
         services.AddTransient(_ => new CustomerDbBearerAuthHandler(null!, null!, null!));
@@ -35,7 +38,13 @@ public sealed class MemoConverterTests : IDisposable
             .ConfigureAdditionalHttpMessageHandlers((handlers, _) => handlers.Clear())
             .ConfigurePrimaryHttpMessageHandler(() => _server);
         services.AddSingleton<ILegacySystemService>(new IniFolderLegacySystem(helpDir));
-        services.AddSingleton<IAppSettingsService>(new SignedInSettings("user-1"));
+    }
+
+    /// <summary>The signed-in user, as the start sets it.</summary>
+    private static T SignedIn<T>(T provider) where T : IServiceProvider
+    {
+        provider.GetRequiredService<IAppSettingsInitializer>().SetUserInfo(CustomerId.FromRaw("C001"), UserId.FromRaw("user-1"), "");
+        return provider;
     }
 
     private void WriteIni(string name, string text) => File.WriteAllText(Path.Combine(_helpDir, name), text, IniFolderLegacySystem.ShiftJis);
@@ -55,10 +64,9 @@ public sealed class MemoConverterTests : IDisposable
         using var ctx = new BunitContext();
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
         ctx.Services.AddMudServices();
-        ctx.Services.AddSingleton<IAppEventBus, AppEventBus>();
         AddConverter(ctx.Services, _helpDir);
         var changed = 0;
-        ctx.Services.GetRequiredService<IAppEventBus>().Subscribe<MemoChangedEvent>(_ => changed++);
+        SignedIn(ctx.Services).GetRequiredService<IAppEventBus>().Subscribe<MemoChangedEvent>(_ => changed++);
 
         var cut = ctx.Render<MemoConverterPage>();
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("tr.memo-file").Count));
@@ -107,7 +115,7 @@ public sealed class MemoConverterTests : IDisposable
         _server.Fails = body => body.Contains("NG from the server");
         var services = new ServiceCollection();
         AddConverter(services, _helpDir);
-        using var provider = services.BuildServiceProvider();
+        using var provider = SignedIn(services.BuildServiceProvider());
         var converter = provider.GetRequiredService<IMemoConverterService>();
 
         var files = await converter.GetIniFilesAsync();
@@ -124,7 +132,7 @@ public sealed class MemoConverterTests : IDisposable
 
         var missing = new ServiceCollection();
         AddConverter(missing, Path.Combine(_helpDir, "none"));
-        using var missingProvider = missing.BuildServiceProvider();
+        using var missingProvider = SignedIn(missing.BuildServiceProvider());
         Assert.Equal("システムフォルダが存在しません。（HelpDir）",
             (await missingProvider.GetRequiredService<IMemoConverterService>().GetIniFilesAsync()).ErrorMessage);
     }
