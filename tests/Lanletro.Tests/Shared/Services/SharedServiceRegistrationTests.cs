@@ -1,21 +1,8 @@
 using System.Reflection;
-using Lanletro.Shared.Auth;
-using Lanletro.Shared.Extensions;
-using Lanletro.Shared.Favorites;
-using Lanletro.Shared.Galleno;
 using Lanletro.Shared.Navigation;
-using Lanletro.Shared.Services.AddressSearch;
-using Lanletro.Shared.Services.DomainMenu;
-using Lanletro.Shared.Services.FinanceInst;
-using Lanletro.Shared.Services.HelloWorkOfficeSearch;
-using Lanletro.Shared.Services.Import;
-using Lanletro.Shared.Services.LaborStandardsOfficeSearch;
-using Lanletro.Shared.Services.PensionOfficeSearch;
-using Lanletro.Shared.Services.SpreadItem;
-using Lanletro.Shared.Services.TaxOfficeSearch;
-using Lanletro.Shared.Startup;
-using Lanletro.Shared.Users;
+using Lanletro.Tests.Host;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 using Xunit;
 
@@ -23,23 +10,20 @@ namespace Lanletro.Tests.Shared.Services;
 
 public class SharedServiceRegistrationTests
 {
-    /// <summary>What the host registers for the Shared components: the WebView's JS runtime, its own
-    /// services (001), the master and import services it picks per mode, and 002's user directory.</summary>
-    private static readonly Type[] HostOnly =
-    [
-        typeof(IJSRuntime), typeof(ISessionTokenService), typeof(ISubWindowService), typeof(IDomainMenuService), typeof(IOfficeAuthorityHubClient),
-        typeof(IGallenoListProvider), typeof(ICustomerDbGallenoClient), typeof(IFavoriteRepository), typeof(IFileOpenService), typeof(IImportDndService),
-        typeof(IUserDirectoryClient), typeof(IKubunLoader), typeof(IImportPresetService), typeof(ISpreadItemSettingService),
-        typeof(IFinanceInstService), typeof(IAddressSearchService), typeof(ITaxOfficeSearchService),
-        typeof(IPensionOfficeSearchService), typeof(ILaborStandardsOfficeSearchService), typeof(IHelloWorkOfficeSearchService),
-    ];
-
-    [Fact]
-    public void AddSharedServices_resolves_every_service_a_Shared_component_injects()
+    [Theory]
+    [InlineData("true")]
+    [InlineData("false")]
+    public async Task AddSharedServices_and_the_host_resolve_every_service_a_Shared_component_injects(string skipLogin)
     {
-        var host = new SharedServicesHost(s => SharedServicesHost.AddHostFakes(s, HostOnly));
-        var window = host.MainWindow();
-        var injected = typeof(ServiceCollectionExtensions).Assembly.GetTypes()
+        // The host's own registrations (AddSharedServices among them) in either mode; the WebView
+        // gives every component its JS runtime and NavigationManager.
+        var services = new ServiceCollection();
+        HostServices.AddAsHost(services, new() { ["Auth:SkipLogin"] = skipLogin });
+        services.AddScoped<NavigationManager, TestNavigationManager>();
+        services.AddScoped(_ => Lanletro.Tests.Home.Fake.Of<IJSRuntime>());
+        await using var provider = services.BuildServiceProvider(new ServiceProviderOptions { ValidateScopes = true });
+        await using var scope = provider.CreateAsyncScope();
+        var injected = typeof(ILaunchService).Assembly.GetTypes()
             .Where(t => typeof(IComponent).IsAssignableFrom(t))
             .SelectMany(t => t.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             .Where(p => p.IsDefined(typeof(InjectAttribute)) && !p.PropertyType.ContainsGenericParameters)
@@ -48,7 +32,7 @@ public class SharedServiceRegistrationTests
             .ToList();
 
         Assert.Contains(typeof(ILaunchService), injected);
-        Assert.Empty(injected.Where(t => !Resolves(window, t)).Select(t => t.Name));
+        Assert.Empty(injected.Where(t => !Resolves(scope.ServiceProvider, t)).Select(t => t.Name));
     }
 
     private static bool Resolves(IServiceProvider services, Type type)
