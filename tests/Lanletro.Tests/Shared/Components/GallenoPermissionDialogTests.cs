@@ -2,8 +2,7 @@ using Bunit;
 using Lanletro.Shared.Components.Galleno;
 using Lanletro.Shared.Galleno;
 using Lanletro.Shared.Models;
-using Lanletro.Shared.Services.MessageBox;
-using Lanletro.Shared.Services.Snackbar;
+using Lanletro.Shared.Extensions;
 using Lanletro.Shared.Users;
 using Lanletro.Shared.ValueObjects;
 using Microsoft.Extensions.DependencyInjection;
@@ -22,12 +21,11 @@ public class GallenoPermissionDialogTests : MudTestContext
 
     public GallenoPermissionDialogTests()
     {
+        Services.AddSharedServices();
         Services.AddLogging();
         Services.AddSingleton<IGallenoAuthorityClient>(_authority);
         Services.AddSingleton<IUserDirectoryClient>(new Directory());
         Services.AddSingleton<ICustomerDbGallenoClient>(new Offices());
-        Services.AddScoped<ISnackbarService, Lanletro.Shared.Services.Snackbar.SnackbarService>();
-        Services.AddScoped<IMessageBoxService, MessageBoxService>();
     }
 
     [Fact]

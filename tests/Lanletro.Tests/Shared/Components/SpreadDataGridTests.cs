@@ -1,8 +1,7 @@
 using Bunit;
 using Lanletro.Shared.Components.Grid;
 using Lanletro.Shared.Enums;
-using Lanletro.Shared.Services.MessageBox;
-using Lanletro.Shared.Services.Snackbar;
+using Lanletro.Shared.Extensions;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -15,8 +14,7 @@ public class SpreadDataGridTests : MudTestContext
 {
     public SpreadDataGridTests()
     {
-        Services.AddScoped<ISnackbarService, Lanletro.Shared.Services.Snackbar.SnackbarService>();
-        Services.AddScoped<IMessageBoxService, MessageBoxService>();
+        Services.AddSharedServices();
     }
 
     private sealed class Row(string code, string name)
