@@ -69,7 +69,7 @@ internal sealed class SharedServicesHost
     {
         foreach (var type in interfaces)
         {
-            services.AddSingleton(type, _ => DispatchProxy.Create(type, typeof(HostFake)));
+            services.AddSingleton(type, _ => DispatchProxy.Create(type, typeof(Lanletro.Tests.Home.Fake)));
         }
     }
 }
@@ -126,22 +126,5 @@ internal sealed class Responder : HttpMessageHandler
         Requests.Add(request);
         var (status, json) = Replies.Dequeue();
         return Task.FromResult(new HttpResponseMessage(status) { Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json") });
-    }
-}
-
-/// <summary>Any host-only interface: members do nothing and return defaults.</summary>
-public class HostFake : DispatchProxy
-{
-    protected override object? Invoke(MethodInfo? method, object?[]? args)
-    {
-        var type = method!.ReturnType;
-        if (type == typeof(Task)) return Task.CompletedTask;
-        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
-        {
-            var result = type.GetGenericArguments()[0];
-            return typeof(Task).GetMethod(nameof(Task.FromResult))!.MakeGenericMethod(result)
-                .Invoke(null, [result.IsValueType ? Activator.CreateInstance(result) : null]);
-        }
-        return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
     }
 }
