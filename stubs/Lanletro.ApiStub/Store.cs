@@ -20,7 +20,7 @@ public sealed class Store
     public Store()
     {
         using var stream = typeof(Store).Assembly.GetManifestResourceStream("seed.json")!;
-        var seed = JsonNode.Parse(stream, CI)!.AsObject();
+        var seed = JsonNode.Parse(stream, CI, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip })!.AsObject();
         CustomerId = J.S(seed["customerId"])!;
         DefaultUserId = J.S(seed["defaultUserId"])!;
         AccountLimit = J.I(seed["accountLimit"]);
