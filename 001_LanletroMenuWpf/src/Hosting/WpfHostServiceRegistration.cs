@@ -28,10 +28,7 @@ internal static class WpfHostServiceRegistration
     {
         // Blazor
         services.AddWpfBlazorWebView();
-        services.AddMudServices();
-
-        // LANLETRO.Shared(ナビゲーション・事業所・設定・テーマ・スナックバー等)
-        services.AddSharedServices();
+        services.AddWpfFreeHostServices();
 
         // ウィンドウ(メインは 1 つ、サブウィンドウは開くたびに新規)
         services.AddSingleton<MainWindow>();
@@ -51,17 +48,29 @@ internal static class WpfHostServiceRegistration
         services.AddSingleton<IFileOpenService, WpfFileOpenService>();
         services.AddSingleton<IImportDndService, WpfImportDndService>();
 
-        // ===== 起動・ホストサービス(issue 16 が登録する) =====
+        // サブウィンドウ・外部起動・メインウィンドウ前面化
+        services.AddSingleton<ISubWindowService, SubWindowService>();
+        services.AddSingleton<IExternalLauncher, ExternalLauncher>();
+        services.AddSingleton<IMainWindowActivator, MainWindowActivator>();
+
+        return services;
+    }
+
+    /// <summary>
+    /// AddWpfHostServices のうち WPF の型に触れない部分(MudBlazor・共有サービス・起動フロー・× ボタンからのログアウト)。
+    /// </summary>
+    internal static IServiceCollection AddWpfFreeHostServices(this IServiceCollection services)
+    {
+        services.AddMudServices();
+
+        // LANLETRO.Shared(ナビゲーション・事業所・設定・テーマ・スナックバー等)
+        services.AddSharedServices();
+
         // 起動フロー(WindowsSessionMonitor がルートから取り出すためシングルトン。フェーズの書き込み口も同じインスタンス)
         services.AddSingleton<StartupService>();
         services.AddSingleton<IStartupService>(sp => sp.GetRequiredService<StartupService>());
         services.AddSingleton<IStartupPhaseHost>(sp => sp.GetRequiredService<StartupService>());
-        // サブウィンドウ・外部起動・メインウィンドウ前面化・× ボタンからのログアウト
-        services.AddSingleton<ISubWindowService, SubWindowService>();
-        services.AddSingleton<IExternalLauncher, ExternalLauncher>();
-        services.AddSingleton<IMainWindowActivator, MainWindowActivator>();
         services.AddSingleton<ILogoutTrigger, LogoutTrigger>();
-        // ===== ここまで =====
 
         return services;
     }

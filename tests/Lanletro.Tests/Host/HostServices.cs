@@ -1,10 +1,7 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using MudBlazor.Services;
 using Lanletro.Menu.Wpf.Hosting;
-using Lanletro.Menu.Wpf.Lifecycle;
 using Lanletro.Menu.Wpf.Startup;
-using Lanletro.Shared.Extensions;
 using Lanletro.Shared.Navigation;
 using Lanletro.Shared.Services.Import;
 using Lanletro.Shared.Settings;
@@ -16,8 +13,8 @@ namespace Lanletro.Tests.Host;
 /// <summary>
 /// The container as AppHostBuilder builds it in SkipLogin mode: the embedded appsettings with
 /// Auth:SkipLogin=true, then the same registration calls. AddWpfHostServices registers WPF windows,
-/// so only its WPF-free part (MudBlazor, AddSharedServices, the startup service, the logout trigger) is
-/// called here and the window-, OS- and hub-bound classes it registers are do-nothing fakes. A test's own
+/// so only its WPF-free part (AddWpfFreeHostServices) is called here and the window-, OS- and hub-bound
+/// classes it registers are do-nothing fakes. A test's own
 /// settings (another mode, the API stand-in's address) go over the embedded ones.
 /// </summary>
 internal static class HostServices
@@ -38,13 +35,7 @@ internal static class HostServices
         services.AddSingleton<IConfiguration>(configuration);
         services.AddLogging();
 
-        // AddWpfHostServices, WPF-free part
-        services.AddMudServices();
-        services.AddSharedServices();
-        services.AddSingleton<StartupService>();
-        services.AddSingleton<IStartupService>(sp => sp.GetRequiredService<StartupService>());
-        services.AddSingleton<IStartupPhaseHost>(sp => sp.GetRequiredService<StartupService>());
-        services.AddSingleton<ILogoutTrigger, LogoutTrigger>();
+        services.AddWpfFreeHostServices();
         SharedServicesHost.AddHostFakes(services, WpfHostOnly);
 
         // AppHostBuilder.ConfigureServices, after AddWpfHostServices
