@@ -3,6 +3,7 @@ using Bunit;
 using Lanletro.Domain.GALLENO.Pages;
 using Lanletro.Domain.GALLENO.Pages.SubContents;
 using Lanletro.Domain.GALLENO.Services.Office;
+using Lanletro.Shared.Auth;
 using Lanletro.Shared.Definitions;
 using Lanletro.Shared.Export;
 using Lanletro.Shared.Navigation;
@@ -17,7 +18,20 @@ public sealed class GallenoOfficePageTests : GallenoPageContext
 {
     private readonly SavedExport _export = new();
 
-    public GallenoOfficePageTests() => Services.AddSingleton<IExportService>(_export);
+    private readonly AdminCheck _admin = new();
+
+    public GallenoOfficePageTests()
+    {
+        Services.AddSingleton<IExportService>(_export);
+        Services.AddSingleton<IAdminStatusProvider>(_admin);
+    }
+
+    /// <summary>The server's admin check.</summary>
+    private sealed class AdminCheck : IAdminStatusProvider
+    {
+        public bool IsAdmin { get; set; }
+        public Task<bool> IsCurrentUserAdminAsync(CancellationToken ct = default) => Task.FromResult(IsAdmin);
+    }
 
     private IRenderedComponent<GallenoNsj100Page> RenderList()
     {
@@ -49,6 +63,32 @@ public sealed class GallenoOfficePageTests : GallenoPageContext
 
         cut.WaitForAssertion(() => Assert.DoesNotContain("帝愛グループ", cut.Markup));
         Assert.Contains("株式会社北山テスト", cut.Markup);
+    }
+
+    [Fact]
+    public void Office_list_filter_dialog_narrows_the_list_to_the_chosen_wage_input_method()
+    {
+        var cut = RenderList();
+        Button(cut, "フィルタ").Click();
+        var select = Dialogs.WaitForElements(".mud-select").First(s => s.ParentElement!.TextContent.Contains("賃金入力"));
+        select.QuerySelector(".mud-input-control")!.MouseDown();
+        Popovers.WaitForElements(".mud-list-item").Last().Click(); // codes 1, 2 as the offices hold them
+        Button(Dialogs, "検索").Click();
+
+        cut.WaitForAssertion(() => Assert.DoesNotContain("株式会社デモテスト", cut.Markup));
+        Assert.Contains("株式会社北山テスト", cut.Markup);
+    }
+
+    [Fact]
+    public void Office_permission_button_opens_the_permission_dialog_for_an_admin_only()
+    {
+        var user = RenderList();
+        Assert.True(Button(user, "事業所権限設定").HasAttribute("disabled"));
+
+        _admin.IsAdmin = true;
+        var admin = RenderList();
+        Button(admin, "事業所権限設定").Click();
+        Dialogs.WaitForElement(".ns-permission-dialog");
     }
 
     /// <summary>The host's save dialog: keeps the file the export would write.</summary>

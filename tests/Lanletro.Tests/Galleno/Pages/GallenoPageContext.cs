@@ -1,8 +1,10 @@
 using Bunit;
 using Lanletro.Domain.GALLENO.Pages.SubContents;
 using Lanletro.Domain.GALLENO.Services.Office;
+using Lanletro.Domain.AdminUser.Extensions;
 using Lanletro.Menu.Wpf.Auth;
 using Lanletro.Menu.Wpf.Hosting;
+using Lanletro.Menu.Wpf.OfficeSelect;
 using Lanletro.Shared.Abstractions;
 using Lanletro.Shared.Auth;
 using Lanletro.Shared.Extensions;
@@ -34,6 +36,7 @@ public abstract class GallenoPageContext : MudTestContext
         DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
+            ["ApiEndpoints:SystemDbApi"] = "http://localhost/",
             ["ApiEndpoints:CustomerDbApi"] = "http://localhost/",
             ["SignalR:Enabled"] = "false",
         }).Build();
@@ -41,11 +44,14 @@ public abstract class GallenoPageContext : MudTestContext
         Services.AddLogging();
         Services.AddSharedServices();
         Services.AddGallenoPermissionClients(config);
+        // As the host's feature and domain registrations: the permission dialog's user directory and office clients.
+        Services.AddAdminUserDomainServices(config, false);
+        Services.AddNextGenOfficeSelect(config);
 
         AddHostServices(Services);
 
         SharedServicesHost.AddHostFakes(Services, typeof(ISubWindowService), typeof(INotificationHubClient),
-            typeof(IOfficeAuthorityHubClient), typeof(ISessionTokenService), typeof(IAdminStatusProvider),
+            typeof(IOfficeAuthorityHubClient), typeof(ISessionTokenService), typeof(IAuthService), typeof(IAdminStatusProvider),
             typeof(IMainWindowActivator), typeof(IArgumentResolver), typeof(IDomainMenuService),
             typeof(IFileOpenService), typeof(IExternalLauncher), typeof(ILegacySystemService));
     }
