@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Text;
 using Bunit;
 using Lanletro.Domain.GALLENO.Pages;
 using Lanletro.Domain.GALLENO.Pages.SubContents;
@@ -7,6 +8,8 @@ using Lanletro.Shared.Auth;
 using Lanletro.Shared.Definitions;
 using Lanletro.Shared.Export;
 using Lanletro.Shared.Navigation;
+using Lanletro.Shared.Services.Import;
+using Lanletro.Tests.CMN;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -19,11 +22,13 @@ public sealed class GallenoOfficePageTests : GallenoPageContext
     private readonly SavedExport _export = new();
 
     private readonly AdminCheck _admin = new();
+    private readonly HostWindows _files = new();
 
     public GallenoOfficePageTests()
     {
         Services.AddSingleton<IExportService>(_export);
         Services.AddSingleton<IAdminStatusProvider>(_admin);
+        Services.AddSingleton<IFileOpenService>(_files);
     }
 
     /// <summary>The server's admin check.</summary>
@@ -89,6 +94,21 @@ public sealed class GallenoOfficePageTests : GallenoPageContext
         var admin = RenderList();
         Button(admin, "事業所権限設定").Click();
         Dialogs.WaitForElement(".ns-permission-dialog");
+    }
+
+    [Fact]
+    public void Office_import_adds_the_offices_of_the_chosen_file_to_the_list()
+    {
+        _files.NextFile = new FileOpenResult("事業所.csv", Encoding.UTF8.GetBytes("事業所コード,事業所名称\r\n000077,新潟取込商事\r\n"));
+        var cut = RenderList();
+        Button(cut, "インポート").Click();
+        Button(Dialogs, "事業所情報").Click();
+        Dialogs.WaitForElement(".import-dropzone").Click();
+        Button(Dialogs, "次へ").Click();
+        Button(Dialogs, "取込開始").Click();
+
+        cut.WaitForAssertion(() => Assert.Contains("新潟取込商事", cut.Markup));
+        Assert.Contains(Offices.GetListAsync().Result, o => o.事業所コード == "000077");
     }
 
     /// <summary>The host's save dialog: keeps the file the export would write.</summary>

@@ -53,7 +53,7 @@ public abstract class GallenoPageContext : MudTestContext
         SharedServicesHost.AddHostFakes(Services, typeof(ISubWindowService), typeof(INotificationHubClient),
             typeof(IOfficeAuthorityHubClient), typeof(ISessionTokenService), typeof(IAuthService), typeof(IAdminStatusProvider),
             typeof(IMainWindowActivator), typeof(IArgumentResolver), typeof(IDomainMenuService),
-            typeof(IFileOpenService), typeof(IExternalLauncher), typeof(ILegacySystemService));
+            typeof(IFileOpenService), typeof(IImportDndService), typeof(IExternalLauncher), typeof(ILegacySystemService));
     }
 
     /// <summary>
