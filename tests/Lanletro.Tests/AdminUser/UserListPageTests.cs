@@ -1,10 +1,15 @@
+using System.Net.Http.Json;
 using System.Text.Json;
+using System.Threading.Channels;
 using Bunit;
 using Bunit.Rendering;
 using Lanletro.ApiStub;
 using Lanletro.Domain.AdminUser.Components;
 using Lanletro.Domain.AdminUser.Extensions;
+using Lanletro.Domain.AdminUser.Models;
 using Lanletro.Domain.AdminUser.Pages;
+using Lanletro.Domain.AdminUser.Services.Abstractions;
+using Lanletro.Menu.Wpf.OfficeSelect;
 using Lanletro.Shared.Auth;
 using Lanletro.Shared.Extensions;
 using Lanletro.Shared.Galleno;
@@ -14,6 +19,7 @@ using Lanletro.Shared.Startup;
 using Lanletro.Shared.TwoFactor;
 using Lanletro.Shared.ValueObjects;
 using Lanletro.Tests.Shared.Services;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
@@ -44,7 +50,6 @@ public sealed class UserListPageTests : IAsyncLifetime
         {
             ["ApiEndpoints:SystemDbApi"] = api,
             ["ApiEndpoints:CustomerDbApi"] = api,
-            ["SignalR:Enabled"] = "false",
         }).Build();
         _ctx.JSInterop.Mode = JSRuntimeMode.Loose;
         // Every step is a round trip to the stand-in and a dialog of the real message box service.
@@ -54,6 +59,8 @@ public sealed class UserListPageTests : IAsyncLifetime
         s.AddLogging();
         s.AddMudServices();
         s.AddSharedServices();
+        // The host's office clients beside them (the permission dialog lists the offices through its CustomerDb client).
+        s.AddNextGenOfficeSelect(config);
         s.AddGallenoPermissionClients(config);
         s.AddAdminUserDomainServices(config, false);
         // The host's part: sign-in, session token, notification hub, two-factor window, page launching.
@@ -99,12 +106,25 @@ public sealed class UserListPageTests : IAsyncLifetime
     private static void ClickButton(IRenderedComponent<ContainerFragment> cut, string text)
         => cut.InvokeAsync(() => cut.FindAll("button").Last(b => b.TextContent.Trim() == text).Click()).Wait();
 
-    private bool IsAdmin(string id)
-    {
-        lock (_server.Store) return _server.Store.T("users").Single(u => (string?)u["userId"] == id)["isAdmin"]!.GetValue<bool>();
-    }
+    private T OnServer<T>(Func<Store, T> read) { lock (_server.Store) return read(_server.Store); }
 
-    private int UserCount() { lock (_server.Store) return _server.Store.T("users").Count; }
+    private static System.Text.Json.Nodes.JsonObject User(Store s, string id) => s.T("users").Single(u => (string?)u["userId"] == id);
+
+    private bool IsAdmin(string id) => OnServer(s => User(s, id)["isAdmin"]!.GetValue<bool>());
+
+    private int UserCount() => OnServer(s => s.T("users").Count);
+
+    private bool HasOffices(string id) => OnServer(s => s.T("authority").Any(a => (string?)a["userId"] == id));
+
+    private void Select(IRenderedComponent<ContainerFragment> cut, string name)
+        => cut.InvokeAsync(() => Row(cut, name).QuerySelector("input[type=checkbox]")!.Change(true)).Wait();
+
+    /// <summary>The page with its AdminUser hub connected, as the guard leaves it once the handshake is done.</summary>
+    private async Task<IRenderedComponent<ContainerFragment>> RenderConnectedPageAsync()
+    {
+        await _ctx.Services.GetRequiredService<IAdminRevocationNotifier>().StartAsync();
+        return RenderPage();
+    }
 
     [Fact]
     public void The_list_shows_the_users_and_a_search_narrows_it()
@@ -182,6 +202,91 @@ public sealed class UserListPageTests : IAsyncLifetime
 
         cut.WaitForAssertion(() => Assert.Single(_host.Launched));
         Assert.Equal(("HOME", ""), (_host.Launched[0].DomainId, _host.Launched[0].Destination));
+    }
+
+    [Fact]
+    public async Task Two_factor_set_per_row_and_in_bulk_is_saved_and_fanned_out_to_other_admin_screens()
+    {
+        // Another admin's open screen on the same hub.
+        var seen = Channel.CreateUnbounded<UserListChangedEvent>();
+        await using var other = new HubConnectionBuilder()
+            .WithUrl(new Uri(_server.BaseAddress, "hubs/adminuser"), o => o.AccessTokenProvider = () => Task.FromResult<string?>("other")).Build();
+        other.On<UserListChangedEvent>("UserListChanged", e => seen.Writer.TryWrite(e));
+        await other.StartAsync();
+        var cut = await RenderConnectedPageAsync();
+        async Task<(string, string?)> Next() { var e = await seen.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(10)); return (e.ChangeKind, e.AffectedUserIds.Single().Value); }
+        bool Required() => OnServer(s => s.Prefs(Member)["isRequired"]?.GetValue<bool>() == true);
+
+        Row(cut, "一般 花子").QuerySelector("button[aria-label=二段階認証切替]")!.Click();
+        Assert.Equal(("TwoFactorEnabled", Member), await Next());
+        Assert.True(Required());
+
+        Select(cut, "一般 花子");
+        ClickButton(cut, "二段階認証OFF");
+        cut.WaitForAssertion(() => ClickButton(cut, "実行"));
+        Assert.Equal(("TwoFactorDisabled", Member), await Next());
+        Assert.False(Required());
+    }
+
+    [Fact]
+    public void A_bulk_pc_unlink_clears_the_link_on_the_server_and_in_the_row()
+    {
+        OnServer(s => User(s, Member)["machineName"] = "PC-HANAKO");
+        var cut = RenderPage();
+        Assert.Contains("PC-HANAKO", Row(cut, "一般 花子").TextContent);
+
+        Select(cut, "一般 花子");
+        ClickButton(cut, "紐付け解除");
+        cut.WaitForAssertion(() => ClickButton(cut, "実行"));
+
+        cut.WaitForAssertion(() => Assert.DoesNotContain("PC-HANAKO", Row(cut, "一般 花子").TextContent));
+        Assert.Null(OnServer(s => User(s, Member)["machineName"]));
+    }
+
+    [Fact]
+    public void Office_permissions_granted_from_the_header_for_a_user_show_when_the_users_row_opens_them()
+    {
+        var cut = RenderPage();
+        ClickButton(cut, "事業所権限設定");
+        cut.WaitForAssertion(() => cut.FindAll(".ns-permission-subject").Single(e => e.TextContent.Contains("一般 花子")).Click());
+        cut.WaitForAssertion(() => Assert.Contains("一般 花子（user@example.com）", cut.Find(".ns-permission-dialog").TextContent));
+        cut.WaitForAssertion(() => cut.Find(".ns-permission-rows input[type=checkbox]").Change(true));
+        ClickButton(cut, "保存");
+        cut.WaitForAssertion(() => Assert.True(HasOffices(Member)));
+        ClickButton(cut, "閉じる");
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".ns-permission-dialog")));
+
+        cut.WaitForAssertion(() => Row(cut, "一般 花子").QuerySelectorAll("button").Last().Click());
+        cut.WaitForAssertion(() => Assert.True(cut.Find(".ns-permission-rows input[type=checkbox]").HasAttribute("checked")));
+        Assert.Empty(cut.FindAll(".ns-permission-subject"));
+    }
+
+    [Fact]
+    public void Bulk_grant_and_revoke_of_all_offices_reach_the_server()
+    {
+        var cut = RenderPage();
+        Select(cut, "一般 花子");
+        ClickButton(cut, "事業所権限付与");
+        cut.WaitForAssertion(() => ClickButton(cut, "付与"));
+        cut.WaitForAssertion(() => Assert.True(HasOffices(Member)));
+
+        cut.WaitForAssertion(() => Select(cut, "一般 花子"));
+        ClickButton(cut, "事業所権限解除");
+        cut.WaitForAssertion(() => ClickButton(cut, "解除"));
+        cut.WaitForAssertion(() => Assert.False(HasOffices(Member)));
+    }
+
+    [Fact]
+    public async Task A_change_another_admin_makes_is_patched_into_the_open_list()
+    {
+        var cut = await RenderConnectedPageAsync();
+        using var http = new HttpClient { BaseAddress = _server.BaseAddress };
+        http.DefaultRequestHeaders.Authorization = new("Bearer", "other-admin");
+
+        (await http.PostAsJsonAsync("api/adminuser/admin/grant", new { userIds = new[] { Member } })).EnsureSuccessStatusCode();
+
+        cut.WaitForAssertion(() => Assert.Contains("mud-primary-text",
+            Row(cut, "一般 花子").QuerySelector("button[aria-label=管理者切替]")!.ClassName));
     }
 
     /// <summary>An unsigned token whose oid the stand-in takes as the caller.</summary>
