@@ -5,6 +5,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Lanletro.ApiStub;
 using Lanletro.Domain.Home.Extensions;
 using Lanletro.Domain.Home.Features.Memo;
+using Lanletro.Domain.Home.Features.Memo.Components;
+using Lanletro.Shared.Models;
 using Lanletro.Shared.Components.Forms;
 using Lanletro.Shared.Navigation;
 using Lanletro.Shared.Services.MessageBox;
@@ -55,6 +57,30 @@ public sealed class HomeMemoTests
         Assert.Equal(
             [(Monday, "定例会議"), (Monday.AddDays(7), "定例会議"), (third, "定例会議（延長）"), (Monday.AddDays(21), "定例会議")],
             after.OrderBy(m => m.Start).Select(m => (m.Start, m.Title)));
+    }
+
+    [Fact]
+    public async Task Weekly_memo_shows_in_the_widget_on_its_day_of_the_coming_week_once_saved()
+    {
+        await using var api = await StubServer.StartAsync();
+        api.Store.ContractValid = true;
+        await using var ctx = HomeTest.Create(s => s.AddHomeApiServices(api.BaseAddress.ToString(), api.BaseAddress.ToString()));
+        var widget = ctx.Render<MemoWidget>();
+        widget.WaitForAssertion(() => Assert.Empty(widget.FindAll(".ns-loading"))); // the empty week loaded
+
+        // Started 12 days ago: of its weekly occurrences only the one in two days falls in the widget's week.
+        var start = DateTime.Today.AddDays(-12);
+        var weekly = RepeatOptionFactory.Create(start).Single(o => o.Key == "weekly");
+        await ctx.Services.GetRequiredService<IMemoService>().CreateMemoAsync(new CreateMemoRequest
+        {
+            StartDate = start, Duration = 1, Title = "定例会議", RepeatRule = RepeatRuleBuilder.Build(weekly, null, start),
+        });
+        ctx.Services.GetRequiredService<IMemoChangeNotifier>().NotifyChanged(); // as the detail page does once saved
+
+        widget.WaitForAssertion(() => Assert.Single(widget.FindAll(".memo-label-block")));
+        Assert.Equal(DateTime.Today.AddDays(2).ToString("yyyy/MM/dd"), widget.Find(".memo-label-title").TextContent);
+        Assert.Equal("定例会議", widget.Find(".memo-item-title").TextContent);
+        Assert.Single(widget.FindAll(".memo-item-repeat"));
     }
 
     [Fact]
