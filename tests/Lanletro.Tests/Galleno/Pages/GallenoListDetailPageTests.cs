@@ -28,8 +28,18 @@ public sealed class GallenoListDetailPageTests : GallenoPageContext
         return host.FindComponent<TPage>();
     }
 
+    /// <summary>Answers the save confirmation once it is shown.</summary>
+    private void ConfirmYes()
+    {
+        Dialogs.WaitForAssertion(() => Assert.Contains(Dialogs.FindAll("button"), b => b.TextContent.Trim() == "はい"));
+        Dialogs.InvokeAsync(() => Dialogs.FindAll("button").First(b => b.TextContent.Trim() == "はい").Click());
+    }
+
     private static void DoubleClickRow<T>(IRenderedComponent<T> cut, string text) where T : IComponent
-        => cut.WaitForElements("tbody tr").First(r => r.TextContent.Contains(text)).Click(new MouseEventArgs { Detail = 2 });
+    {
+        cut.WaitForAssertion(() => Assert.Contains(cut.FindAll("tbody tr"), r => r.TextContent.Contains(text)));
+        cut.InvokeAsync(() => cut.FindAll("tbody tr").First(r => r.TextContent.Contains(text)).Click(new MouseEventArgs { Detail = 2 }));
+    }
 
     [Fact]
     public void Trans_bank_opened_from_the_list_is_saved_with_a_new_account_name_and_listed_with_it()
@@ -41,9 +51,31 @@ public sealed class GallenoListDetailPageTests : GallenoPageContext
         detail.WaitForAssertion(() => Assert.Equal("サンプル商事", detail.Find("[data-ns-field='AccountName'] input").GetAttribute("value")));
         detail.Find("[data-ns-field='AccountName'] input").Input("サンプル物産");
         Button(detail, "保存").Click();
-        Dialogs.WaitForAssertion(() => Button(Dialogs, "はい").Click());
+        ConfirmYes();
 
         list.WaitForAssertion(() => Assert.Contains("サンプル物産", list.Markup));
         Assert.DoesNotContain("サンプル商事", list.Markup);
+    }
+
+    [Fact]
+    public void Municipality_found_by_the_detail_search_is_created_from_the_list_and_listed()
+    {
+        var list = RenderInWindow<GallenoNsj007Page>();
+        list.WaitForAssertion(() => Assert.Contains("1400034567", list.Markup));
+        Button(list, "新規作成").Click();
+
+        var detail = RenderOpenedWindow<GallenoNsj007DetailPage>();
+        detail.WaitForAssertion(() => Assert.DoesNotContain("読み込み中", detail.Markup));
+        detail.InvokeAsync(() => detail.Find("[data-ns-field='Code'] .ns-cns-btn").Click());
+        var search = RenderOpenedWindow<GallenoNsj007SearchPage>();
+        search.Find(".ns-master-search-box input").Input("名古屋");
+        DoubleClickRow(search, "名古屋市");
+
+        detail.WaitForAssertion(() => Assert.Equal("23100", detail.Find("[data-ns-field='Code'] input").GetAttribute("value")));
+        detail.Find("[data-ns-field='CollAgentNo'] input").Input("2300011111");
+        Button(detail, "保存").Click();
+        ConfirmYes();
+
+        list.WaitForAssertion(() => Assert.Contains(list.FindAll("tbody tr"), r => r.TextContent.Contains("23100") && r.TextContent.Contains("2300011111")));
     }
 }
