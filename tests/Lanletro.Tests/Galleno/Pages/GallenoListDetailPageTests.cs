@@ -78,4 +78,20 @@ public sealed class GallenoListDetailPageTests : GallenoPageContext
 
         list.WaitForAssertion(() => Assert.Contains(list.FindAll("tbody tr"), r => r.TextContent.Contains("23100") && r.TextContent.Contains("2300011111")));
     }
+
+    [Fact]
+    public void Location_created_from_the_list_takes_the_offered_code_and_is_listed()
+    {
+        var list = RenderInWindow<GallenoNsm002Page>();
+        list.WaitForAssertion(() => Assert.Contains("大阪支店", list.Markup));
+        Button(list, "新規作成").Click();
+
+        var detail = RenderOpenedWindow<GallenoNsm002DetailPage>();
+        detail.WaitForAssertion(() => Assert.Equal("03", detail.Find("[data-ns-field='Code'] input").GetAttribute("value")));
+        detail.Find("[data-ns-field='Name'] input").Input("福岡営業所");
+        Button(detail, "保存").Click();
+        ConfirmYes();
+
+        list.WaitForAssertion(() => Assert.Contains(list.FindAll("tbody tr"), r => r.TextContent.Contains("03") && r.TextContent.Contains("福岡営業所")));
+    }
 }
