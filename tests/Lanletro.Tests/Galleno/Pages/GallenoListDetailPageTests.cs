@@ -1,7 +1,9 @@
 using Bunit;
 using Lanletro.Domain.GALLENO.Pages.SubContents;
+using Lanletro.Domain.GALLENO.Services.Syotei;
 using Lanletro.Shared.Context;
 using Lanletro.Shared.Navigation;
+using Lanletro.Shared.ValueObjects;
 using Lanletro.Tests.Home;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -93,5 +95,22 @@ public sealed class GallenoListDetailPageTests : GallenoPageContext
         ConfirmYes();
 
         list.WaitForAssertion(() => Assert.Contains(list.FindAll("tbody tr"), r => r.TextContent.Contains("03") && r.TextContent.Contains("福岡営業所")));
+    }
+
+    [Fact]
+    public async Task Syotei_renamed_in_its_detail_window_is_listed_with_the_new_name_and_keeps_its_work_years()
+    {
+        var list = RenderInWindow<GallenoNsj002Page>();
+        DoubleClickRow(list, "通常勤務");
+
+        var detail = RenderOpenedWindow<GallenoNsj002DetailPage>();
+        detail.WaitForAssertion(() => Assert.Contains("令和06年度", detail.Markup)); // its two work years are shown
+        detail.Find("[data-ns-field='Name'] input").Input("日勤");
+        Button(detail, "保存").Click();
+        ConfirmYes();
+
+        list.WaitForAssertion(() => Assert.Contains(list.FindAll("tbody tr"), r => r.TextContent.Contains("01") && r.TextContent.Contains("日勤")));
+        var years = await Services.GetRequiredService<ISyoteiWorkService>().GetAllAsync(GallenoSeq.Existing(1), SyoteiSeq.Existing(1));
+        Assert.Equal(["2024", "2025"], years.Select(y => y.Year.所定労働年度).Order());
     }
 }
