@@ -253,6 +253,7 @@ public sealed class UserListPageTests : IAsyncLifetime
         cut.WaitForAssertion(() => cut.Find(".ns-permission-rows input[type=checkbox]").Change(true));
         ClickButton(cut, "保存");
         cut.WaitForAssertion(() => Assert.True(HasOffices(Member)));
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".mud-snackbar"))); // the save has ended in the dialog too
         ClickButton(cut, "閉じる");
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".ns-permission-dialog")));
 
@@ -269,8 +270,9 @@ public sealed class UserListPageTests : IAsyncLifetime
         ClickButton(cut, "事業所権限付与");
         cut.WaitForAssertion(() => ClickButton(cut, "付与"));
         cut.WaitForAssertion(() => Assert.True(HasOffices(Member)));
+        cut.WaitForAssertion(() => Assert.Contains("事業所権限を付与しました", cut.Markup)); // and the page has cleared its selection
 
-        cut.WaitForAssertion(() => Select(cut, "一般 花子"));
+        Select(cut, "一般 花子");
         ClickButton(cut, "事業所権限解除");
         cut.WaitForAssertion(() => ClickButton(cut, "解除"));
         cut.WaitForAssertion(() => Assert.False(HasOffices(Member)));

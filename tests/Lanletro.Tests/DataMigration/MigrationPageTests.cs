@@ -49,14 +49,16 @@ public class MigrationPageTests
         cut.FindAll("button").Single(b => b.TextContent.Contains("中止")).Click();
 
         cut.WaitForAssertion(() => Assert.Equal(MigrationUiPhase.Cancelled, coordinator.State.Phase), TimeSpan.FromSeconds(30));
+        // The notice and the window's close follow the phase's last render, on the send loop's and the page's threads.
+        SpinWait.SpinUntil(() => notices == 1 && windows.Calls.ToArray().Any(c => c.Method == "CloseWindow"), TimeSpan.FromSeconds(30));
+        Assert.Equal(1, notices);
+        Assert.Contains(windows.Calls, c => c.Method == "CloseWindow");
         Assert.Single(box.Calls, c => c.Method == "ShowCustom");
         Assert.False(sp.GetRequiredService<IMigrationUploadPause>().WaitWhilePausedAsync(default).IsCompleted);
         Assert.Single(api.To("/upload"));
         Assert.Contains(MigrationApiHandler.JobId.ToString(), Assert.Single(api.To("/cancel")).Query);
         Assert.Empty(api.To("/import"));
-        Assert.Equal(1, notices);
         Assert.Equal([new(true, true), new(false, true)], lockouts);
-        Assert.Contains(windows.Calls, c => c.Method == "CloseWindow");
     }
 
     [Fact]

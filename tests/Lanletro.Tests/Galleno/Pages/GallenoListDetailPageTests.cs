@@ -23,7 +23,11 @@ public sealed class GallenoListDetailPageTests : GallenoPageContext
     /// <summary>Renders the page the list last asked the host to open in a sub-window, with the list's parameters.</summary>
     private IRenderedComponent<TPage> RenderOpenedWindow<TPage>() where TPage : IComponent
     {
-        var open = ((Fake)(object)Services.GetRequiredService<ISubWindowService>()).Calls.Last(c => c.Method == nameof(ISubWindowService.OpenWindow));
+        var calls = ((Fake)(object)Services.GetRequiredService<ISubWindowService>()).Calls;
+        (string Method, object?[] Args) Opened() => Renderer.Dispatcher.InvokeAsync(() => calls.LastOrDefault(c => c.Method == nameof(ISubWindowService.OpenWindow))).Result;
+        // The list asks for the window at the end of its (asynchronous) handler.
+        SpinWait.SpinUntil(() => Equals(Opened().Args?[0], typeof(TPage)), TimeSpan.FromSeconds(10));
+        var open = Opened();
         Assert.Equal(typeof(TPage), open.Args[0]);
         var parameters = ((Dictionary<string, object?>)open.Args[2]!).ToDictionary(p => p.Key, p => p.Value!);
         var host = Render<DynamicComponent>(p => p.Add(x => x.Type, typeof(TPage)).Add(x => x.Parameters, parameters));
