@@ -32,8 +32,6 @@ public abstract class GallenoPageContext : MudTestContext
 {
     protected GallenoPageContext()
     {
-        // Pages load and save through several awaited steps; the build machine is shared.
-        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["ApiEndpoints:SystemDbApi"] = "http://localhost/",

@@ -143,8 +143,11 @@ public class FormInputTests : MudTestContext
         Assert.Equal(new DateTime(2024, 6, 20), value);
 
         cut.Find("input[type=checkbox]").Change(true);   // 和暦
-        cut.Find("input[type=text]").Input("平成31年04月30日");
-        Assert.Equal(new DateTime(2019, 4, 30), value);
+        cut.WaitForAssertion(() =>   // once the switch has re-rendered the box
+        {
+            cut.Find("input[type=text]").Input("平成31年04月30日");
+            Assert.Equal(new DateTime(2019, 4, 30), value);
+        });
 
         cut.Find("input[type=checkbox]").Change(false);
         cut.Find("input[type=text]").Input("1999/05/01");   // before MinYear

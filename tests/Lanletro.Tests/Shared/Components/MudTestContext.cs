@@ -12,6 +12,8 @@ public abstract class MudTestContext : BunitContext, IAsyncLifetime
     {
         Services.AddMudServices();
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // Pages load and save through several awaited steps; the build machine is shared.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
     }
 
     /// <summary>Where popovers (menus, tooltips) are drawn.</summary>
