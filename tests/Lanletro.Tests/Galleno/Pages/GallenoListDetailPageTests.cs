@@ -35,11 +35,7 @@ public sealed class GallenoListDetailPageTests : GallenoPageContext
     }
 
     /// <summary>Answers the save confirmation once it is shown.</summary>
-    private void ConfirmYes()
-    {
-        Dialogs.WaitForAssertion(() => Assert.Contains(Dialogs.FindAll("button"), b => b.TextContent.Trim() == "はい"));
-        Dialogs.InvokeAsync(() => Dialogs.FindAll("button").First(b => b.TextContent.Trim() == "はい").Click());
-    }
+    private void ConfirmYes() => Dialogs.WaitForAssertion(() => Button(Dialogs, "はい").Click());
 
     private static void DoubleClickRow<T>(IRenderedComponent<T> cut, string text) where T : IComponent
     {
