@@ -200,9 +200,9 @@ public sealed class KjnResTaxDtlExporter : ITableExporter
             for (var i = 0; i < 12; i++)
             {
                 // Only the month that matches the pay month of the fractional amount gets hasu,
-                // and every other month gets tsujo. If that month falls in January to May, i + 6
-                // never equals it, so all twelve months get tsujo.
-                monthly[i] = (i + 6) == hasuDate.Month ? hasu : tsujo;
+                // and every other month gets tsujo. Index i is calendar month (i + 5) % 12 + 1, so
+                // i = 7 is January of the next year.
+                monthly[i] = (i + 5) % 12 + 1 == hasuDate.Month ? hasu : tsujo;
             }
 
             return monthly;

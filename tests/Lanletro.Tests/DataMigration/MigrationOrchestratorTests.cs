@@ -95,6 +95,42 @@ public class MigrationOrchestratorTests
     }
 
     [Fact]
+    public async Task The_resident_tax_fraction_lands_in_the_month_the_office_calendar_pays_it_even_in_January()
+    {
+        static DataTable Table(string name, string[] columns, params string[][] rows)
+        {
+            var table = new DataTable(name);
+            foreach (var c in columns)
+            {
+                table.Columns.Add(c);
+            }
+            foreach (var r in rows)
+            {
+                table.Rows.Add(r);
+            }
+            return table;
+        }
+        var reader = new AccessShapedReader();
+        reader.Tables["個人基本"] = Table("個人基本", ["事業所コード", "個人コード", "住民税端数控除額", "住民税通常控除額"],
+            ["000001", "0001", "1500", "1000"], ["000002", "0001", "2500", "2000"]);
+        // 000001 closes on the 25th and pays on the 25th of the next month, its calendar month 11 showing as
+        // December: the fraction is paid in January. 000002 pays in the month it closes, calendar month 8.
+        reader.Tables["事業所基本"] = Table("事業所基本", ["事業所コード", "給与締日", "給与月度表示", "給与支払日", "給与支払月区分"],
+            ["000001", "25", "2", "25", "2"], ["000002", "25", "1", "25", "1"]);
+        reader.Tables["事業所カレンダー"] = Table("事業所カレンダー", ["事業所コード", "年月", "労働時間15"],
+            ["000001", "180001", "11"], ["000002", "180001", "8"]);
+        using var sp = MigrationTestHost.Build(reader, new MigrationApiHandler());
+
+        var tsv = await sp.GetServices<ITableExporter>().OfType<KjnResTaxDtlExporter>().Single().BuildTsvAsync(reader);
+
+        var rows = tsv.TrimEnd('\n').Split('\n').Skip(1).Select(l => l.Split('\t')).ToList();
+        Assert.Equal(24, rows.Count);
+        Assert.Equal(["000001\t202601\t1500", "000002\t202508\t2500"],
+            rows.Where(r => r[4] is "1500" or "2500").Select(r => $"{r[0]}\t{r[3]}\t{r[4]}"));
+        Assert.Equal(22, rows.Count(r => r[4] == (r[0] == "000001" ? "1000" : "2000")));
+    }
+
+    [Fact]
     public async Task Verification_sends_every_table_and_returns_the_server_comparison_without_an_import()
     {
         var api = new MigrationApiHandler();
