@@ -32,6 +32,7 @@ public sealed class StartupService : IStartupService, IStartupPhaseHost
     private const string ConnectionFailedMessage = "サーバーに接続できませんでした。";
     private const string PcUnavailableMessage = "この PC ではご利用いただけません。別のアカウントでサインインし直してください。";
     private const string TwoFactorFailedMessage = "二段階認証を完了できませんでした。";
+    private const string UpdateRequiredMessage = "新しいバージョンへの更新が必要です。";
     private const string ErrorMessageText = "起動処理中にエラーが発生しました。";
 
     private readonly IServiceProvider _services;
@@ -216,7 +217,7 @@ public sealed class StartupService : IStartupService, IStartupPhaseHost
             VersionInfo = await scoped.GetRequiredService<IVersionCheckService>().CheckForUpdateAsync($"Ver.{_legacy.Version}");
             if (VersionInfo.IsUpdateRequired)
             {
-                ApplyPhase(StartupPhase.UpdateRequired, $"新しいバージョン（{VersionInfo.LatestVersion}）への更新が必要です。");
+                ApplyPhase(StartupPhase.UpdateRequired, UpdateRequiredMessage);
                 return;
             }
 

@@ -13,7 +13,7 @@ namespace Lanletro.Tests.Host;
 /// The shell's container for the startup path in normal mode, built with AppHostBuilder's registration
 /// calls (<see cref="HostServices"/>) against the API stand-in started in-process, with the hubs joined for
 /// real. Only the host's outside pieces are answered here: the sign-in (MSAL), the two-factor window and the
-/// legacy system (Windows registry; an RDP user names this PC); the app shutdown (WPF) is HostServices' fake.
+/// legacy system (Windows registry; an RDP user names this PC, and it gives the app's version); the app shutdown (WPF) is HostServices' fake.
 /// </summary>
 internal sealed class StartupHost : IAsyncDisposable
 {
@@ -57,6 +57,7 @@ internal sealed class StartupHost : IAsyncDisposable
         {
             "get_IsAsp" => true,
             "GetRdpUserName" => RdpUser,
+            "get_Version" => "9.0.4",
             _ => null,
         };
         Prompt = promptCalls;

@@ -1,6 +1,11 @@
+using System.Text.Json.Nodes;
+using Bunit;
+using Lanletro.Menu.Wpf.Components.Startup;
 using Lanletro.Shared.Startup;
 using Lanletro.Shared.ValueObjects;
+using Lanletro.Tests.Home;
 using Microsoft.Extensions.DependencyInjection;
+using MudBlazor.Services;
 using Xunit;
 
 namespace Lanletro.Tests.Host;
@@ -8,7 +13,7 @@ namespace Lanletro.Tests.Host;
 /// <summary>
 /// The startup pipeline (IStartupService) through the shell's own classes. The customer's contract is
 /// checked by the session server: against the API stand-in only the test's own call makes it valid (the
-/// SkipLogin stand-in, which always refuses it, is HomeRouteTests' start).
+/// SkipLogin stand-in, which always refuses it, is HomeRouteTests' start). StartupOverlay shows where it stopped.
 /// </summary>
 public class StartupServiceTests
 {
@@ -73,5 +78,56 @@ public class StartupServiceTests
         Assert.Equal(StartupPhase.TwoFactorFailed, host.Startup.CurrentPhase);
         Assert.DoesNotContain(StartupPhase.FetchingData, host.Phases);
         Assert.False(host.Settings.IsLoggedIn);
+    }
+
+    [Fact]
+    public async Task The_overlay_shows_ongoing_maintenance_with_retry_and_exit_then_a_required_update_with_exit()
+    {
+        await using var host = await StartupHost.WithServerAsync();
+        var store = host.Server.Store;
+        lock (store)
+        {
+            store.ContractValid = true;
+            store.T("maintenance").Add(new JsonObject
+            {
+                ["scheduleId"] = 1, ["title"] = "定期メンテナンス", ["detail"] = "サーバー機器を交換します。",
+                ["startTime"] = "2020-04-01T09:00:00", ["endTime"] = "2099-04-01T18:00:00",
+            });
+        }
+        host.RegisterThisPc();
+        await using var ctx = new BunitContext();
+        ctx.Services.AddMudServices();
+        ctx.Services.AddFallbackServiceProvider(host.Provider);
+        var overlay = ctx.Render<StartupOverlay>();
+        var exits = ((Fake)(object)host.Provider.GetRequiredService<IAppLifecycleService>()).Calls;
+        string[] Buttons() => overlay.FindAll("button").Select(b => b.TextContent.Trim()).ToArray();
+
+        await host.Startup.RunStartupAsync();
+        overlay.WaitForAssertion(() =>
+        {
+            Assert.Contains("定期メンテナンス", overlay.Markup);
+            Assert.Contains("サーバー機器を交換します。", overlay.Markup);
+            Assert.Contains("2020/04/01 09:00 ～ 2099/04/01 18:00", overlay.Markup);
+            Assert.Equal(["再試行", "終了"], Buttons());
+        });
+        await overlay.InvokeAsync(() => overlay.FindAll("button")[1].Click());
+        Assert.Equal(("ForceShutdownAsync", "メンテナンス中"), (exits.Single().Method, exits.Single().Args[0]));
+
+        // The maintenance is over and a newer version is out: the retry runs the whole start again.
+        lock (store)
+        {
+            store.T("maintenance").Clear();
+            store.T("app-versions").Add(new JsonObject { ["version"] = "9.1.0" });
+        }
+        await overlay.InvokeAsync(() => overlay.FindAll("button")[0].Click());
+        overlay.WaitForAssertion(() =>
+        {
+            Assert.Contains("新しいバージョンへの更新が必要です。", overlay.Markup);
+            Assert.Contains("最新バージョン: 9.1.0", overlay.Markup);
+            Assert.Equal(["終了"], Buttons());
+        }, TimeSpan.FromSeconds(10));
+        await overlay.InvokeAsync(() => overlay.Find("button").Click());
+        Assert.Equal(("ForceShutdownAsync", "更新が必要"), (exits.Last().Method, exits.Last().Args[0]));
+        Assert.Equal(StartupPhase.UpdateRequired, host.Startup.CurrentPhase);
     }
 }

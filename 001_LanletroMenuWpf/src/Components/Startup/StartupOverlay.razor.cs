@@ -130,7 +130,7 @@ public class StartupOverlay : ComponentBase, IDisposable
   switch (Startup.CurrentPhase)
   {
    case StartupPhase.CheckingMaintenance:
-    // Sequence numbers stay unique across all cases (1 to 26), so the diff treats a phase change
+    // Sequence numbers stay unique across all cases (1 to 35), so the diff treats a phase change
     // as different content rather than patching one phase's controls into another's.
     AddProgress(builder, 1);
     AddText(builder, 2, Typo.body1, null, null, "起動中...");
@@ -186,6 +186,27 @@ public class StartupOverlay : ComponentBase, IDisposable
     AddIcon(builder, 24, ErrorOutlineIcon, Color.Error);
     AddText(builder, 25, Typo.body1, Color.Error, null, Startup.ErrorMessage);
     AddButton(builder, 26, Variant.Filled, Color.Primary, "mt-4", "再試行", CreateRetryCallback());
+    break;
+
+   case StartupPhase.MaintenanceOngoing:
+    // The schedule may be missing even while maintenance is ongoing; then only the heading shows.
+    var maintenance = Startup.MaintenanceInfo;
+    AddIcon(builder, 27, Icons.Material.Filled.Construction, Color.Warning);
+    AddText(builder, 28, Typo.h6, null, "mb-2", maintenance?.Title ?? "メンテナンス中");
+    if (maintenance != null)
+    {
+     AddText(builder, 29, Typo.body1, null, null, maintenance.Detail);
+     AddText(builder, 30, Typo.body2, Color.Secondary, "mt-2", $"{maintenance.StartTime:yyyy/MM/dd HH:mm} ～ {maintenance.EndTime:yyyy/MM/dd HH:mm}");
+    }
+    AddRetryAndExitButtons(builder, 31, "メンテナンス中");
+    break;
+
+   case StartupPhase.UpdateRequired:
+    AddIcon(builder, 32, Icons.Material.Filled.SystemUpdate, Color.Warning);
+    AddText(builder, 33, Typo.body1, Color.Error, null, Startup.ErrorMessage);
+    AddText(builder, 34, Typo.body2, Color.Secondary, null, $"最新バージョン: {Startup.VersionInfo?.LatestVersion}");
+    AddButton(builder, 35, Variant.Filled, Color.Primary, "mt-4", "終了",
+     EventCallback.Factory.Create<MouseEventArgs>(this, () => Lifecycle.ForceShutdownAsync("更新が必要")));
     break;
   }
  }
