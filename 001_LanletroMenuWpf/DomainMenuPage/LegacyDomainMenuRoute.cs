@@ -24,6 +24,9 @@ public sealed class LegacyDomainMenuRoute : ComponentBase
         // Unregistered ids render nothing.
         if (DomainRegistry.GetDomain(DomainId) is not { } module) return;
         builder.OpenComponent<SharedDomainMenuPage>(0);
+        // The router keeps this instance from one domain to the next; the key gives each domain a
+        // fresh page, whose menu view lays out its own items.
+        builder.SetKey(module.DomainId);
         builder.AddComponentParameter(1, nameof(SharedDomainMenuPage.Module), module);
         builder.CloseComponent();
     }
