@@ -41,6 +41,8 @@ public class NsButton : ComponentBase
     [Parameter] public bool DropShadow { get; set; } = true;
     [Parameter] public MudBlazor.ButtonType ButtonType { get; set; } = MudBlazor.ButtonType.Submit;
     [Parameter] public string Style { get; set; } = "";
+    // NsContextMenu cascades true to its trigger, so the button's click reaches the menu and opens it.
+    [CascadingParameter(Name = "ClickPropagation")] public bool ClickPropagation { get; set; }
 
     /// <summary>
     /// The tooltip wraps the button only when the label can collapse, since a full label needs no
@@ -193,6 +195,7 @@ public class NsButton : ComponentBase
             buttonBuilder.AddComponentParameter(9, "UserAttributes", MudUserAttributes);
             buttonBuilder.AddComponentParameter(10, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleClick));
             buttonBuilder.AddComponentParameter(11, "ChildContent", (RenderFragment)BuildButtonContent);
+            buttonBuilder.AddComponentParameter(12, "ClickPropagation", ClickPropagation);
             buttonBuilder.CloseComponent();
         };
 

@@ -1,5 +1,6 @@
 using Bunit;
 using Lanletro.Shared.Components.ContextMenu;
+using Lanletro.Shared.Components.Forms;
 using Lanletro.Shared.Components.Icon;
 using Lanletro.Shared.Enums;
 using Lanletro.Shared.Startup;
@@ -52,14 +53,15 @@ public class ShellComponentTests : MudTestContext
             new() { Text = "印刷", OnClick = () => { ran.Add("印刷"); return Task.CompletedTask; } },
             new() { Text = "削除", IsEnabled = false, OnClick = () => { ran.Add("削除"); return Task.CompletedTask; } },
         };
+        // The side bar's trigger: an NsButton, whose MudButton stops its click unless told otherwise.
         var cut = Render<NsContextMenu>(p => p
             .Add(c => c.Items, items)
-            .AddChildContent("<button id='trigger'>メニュー</button>"));
+            .AddChildContent<NsButton>(b => b.Add(x => x.Annotation, "β版")));
         bool Open(IRenderedComponent<NsContextMenu> menu) => menu.FindComponent<MudPopover>().Instance.Open;
         Assert.False(Open(cut));
 
         // MudBlazor updates its popovers asynchronously: each step waits for the menu to settle.
-        cut.Find("#trigger").Click();
+        cut.Find("button").Click();
         cut.WaitForAssertion(() => Assert.True(Open(cut)));
         Popovers.WaitForElements(".ns-context-menu-item")[1].Click();
         Assert.Empty(ran);                                  // disabled: stays open, runs nothing
@@ -67,11 +69,13 @@ public class ShellComponentTests : MudTestContext
         Popovers.WaitForElements(".ns-context-menu-item")[0].Click();
         cut.WaitForAssertion(() => Assert.Equal(["印刷"], ran));
         cut.WaitForAssertion(() => Assert.False(Open(cut)));   // closed after the choice
+        cut.Find(".annotation-area").Click();                  // the caption opens it too, once
+        cut.WaitForAssertion(() => Assert.True(Open(cut)));
 
         var disabled = Render<NsContextMenu>(p => p
             .Add(c => c.Items, items).Add(c => c.Disabled, true)
-            .AddChildContent("<button id='off'>メニュー</button>"));
-        disabled.Find("#off").Click();
+            .AddChildContent<NsButton>(b => b.Add(x => x.Annotation, "β版")));
+        disabled.Find("button").Click();
         Assert.False(Open(disabled));
     }
 }
