@@ -40,6 +40,12 @@
                 dayHeaderContent: arg => '日月火水木金土'[arg.dow],
                 dayCellContent: arg => arg.date.getDate() + '日',
                 moreLinkContent: arg => '+' + arg.num + '件',
+                // The month between the page's own arrows (#memo-month-label), on every view change.
+                datesSet: info => {
+                    const label = document.getElementById('memo-month-label');
+                    const d = info.view.currentStart;
+                    if (label) label.textContent = d.getFullYear() + '年' + (d.getMonth() + 1) + '月';
+                },
                 dateClick: info => call(dotNetRef, 'OnDateClicked', info.dateStr),
                 eventClick: info => {
                     info.jsEvent.preventDefault();
