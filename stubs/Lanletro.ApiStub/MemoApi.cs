@@ -50,11 +50,11 @@ internal static class MemoApi
         m.MapPost("/occurrences/range/v2", (JsonObject b) => s.Do(() =>
         {
             var (from, to, userId) = (J.D(b["rangeStart"]) ?? DateTime.Today, J.D(b["rangeEnd"]) ?? DateTime.Today, J.S(b["userId"]));
+            // An office memo's gallenoSeq is the office code, as the client sends it and asks with gallenoCodes.
             var codes = (b["gallenoCodes"] as JsonArray ?? []).Select(J.I).ToHashSet();
             return J.Ok(memos
-                .Select(memo => (memo, code: N(memo["gallenoSeq"]) is { } seq ? OfficeCode(s, seq) : null))
-                .Where(x => J.S(x.memo["isShared"]) == "true" || (x.code is { } c ? codes.Contains(c) : J.S(x.memo["userId"]) == userId))
-                .SelectMany(x => Starts(x.memo, from.Date, to.Date).Select(start => ToOccurrence(x.memo, x.code, start)))
+                .Where(memo => J.S(memo["isShared"]) == "true" || (N(memo["gallenoSeq"]) is { } c ? codes.Contains(c) : J.S(memo["userId"]) == userId))
+                .SelectMany(memo => Starts(memo, from.Date, to.Date).Select(start => ToOccurrence(memo, start)))
                 .OrderBy(o => o.startDate));
         }));
 
@@ -76,9 +76,6 @@ internal static class MemoApi
     }
 
     private static int? N(JsonNode? n) => n == null ? null : J.I(n);
-
-    private static int? OfficeCode(Store s, int seq)
-        => int.TryParse(J.S(J.Find(s.T("office"), "事業所SEQ", seq)?["basic"]?["事業所コード"]), out var code) ? code : null;
 
     /// <summary>The filter row of a user and key, made with the next palette colour on first use.</summary>
     private static JsonObject Filter(Store s, string? userId, string key)
@@ -136,28 +133,38 @@ internal static class MemoApi
         };
     }
 
+    /// <summary>
+    /// The repeat as the client words it (RepeatOptionFactory's templates, MemoCustomRepeatSetting.GetDescription with
+    /// MonthlyDialogOptionFactory's labels), so that a reopened memo finds its template by label.
+    /// </summary>
     private static string Describe(JsonObject? rule)
     {
         if (rule == null) return "";
         var n = Math.Max(1, J.I(rule["interval"]));
-        var days = string.Join("・", J.Objs(rule["options"]).Where(o => J.S(o["optionType"]) == "Weekday").Select(o => "日月火水木金土"[J.I(o["optionValue"]) % 7] + "曜"));
+        var options = J.Objs(rule["options"]).ToList();
+        int? Option(string type) => options.Where(o => J.S(o["optionType"]) == type).Select(o => (int?)J.I(o["optionValue"])).FirstOrDefault();
+        string Day(int weekday) => "日月火水木金土"[weekday % 7].ToString();
+        var weekdays = options.Where(o => J.S(o["optionType"]) == "Weekday").Select(o => J.I(o["optionValue"])).Distinct().Order().ToList();
+        var monthly = Option("WeekOfMonth") is { } w
+            ? (w == -2 ? $"最後から2番目の{Day(weekdays.FirstOrDefault())}曜日" : $"第{w}{Day(weekdays.FirstOrDefault())}曜日")
+            : $"{Option("Day") ?? J.D(rule["startDate"])?.Day}日";
         var core = J.S(rule["frequency"]) switch
         {
             "Daily" => n == 1 ? "毎日" : $"{n}日ごと",
-            "Weekly" => (n == 1 ? "毎週 " : $"{n}週ごと ") + days,
-            "Monthly" => n == 1 ? "毎月" : $"{n}か月ごと",
+            "Weekly" => (n == 1 ? "毎週 " : $"{n}週ごと ") + string.Join("・", weekdays.Select(d => Day(d) + "曜")),
+            "Monthly" => n == 1 ? $"毎月 {monthly}" : $"{n}か月ごと {monthly}",
             "Yearly" => n == 1 ? "毎年" : $"{n}年ごと",
             _ => "",
         };
-        return J.D(rule["untilDate"]) is { } until ? $"{core}（{until:yyyy/MM/dd}まで）" : core;
+        return J.D(rule["untilDate"]) is { } until && core != "" ? $"{core}（{until:yyyy/MM/dd}まで）" : core;
     }
 
-    private static Occurrence ToOccurrence(JsonObject memo, int? code, DateTime start)
+    private static Occurrence ToOccurrence(JsonObject memo, DateTime start)
     {
         var (id, duration, rule) = (J.I(memo["memoId"]), Math.Max(1, J.I(memo["duration"])), memo["repeatRule"] as JsonObject);
-        var (seq, userId, shared) = (N(memo["gallenoSeq"]), J.S(memo["userId"]), J.S(memo["isShared"]) == "true");
+        var (code, userId, shared) = (N(memo["gallenoSeq"]), J.S(memo["userId"]), J.S(memo["isShared"]) == "true");
         return new(id, id, J.I(rule?["repeatRuleId"]), 0, start, start.AddDays(duration), duration, J.S(memo["title"]) ?? "", J.S(memo["body"]),
-            Describe(rule), N(memo["groupId"]), seq, userId, shared, code is { } c ? $"J|{c}" : shared ? "S|shared" : $"U|{userId}");
+            Describe(rule), N(memo["groupId"]), code, userId, shared, code is { } c ? $"J|{c}" : shared ? "S|shared" : $"U|{userId}");
     }
 
     /// <summary>One occurrence as the client reads it; endDate is the day after the last day.</summary>

@@ -4,9 +4,6 @@ using Lanletro.Domain.AdminUser.Services.Abstractions;
 using Lanletro.Domain.DataMigration.Extensions;
 using Lanletro.Domain.DataMigration.Services.Abstractions;
 using Lanletro.Domain.DataMigration.Shaping;
-using Lanletro.Domain.GALLENO.Services.Office;
-using Lanletro.Menu.Wpf.Auth;
-using Lanletro.Menu.Wpf.Hosting;
 using Lanletro.Menu.Wpf.Startup;
 using Lanletro.Shared.Auth;
 using Lanletro.Shared.Extensions;
@@ -28,7 +25,7 @@ namespace Lanletro.Tests.ApiStub;
 /// <summary>
 /// The Api clients as the host registers them, against the API stand-in started in-process: HTTP and SignalR on loopback.
 /// Only sign-in is the host's: any token stands for the stand-in's seeded admin. (A memo's repeat rule through the
-/// stand-in is HomeMemoTests' weekly memo.)
+/// stand-in is HomeMemoTests' weekly memo; an office saved and listed through it is GallenoOfficeApiTests' new office.)
 /// </summary>
 public sealed class ApiStubClientTests
 {
@@ -50,22 +47,6 @@ public sealed class ApiStubClientTests
         SharedServicesHost.AddHostFakes(s, typeof(ILegacySystemService));
         add(s, config);
         return s.BuildServiceProvider();
-    }
-
-    [Fact]
-    public async Task An_office_created_over_the_api_is_in_the_list_read_after_it()
-    {
-        await using var stub = await StubServer.StartAsync();
-        // As the host registers it in normal mode (the bearer handler is AddWpfAuthServices', whose sign-in is MSAL).
-        await using var sp = Host(stub, (s, config) => s.AddTransient<CustomerDbBearerAuthHandler>()
-            .AddGallenoCmnMasterServices(HostApiEndpoints.Resolve(config), new AuthConfig(), false));
-        var offices = sp.CreateScope().ServiceProvider.GetRequiredService<IOfficeService>();
-
-        var work = new OfficeDetailWork { Basic = { 事業所コード = "000900", 事業所名称 = "新宿事業所" } };
-        var saved = await offices.SaveDetailAsync(work, new OfficeDetailWork(), [], [], []);
-
-        var created = Assert.Single(await offices.GetListAsync(), o => o.事業所コード == "000900");
-        Assert.Equal((saved.事業所SEQ, "新宿事業所"), (created.事業所SEQ, created.事業所名称));
     }
 
     [Fact]

@@ -3,22 +3,27 @@ using Xunit;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using MudBlazor.Services;
+using Lanletro.ApiStub;
 using Lanletro.Menu.Wpf.Auth;
 using Lanletro.Menu.Wpf.Hosting;
+using Lanletro.Shared.Auth;
 using Lanletro.Shared.Extensions;
 using Lanletro.Shared.Models;
 using Lanletro.Shared.Navigation;
 using Lanletro.Shared.Services.DomainMenu;
 using Lanletro.Shared.Services.Import;
 using Lanletro.Shared.Settings;
+using Lanletro.Shared.ValueObjects;
+using Lanletro.Tests.Home;
 using Lanletro.Tests.Shared.Services;
 
 namespace Lanletro.Tests.CMN;
 
 /// <summary>
 /// A bUnit context with the CMN pages' services as the host registers them under Auth:SkipLogin
-/// (Shared services, MudBlazor, the in-memory masters), and the dialog provider rendered. The WPF
-/// host's window and file services are replaced by <see cref="HostWindows"/>, its menu and launcher by do-nothing fakes.
+/// (Shared services, MudBlazor, the in-memory masters), or in normal mode against the API stand-in, and the dialog
+/// provider rendered. The WPF host's window and file services are replaced by <see cref="HostWindows"/>, its menu and
+/// launcher by do-nothing fakes.
 /// </summary>
 internal sealed class CmnTestHost : IAsyncDisposable
 {
@@ -27,7 +32,7 @@ internal sealed class CmnTestHost : IAsyncDisposable
     public IRenderedComponent<MudDialogProvider> Dialogs { get; }
     public IRenderedComponent<MudSnackbarProvider> Snackbars { get; }
 
-    public CmnTestHost()
+    public CmnTestHost(StubServer? api = null)
     {
         Ctx.JSInterop.Mode = JSRuntimeMode.Loose;
         // Saves go through message boxes and reloads; give a loaded CI machine time to render them.
@@ -38,13 +43,29 @@ internal sealed class CmnTestHost : IAsyncDisposable
         s.AddSharedServices();
         // 001 Hosting as AppHostBuilder calls it: the domain modules and the SkipLogin branch of the master services
         s.AddWpfDomainModules();
-        s.AddGallenoCmnMasterServices(new HostApiEndpoints("", "", ""), new AuthConfig { SkipLogin = true }, false);
+        if (api is null) s.AddGallenoCmnMasterServices(new HostApiEndpoints("", "", ""), new AuthConfig { SkipLogin = true }, false);
+        else AddApiServices(s, api);
         s.AddSingleton<ISubWindowService>(Windows);
         s.AddSingleton<IFileOpenService>(Windows);
         SharedServicesHost.AddHostFakes(s, typeof(IDomainMenuService), typeof(IExternalLauncher), typeof(IArgumentResolver), typeof(ILegacySystemService), typeof(IImportDndService));
+        // Signed in as the stand-in's seeded admin: the Api clients send the user with each write.
+        if (api is not null) Get<IAppSettingsInitializer>().SetUserInfo(CustomerId.FromRaw(api.Store.CustomerId), UserId.FromRaw(api.Store.DefaultUserId), "管理者 太郎");
         Ctx.Render<MudPopoverProvider>();
         Dialogs = Ctx.Render<MudDialogProvider>();
         Snackbars = Ctx.Render<MudSnackbarProvider>();
+    }
+
+    /// <summary>
+    /// The Api branch of the master services against the stand-in, with the host's bearer handlers (AddWpfAuthServices)
+    /// over a signed-in session: its sign-in is MSAL's, answered here.
+    /// </summary>
+    internal static void AddApiServices(IServiceCollection s, StubServer api)
+    {
+        var url = api.BaseAddress.ToString();
+        s.AddGallenoCmnMasterServices(new HostApiEndpoints(url, url, url), new AuthConfig(), false);
+        s.AddTransient<BearerAuthHandler>().AddTransient<CustomerDbBearerAuthHandler>();
+        s.AddSingleton(Fake.Of<IAuthService>(Task.FromResult<string?>("entra-token")));
+        s.AddSingleton(Fake.Of<ISessionTokenService>(Task.FromResult("session-token")));
     }
 
     public T Get<T>() where T : notnull => Ctx.Services.GetRequiredService<T>();

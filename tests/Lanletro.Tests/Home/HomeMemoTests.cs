@@ -8,8 +8,10 @@ using Lanletro.Domain.Home.Features.Memo;
 using Lanletro.Domain.Home.Features.Memo.Components;
 using Lanletro.Shared.Models;
 using Lanletro.Shared.Components.Forms;
+using Lanletro.Shared.Galleno;
 using Lanletro.Shared.Navigation;
 using Lanletro.Shared.Services.MessageBox;
+using Lanletro.Shared.ValueObjects;
 using Xunit;
 
 namespace Lanletro.Tests.Home;
@@ -57,6 +59,46 @@ public sealed class HomeMemoTests
         Assert.Equal(
             [(Monday, "定例会議"), (Monday.AddDays(7), "定例会議"), (third, "定例会議（延長）"), (Monday.AddDays(21), "定例会議")],
             after.OrderBy(m => m.Start).Select(m => (m.Start, m.Title)));
+    }
+
+    [Fact]
+    public async Task Office_memo_created_from_a_day_of_the_memo_list_is_listed_in_its_month()
+    {
+        await using var api = await StubServer.StartAsync();
+        api.Store.ContractValid = true;
+        var office = new GallenoDto(GallenoSeq.Existing(5), GallenoCode.FromRaw("31"), "新宿事業所");
+        await using var ctx = HomeTest.Create(s => s.AddHomeApiServices(api.BaseAddress.ToString(), api.BaseAddress.ToString())
+            .AddSingleton(Fake.Of<IGallenoListProvider>(Task.FromResult<IReadOnlyList<GallenoDto>>([office]))));
+        var list = ctx.Render<MemoListPage>();
+        var day = new DateTime(2026, 6, 14);
+
+        await list.InvokeAsync(() => list.Instance.OnDateClicked("2026-06-14"));
+        var open = ctx.Recorder<ISubWindowService>().Calls.Single(c => c.Method == nameof(ISubWindowService.OpenWindow));
+        var window = ctx.Render<DynamicComponent>(p => p.Add(x => x.Type, (Type)open.Args[0]!).Add(x => x.Parameters, (Dictionary<string, object>)open.Args[2]!));
+        var page = window.FindComponent<MemoDetailPage>();
+        page.WaitForState(() => page.FindComponents<NsDropDown<GallenoDto>>().Count > 0);
+        var category = page.FindComponent<NsDropDown<GallenoDto>>().Instance;
+        await page.InvokeAsync(() => category.ValueChanged.InvokeAsync(category.Items.Single(g => g.Name == "新宿事業所")));
+        await SaveAsync(page, "算定基礎届の提出");
+
+        var month = await ctx.Services.GetRequiredService<IMemoService>().GetMemoCalendarItemsAsync(new DateTime(2026, 6, 1), new DateTime(2026, 7, 1));
+        var memo = Assert.Single(month);
+        Assert.Equal((day, "算定基礎届の提出", "J|31"), (memo.Start, memo.Title, memo.FilterKey));
+    }
+
+    [Fact]
+    public async Task Monthly_memo_reopened_shows_its_template_as_the_repeat()
+    {
+        await using var api = await StubServer.StartAsync();
+        api.Store.ContractValid = true;
+        await using var ctx = HomeTest.Create(s => s.AddHomeApiServices(api.BaseAddress.ToString(), api.BaseAddress.ToString()));
+        var day = new DateTime(2026, 6, 14);
+        await SaveAsync(ctx.Render<MemoDetailPage>(p => p.Add(x => x.MemoId, 0).Add(x => x.StartDate, day)), "月次締め", "monthly");
+        var saved = Assert.Single(await ctx.Services.GetRequiredService<IMemoService>().GetMemoCalendarItemsAsync(day, day.AddDays(1)));
+
+        var reopened = ctx.Render<MemoDetailPage>(p => p.Add(x => x.MemoId, saved.MemoId).Add(x => x.StartDate, day));
+
+        reopened.WaitForAssertion(() => Assert.Equal(new RepeatOption("monthly", "毎月 14日"), reopened.FindComponent<NsDropDown<RepeatOption>>().Instance.Value));
     }
 
     [Fact]

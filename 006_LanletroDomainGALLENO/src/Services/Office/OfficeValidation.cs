@@ -279,6 +279,8 @@ public static class OfficeValidation
             OfficeDetailField.RoundUpSenKenpo => Single(ValidateRoundUpSen(RoundUpSenKenpoLabel, work.Setting.社保_健保_切上額, context.ShowRoundUpSenKenpo)),
             OfficeDetailField.RoundUpSenKonen => Single(ValidateRoundUpSen(RoundUpSenKonenLabel, work.Setting.社保_厚年_切上額, context.ShowRoundUpSenKonen)),
             OfficeDetailField.RosaiCode => Single(MasterCodeExistence.Validate(work.RouhoSet.主となる労災業種, context.RosaiMap, RosaiCodeLabel)),
+            // Fields the form names (its blur reports them too) that have no rule.
+            OfficeDetailField.Address2 or OfficeDetailField.RepAddress2 or OfficeDetailField.OfficeNumber => Array.Empty<string>(),
             _ => throw new ArgumentOutOfRangeException(nameof(field), field, "検証規則が未定義のフィールドです。"),
         };
     }

@@ -1,4 +1,5 @@
 using Bunit;
+using Lanletro.ApiStub;
 using Lanletro.Domain.GALLENO.Pages.SubContents;
 using Lanletro.Domain.GALLENO.Services.Office;
 using Lanletro.Domain.AdminUser.Extensions;
@@ -14,6 +15,7 @@ using Lanletro.Shared.Services.DomainMenu;
 using Lanletro.Shared.Services.Import;
 using Lanletro.Shared.Settings;
 using Lanletro.Shared.Startup;
+using Lanletro.Tests.CMN;
 using Lanletro.Tests.Shared.Components;
 using Lanletro.Tests.Shared.Services;
 using Microsoft.AspNetCore.Components;
@@ -25,17 +27,22 @@ using Xunit;
 namespace Lanletro.Tests.Galleno.Pages;
 
 /// <summary>
-/// The GALLENO pages in SkipLogin mode: AddSharedServices and the host's registrations (<see cref="AddHostServices"/>).
-/// The host's own windows, hubs and sign-in are do-nothing stand-ins.
+/// The GALLENO pages in SkipLogin mode: AddSharedServices and the host's registrations (<see cref="AddHostServices"/>),
+/// or in normal mode against the API stand-in when one is given. The host's own windows, hubs and sign-in are
+/// do-nothing stand-ins.
 /// </summary>
 public abstract class GallenoPageContext : MudTestContext
 {
-    protected GallenoPageContext()
+    private readonly StubServer? _api;
+
+    protected GallenoPageContext(StubServer? api = null)
     {
+        _api = api;
+        var endpoint = api?.BaseAddress.ToString() ?? "http://localhost/";
         var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
-            ["ApiEndpoints:SystemDbApi"] = "http://localhost/",
-            ["ApiEndpoints:CustomerDbApi"] = "http://localhost/",
+            ["ApiEndpoints:SystemDbApi"] = endpoint,
+            ["ApiEndpoints:CustomerDbApi"] = endpoint,
             ["SignalR:Enabled"] = "false",
         }).Build();
         Services.AddSingleton<IConfiguration>(config);
@@ -46,12 +53,20 @@ public abstract class GallenoPageContext : MudTestContext
         Services.AddAdminUserDomainServices(config, false);
         Services.AddNextGenOfficeSelect(config);
 
-        AddHostServices(Services);
+        if (api is null) AddHostServices(Services);
+        else Services.AddWpfDomainModules();
 
         SharedServicesHost.AddHostFakes(Services, typeof(ISubWindowService), typeof(INotificationHubClient),
             typeof(IOfficeAuthorityHubClient), typeof(ISessionTokenService), typeof(IAuthService), typeof(IAdminStatusProvider),
             typeof(IMainWindowActivator), typeof(IArgumentResolver), typeof(IDomainMenuService),
             typeof(IFileOpenService), typeof(IImportDndService), typeof(IExternalLauncher), typeof(ILegacySystemService));
+        if (api is not null) CmnTestHost.AddApiServices(Services, api);
+    }
+
+    protected override async ValueTask DisposeAsyncCore()
+    {
+        await base.DisposeAsyncCore();
+        if (_api is not null) await _api.DisposeAsync();
     }
 
     /// <summary>
