@@ -1,9 +1,12 @@
 using System.Text.Json.Nodes;
 using Bunit;
 using Lanletro.Menu.Wpf.Components.Startup;
+using Lanletro.Menu.Wpf.TwoFactor.Components;
+using Lanletro.Shared.Services.Snackbar;
 using Lanletro.Shared.Startup;
 using Lanletro.Shared.ValueObjects;
 using Lanletro.Tests.Home;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor.Services;
 using Xunit;
@@ -78,6 +81,27 @@ public class StartupServiceTests
         Assert.Equal(StartupPhase.TwoFactorFailed, host.Startup.CurrentPhase);
         Assert.DoesNotContain(StartupPhase.FetchingData, host.Phases);
         Assert.False(host.Settings.IsLoggedIn);
+    }
+
+    [Fact]
+    public async Task A_wrong_passcode_sent_with_Enter_shows_the_error_and_frees_the_input_in_the_two_factor_window()
+    {
+        await using var host = await StartupHost.WithServerAsync();
+        await using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddMudServices();
+        ctx.Services.AddScoped<ISnackbarService, SnackbarService>(); // in the renderer's scope, beside MudBlazor's snackbar
+        ctx.Services.AddFallbackServiceProvider(host.Provider);
+        var page = ctx.Render<TwoFactorWindowPage>(p => p.Add(x => x.UserId, UserId.FromRaw(StartupHost.UserOid)));
+        page.WaitForAssertion(() => Assert.False(page.Find("input").HasAttribute("disabled"))); // the first passcode is sent
+        string sent;
+        lock (host.Server.Store) sent = (string)host.Server.Store.T("otp").Single()["otp"]!;
+
+        page.Find("input").Input(sent == "000000" ? "111111" : "000000");
+        page.Find("input").KeyDown(new KeyboardEventArgs { Key = "Enter" });
+
+        page.WaitForAssertion(() => Assert.Contains("認証に失敗しました", page.Markup));
+        Assert.False(page.Find("input").HasAttribute("disabled"));
     }
 
     [Fact]

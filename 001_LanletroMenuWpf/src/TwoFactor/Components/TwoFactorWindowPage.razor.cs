@@ -216,6 +216,7 @@ namespace Lanletro.Menu.Wpf.TwoFactor.Components
             {
                 _showError = true;
                 _busy = false;
+                StateHasChanged();
             }
         }
 
