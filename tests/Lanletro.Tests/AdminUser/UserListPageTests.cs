@@ -291,6 +291,19 @@ public sealed class UserListPageTests : IAsyncLifetime
             Row(cut, "一般 花子").QuerySelector("button[aria-label=管理者切替]")!.ClassName));
     }
 
+    [Fact]
+    public async Task A_hub_start_refused_once_connects_on_the_next_start()
+    {
+        var notifier = _ctx.Services.GetRequiredService<IAdminRevocationNotifier>();
+        _host.Token = ""; // no token yet: the hub refuses the handshake
+        await notifier.StartAsync();
+        _host.Token = "signed-in";
+
+        await notifier.StartAsync();
+
+        Assert.True(notifier.IsRunning);
+    }
+
     /// <summary>An unsigned token whose oid the stand-in takes as the caller.</summary>
     internal static string Jwt(string oid)
     {

@@ -160,8 +160,7 @@ internal sealed class SignalRAdminRevocationNotifier : IAdminRevocationNotifier,
 
         try
         {
-            // A failed start leaves _connection non-null, so a later StartAsync returns
-            // immediately. StopAsync must be called first to retry.
+            // A failed start disposes and clears _connection, so a later StartAsync can retry.
             await _connection.StartAsync(ct);
             _logger.LogInformation("AdminUser Hub 接続完了");
         }
@@ -169,6 +168,8 @@ internal sealed class SignalRAdminRevocationNotifier : IAdminRevocationNotifier,
         {
             _logger.LogError(ex, "AdminUser Hub 接続失敗");
             // 呼び出し側へ例外は伝えず、ログのみ残す
+            await _connection.DisposeAsync();
+            _connection = null;
         }
     }
 
