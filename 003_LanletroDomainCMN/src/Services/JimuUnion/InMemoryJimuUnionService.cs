@@ -221,9 +221,13 @@ public class InMemoryJimuUnionService : IJimuUnionService
 
     public Task DeleteAsync(JimuUnionCode code)
     {
-        // Only the main row is removed. Entries in _rohoRows and _bankRows stay under this code,
-        // so a later CreateAsync with the same code clears them first.
+        // The main row and its entries in _rohoRows and _bankRows under this code are removed.
         _rows.RemoveAll(r => r.事務組合コード == code.Value);
+        if (code.Value is { } delKey)
+        {
+            _rohoRows.Remove(delKey);
+            _bankRows.Remove(delKey);
+        }
         return Task.CompletedTask;
     }
 
