@@ -54,10 +54,9 @@ public sealed class JimuUnionExporter : ITableExporter
                 MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(r, "住所")),
                 new[] { 50, 40 }, " ");
             string bank20 = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(r, "銀行名20"));
-            // Only the first circle character "○" marks a corporate number here, though
-            // IsSharedSlotValue also accepts "〇"; the rest of the bank 20 name is the number
-            // itself.
-            bool isCorp = MigrationFieldUtil.Left(bank20, 1) == "○";
+            // Either circle character "○" or "〇" marks a corporate number here, as in
+            // IsSharedSlotValue; the rest of the bank 20 name is the number itself.
+            bool isCorp = bank20.Length > 0 && CorpNoMarkers.Contains(bank20[0]);
 
             var vals = new Dictionary<string, string>(Columns.Count, StringComparer.Ordinal)
             {
