@@ -119,7 +119,7 @@ public sealed class KjnFamilyInTaxInfoExporter : ITableExporter
 
             // Each 4-character group of 事由 is one year from 2011: 控除対象, 特定, 老人, then 同一生計 (used
             // only when 控除対象 is "0"). Length 8 gives 2011 and 2012, length 12 adds 2013.
-            for (int ryo = 1; ryo <= ryoOw; ryo++)
+            for (int ryo = ryoOw; ryo >= 1; ryo--)
             {
                 int start = ryo * 4;
                 string shokan = Mid1(jiyu, start - 3, 1);

@@ -131,6 +131,25 @@ public class MigrationOrchestratorTests
     }
 
     [Fact]
+    public async Task Dependent_tax_periods_from_the_reason_code_run_newest_first_each_ending_before_the_newer_one()
+    {
+        var fuyo = new DataTable("扶養マスター");
+        foreach (var c in new[] { "事業所コード", "個人コード", "連番", "被扶養者番号", "事由" })
+        {
+            fuyo.Columns.Add(c);
+        }
+        fuyo.Rows.Add("000001", "0001", "1", "1", "10000100");   // two yearly groups: 2011 and 2012
+        var reader = new AccessShapedReader();
+        reader.Tables["扶養マスター"] = fuyo;
+        using var sp = MigrationTestHost.Build(reader, new MigrationApiHandler());
+
+        var tsv = await sp.GetServices<ITableExporter>().OfType<KjnFamilyInTaxInfoExporter>().Single().BuildTsvAsync(reader);
+
+        var rows = tsv.TrimEnd('\n').Split('\n').Skip(1).Select(l => l.Split('\t')).ToList();
+        Assert.Equal(["20120101-99999999", "20110101-20111231", "20100101-20101231"], rows.Select(r => $"{r[3]}-{r[4]}"));
+    }
+
+    [Fact]
     public async Task Verification_sends_every_table_and_returns_the_server_comparison_without_an_import()
     {
         var api = new MigrationApiHandler();
