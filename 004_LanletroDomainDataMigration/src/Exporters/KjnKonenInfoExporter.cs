@@ -73,7 +73,7 @@ public sealed class KjnKonenInfoExporter : ITableExporter
             }
             AddRow(writer, galleno!, kjn!, noLoss, to99,
                 MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(r, "厚年適用区分")), shutoku,
-                kihonNum1, kihonNum2, kikinKigo, MigrationFieldUtil.ByteLeft(kikinNo, 5), lossReason);
+                kihonNum1, kihonNum2, kikinKigo, MigrationFieldUtil.ByteLeft(kikinNo, 6), lossReason);
         }
         return writer.ToTsv();
     }
