@@ -200,6 +200,7 @@ public sealed class KyItemExporter : ITableExporter
                         // item number; the link key adds the slot, for example 3:12:7.
                         var vv = BuildVarRow(galleno, taikei, bb, nm, setSeqNo, varItemNo, srcIn, VarLinkKey(itemClass, itemNo, i));
                         sw.AddRow(c => vv.TryGetValue(c, out var x) ? x : "");
+                        emittedInGroup.Add(new Emitted(vv["項目分類"], vv["項目タイプ"], vv["項目セットID"], setSeqNo));
                     }
                 }
                 else if (newType != "AA" && !didSet.Any(s => s.SetId == mainSetId && s.SetSeq == mainSetSeq))

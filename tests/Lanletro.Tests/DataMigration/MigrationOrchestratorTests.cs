@@ -95,6 +95,34 @@ public class MigrationOrchestratorTests
     }
 
     [Fact]
+    public async Task A_fixed_item_already_written_as_a_name_row_is_not_added_again()
+    {
+        var api = new MigrationApiHandler();
+        api.SystemDb["salary-item-bases"] = """
+            [{"項目分類":"1","項目タイプ":"JA","項目セットID":"S2","項目基礎名称":"名称手当"},
+             {"項目分類":"1","項目タイプ":"JA01","項目セットID":"S2","項目基礎名称":"名称1"}]
+            """;
+        api.SystemDb["salary-item-sets"] = """[{"項目セットID":"S2","項目セット連番":1,"項目固定有無":"1"}]""";
+        api.SystemDb["salary-item-set-details"] = """
+            [{"項目セットID":"S2","項目分類":"1","項目タイプ":"JA"},{"項目セットID":"S2","項目分類":"1","項目タイプ":"JA01"}]
+            """;
+        var items = new DataTable("給与項目");
+        foreach (var c in new[] { "事業所コード", "給与体系コード", "項目分類", "項目タイプ", "項目番号", "項目名称1" })
+        {
+            items.Columns.Add(c);
+        }
+        items.Rows.Add("000001", "1", "1", "JA", "7", "諸手当");
+        var reader = new AccessShapedReader();
+        reader.Tables["給与項目"] = items;
+        using var sp = MigrationTestHost.Build(reader, api);
+
+        var tsv = await sp.GetServices<ITableExporter>().OfType<KyItemExporter>().Single().BuildTsvAsync(reader);
+
+        // The JA row and its one name row JA01; the fixed JA01 is not injected a second time.
+        Assert.Equal(["1:7", "1:7:1"], tsv.TrimEnd('\n').Split('\n').Skip(1).Select(l => l.Split('\t')[2]));
+    }
+
+    [Fact]
     public async Task The_resident_tax_fraction_lands_in_the_month_the_office_calendar_pays_it_even_in_January()
     {
         static DataTable Table(string name, string[] columns, params string[][] rows)
