@@ -272,7 +272,7 @@ public static class MigrationFieldUtil
         // The character-aligned cut can lose the final character; if so, it is appended again,
         // which can make the result longer than maxBytes.
         var chunk = ByteSubstr(value, ByteLen(value) - maxBytes, maxBytes);
-        if (Right(chunk, 1) != Right(value, 1))
+        if (ByteLen(ByteLeft(value, ByteLen(value) - maxBytes)) + ByteLen(chunk) < ByteLen(value))
         {
             chunk += Right(value, 1);
         }
@@ -385,8 +385,9 @@ public static class MigrationFieldUtil
             && !long.TryParse(s, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out l)
             && decimal.TryParse(s, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var d))
         {
-            // The explicit cast throws OverflowException for values outside the long range.
-            l = (long)decimal.Truncate(d);
+            // Values outside the long range leave l as 0.
+            var t = decimal.Truncate(d);
+            l = t >= long.MinValue && t <= long.MaxValue ? (long)t : 0;
         }
 
         return l.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
