@@ -395,7 +395,23 @@ public class FavoriteWidget : ComponentBase, IAsyncDisposable
         // （初回 false のままでは DOM 内に sortable-container がなく、SortableJS の onEnd が
         //   配線できず後から DOM が現れても onEnd が発火しない問題を回避）
         if (!_lookupReady || _items.Count == 0)
+        {
+            // パネル非表示で container が DOM から外れたら、再表示時に新しい container へ attach し直す
+            if (_sortableAttached)
+            {
+                _sortableAttached = false;
+                try
+                {
+                    await JS.InvokeVoidAsync("favoriteSortable.destroy", SortableKey);
+                }
+                catch (JSDisconnectedException) { }
+                catch (Exception ex)
+                {
+                    Logger.LogDebug("SortableJS destroy on hide failed: {Error}", ex.Message);
+                }
+            }
             return;
+        }
 
         if (!_sortableAttached)
         {
