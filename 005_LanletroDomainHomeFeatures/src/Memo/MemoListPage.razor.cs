@@ -45,6 +45,8 @@ public class MemoListPage : ComponentBase, IDisposable
 
     private IReadOnlyList<string>? _colorPalette;
 
+    private readonly SemaphoreSlim _reloadLock = new(1, 1);
+
     /// <summary>事業所フィルタ (J|)。code 昇順。</summary>
     private List<MemoFilterItem> _gallenoFilters = new();
     /// <summary>グループフィルタ (G|)。共有メモのグループ別集計。</summary>
@@ -525,9 +527,10 @@ public class MemoListPage : ComponentBase, IDisposable
 
     private async Task GoPrev()
     {
-        // The render before the first await shows the reload overlay while data loads. The finally
+        // The render right after the flag is set shows the reload overlay while data loads. The finally
         // block clears the flag even if loading or JS fails. The render after the handler ends
         // comes from the event callback.
+        await _reloadLock.WaitAsync();
         _isReloading = true;
         StateHasChanged();
         try
@@ -544,11 +547,13 @@ public class MemoListPage : ComponentBase, IDisposable
         finally
         {
             _isReloading = false;
+            _reloadLock.Release();
         }
     }
 
     private async Task GoNext()
     {
+        await _reloadLock.WaitAsync();
         _isReloading = true;
         StateHasChanged();
         try
@@ -562,11 +567,13 @@ public class MemoListPage : ComponentBase, IDisposable
         finally
         {
             _isReloading = false;
+            _reloadLock.Release();
         }
     }
 
     private async Task GoToToday()
     {
+        await _reloadLock.WaitAsync();
         _isReloading = true;
         StateHasChanged();
         try
@@ -582,6 +589,7 @@ public class MemoListPage : ComponentBase, IDisposable
         finally
         {
             _isReloading = false;
+            _reloadLock.Release();
         }
     }
 
@@ -741,16 +749,26 @@ public class MemoListPage : ComponentBase, IDisposable
         {
             _isReloading = true;
             StateHasChanged();
-            await LoadCalendarDataAsync(_currentMonth);
-            ApplyFilterColorsToItems();
-            // A change that arrives before the calendar is initialised only refreshes _allItems.
-            // The pending first push in OnAfterRenderAsync then sends them.
-            if (_calendarInitialized)
+            try
             {
-                await JS.InvokeVoidAsync("memoCalendar.setEvents", _allItems, _filters);
+                await LoadCalendarDataAsync(_currentMonth);
+                ApplyFilterColorsToItems();
+                // A change that arrives before the calendar is initialised only refreshes _allItems.
+                // The pending first push in OnAfterRenderAsync then sends them.
+                if (_calendarInitialized)
+                {
+                    await JS.InvokeVoidAsync("memoCalendar.setEvents", _allItems, _filters);
+                }
             }
-            _isReloading = false;
-            StateHasChanged();
+            catch (Exception ex)
+            {
+                Logger.LogError(ex, "メモカレンダー再読込に失敗しました");
+            }
+            finally
+            {
+                _isReloading = false;
+                StateHasChanged();
+            }
         });
     }
 

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -143,6 +144,63 @@ public sealed class HomeMemoTests
         list.WaitForAssertion(() => Assert.Equal(1, changes));
         var saved = await ctx.Services.GetRequiredService<IMemoService>().GetMemoFilterItemsAsync();
         Assert.False(saved.Single(f => f.FilterKey == $"U|{HomeTest.User}").Visible);
+    }
+
+    [Fact]
+    public async Task Memo_list_moved_on_twice_quickly_draws_the_second_months_memos_last()
+    {
+        await using var api = await StubServer.StartAsync();
+        api.Store.ContractValid = true;
+        await using var ctx = HomeTest.Create(s => s.AddHomeApiServices(api.BaseAddress.ToString(), api.BaseAddress.ToString())
+            .AddSingleton(sp => HeldFetch.Over(sp.GetRequiredService<ApiMemoService>())));
+        var memos = ctx.Services.GetRequiredService<IMemoService>();
+        var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+        await memos.CreateMemoAsync(new CreateMemoRequest { StartDate = month.AddMonths(1).AddDays(19), Duration = 1, Title = "翌月の会議" });
+        await memos.CreateMemoAsync(new CreateMemoRequest { StartDate = month.AddMonths(2).AddDays(19), Duration = 1, Title = "翌々月の会議" });
+        var list = ctx.Render<MemoListPage>();
+        list.WaitForAssertion(() => Assert.Single(ctx.JSInterop.Invocations["memoCalendar.setEvents"]));
+        var next = list.FindComponents<MudBlazor.MudTooltip>().Single(t => t.Instance.Text == "翌月").FindComponent<NsButton>().Instance;
+
+        // The first click's fetch answers only after the second click has had its turn.
+        var gate = ((HeldFetch)(object)memos).Hold();
+        var first = list.InvokeAsync(() => next.OnClick.InvokeAsync(new MouseEventArgs()));
+        var second = list.InvokeAsync(() => next.OnClick.InvokeAsync(new MouseEventArgs()));
+        await Task.WhenAny(second, Task.Delay(2000));
+        gate.SetResult();
+        await Task.WhenAll(first, second);
+
+        var drawn = (IEnumerable<MemoCalendarItem>)ctx.JSInterop.Invocations["memoCalendar.setEvents"][^1].Arguments[0]!;
+        Assert.Equal(["翌々月の会議"], drawn.Select(m => m.Title));
+    }
+
+    /// <summary>The memo service with the next calendar fetch held until the test lets it answer.</summary>
+    public class HeldFetch : DispatchProxy
+    {
+        private IMemoService _inner = default!;
+        private TaskCompletionSource? _gate;
+
+        public static IMemoService Over(IMemoService inner)
+        {
+            var proxy = Create<IMemoService, HeldFetch>();
+            ((HeldFetch)(object)proxy)._inner = inner;
+            return proxy;
+        }
+
+        public TaskCompletionSource Hold() => _gate = new();
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            var result = method!.Invoke(_inner, args);
+            if (method.Name != nameof(IMemoService.GetMemoCalendarItemsAsync) || _gate is not { } gate) return result;
+            _gate = null;
+            return Later(gate.Task, (Task<IReadOnlyList<MemoCalendarItem>>)result!);
+        }
+
+        private static async Task<IReadOnlyList<MemoCalendarItem>> Later(Task gate, Task<IReadOnlyList<MemoCalendarItem>> fetch)
+        {
+            await gate;
+            return await fetch;
+        }
     }
 
     [Fact]
