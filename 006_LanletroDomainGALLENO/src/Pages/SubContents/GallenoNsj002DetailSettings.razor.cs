@@ -389,6 +389,7 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
             // second load.
             _loadedGallenoSeq = GallenoSeq;
             _loadedSyoteiSeq = SyoteiSeq;
+            _preloadSeeded = PreloadedYears != null;
             // 親が年度一覧を渡した場合は GET せず本値を seed する。
             if (PreloadedYears != null)
             {
