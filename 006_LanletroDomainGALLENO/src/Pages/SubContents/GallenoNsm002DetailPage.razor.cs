@@ -265,6 +265,7 @@ public class GallenoNsm002DetailPage : ComponentBase, Shared.Dirty.IDirtyAware, 
         if (ProvisionalMode)
         {
             await OnProvisional.InvokeAsync(_work.ToDto());
+            _snapshot = LocationEditSnapshot.Take(_work);
             SubWindow.CloseWindow(WindowId);
             return;
         }
