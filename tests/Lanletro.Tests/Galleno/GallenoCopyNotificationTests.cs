@@ -11,7 +11,7 @@ namespace Lanletro.Tests.Galleno;
 public class GallenoCopyNotificationTests
 {
     /// <summary>Stands in for the SignalR hub client: the test raises its events.</summary>
-    private sealed class HubClient : IGallenoCopyHubClient
+    internal sealed class HubClient : IGallenoCopyHubClient
     {
         public event Action<GallenoCopyStartedEvent>? OnStarted;
         public event Action<GallenoCopyProgressEvent>? OnProgress;

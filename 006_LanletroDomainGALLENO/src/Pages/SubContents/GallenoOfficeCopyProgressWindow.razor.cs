@@ -115,11 +115,12 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
             {
                 // Access の status 行が Success/Failure に書き上がるのは strategy.Execute の完了より後
                 // (ジョブ保存トランザクション) なので、通知受信直後にステータスを読むと "実行中" のことがある。
-                // -> 状態とメッセージを status から得て終了判定をする。status が読めなければ通知自体を根拠にする。
+                // -> 状態とメッセージを status から得て終了判定をする。status が読めないか終了を示さなければ通知自体を根拠にする。
                 try
                 {
                     var status = await OfficeService.GetCopyJobStatusAsync(JobId);
                     ApplyStatus(status);
+                    if (!_done) throw new InvalidOperationException();
                 }
                 catch
                 {

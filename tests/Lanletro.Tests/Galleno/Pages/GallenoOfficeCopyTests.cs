@@ -4,6 +4,7 @@ using Lanletro.Domain.GALLENO.Pages.SubContents;
 using Lanletro.Domain.GALLENO.Services.GallenoCopyNotification;
 using Lanletro.Domain.GALLENO.Services.Office;
 using Lanletro.Shared.ValueObjects;
+using Lanletro.Tests.Home;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -64,6 +65,30 @@ public sealed class GallenoOfficeCopyTests : GallenoPageContext
         var job = await Offices.StartCopyAsync(GallenoSeq.Existing(1), new OfficeCopyRequest { 事業所コード = "000900", 事業所名称 = "複写先" });
 
         var cut = RenderInWindow<GallenoOfficeCopyProgressWindow>(p => p.Add(x => x.JobId, job).Add(x => x.IsOwnJob, true));
+
+        cut.WaitForAssertion(() => Assert.Contains("複写が完了しました。", cut.Markup));
+    }
+}
+
+/// <summary>The progress window when the completion notice comes before the server has saved the job's status row.</summary>
+public sealed class GallenoOfficeCopyProgressTests : GallenoPageContext
+{
+    private readonly GallenoCopyNotificationTests.HubClient _hub = new();
+
+    public GallenoOfficeCopyProgressTests()
+    {
+        Services.AddSingleton<IGallenoCopyHubClient>(_hub);
+        Services.AddSingleton(Fake.Of<IOfficeService>(Task.FromResult(new OfficeCopyJobStatus { 状態 = "実行中", 全ステップ数 = 5, 完了ステップ数 = 4 })));
+    }
+
+    [Fact]
+    public async Task Completion_notice_read_while_the_status_still_says_running_ends_the_progress_view()
+    {
+        await Services.GetRequiredService<IGallenoCopyNotificationCoordinator>().StartMonitoringAsync();
+        var job = Guid.NewGuid();
+        var cut = RenderInWindow<GallenoOfficeCopyProgressWindow>(p => p.Add(x => x.JobId, job).Add(x => x.IsOwnJob, true));
+
+        _hub.Completed(new GallenoCopyCompletedEvent(job, "user", true, null));
 
         cut.WaitForAssertion(() => Assert.Contains("複写が完了しました。", cut.Markup));
     }
