@@ -294,10 +294,15 @@ public partial class GallenoOfficeLaborInsuranceSection : ComponentBase, IAsyncD
         // ロード失敗は空一覧にフォールバック (一覧・銀行名は参照表示のみ。ロード失敗で編集画面全体を止める必要はない)。
         try
         {
-            _rouhoLocations = await LocationService.GetListAsync(seq);
+            var locations = await LocationService.GetListAsync(seq);
+            if (_rouhoSharedLoadedSeq != seq)
+                return;
+            _rouhoLocations = locations;
         }
         catch
         {
+            if (_rouhoSharedLoadedSeq != seq)
+                return;
             _rouhoLocations = Array.Empty<LocationDto>();
         }
 
@@ -322,11 +327,13 @@ public partial class GallenoOfficeLaborInsuranceSection : ComponentBase, IAsyncD
             }
             // The list is published only after both name lookups succeed. Any failure in the fetch
             // or the lookups leaves an empty bank list, not a partly filled one.
-            _rouhoTransBanks = banks;
+            if (_rouhoSharedLoadedSeq == seq)
+                _rouhoTransBanks = banks;
         }
         catch
         {
-            _rouhoTransBanks = Array.Empty<TransBankDto>();
+            if (_rouhoSharedLoadedSeq == seq)
+                _rouhoTransBanks = Array.Empty<TransBankDto>();
         }
     }
 
