@@ -76,7 +76,7 @@ public sealed class GallenoCopyHubClient : IGallenoCopyHubClient, IAsyncDisposab
             .WithUrl(hubUrl, options =>
             {
                 // 接続のたびに AccessTokenProvider からセッショントークンを取得する。
-                options.AccessTokenProvider = async () => await _sessionToken.GetSessionTokenAsync(ct);
+                options.AccessTokenProvider = async () => await _sessionToken.GetSessionTokenAsync(CancellationToken.None);
             })
             .WithAutomaticReconnect(Lanletro.Shared.Realtime.HubReconnectSchedule.AutomaticReconnectDelays())
             .Build();
