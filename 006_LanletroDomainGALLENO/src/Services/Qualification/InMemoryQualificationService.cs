@@ -110,9 +110,8 @@ public class InMemoryQualificationService : IQualificationService {
                 continue;
             }
 
-            // Import matches codes by exact string, not canonical form, unlike the batch save
-            // check.
-            var existing = _rows.FirstOrDefault(r => r.資格コード == row.資格コード);
+            // Import matches codes by canonical form, like the batch save check.
+            var existing = _rows.FirstOrDefault(r => QualificationValidation.CanonicalizeCode(r.資格コード) == QualificationValidation.CanonicalizeCode(row.資格コード));
             if (existing != null) {
                 switch (duplicateHandling) {
                     case DuplicateHandling.Skip:
