@@ -70,4 +70,18 @@ public class GallenoMasterSaveTests
         await syotei.DeleteAsync(Office, seq);
         Assert.DoesNotContain(await syotei.GetListAsync(Office), r => r.所定労働SEQ == seq);
     }
+
+    [Fact]
+    public async Task Syotei_rows_imported_as_new_each_get_a_seq_so_one_can_be_renamed_alone()
+    {
+        var syotei = Host().GetRequiredService<ISyoteiService>();
+        SyoteiImportRowDto Row(string code) => new() { 所定労働コード = code, 所定労働名称 = "夜勤" + code, 所定労働起算月度 = "04", 所定労働起算日付 = "0401" };
+
+        await syotei.ImportAsync([Row("03"), Row("04")], 1);
+        var seq = (await syotei.GetListAsync(Office)).Single(r => r.所定労働コード == "04").所定労働SEQ;
+        Assert.Equal(1, await syotei.SaveBulkAsync(Office, [new BulkSyoteiItem { 所定労働SEQ = seq, 所定労働名称 = "深夜勤務" }]));
+
+        var names = (await syotei.GetListAsync(Office)).ToDictionary(r => r.所定労働コード, r => r.所定労働名称);
+        Assert.Equal(("夜勤03", "深夜勤務"), (names["03"], names["04"]));
+    }
 }

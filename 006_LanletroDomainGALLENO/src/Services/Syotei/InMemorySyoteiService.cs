@@ -201,10 +201,11 @@ public class InMemorySyoteiService : ISyoteiService
             }
             else
             {
-                // Imported rows get no 所定労働SEQ, unlike CreateAsync, so lookups by SEQ won't find
-                // them.
+                // Imported rows get the next 所定労働SEQ in the same way as CreateAsync, so lookups
+                // by SEQ find them.
                 _rows.Add(new SyoteiDto
                 {
+                    所定労働SEQ = SyoteiSeq.Existing(_rows.Count == 0 ? 1 : _rows.Max(r => r.所定労働SEQ.Value) + 1),
                     所定労働コード = row.所定労働コード,
                     所定労働名称 = row.所定労働名称 ?? "",
                     所定労働起算月度 = row.所定労働起算月度 ?? "",
