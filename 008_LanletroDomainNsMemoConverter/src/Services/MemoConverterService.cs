@@ -417,11 +417,11 @@ internal sealed class MemoConverterService : IMemoConverterService
             // from 1230 to 0105 starting 20241230 ends 20250105, giving 1 + 6 = 7 days.
             if (LegacyConvert.ToInt(dtFrom) > LegacyConvert.ToInt(dtTo))
             {
-                duration = 1 + (LegacyConvert.ToDateTime(dt0.AddYears(1).ToString("yyyy") + dtTo) - dt0).Days;
+                duration = 1 + (ClampedDate(dt0.AddYears(1).Year, LegacyConvert.ToInt(dtTo) / 100, LegacyConvert.ToInt(dtTo) % 100) - dt0).Days;
             }
             else
             {
-                duration = 1 + (LegacyConvert.ToDateTime(dt0.ToString("yyyy") + dtTo) - dt0).Days;
+                duration = 1 + (ClampedDate(dt0.Year, LegacyConvert.ToInt(dtTo) / 100, LegacyConvert.ToInt(dtTo) % 100) - dt0).Days;
             }
 
             var context = BuildMemoContext(iniFile, "Year", idx.ToString());
@@ -632,4 +632,7 @@ internal sealed class MemoConverterService : IMemoConverterService
 
     internal static string CreateErrorMessage(string gallenoCode, string section, string key, string detail)
         => $"{gallenoCode}:[{section},{key}]{detail}{Environment.NewLine}";
+
+    private static DateTime ClampedDate(int year, int month, int day)
+        => new DateTime(year, month, Math.Min(day, DateTime.DaysInMonth(year, month)));
 }

@@ -57,7 +57,7 @@ public sealed class MemoConverterTests : IDisposable
     {
         WriteIni("ShMemo.000000", "[DayCount]\r\nMax=1\r\n1=20240110\r\n[Day]\r\n1=社内会議||資料を準備\r\n"
             + "[DayOption]\r\nMax=1\r\n1=2024020120240203\r\n[DayOptionMsg]\r\n1=算定基礎届\r\n");
-        WriteIni("ShMemo.000012", "[YearCount]\r\nMax=1\r\n1=1230,105\r\n[Year]\r\n1=年末調整\r\n"
+        WriteIni("ShMemo.000012", "[YearCount]\r\nMax=2\r\n1=1230,105\r\n2=201,229\r\n[Year]\r\n1=年末調整\r\n"
             + "[MonthCount]\r\nMax=1\r\n1=1,31\r\n[Month]\r\n1=月次締め\r\n");
         WriteIni("ShMemo.txt", "[DayCount]\r\nMax=1\r\n1=20240110\r\n");
 
@@ -79,7 +79,7 @@ public sealed class MemoConverterTests : IDisposable
         Assert.Contains("個人メモ", rows[0].TextContent);
         Assert.True(cut.Find("button.memo-convert-button").HasAttribute("disabled"));
 
-        Assert.Equal(4, _server.Requests.Count);
+        Assert.Equal(5, _server.Requests.Count);
         Assert.All(_server.Requests, r => Assert.Equal("/api/customerdb/memos?userId=user-1", r.PathAndQuery));
 
         // personal: a one-day memo, its first line the title; then a dated span
@@ -96,8 +96,11 @@ public sealed class MemoConverterTests : IDisposable
         Assert.Equal((12, dec30, 7, "年末調整"), (yearly.GallenoSeq, yearly.StartDate, yearly.Duration, yearly.Title));
         Assert.Equal(("Yearly", 1, dec30), (yearly.RepeatRule!.Frequency, yearly.RepeatRule.Interval, yearly.RepeatRule.StartDate));
         Assert.Equal([new("Month", 12), new("Day", 30)], yearly.RepeatRule.Options);
+        // from 2/1 to 2/29, which ends on the last day of February in a common year
+        var february = Sent(3);
+        Assert.Equal((new DateTime(DateTime.Now.Year, 2, 1), DateTime.DaysInMonth(DateTime.Now.Year, 2)), (february.StartDate, february.Duration));
 
-        var monthly = Sent(3);
+        var monthly = Sent(4);
         var first = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
         while (DateTime.DaysInMonth(first.Year, first.Month) < 31) first = first.AddMonths(1);
         Assert.Equal((12, first, 31), (monthly.GallenoSeq, monthly.StartDate, monthly.Duration));
