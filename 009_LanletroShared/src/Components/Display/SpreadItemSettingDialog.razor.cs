@@ -796,8 +796,7 @@ public partial class SpreadItemSettingDialog : ComponentBase, IAsyncDisposable
 
         // Rename state is cleared before the await, so a blur raised during the server call finds
         // nothing to commit.
-        if (!_renameIsNew)
-            _rename.Clear();
+        _rename.Clear();
         await ApplyRenameAsync(target, name);
     }
 
