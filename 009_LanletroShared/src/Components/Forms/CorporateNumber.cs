@@ -23,7 +23,7 @@ public static class CorporateNumber
         }
         // Strips separators such as hyphens or spaces, so "9-000000000000" is treated the same as
         // "9000000000000".
-        return new string(s.Where(char.IsDigit).ToArray());
+        return new string(s.Where(char.IsDigit).Select(c => (char)('0' + (int)char.GetNumericValue(c))).ToArray());
     }
 
     /// <summary>
