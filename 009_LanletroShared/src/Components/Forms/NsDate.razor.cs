@@ -262,6 +262,9 @@ namespace Lanletro.Shared.Components.Forms
                 // Out-of-range values format to an empty string.
                 _displayText = FormatDate(Value);
                 _lastValue = Value;
+                if (HasValidValue || !_displayText.Any(char.IsDigit))
+                    _errorLatched = false;
+                Recompute();
             }
             if (IsJapanese != _lastIsJapanese)
             {

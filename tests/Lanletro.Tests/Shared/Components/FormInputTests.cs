@@ -156,6 +156,10 @@ public class FormInputTests : MudTestContext
         cut.Find("input[type=text]").Blur();
         Assert.Null(value);
         cut.WaitForAssertion(() => Assert.Contains("有効な日付ではありません。", cut.Markup));
+
+        // The page then loads another record's date: the old error goes.
+        cut.Render(p => p.Add(c => c.Value, new DateTime(2024, 7, 1)));
+        Assert.DoesNotContain("有効な日付ではありません。", cut.Markup);
     }
 
     [Fact]
