@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using System.Threading.Tasks;
+using System.Globalization;
 using Lanletro.Shared.Definitions;
 using Lanletro.Shared.Helpers;
 
@@ -410,7 +411,7 @@ public partial class NsDropDown<TypeParam> : ComponentBase
             if (_isError || HasAnyCustomError)
                 return "#DA696B";
 
-            return Required ? "#E1E6F2" : null;
+            return Required && IsValueEmpty() ? "#E1E6F2" : null;
         }
     }
 
@@ -434,7 +435,7 @@ public partial class NsDropDown<TypeParam> : ComponentBase
         var px = BaseFontSizePx * multiplier;
 
         // Formata com duas casas decimais
-        return $"font-size: {px:F2}px";
+        return "font-size: " + px.ToString("F2", CultureInfo.InvariantCulture) + "px";
     }
 
     private string ContainerStyle
@@ -481,6 +482,6 @@ public partial class NsDropDown<TypeParam> : ComponentBase
         // counts double.
         var width = longestChars / 2.0 + 4.0 + 2.0;
 
-        return $"{width:F1}em";
+        return width.ToString("F1", CultureInfo.InvariantCulture) + "em";
     }
 }
