@@ -250,6 +250,7 @@ namespace Lanletro.Shared.Components.Forms
                 if (hitSeq == _appliedSeq) return;
                 _appliedName = name;
                 _appliedSeq = hitSeq;
+                _appliedDetails = hit?.Details;
                 // The parent gets the new order before the server call starts. The save is not
                 // awaited and is never rolled back on failure.
                 await EmitAppliedOrderAsync(hit?.Details);
