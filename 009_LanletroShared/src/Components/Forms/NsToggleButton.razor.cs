@@ -36,18 +36,24 @@ public partial class NsToggleButton : ComponentBase
     #region コンポーネントパラメータ (Value)
     [Parameter]
     public bool Value { get; set; } = false;
+
+    [Parameter]
+    public EventCallback<bool> ValueChanged { get; set; }
     #endregion
 
     #region コンポーネントパラメータ (Text / Placement)
     [Parameter]
     public string Text { get; set; } = "";
 
+    [Parameter]
     public Placement Placement { get; set; } = Placement.Start;
     #endregion
 
     #region コンポーネントパラメータ (Color / UncheckedColor)
+    [Parameter]
     public Color Color { get; set; } = Color.Primary;
 
+    [Parameter]
     public Color UncheckedColor { get; set; }
     #endregion
 
@@ -87,6 +93,8 @@ public partial class NsToggleButton : ComponentBase
 
     [Parameter]
     public string Height { get; set; } = "2.3rem";
+
+    private string _styleRules = "";
     #endregion
 
     //-----------------------------------------------------------------------
@@ -103,14 +111,14 @@ public partial class NsToggleButton : ComponentBase
         }
 
         // These rules are appended once, at initialisation. With the default Height they add "
-        // min-width:30px; padding:5px;height:2.3rem;" to Style.
-        Style += " min-width:30px;";
-        Style += " padding:5px;";
+        // min-width:30px; padding:5px;height:2.3rem;" to Style when rendering.
+        _styleRules += " min-width:30px;";
+        _styleRules += " padding:5px;";
 
         // An empty Height adds no height rule, so the switch keeps its own height.
         if (!string.IsNullOrEmpty(Height))
         {
-            Style += $"height:{Height};";
+            _styleRules += $"height:{Height};";
         }
     }
     #endregion
@@ -157,15 +165,15 @@ public partial class NsToggleButton : ComponentBase
         __builder.AddComponentParameter(5, "Color", Color);
         __builder.AddComponentParameter(6, "UncheckedColor", UncheckedColor);
         __builder.AddComponentParameter(7, "Disabled", Disabled);
-        __builder.AddComponentParameter(8, "Style", Style);
+        __builder.AddComponentParameter(8, "Style", Style + _styleRules);
         __builder.AddComponentParameter(9, "Class", Class);
         __builder.AddComponentParameter(10, "Size", Size);
         __builder.AddComponentParameter(11, "ReadOnly", ReadOnly);
         __builder.AddAttribute(12, "OnClick", OnClick);
         __builder.AddComponentParameter(13, "Value", Value);
-        // The toggled value is stored on this component only; no callback to the parent is raised
-        // here.
-        __builder.AddComponentParameter(14, "ValueChanged", EventCallback.Factory.Create<bool>(this, __value => Value = __value));
+        // The toggled value is stored on this component and passed to the parent through
+        // ValueChanged.
+        __builder.AddComponentParameter(14, "ValueChanged", EventCallback.Factory.Create<bool>(this, async __value => { Value = __value; await ValueChanged.InvokeAsync(__value); }));
         __builder.AddComponentParameter(15, "ChildContent", (RenderFragment)(__builder2 =>
         {
             // ChildContent takes priority over Text. The early return stops both from rendering.
