@@ -94,7 +94,6 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
     // 行→index 辞書（Items 変更検知時に再構築）。パラメータ再設定時のみ構築するのでレンダー毎のコストはない。
     private readonly Dictionary<TRow, int> _rowIndex = new();
     private IReadOnlyList<TRow> _rowSnapshot = Array.Empty<TRow>();
-    private IEnumerable<TRow>? _lastItems;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -521,14 +520,8 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
 
     protected override void OnParametersSet()
     {
-        // Items が同一参照なら何もしない。行参照の並びが変わらなければ索引とアクティブ状態を保ち、
+        // Items が同一参照でも行参照の並びを比べ、変わらなければ索引とアクティブ状態を保ち、
         // 変われば作り直す。
-        if (ReferenceEquals(_lastItems, Items))
-        {
-            return;
-        }
-        _lastItems = Items;
-
         // Items is materialised once so that the snapshot compare and the index both walk the same
         // sequence. A list that is already an IReadOnlyList is kept by reference, not copied.
         var current = Items as IReadOnlyList<TRow> ?? Items?.ToList() ?? (IReadOnlyList<TRow>)Array.Empty<TRow>();
@@ -540,7 +533,9 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
             return;
         }
 
-        _rowSnapshot = current;
+        // The snapshot is a copy, so rows later added to or moved within the same list still differ
+        // from it.
+        _rowSnapshot = current.ToList();
         _rowIndex.Clear();
         var i = 0;
         foreach (var row in current)
