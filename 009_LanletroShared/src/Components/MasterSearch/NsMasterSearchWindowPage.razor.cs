@@ -458,7 +458,7 @@ public class NsMasterSearchWindowPage<TRow> : ComponentBase, IAsyncDisposable wh
         {
             // Mode All is sent as "all" and Any as "any", matching the Search contract.
             IReadOnlyList<TRow> rows = SearchOnEmptyKeyword || !string.IsNullOrWhiteSpace(_keyword)
-                ? await Search(_keyword!, _mode == NsKeywordMode.All ? "all" : "any")
+                ? await Search(_keyword ?? string.Empty, _mode == NsKeywordMode.All ? "all" : "any")
                 : Array.Empty<TRow>();
 
             // 後発の検索が走っていれば古い結果は捨てる
