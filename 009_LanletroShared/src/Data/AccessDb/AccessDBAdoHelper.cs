@@ -155,10 +155,9 @@ public class AccessDBAdoHelper
 			while (idx >= 0)
 			{
 				int endIdx = idx + param.Key.Length;
-				// Counts as a match only if followed by a space, a semicolon or the end of the
-				// SQL, so "@a" inside "@ab" is skipped; a name followed by a comma or ")" is not
-				// found.
-				if (endIdx >= sql.Length || Mid(sql, endIdx + 1, 1) == " " || Mid(sql, endIdx + 1, 1) == ";")
+				// Counts as a match only if followed by whitespace, a semicolon, a comma, ")" or
+				// the end of the SQL, so "@a" inside "@ab" is skipped.
+				if (endIdx >= sql.Length || char.IsWhiteSpace(sql[endIdx]) || ";,)".Contains(sql[endIdx]))
 				{
 					pairs.Add((param.Key, param.Value, idx));
 					matched = true;
