@@ -34,8 +34,8 @@ namespace Lanletro.Shared.Extensions
                 return false;
             }
 
-            // 全角文字のみで構成されていないことを確認
-            return ShiftJis.GetByteCount(value) != value.Length * 2;
+            // 全角文字を含まないことを確認
+            return ShiftJis.GetByteCount(value) == value.Length;
         }
 
         /// <summary>
