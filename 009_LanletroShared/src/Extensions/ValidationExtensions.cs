@@ -116,9 +116,9 @@ namespace Lanletro.Shared.Extensions
             {
                 return false;
             }
-            // Needs at least two digits with an optional point between them: "12" and "1.5" pass,
-            // while "5", ".5" and "1." fail. \d also matches non-ASCII Unicode digits.
-            return Regex.IsMatch(value, @"^[-+]?\d+\.?\d+$");
+            // Needs digits, optionally followed by a point and more digits: "5", "12" and "1.5" pass,
+            // while ".5" and "1." fail. \d also matches non-ASCII Unicode digits.
+            return Regex.IsMatch(value, @"^[-+]?\d+(\.\d+)?$");
         }
         /// <summary>
         /// 文字長検証
