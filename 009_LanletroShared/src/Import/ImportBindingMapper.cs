@@ -112,7 +112,8 @@ public sealed class ImportBindingMapper : IImportBindingMapper
             .ToHashSet();
         var bind = fileData.Columns
             .Where(col => headerByProp.Contains(col.Header))
-            .ToDictionary(col => col.Header, col => col.Id);
+            .GroupBy(col => col.Header)
+            .ToDictionary(g => g.Key, g => g.First().Id);
         return Map<T>(fileData, bind, choices, link, errors);
     }
 

@@ -51,4 +51,13 @@ public class ImportPipelineTests
         Assert.Equal(35000, list.Single(r => r.住居コード == "1").住居手当);
         Assert.Equal("新築", list.Single(r => r.住居コード == "7").住居名称);
     }
+
+    [Fact]
+    public void Detail_file_with_a_repeated_header_is_mapped_from_the_first_such_column()
+    {
+        const string csv = "住居コード,住居名称,住居名称\r\n8,寮,旧寮\r\n";
+        var data = ImportFileParser.Parse(new MemoryStream(Encoding.UTF8.GetBytes(csv)), "住居.csv");
+        var row = Assert.Single(new ImportBindingMapper().MapFromFile<HousingImportRowDto>(data));
+        Assert.Equal(("8", "寮"), (row.住居コード, row.住居名称));
+    }
 }
