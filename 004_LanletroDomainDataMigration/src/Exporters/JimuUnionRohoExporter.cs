@@ -157,7 +157,11 @@ public sealed class JimuUnionRohoExporter : ITableExporter
         // truncate toward zero, so "12.9" gives 12 and "-1.5" gives -1.
         if (long.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out long v)) return v;
         if (decimal.TryParse(s, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal d))
-            return (long)decimal.Truncate(d);
+        {
+            // Values outside the long range give 0, as unparsable ones do.
+            var t = decimal.Truncate(d);
+            return t >= long.MinValue && t <= long.MaxValue ? (long)t : 0;
+        }
         return 0;
     }
 }
