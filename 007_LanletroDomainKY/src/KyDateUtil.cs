@@ -111,7 +111,11 @@ public static class KyDateUtil
         // Decimals are truncated, so "15.7" becomes 15.
         if (int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i)) return i;
         if (decimal.TryParse(s, NumberStyles.Number, CultureInfo.InvariantCulture, out var d))
-            return (int)decimal.Truncate(d);
+        {
+            // Values outside the int range give 0, as unparsable ones do.
+            var t = decimal.Truncate(d);
+            return t >= int.MinValue && t <= int.MaxValue ? (int)t : 0;
+        }
         return 0;
     }
 
