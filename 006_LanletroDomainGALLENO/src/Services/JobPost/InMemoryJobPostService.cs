@@ -104,9 +104,8 @@ public class InMemoryJobPostService : IJobPostService
         foreach (var row in rows)
         {
             if (string.IsNullOrEmpty(row.役職コード)) continue;
-            // Matching is an exact ordinal comparison, unlike the canonicalized check in
-            // SaveBatchAsync.
-            var existing = _rows.FirstOrDefault(r => r.役職コード == row.役職コード);
+            // Matching compares canonical codes, like the check in SaveBatchAsync.
+            var existing = _rows.FirstOrDefault(r => JobPostValidation.CanonicalizeCode(r.役職コード) == JobPostValidation.CanonicalizeCode(row.役職コード));
             if (existing is not null)
             {
                 // Skip counts the row, Error aborts, leaving rows already imported in place, and
