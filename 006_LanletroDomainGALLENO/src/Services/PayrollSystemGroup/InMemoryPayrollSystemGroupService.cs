@@ -151,9 +151,8 @@ public class InMemoryPayrollSystemGroupService : IPayrollSystemGroupService
             // Rows without a code are ignored and counted nowhere.
             if (string.IsNullOrEmpty(row.体系グループコード))
                 continue;
-            // Matching here is exact ordinal equality, unlike the canonical comparison used by
-            // SaveBatchAsync.
-            var existing = _rows.FirstOrDefault(r => r.体系グループコード == row.体系グループコード);
+            // Matching here compares canonical codes, like SaveBatchAsync.
+            var existing = _rows.FirstOrDefault(r => PayrollSystemGroupValidation.CanonicalizeCode(r.体系グループコード) == PayrollSystemGroupValidation.CanonicalizeCode(row.体系グループコード));
             if (existing != null)
             {
                 if (duplicateHandling == DuplicateHandling.Skip)
