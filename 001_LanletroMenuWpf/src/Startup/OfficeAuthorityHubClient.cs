@@ -70,7 +70,7 @@ public class OfficeAuthorityHubClient : IOfficeAuthorityHubClient, IAsyncDisposa
             .WithUrl(hubUrl, options =>
             {
                 // セッショントークンサービスから常に最新のトークンを解決する。
-                options.AccessTokenProvider = async () => await _sessionToken.GetSessionTokenAsync(ct);        // WPF(.NET 8)も明示 IPv4 優先
+                options.AccessTokenProvider = async () => await _sessionToken.GetSessionTokenAsync(CancellationToken.None);        // WPF(.NET 8)も明示 IPv4 優先
                 // The handler and WebSocket factories are set together so both the negotiate
                 // request and the socket use the same IPv4 connection path.
                 options.HttpMessageHandlerFactory = _ => Ipv4OnlyConnect.CreateIpv4Handler();
