@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using System.Globalization;
 using MudBlazor;
 using Lanletro.Shared.Components.Display;
 using Lanletro.Shared.Extensions;
@@ -434,7 +435,7 @@ public class NsCombo<TypeParam> : ComponentBase
             scale = 1;
         }
         var px = BaseFontSizePx * scale;
-        return $"font-size: {px:F2}px";
+        return "font-size: " + px.ToString("F2", CultureInfo.InvariantCulture) + "px";
     }
 
     /// <summary>
@@ -488,6 +489,6 @@ public class NsCombo<TypeParam> : ComponentBase
         var widthEm = maxHalfWidth / 2d
             + 4d
             + 2d;
-        return $"{widthEm:F1}em";
+        return widthEm.ToString("F1", CultureInfo.InvariantCulture) + "em";
     }
 }
