@@ -95,6 +95,34 @@ public class MigrationOrchestratorTests
     }
 
     [Fact]
+    public async Task A_fixed_item_already_written_as_a_name_row_is_not_added_again()
+    {
+        var api = new MigrationApiHandler();
+        api.SystemDb["salary-item-bases"] = """
+            [{"項目分類":"1","項目タイプ":"JA","項目セットID":"S2","項目基礎名称":"名称手当"},
+             {"項目分類":"1","項目タイプ":"JA01","項目セットID":"S2","項目基礎名称":"名称1"}]
+            """;
+        api.SystemDb["salary-item-sets"] = """[{"項目セットID":"S2","項目セット連番":1,"項目固定有無":"1"}]""";
+        api.SystemDb["salary-item-set-details"] = """
+            [{"項目セットID":"S2","項目分類":"1","項目タイプ":"JA"},{"項目セットID":"S2","項目分類":"1","項目タイプ":"JA01"}]
+            """;
+        var items = new DataTable("給与項目");
+        foreach (var c in new[] { "事業所コード", "給与体系コード", "項目分類", "項目タイプ", "項目番号", "項目名称1" })
+        {
+            items.Columns.Add(c);
+        }
+        items.Rows.Add("000001", "1", "1", "JA", "7", "諸手当");
+        var reader = new AccessShapedReader();
+        reader.Tables["給与項目"] = items;
+        using var sp = MigrationTestHost.Build(reader, api);
+
+        var tsv = await sp.GetServices<ITableExporter>().OfType<KyItemExporter>().Single().BuildTsvAsync(reader);
+
+        // The JA row and its one name row JA01; the fixed JA01 is not injected a second time.
+        Assert.Equal(["1:7", "1:7:1"], tsv.TrimEnd('\n').Split('\n').Skip(1).Select(l => l.Split('\t')[2]));
+    }
+
+    [Fact]
     public async Task The_resident_tax_fraction_lands_in_the_month_the_office_calendar_pays_it_even_in_January()
     {
         static DataTable Table(string name, string[] columns, params string[][] rows)
@@ -128,6 +156,25 @@ public class MigrationOrchestratorTests
         Assert.Equal(["000001\t202601\t1500", "000002\t202508\t2500"],
             rows.Where(r => r[4] is "1500" or "2500").Select(r => $"{r[0]}\t{r[3]}\t{r[4]}"));
         Assert.Equal(22, rows.Count(r => r[4] == (r[0] == "000001" ? "1000" : "2000")));
+    }
+
+    [Fact]
+    public async Task Dependent_tax_periods_from_the_reason_code_run_newest_first_each_ending_before_the_newer_one()
+    {
+        var fuyo = new DataTable("扶養マスター");
+        foreach (var c in new[] { "事業所コード", "個人コード", "連番", "被扶養者番号", "事由" })
+        {
+            fuyo.Columns.Add(c);
+        }
+        fuyo.Rows.Add("000001", "0001", "1", "1", "10000100");   // two yearly groups: 2011 and 2012
+        var reader = new AccessShapedReader();
+        reader.Tables["扶養マスター"] = fuyo;
+        using var sp = MigrationTestHost.Build(reader, new MigrationApiHandler());
+
+        var tsv = await sp.GetServices<ITableExporter>().OfType<KjnFamilyInTaxInfoExporter>().Single().BuildTsvAsync(reader);
+
+        var rows = tsv.TrimEnd('\n').Split('\n').Skip(1).Select(l => l.Split('\t')).ToList();
+        Assert.Equal(["20120101-99999999", "20110101-20111231", "20100101-20101231"], rows.Select(r => $"{r[3]}-{r[4]}"));
     }
 
     [Fact]
