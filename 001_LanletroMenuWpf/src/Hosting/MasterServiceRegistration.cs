@@ -32,7 +32,7 @@ using Lanletro.Shared.Startup;
 namespace Lanletro.Menu.Wpf.Hosting;
 
 /// <summary>
-/// Wave 4 / ConditionalModeling 「軸 B: 選択的 Services 登録」 (Phase 1)。
+/// 選択的 Services 登録。
 ///
 /// 目的: Menu.Wpf が参照している全 Domain/Wpf/Shared.Wpf の HttpClient Service を
 /// host 共通側に集約する。これにより各 Domain/Wpf/Shared から service registration
@@ -41,7 +41,7 @@ namespace Lanletro.Menu.Wpf.Hosting;
 /// 設計原則:
 /// - <paramref name="endpoints"/> はアプリ全体で共有する HostApiEndpoints。
 /// - <paramref name="authConfig"/>.SkipLogin が true の場合は InMemory service を登録する
-///   (Wave 2 の Phase 3 で InMemory service には E2E 互換の seed を持たせる前提)。
+///   (InMemory service は E2E 互換の seed を持つ)。
 /// - 通常時 (SkipLogin=false) は HttpClient service を登録する。
 ///
 /// 重複登録について: InMemory service は AddSingleton、Api service は AddScoped で登録しているため、
@@ -81,7 +81,7 @@ internal static class MasterServiceRegistration
             // create a second, separate in-memory store.
             services.AddSingleton<ISpreadItemSettingService>(sp => sp.GetRequiredService<InMemorySpreadItemSettingService>());
 
-            // Wave 2 で SkipLogin 経路（Services/Patterns/Master/DevSkipLogin.cs）から
+            // SkipLogin 経路（Services/Patterns/Master/DevSkipLogin.cs）から
             // services.AddScoped<I*Service, InMemory*Service>() を削除したが、Wpf の master/list ページが
             // [Inject] I*Service でリゾルブを失敗するケースを再発防止のため SkipLogin=true 限定で補完する。
             // HttpClient 系と異なり BaseAddress 解決が不要なので IHttpClientFactory 呼出は不要。
@@ -97,12 +97,12 @@ internal static class MasterServiceRegistration
             services.AddSingleton<ILocationService, InMemoryLocationService>();
             services.AddSingleton<ICodeMasterService, InMemoryCodeMasterService>();
 
-            // Wave 2 Cluster F: Wpf Import/Constants/Import 配下のサービス群 (KubunAutoMatch*)
+            // Wpf Import/Constants/Import 配下のサービス群 (KubunAutoMatch*)
             // が [Inject] IKubunLoader / IImportPresetService でリゾルブを要求する。
             services.AddSingleton<IKubunLoader, InMemoryKubunLoader>();
             services.AddSingleton<IImportPresetService, InMemoryImportPresetService>();
 
-            // Wave 2 Cluster E-02: Wpf Basic ページ（EmployeeMasterFormPage / EmployeeDfMe /
+            // Wpf Basic ページ（EmployeeMasterFormPage / EmployeeDfMe /
             // DepartmentMasterListPage / LocationMasterSearchPanel）が [Inject] で必要とする
             // Shared.Wpf 側サービスを InMemory で補完。
             services.AddSingleton<IMasterLookupService, InMemoryMasterLookupService>();
@@ -113,7 +113,7 @@ internal static class MasterServiceRegistration
             services.AddSingleton<ILaborStandardsOfficeSearchService, InMemoryLaborStandardsOfficeSearchService>();
             services.AddSingleton<IHelloWorkOfficeSearchService, InMemoryHelloWorkOfficeSearchService>();
 
-            // Wave 3 Cluster C2: Wpf の MenuContainerPage は IStaticMasterCache を直接 inject する
+            // Wpf の MenuContainerPage は IStaticMasterCache を直接 inject する
             // ため、Concrete StaticMasterCache を Singleton で登録し、IStaticMasterCache (= 同インスタンス) と
             // IStartupWarmup (= 同インスタンス、起動時 Warmup 経路) を factory で転送する。
             services.AddSingleton<StaticMasterCache>();
@@ -126,14 +126,14 @@ internal static class MasterServiceRegistration
 
             services.AddSingleton<ITransBankService, InMemoryTransBankService>();
 
-            // Wave 2 Cluster OY-03: Module C (非接続版人間ドック/Form4/毎月把握帳票) の
+            // Module C (非接続版人間ドック/Form4/毎月把握帳票) の
             // 全 OK/Tup 系 Page が [Inject] IFinanceInstService + [Inject] IKenpoUnionService を
             // 抱えるため、SkipLogin=true では本 InMemory 登録が必須。
             services.AddSingleton<IFinanceInstService, InMemoryFinanceInstService>();
-            // Wave 2 Cluster JJ-03: Module 指令 (HumanDock 現位置選択/差込/追加) と Form4 Upload
+            // Module 指令 (HumanDock 現位置選択/差込/追加) と Form4 Upload
             // の [Inject] 依存解決のため、SkipLogin=true 限定で InMemory service を補完。
             services.AddSingleton<IKenpoUnionService, InMemoryKenpoUnionService>();
-            // Wave 2 KK-03: Module J (共済加入者/組合員 マスタメンテナンス Home View 群) の
+            // Module J (共済加入者/組合員 マスタメンテナンス Home View 群) の
             // [Inject] KikinOrg/JimuUnion 依存を SkipLogin=true 経路で補完。
             services.AddSingleton<IKikinOrgService, InMemoryKikinOrgService>();
             services.AddSingleton<IJimuUnionService, InMemoryJimuUnionService>();
@@ -191,7 +191,7 @@ internal static class MasterServiceRegistration
             // address and CustomerDb auth handler above always apply.
             services.AddScoped<ISpreadItemSettingService>(sp => sp.GetRequiredService<ApiSpreadItemSettingService>());
 
-            // Wave 2 KK-03: 以下の認証付き API service は本来 Domain.GALLENO から登録されていたが
+            // 以下の認証付き API service は本来 Domain.GALLENO から登録されていたが
             // (Department / PayrollSystemGroup / LocalGovOrg / Office / Housing / JobPost / Qualification)、
             // Host 側で一元登録する。
             services
@@ -234,7 +234,7 @@ internal static class MasterServiceRegistration
                 .AddHttpMessageHandler<CustomerDbBearerAuthHandler>();
             services.AddScoped<IOfficeService>(sp => sp.GetRequiredService<ApiOfficeService>());
 
-            // Wave 2 Cluster TT-SY: Module A/H 「所定」HomeView 群が [Inject] で要求する
+            // Module A/H 「所定」HomeView 群が [Inject] で要求する
             // ISyoteiService / ISyoteiWorkService の通常経路登録 (CustomerDbBearerAuthHandler 経由)。
             services.AddHttpClient<ApiSyoteiService>(client =>
             {
@@ -337,7 +337,7 @@ internal static class MasterServiceRegistration
                 .AddHttpMessageHandler<BearerAuthHandler>();
             services.AddScoped<IHelloWorkOfficeSearchService>(sp => sp.GetRequiredService<ApiHelloWorkOfficeSearchService>());
 
-            // Wave 3 Cluster C2: StaticMasterCache の Singleton 登録を SkipLogin と通常経路で共通化する。
+            // StaticMasterCache の Singleton 登録を SkipLogin と通常経路で共通化する。
             services.AddSingleton<StaticMasterCache>();
             // This must keep the same forwarding shape as the SkipLogin branch, so that warmup and
             // reads hit one shared cache instance in either mode.
@@ -354,7 +354,7 @@ internal static class MasterServiceRegistration
                 .AddHttpMessageHandler<CustomerDbBearerAuthHandler>();
             services.AddScoped<ITransBankService>(sp => sp.GetRequiredService<ApiTransBankService>());
 
-            // Wave 2 Cluster OY-03: Module C OK/Tup 系ページが [Inject] する IFinanceInstService
+            // Module C OK/Tup 系ページが [Inject] する IFinanceInstService
             // の通常経路登録 (BearerAuthHandler 経由の System_DB 金融機関検索 API)。
             services
                 .AddHttpClient<ApiFinanceInstService>(client =>
@@ -366,7 +366,7 @@ internal static class MasterServiceRegistration
                 .AddHttpMessageHandler<BearerAuthHandler>();
             services.AddScoped<IFinanceInstService>(sp => sp.GetRequiredService<ApiFinanceInstService>());
 
-            // Wave 2 Cluster JJ-03: Module 指令 (HumanDock 現位置選択/差込/追加) が [Inject] で要求する
+            // Module 指令 (HumanDock 現位置選択/差込/追加) が [Inject] で要求する
             // IKenpoUnionService の通常経路登録。KenpoUnion は CustomerDb 経由の認証付き API。
             services
                 .AddHttpClient<ApiKenpoUnionService>(client =>
@@ -376,7 +376,7 @@ internal static class MasterServiceRegistration
                 .AddHttpMessageHandler<CustomerDbBearerAuthHandler>();
             services.AddScoped<IKenpoUnionService>(sp => sp.GetRequiredService<ApiKenpoUnionService>());
 
-            // Wave 2 KK-03: Module J のうち共済加入者が要求する IKikinOrgService の通常経路登録。
+            // Module J のうち共済加入者が要求する IKikinOrgService の通常経路登録。
             // CustomerDb 配下の認証付き API を CustomerDbBearerAuthHandler 経由で叩く。
             services
                 .AddHttpClient<ApiKikinOrgService>(client =>
@@ -386,7 +386,7 @@ internal static class MasterServiceRegistration
                 .AddHttpMessageHandler<CustomerDbBearerAuthHandler>();
             services.AddScoped<IKikinOrgService>(sp => sp.GetRequiredService<ApiKikinOrgService>());
 
-            // Wave 2 KK-03: Module J のうち組合員が要求する IJimuUnionService の通常経路登録。
+            // Module J のうち組合員が要求する IJimuUnionService の通常経路登録。
             // CustomerDb 配下の認証付き API を CustomerDbBearerAuthHandler 経由で叩く。
             services
                 .AddHttpClient<ApiJimuUnionService>(client =>
@@ -396,7 +396,7 @@ internal static class MasterServiceRegistration
                 .AddHttpMessageHandler<CustomerDbBearerAuthHandler>();
             services.AddScoped<IJimuUnionService>(sp => sp.GetRequiredService<ApiJimuUnionService>());
 
-            // Wave 2 Cluster F / KubunAuto 区分自動取得: 通常経路では区分一覧を System_DB(3020) から取得する
+            // KubunAuto 区分自動取得: 通常経路では区分一覧を System_DB(3020) から取得する
             // ApiKubunLoader を [Inject] 解決用に登録。名前付き HttpClient「SystemDbApi」を
             // BearerAuthHandler 付きで登録する。
             // （SkipLogin=true 経路では InMemoryKubunLoader を登録済みのため本ブロックは通常経路のみ）
@@ -413,7 +413,7 @@ internal static class MasterServiceRegistration
             // Forwarding keeps IKubunLoader and ApiKubunLoader on the same scoped instance.
             services.AddScoped<IKubunLoader>(sp => sp.GetRequiredService<ApiKubunLoader>());
 
-            // Wave 2 Cluster KubunAuto-追補2: 飛ばしパターンを取得する ApiImportPresetService を
+            // 飛ばしパターンを取得する ApiImportPresetService を
             // [Inject] 解決用に登録。
             // （SkipLogin=true 経路では InMemoryImportPresetService を登録済みのため本ブロックは通常経路のみ）
             // 飛ばしパターン API は CustomerDb 配下で JWT 認可のため、CustomerDbBearerAuthHandler を経由させる。

@@ -531,7 +531,7 @@ public class OfficeSelectDialog : ComponentBase, IAsyncDisposable
         /* ── 検索ボックス ──
            高さは指定せず中身に合わせる。以前は囲み枠に合わせて height: 50px / padding: 0 10px を
            持たせていたが、枠を外した後はどちらも「表との間の余白が広い」「検索欄が表より 10px 内側にずれる」
-           として残るだけなので落とした (Dev_Lumina#1818 の実機確認)。 */
+           として残るだけなので落とした。 */
         .office-search-box {
             margin: {{NsRem.PxToRem("15px 35px 0 35px")}};
         }

@@ -202,7 +202,7 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
     }
 
     /// <summary>
-    /// データ変換の切替中断で、当該ドメインのサブウィンドウを閉じる（今やる対応.md §4.4）。
+    /// データ変換の切替中断で、当該ドメインのサブウィンドウを閉じる。
     /// 次世代メニュー（NS次世代｜データ）から起動した次世代型ドメイン（NextGenDataDomains）の
     /// Assembly に属するサブウィンドウ、つまりそのドメインのウィンドウだけを閉じる。
     /// β版メニューから起動する他ドメインは Assembly が異なるため対象外になる。
@@ -863,7 +863,7 @@ public class MainSideBar : ComponentBase, IAsyncDisposable
 
             if (evt.Active)
             {
-                // β版メニューの切替中断：次世代型の表示・編集を中止させる（今やる対応.md §4.4）
+                // β版メニューの切替中断：次世代型の表示・編集を中止させる
                 await EjectFromNextGenIfNeededAsync();
                 NextGenOfficeSelectRequest.RequestCloseActive();
                 CloseNextGenSubWindows();
