@@ -12,7 +12,7 @@ namespace Lanletro.Domain.CMN.Services.JimuUnion;
 /// - Program.cs で DB 接続が無い環境の DI 登録に使う。
 /// - xUnit 等の単体テストでサービスロジックを検証するときに使う。
 ///
-/// 初期データ: Phase-1 の固定データ（実装手順書 Phase-1 ステップ2 から移植）。
+/// 初期データ: 固定データ。
 /// </summary>
 public class InMemoryJimuUnionService : IJimuUnionService
 {
@@ -27,9 +27,9 @@ public class InMemoryJimuUnionService : IJimuUnionService
         new JimuUnionDto { 事務組合SEQ=JimuUnionSeq.Existing(3), 事務組合コード = "05", 事務組合名称 = "大阪中小企業労働保険事務組合", 都道府県コード = "27", 郵便番号 = "5400008", 住所1 = "大阪市中央区大手前", 住所2 = "2-1-1", 電話番号 = "06-7777-8888", 代表者職名 = "理事長", 代表者氏名 = "山本 四郎", 法人番号登録有無 = "0", 法人番号 = "3456789012345", 登録番号 = "34567890" },
     };
 
-    // 事務組合労保番号（Phase-6）と口座（Phase-6-3）は JimuUnionDto 本体とは別の配列。
+    // 事務組合労保番号と口座は JimuUnionDto 本体とは別の配列。
     // 再 SELECT 等で上書きされないことを保つため、別リストで保持する。
-    // 事務組合労保番号: 保険種別FK・保険者番号FK（Phase-6 の解消対象・未稼働）を持たない。
+    // 事務組合労保番号: 保険種別FK・保険者番号FK を持たない。
 
     private readonly Dictionary<string, List<JimuUnionRohoDto>> _rohoRows = new()
     {
@@ -40,7 +40,7 @@ public class InMemoryJimuUnionService : IJimuUnionService
         }
     };
 
-    // 口座: 銀行・支店の名称も非正規化して持つ（Phase-6-3・ADR-0010）
+    // 口座: 銀行・支店の名称も非正規化して持つ（ADR-0010）
     private readonly Dictionary<string, List<JimuUnionBankAccountDto>> _bankRows = new()
     {
         ["01"] = new()
@@ -61,7 +61,7 @@ public class InMemoryJimuUnionService : IJimuUnionService
     /// </summary>
     private int _nextSeq = 100; // 新規追加用
 
-    // ── 取得（事業所照会 Phase-3.1・controller-design-081 と同型の引き）──────────────────────
+    // ── 取得（事業所照会・controller-design-081 と同型の引き）──────────────────────
     public Task<IReadOnlyList<JimuUnionDto>> GetListAsync()
         => Task.FromResult<IReadOnlyList<JimuUnionDto>>(_rows.ToList());
 
@@ -78,7 +78,7 @@ public class InMemoryJimuUnionService : IJimuUnionService
     /// </summary>
     public Task CreateAsync(CreateJimuUnionRequest request)
     {
-        // [T-2.1] 同一コードでの先行登録があれば重複例外
+        // 同一コードでの先行登録があれば重複例外
         if (_rows.Any(r => r.事務組合コード == request.事務組合コード))
         {
             throw new JimuUnionCodeDuplicateException();
@@ -107,7 +107,7 @@ public class InMemoryJimuUnionService : IJimuUnionService
             予備欄03 = request.予備欄03,
         });
 
-        // 事務組合労保番号（Phase-6）: キー付けは「入力された コード」
+        // 事務組合労保番号: キー付けは「入力された コード」
         var rohoKey = request.事務組合コード.RequiredValue();
         // Clears any child rows still keyed by this code from an earlier union. Without this, a
         // new union would inherit them.
@@ -134,7 +134,7 @@ public class InMemoryJimuUnionService : IJimuUnionService
         var row = _rows.FirstOrDefault(r => r.事務組合コード == code.Value)
                   ?? throw new InvalidOperationException(MsgText.NotFound("事務組合"));
 
-        // [T-2.1] 事務組合コードを入力された値へ変更して、既に使われている値なら重複例外
+        // 事務組合コードを入力された値へ変更して、既に使われている値なら重複例外
         if (request.ChangedFields.Contains("事務組合コード")
             && request.事務組合コード != code.Value
             && _rows.Any(r => r.事務組合コード == request.事務組合コード))
@@ -175,7 +175,7 @@ public class InMemoryJimuUnionService : IJimuUnionService
         var finalCode = row.事務組合コード ?? code.RequiredValue();
         // The child dictionaries are keyed by code, so a renamed union must move its entries or
         // they would be orphaned under the old key.
-        if (finalCode != code.Value)   // [M-17] 変わった場合のみ付け替える
+        if (finalCode != code.Value)   // 変わった場合のみ付け替える
         {
             if (_rohoRows.Remove(code.RequiredValue(), out var moved))
             {
@@ -187,14 +187,14 @@ public class InMemoryJimuUnionService : IJimuUnionService
             }
         }
 
-        // 事務組合労保番号（Phase-6）: 全置換（DELETE→INSERT）
+        // 事務組合労保番号: 全置換（DELETE→INSERT）
         if (request.RohoNumbers is not null)
         {
             // A null list keeps the stored numbers. An empty list replaces them with nothing.
             _rohoRows[finalCode] = request.RohoNumbers.Select(r => r.Clone()).ToList();
         }
 
-        // 口座（Phase-6-3）: 全置換（変更保存方式・SEQ は旧行一致で保持／なければ新規採番）
+        // 口座: 全置換（変更保存方式・SEQ は旧行一致で保持／なければ新規採番）
         if (request.BankAccounts is not null)
         {
             // SEQs are compared only against this union's accounts, so a SEQ taken from another
@@ -231,22 +231,22 @@ public class InMemoryJimuUnionService : IJimuUnionService
         return Task.CompletedTask;
     }
 
-    // ── Phase-6: 事務組合労働保険番号（事務組合ごと・子）──────────
+    // ── 事務組合労働保険番号（事務組合ごと・子）──────────
 
     public Task<IReadOnlyList<JimuUnionRohoDto>> GetRohoNumbersAsync(JimuUnionCode code)
         => Task.FromResult<IReadOnlyList<JimuUnionRohoDto>>(
             _rohoRows.TryGetValue(code.RequiredValue(), out var rns) ? rns.Select(r => r.Clone()).ToList() : new List<JimuUnionRohoDto>());
 
-    // ── Phase-6-3: 事務組合口座（事務組合ごと・子・表示順 事務組合口座コード）────
+    // ── 事務組合口座（事務組合ごと・子・表示順 事務組合口座コード）────
 
     public Task<IReadOnlyList<JimuUnionBankAccountDto>> GetBankAccountsAsync(JimuUnionCode code)
         => Task.FromResult<IReadOnlyList<JimuUnionBankAccountDto>>(
             (_bankRows.TryGetValue(code.RequiredValue(), out var bs) ? bs : new List<JimuUnionBankAccountDto>())
                 .OrderBy(b => b.事務組合口座コード).Select(b => b.Clone()).ToList());
 
-    // ── [M-16] 一括 インポート（メモリ・E9）──────────────────────
+    // ── 一括 インポート（メモリ・E9）──────────────────────
 
-    public Task<MasterImportResult> ImportAsync(                       // [M-29][M-32][M-43]
+    public Task<MasterImportResult> ImportAsync(
         IReadOnlyList<JimuUnionImportRowDto> rows,
         DuplicateHandling duplicateHandling = default,
         IReadOnlyList<string>? boundFieldIds = null)

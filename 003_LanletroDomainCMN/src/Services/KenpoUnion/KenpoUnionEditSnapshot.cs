@@ -229,7 +229,7 @@ public sealed class KenpoUnionRateEdit
         var i = _cards.FindIndex(c => IsSameCard(c, editingSeq, editingStart));
         if (i >= 0) _cards[i] = card;
         else _cards.Add(card);
-        // 再追加＝削除取消しでもあるため、同カードの削除済み表示は外す（DEL-7）
+        // 再追加＝削除取消しでもあるため、同カードの削除済み表示は外す
         _deleted.RemoveAll(c => IsSameCard(c, editingSeq, editingStart));
         SortCards();
     }
@@ -248,7 +248,7 @@ public sealed class KenpoUnionRateEdit
         return true;
     }
 
-    /// <summary>削除済みカードを一覧へ戻して行を再評価できるようにする（DEL-7）。</summary>
+    /// <summary>削除済みカードを一覧へ戻して行を再評価できるようにする。</summary>
     public void Restore(SyahoRateViewDto card)
     {
         // Matching uses the card's own SEQ and start date, so a restored new card must still carry

@@ -28,7 +28,7 @@ public class ApiKikinOrgService : ApiClientBase, IKikinOrgService
     /// <paramref name="httpClient"/> は DI コンテナから注入することで、
     /// HttpClientFactory の標準ライフサイクル管理下で共用される (IHttpClientFactory のベストプラクティスに従った生成)。
     /// 利用側は自前で <c>new HttpClient()</c> を繰り返し生成しない。
-    /// <paramref name="appSettings"/> は保存系操作 (CAM-DEV-055-M4 / CAM-DEV-056-M4) で
+    /// <paramref name="appSettings"/> は保存系操作で
     /// 画面利用者のログインID を取得し、ヘッダー／クエリに載せて監査ログに記録する。
     /// </summary>
     public ApiKikinOrgService(HttpClient httpClient,
@@ -141,7 +141,7 @@ public class ApiKikinOrgService : ApiClientBase, IKikinOrgService
         catch (KikinOrgCodeDuplicateException) { throw; }
         catch (Exception ex) when (ApiFailureClassifier.IsNetworkUnreachable(ex))
         {
-            // CAM-DEV-056-M3A: HTTP 疎通不能は誘導つきメッセージに置換して再送出（呼び出し元とログを利用者案内と一致させる）
+            // HTTP 疎通不能は誘導つきメッセージに置換して再送出（呼び出し元とログを利用者案内と一致させる）
             throw ApiFailureClassifier.NetworkUnreachable(ex, _logger, "基金団体マスタ新規登録");
         }
         catch (Exception ex)
@@ -191,7 +191,7 @@ public class ApiKikinOrgService : ApiClientBase, IKikinOrgService
         catch (KikinOrgCodeDuplicateException) { throw; }
         catch (Exception ex) when (ApiFailureClassifier.IsNetworkUnreachable(ex))
         {
-            // CAM-DEV-056-M3A: HTTP 疎通不能は誘導つきメッセージに置換して再送出
+            // HTTP 疎通不能は誘導つきメッセージに置換して再送出
             throw ApiFailureClassifier.NetworkUnreachable(ex, _logger, "基金団体マスタ一括保存");
         }
         catch (Exception ex)
@@ -204,7 +204,7 @@ public class ApiKikinOrgService : ApiClientBase, IKikinOrgService
     /// <inheritdoc />
     public async Task UpdateAsync(KikinOrgCode code, UpdateKikinOrgRequest request)
     {
-        // CAM-DEV-056-M7A: 更新は差分・不干渉で保存する
+        // 更新は差分・不干渉で保存する
         // （<see cref="UpdateKikinOrgRequest"/> の場合分け二値契約）
         var url =
             $"api/customerdb/kikin-org/{Uri.EscapeDataString(code.RequiredValue())}?{UserIdQuery}";
@@ -225,7 +225,7 @@ public class ApiKikinOrgService : ApiClientBase, IKikinOrgService
             }
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                // CAM-DEV-056-M16-SH2A: 400 は名称矛盾と混合しうるため本文の識別子で分岐（安全側: 誤った年号訂正文言を出さない）
+                // 400 は名称矛盾と混合しうるため本文の識別子で分岐（安全側: 誤った年号訂正文言を出さない）
                 var startConflict = await ReadStartMonthConflictAsync(response);
                 if (startConflict != null)
                 {
@@ -262,7 +262,7 @@ public class ApiKikinOrgService : ApiClientBase, IKikinOrgService
         catch (RateStartMonthConflictException) { throw; }
         catch (Exception ex) when (ApiFailureClassifier.IsNetworkUnreachable(ex))
         {
-            // CAM-DEV-056-M3A: HTTP 疎通不能は誘導つきメッセージに置換して再送出
+            // HTTP 疎通不能は誘導つきメッセージに置換して再送出
             throw ApiFailureClassifier.NetworkUnreachable(ex, _logger, "基金団体マスタ更新");
         }
         catch (Exception ex)
@@ -289,7 +289,7 @@ public class ApiKikinOrgService : ApiClientBase, IKikinOrgService
     /// <summary>
     /// 適用開始月の競合（400 本文。<c>duplicates</c> キー: 食い違いの開始月の一覧）を
     /// 識別して返す。<c>duplicates</c> が無いか空の 400（名称矛盾等）、または解析失敗時は <c>null</c> を返す
-    /// （CAM-DEV-056-M16-SH2A。名称矛盾を年号訂正へ誘導しないための安全側判定）。
+    /// （名称矛盾を年号訂正へ誘導しないための安全側判定）。
     /// </summary>
     private static async Task<IReadOnlyList<string>?> ReadStartMonthConflictAsync(HttpResponseMessage response)
     {
@@ -336,7 +336,7 @@ public class ApiKikinOrgService : ApiClientBase, IKikinOrgService
         }
         catch (Exception ex) when (ApiFailureClassifier.IsNetworkUnreachable(ex))
         {
-            // CAM-DEV-056-M3A: HTTP 疎通不能は誘導つきメッセージに置換して再送出
+            // HTTP 疎通不能は誘導つきメッセージに置換して再送出
             throw ApiFailureClassifier.NetworkUnreachable(ex, _logger, "基金団体マスタ削除");
         }
         catch (Exception ex)
