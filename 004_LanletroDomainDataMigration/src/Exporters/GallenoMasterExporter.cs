@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Lanletro.Domain.DataMigration.Shaping;
 
-// [WP-08 Phase3] 事業所情報TBL（Zero=事業所マスタ）。MMPX14.MIG Format1-事業所情報TBL.cs +
+// 事業所情報TBL（Zero=事業所マスタ）。MMPX14.MIG Format1-事業所情報TBL.cs +
 // MigrationFileCreator.CreateGallenoMstFile（業務ロジック）。主元=SHMSTR01.DB 事業所基本/台帳/所定労働。
 public sealed class GallenoMasterExporter : ITableExporter
 {
@@ -66,7 +66,7 @@ public sealed class GallenoMasterExporter : ITableExporter
             v["代表者氏名"] = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(b, "代表者氏名"));
             v["代表者カナ名"] = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(b, "代表者氏名フリガナ"));
             v["代表者職名"] = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(b, "代表者職名"));
-            // [WP06-COMMON-P1] 事業開始年月日は 未移行=未登録原則値。
+            // 事業開始年月日は 未移行=未登録原則値。
             v["事業開始年月日"] = "";
             v["処理コード"] = MigrationFieldUtil.ConvertNarrow(AccessRow.Cell(b, "処理コード１"));
             v["地区コード"] = MigrationFieldUtil.ConvertNarrowAlnum(AccessRow.Cell(b, "処理コード２"));

@@ -3,8 +3,8 @@ namespace Lanletro.Domain.DataMigration.Exporters;
 using Lanletro.Domain.DataMigration.Shaping;
 using Lanletro.Shared.Galleno;
 
-// [WP-08 Phase3] 事業所労保マスタ。
-// [WP06-FD-S6] 消滅理由 4→9/5→4 の変換は CreateGallenoRoFile の列変換ロジック。
+// 事業所労保マスタ。
+// 消滅理由 4→9/5→4 の変換は CreateGallenoRoFile の列変換ロジック。
 public sealed class GallenoRouhoExporter : GallenoChildExporter
 {
     public override string LogicalTable => "事業所労保マスタ";

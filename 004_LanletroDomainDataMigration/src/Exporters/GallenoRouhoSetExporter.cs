@@ -2,7 +2,7 @@ namespace Lanletro.Domain.DataMigration.Exporters;
 
 using Lanletro.Domain.DataMigration.Shaping;
 
-// [WP-08 Phase3] 事業所労保設定マスタ ← SHMSTR01.DB/事業所基本 射影
+// 事業所労保設定マスタ ← SHMSTR01.DB/事業所基本 射影
 //   （労災業種・雇保区分は MigrationFieldUtil.ConvertNarrow で半角化）。
 public sealed class GallenoRouhoSetExporter : GallenoChildExporter
 {

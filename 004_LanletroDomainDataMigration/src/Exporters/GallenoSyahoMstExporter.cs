@@ -3,7 +3,7 @@ namespace Lanletro.Domain.DataMigration.Exporters;
 using System.Data;
 using Lanletro.Domain.DataMigration.Shaping;
 
-// [WP-08 Phase3] 事業所社保情報（Zero=事業所社保情報）。MMPX14.MIG Format1-事業所社保情報TBL.cs +
+// 事業所社保情報（Zero=事業所社保情報）。MMPX14.MIG Format1-事業所社保情報TBL.cs +
 // MigrationFileCreator.CreateGallenoSyaFile（業務ロジック）。主元=SHMSTR01.DB 事業所基本 1行と
 // 事業所社会保険・住民税納付先の事業所単位の先頭行。
 public sealed class GallenoSyahoMstExporter : ITableExporter
@@ -95,7 +95,7 @@ public sealed class GallenoSyahoMstExporter : ITableExporter
                 ["健保_社会保険事業所整理記号_CSV用_数字"] = MigrationFieldUtil.ByteLeft(MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(k, "群市区符号")), 2),
                 ["健保_社会保険事業所整理記号_CSV用_カナ"] = MigrationFieldUtil.ByteLeft(MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(k, "事業所記号")), 4),
                 ["健保_社会保険事業所番号"] = Ul("事業所番号"),
-                ["管轄年金事務所コード"] = MigrationFieldUtil.SearchCode(AccessRow.Cell(k, "社会保険事務所コード")),  // [WP06-REDESIGN-Q1]
+                ["管轄年金事務所コード"] = MigrationFieldUtil.SearchCode(AccessRow.Cell(k, "社会保険事務所コード")),
                 ["特定適用事業所区分"] = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(k, "特定適用事業所区分")),
                 ["健組_社会保険事業所整理記号_前"] = Uk("健組記号前", 4),
                 ["健組_社会保険事業所整理記号_後"] = Uk("健組記号後", 8),

@@ -40,7 +40,7 @@ public sealed class KjnResTaxDtlExporter : ITableExporter
     }
 
     /// <summary>
-    /// 6：原本 T083 列順に整形して返す（法定帳票なし SP2-5）。
+    /// 6：原本 T083 列順に整形して返す（法定帳票なし）。
     /// </summary>
     public static string BuildTsv(DataTable basic, DataTable gallenoBasic, DataTable save, DataTable calendar, DataTable taxMaster)
     {

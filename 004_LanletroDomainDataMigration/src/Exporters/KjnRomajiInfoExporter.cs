@@ -30,7 +30,7 @@ public sealed class KjnRomajiInfoExporter : ITableExporter
     }
 
     /// <summary>
-    /// 6：原本 T422 列順に整形して返す（法定帳票なし SP2-5）。
+    /// 6：原本 T422 列順に整形して返す（法定帳票なし）。
     /// </summary>
     public static string BuildTsv(System.Data.DataTable foreigner, System.Data.DataTable fuyo)
     {

@@ -28,7 +28,7 @@ public sealed class KjnRouhoInfoExporter : ITableExporter
     }
 
     /// <summary>
-    /// 6：原本 T502 列順に整形して返す（法定帳票なし SP2-5）。
+    /// 6：原本 T502 列順に整形して返す（法定帳票なし）。
     /// </summary>
     public static string BuildTsv(DataTable basic)
     {
