@@ -28,7 +28,7 @@ namespace Lanletro.Domain.Home.Features.Memo;
 
 /// <summary>
 /// メモ詳細（モーダル）。
-/// 初期データはコンポーネント自身が非同期に取得する（CLAUDE.md 6.7.11）。
+/// 初期データはコンポーネント自身が非同期に取得する。
 /// </summary>
 [SubWindowMinSize(480, 360)]
 [Route("/memo/edit/{MemoId:int}")]
@@ -140,7 +140,7 @@ public class MemoDetailPage : ComponentBase, IDisposable, ISubWindowCloseHandler
         }
     }
 
-    /// <summary>非同期に初期化する（CLAUDE.md 6.7.11）。</summary>
+    /// <summary>非同期に初期化する。</summary>
     protected override async Task OnInitializedAsync() { await InitializeGallenoItemsAsync(); await InitializeModelAsync(TargetMemoId); InitializeDisplayDates(); InitializeRepeatOptions(); Logger.LogDebug("MemoDetail loaded: MemoId={MemoId}", MemoId); TakeSnapshot(); DirtyRegistry.Register(this, WindowId);
         // Both registrations come after the snapshot, so close and dirty checks see the loaded
         // state. Dispose removes them again for the same WindowId.
@@ -692,7 +692,7 @@ public class MemoDetailPage : ComponentBase, IDisposable, ISubWindowCloseHandler
     }
 
     /// <summary>カスタム設定モーダルを表示する。
-    /// キャンセル時は _selectedRepeat のみ戻し _committedRepeat は保持する（演劣6-4）。</summary>
+    /// キャンセル時は _selectedRepeat のみ戻し _committedRepeat は保持する。</summary>
     private async Task ShowModalForCustomRepeatSettingCore()
     {
         // This is captured before the dialog opens, because the dropdown already shows "custom" at

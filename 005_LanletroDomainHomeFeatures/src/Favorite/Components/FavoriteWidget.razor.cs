@@ -29,7 +29,7 @@ public class FavoriteWidget : ComponentBase, IAsyncDisposable
     private Dictionary<string, MenuItem> _menuItemLookup = new();
     private Dictionary<string, (string Title, IconKey IconKey)> _domainLookup = new();
 
-    // Phase A-2: HomeMenuService ロード完了までお気に入りセクション全体を非表示にする
+    // HomeMenuService ロード完了までお気に入りセクション全体を非表示にする
     // （再開直後は ResolveMenuInfo がフォールバック表示になりうるため）
     private bool _lookupReady;
 
@@ -391,7 +391,7 @@ public class FavoriteWidget : ComponentBase, IAsyncDisposable
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // Phase A-2: ロード完了 + 表示対象ありが揃ったタイミングで初めて Sortable を attach する
+        // ロード完了 + 表示対象ありが揃ったタイミングで初めて Sortable を attach する
         // （初回 false のままでは DOM 内に sortable-container がなく、SortableJS の onEnd が
         //   配線できず後から DOM が現れても onEnd が発火しない問題を回避）
         if (!_lookupReady || _items.Count == 0)
