@@ -39,15 +39,15 @@ public sealed class KjnKenpoInfoExporter : ITableExporter
             var exists = joined.TryGetValue((galleno, code), out var sy);
             var kenpoNo = MigrationFieldUtil.ToIntString(AccessRow.Cell(row, "健保番号"));
             var kumiaiNo = MigrationFieldUtil.ConvertNarrow(AccessRow.Cell(row, "健組健保番号"));
-            var currentApply = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(row, "健保適用区分前"));
+            var beforeKubun = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(row, "健保適用区分前"));
 
             // The earlier period is written only when a prior enrolment status exists and the
             // acquisition date is valid. It runs from 18000101 to the day before acquisition, with
             // the pension type as its loss reason.
-            if (exists && currentApply.Length > 0 && SyahoDateUtil.IsDbDate(AccessRow.Cell(sy, "健保資格取得年月日")))
+            if (exists && beforeKubun.Length > 0 && SyahoDateUtil.IsDbDate(AccessRow.Cell(sy, "健保資格取得年月日")))
             {
                 AddRow(writer, galleno, code, "18000101", SyahoDateUtil.PrevDay(AccessRow.Cell(sy, "健保資格取得年月日")),
-                    currentApply, kenpoNo, kumiaiNo, MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(sy, "厚年種別")));
+                    beforeKubun, kenpoNo, kumiaiNo, MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(sy, "厚年種別")));
             }
 
             // Without a matching social insurance record, the person gets a single open period

@@ -40,11 +40,11 @@ public sealed class KjnKonenInfoExporter : ITableExporter
 
             // Lookup uses the trimmed codes, matching how the index is keyed, so padded source
             // codes still join.
-            var hasS = index.TryGetValue((galleno!, kjn!), out var s);
+            var exists = index.TryGetValue((galleno!, kjn!), out var s);
             var beforeKubun = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(r, "厚年適用区分前"));
             // The leading pre-acquisition period is emitted only when there is a prior 適用区分 and
             // the acquisition date is a DB date.
-            if (hasS && beforeKubun.Length > 0 && SyahoDateUtil.IsDbDate(AccessRow.Cell(s!, "厚年資格取得年月日")))
+            if (exists && beforeKubun.Length > 0 && SyahoDateUtil.IsDbDate(AccessRow.Cell(s!, "厚年資格取得年月日")))
             {
                 // The prior period starts at the first-ever acquisition date only when it differs
                 // from the current acquisition date; otherwise it starts at 18000101.
@@ -61,17 +61,17 @@ public sealed class KjnKonenInfoExporter : ITableExporter
 
             // Without a 個人社会保険 match, the main row spans 18000101–99999999 with empty acquisition
             // and loss fields.
-            var noLoss = "18000101"; var to99 = "99999999";
+            var start = "18000101"; var end = "99999999";
             var shutoku = ""; var lossReason = "";
-            if (hasS)
+            if (exists)
             {
-                noLoss = MigrationFieldUtil.GetDateString(AccessRow.Cell(s!, "厚年資格取得年月日"), false, false);
-                to99 = SyahoDateUtil.IsDbDate(AccessRow.Cell(s!, "厚年資格喪失年月日"))
+                start = MigrationFieldUtil.GetDateString(AccessRow.Cell(s!, "厚年資格取得年月日"), false, false);
+                end = SyahoDateUtil.IsDbDate(AccessRow.Cell(s!, "厚年資格喪失年月日"))
                     ? MigrationFieldUtil.GetDateString(AccessRow.Cell(s!, "厚年資格喪失年月日"), true, false) : "99999999";
                 shutoku = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(s!, "厚年資格取得区分"));
                 lossReason = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(s!, "厚年資格喪失原因"));
             }
-            AddRow(writer, galleno!, kjn!, noLoss, to99,
+            AddRow(writer, galleno!, kjn!, start, end,
                 MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(r, "厚年適用区分")), shutoku,
                 kihonNum1, kihonNum2, kikinKigo, MigrationFieldUtil.ByteLeft(kikinNo, 6), lossReason);
         }

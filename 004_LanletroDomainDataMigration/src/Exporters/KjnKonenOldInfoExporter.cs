@@ -34,14 +34,14 @@ public sealed class KjnKonenOldInfoExporter : ITableExporter
 
             // Defaults apply only to people with no 個人社会保険 row; a matched row takes its dates as
             // converted, even when they are empty.
-            var notAppDay = "18000101"; var nonDay = "99999999";
+            var applicableDay = "18000101"; var notApplicableDay = "99999999";
             var wage = "0"; var inKind = "0"; var bonus = "0";
             if (index.TryGetValue((galleno!, kjn!), out var s))
             {
-                notAppDay = MigrationFieldUtil.GetDateString(AccessRow.Cell(s, "70歳以上被用者該当年月日"), false, false);
+                applicableDay = MigrationFieldUtil.GetDateString(AccessRow.Cell(s, "70歳以上被用者該当年月日"), false, false);
                 // The end-side flag is passed as true for the 不該当 date, as with other period-end
                 // dates, while the 該当 date uses false.
-                nonDay = MigrationFieldUtil.GetDateString(AccessRow.Cell(s, "70歳以上被用者不該当年月日"), true, false);
+                notApplicableDay = MigrationFieldUtil.GetDateString(AccessRow.Cell(s, "70歳以上被用者不該当年月日"), true, false);
                 wage = MigrationFieldUtil.ToIntString(AccessRow.Cell(s, "70歳到達時通貨"));
                 inKind = MigrationFieldUtil.ToIntString(AccessRow.Cell(s, "70歳到達時現物"));
                 bonus = MigrationFieldUtil.ToIntString(AccessRow.Cell(s, "70歳到達時賞与額"));
@@ -50,7 +50,7 @@ public sealed class KjnKonenOldInfoExporter : ITableExporter
             var v = new Dictionary<string, string>(Columns.Count, StringComparer.Ordinal)
             {
                 ["事業所コード"] = galleno, ["個人コード"] = kjn,
-                ["該当年月日"] = notAppDay, ["不該当年月日"] = nonDay,
+                ["該当年月日"] = applicableDay, ["不該当年月日"] = notApplicableDay,
                 ["七十歳以上被用者区分"] = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(b, "被用者区分")),
                 ["七十歳到達時_賃金"] = wage, ["七十歳到達時_現物"] = inKind, ["七十歳到達時_4回以上賞与"] = bonus,
             };

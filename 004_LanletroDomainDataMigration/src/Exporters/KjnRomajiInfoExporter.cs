@@ -62,7 +62,7 @@ public sealed class KjnRomajiInfoExporter : ITableExporter
             var kanren = MigrationFieldUtil.ToIntString(AccessRow.Cell(src, "連番"));
             // A foreign-staff row with no matching dependant gets an empty family code.
             var kazoku = fuyoByKey.TryGetValue((jgycode, kjncode, kanren), out var code) ? code : "";
-            var hasSome = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(src, "住民票有無"));
+            var juminhyo = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(src, "住民票有無"));
 
             // Every column starts as an empty string, so a column that is not assigned below is
             // written empty rather than missing.
@@ -91,7 +91,7 @@ public sealed class KjnRomajiInfoExporter : ITableExporter
             row["理由4"] = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(src, "理由４"));
             row["理由その他"] = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(src, "理由その他"));
             // Only a source value of 2 maps to 1; any other value, including empty, maps to 0.
-            row["住民票有無"] = hasSome == "2" ? "1" : "0";
+            row["住民票有無"] = juminhyo == "2" ? "1" : "0";
             row["関連届書使用氏名_ローマ字"] = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(src, "関連届書使用氏名１"));
             row["関連届書使用氏名_漢字"] = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(src, "関連届書使用氏名２"));
             row["関連届書使用氏名_通称"] = MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(src, "関連届書使用氏名３"));
