@@ -26,7 +26,7 @@ public partial class MigrationPage : ComponentBase, IDisposable, ISubWindowClose
     // NsPageHeader と同様の流儀：SubWindowService が cascading で流す「現ウィンドウ自身の Id」を使う。
     [CascadingParameter] private Guid WindowId { get; set; }
 
-    private MigrationUiState _s => Coordinator.State;
+    private MigrationUiState State => Coordinator.State;
 
     protected override async Task OnInitializedAsync()
     {
@@ -90,13 +90,13 @@ public partial class MigrationPage : ComponentBase, IDisposable, ISubWindowClose
     }
 
     // -------- 表示導出（MigrationUiPhase の使い分けをレイアウトから分離） --------
-    private bool ShowBar => _s.Phase is MigrationUiPhase.Converting or MigrationUiPhase.ServerImporting;
+    private bool ShowBar => State.Phase is MigrationUiPhase.Converting or MigrationUiPhase.ServerImporting;
     /// <summary>
     /// With no positive Total there is no fraction to show, so the bar spins, as it always does
     /// during server import.
     /// </summary>
     private bool BarIndeterminate
-        => _s.Phase is MigrationUiPhase.ServerImporting || _s.Total is not > 0;
+        => State.Phase is MigrationUiPhase.ServerImporting || State.Total is not > 0;
 
     /// <summary>
     /// windowService.CloseWindow(_id) の前に呼ばれるフック（戻り値で閉じ処理を抑止可能）
@@ -109,7 +109,7 @@ public partial class MigrationPage : ComponentBase, IDisposable, ISubWindowClose
         await InvokeAsync(async () =>
         {
             // 変換フェーズ以外は中断の確認は不要（閉じて進む）
-            if (_s.Phase != MigrationUiPhase.Converting)
+            if (State.Phase != MigrationUiPhase.Converting)
             {
                 canClose = true;
                 return;
