@@ -72,7 +72,7 @@ internal sealed class MigrationOrchestrator : IMigrationOrchestrator
 
                 var tsv = await exporter.BuildTsvAsync(_reader, ct);
                 // Each chunk is limited to 4,194,304, the same limit the verifier uses.
-                var chunks = TsvChunker.Split(tsv, 4 * 1024 * 1024);
+                var chunks = TsvChunker.Split(tsv, TsvChunker.DefaultMaxChunkBytes);
                 _logger.LogInformation("移行アップロード: {Table} を {Chunks} チャンクで送信", exporter.LogicalTable, chunks.Count);
 
                 for (var c = 0; c < chunks.Count; c++)

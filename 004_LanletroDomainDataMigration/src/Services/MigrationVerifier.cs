@@ -52,7 +52,7 @@ internal sealed class MigrationVerifier : IMigrationVerifier
             var tsv = await exporter.BuildTsvAsync(_reader, ct);
             // The limit is the same 4,194,304 as the import, so chunk boundaries match the import
             // upload.
-            var chunks = TsvChunker.Split(tsv, 4 * 1024 * 1024);
+            var chunks = TsvChunker.Split(tsv, TsvChunker.DefaultMaxChunkBytes);
             for (var c = 0; c < chunks.Count; c++)
             {
                 ct.ThrowIfCancellationRequested();
