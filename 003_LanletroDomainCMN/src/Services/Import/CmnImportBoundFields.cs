@@ -16,14 +16,14 @@ public static class CmnImportBoundFields
     // Null is kept distinct from an empty result so that callers can tell "no bound list" apart
     // from "none bound".
     if (boundFieldIds == null)
-      return (List<string>) null;
+      return null;
     Dictionary<string, PropertyInfo> dictionary = ImportRowProperties.Resolve(typeof (TRow));
-    return Enumerable.ToList<string>(Enumerable.Select<string, string>((IEnumerable<string>) boundFieldIds, (Func<string, string>) (id =>
+    return Enumerable.ToList<string>(Enumerable.Select<string, string>(boundFieldIds, id =>
     {
       PropertyInfo propertyInfo;
       // An ID with no matching property is passed through unchanged, so the output can mix
       // property names and raw IDs.
       return dictionary.TryGetValue(id, out propertyInfo) ? propertyInfo.Name : id;
-    })));
+    }));
   }
 }

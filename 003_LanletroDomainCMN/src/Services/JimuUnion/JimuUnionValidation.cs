@@ -87,11 +87,11 @@ public static class JimuUnionValidation
       int result;
       // The lower bound is a literal 1 rather than CodeMinValue, so changing that constant does
       // not move this check.
-      return !int.TryParse(str, out result) || result < 1 || result > JimuUnionValidation.CodeMaxValue ? JimuUnionValidation.CodeRangeMessage : (string?) null;
+      return !int.TryParse(str, out result) || result < 1 || result > JimuUnionValidation.CodeMaxValue ? JimuUnionValidation.CodeRangeMessage : null;
     }
     // The character kind is checked before the length, so input that breaks both reports only the
     // character-kind message.
-    return !JimuUnionCode.HasValidChars(code) ? MsgText.CharKind("事務組合コード", InputCharKind.HankakuDigits) : (JimuUnionCode.HasValidLength(code) ? (string?) null : MsgText.ByteLen("事務組合コード", 2, TextLengthCharKind.HalfAndFull));
+    return !JimuUnionCode.HasValidChars(code) ? MsgText.CharKind("事務組合コード", InputCharKind.HankakuDigits) : (JimuUnionCode.HasValidLength(code) ? null : MsgText.ByteLen("事務組合コード", 2, TextLengthCharKind.HalfAndFull));
   }
 
   /// <summary>
@@ -112,18 +112,18 @@ public static class JimuUnionValidation
     // Whitespace-only input counts as missing, and the length is measured in bytes after trimming.
     // A full-width character is counted by ByteLen, so 72 is the byte budget, not a character
     // count.
-    return string.IsNullOrWhiteSpace(name) ? NsValidationMessages.Required : (name.Trim().ByteLen((System.Text.Encoding) null) > 72 ? MsgText.ByteLen("事務組合名称", 72, TextLengthCharKind.HalfAndFull) : (string?) null);
+    return string.IsNullOrWhiteSpace(name) ? NsValidationMessages.Required : (name.Trim().ByteLen() > 72 ? MsgText.ByteLen("事務組合名称", 72, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
   /// 画像項目定義書 P.3 郵便番号: 7桁入力。
   /// </summary>
-  public static string? ValidatePostalCode(string? value) => PostalCode.IsValid(value, required: true) ? (string?) null : "郵便番号は7桁で入力してください。";
+  public static string? ValidatePostalCode(string? value) => PostalCode.IsValid(value, required: true) ? null : "郵便番号は7桁で入力してください。";
 
   /// <summary>
   /// 画像項目定義書 P.3 都道府県コード: （必須）
   /// </summary>
-  public static string? ValidatePrefectureCode(string? value) => PrefectureCode.IsValid(value) ? (string?) null : MsgText.DigitsExact("都道府県コード", 2);
+  public static string? ValidatePrefectureCode(string? value) => PrefectureCode.IsValid(value) ? null : MsgText.DigitsExact("都道府県コード", 2);
 
   /// <summary>
   /// 画像項目定義書 P.2 住所1: 全角25文字（50byte）まで。(任意)
@@ -131,7 +131,7 @@ public static class JimuUnionValidation
   public static string? ValidateAddress1(string? value)
   {
     // Optional fields return null for null, empty or blank input and never report Required.
-    return string.IsNullOrWhiteSpace(value) ? (string?) null : (value.Trim().ByteLen((System.Text.Encoding) null) > JimuUnionValidation.Address1MaxByteLength ? MsgText.ByteLen("住所1", JimuUnionValidation.Address1MaxByteLength, TextLengthCharKind.HalfAndFull) : (string?) null);
+    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > JimuUnionValidation.Address1MaxByteLength ? MsgText.ByteLen("住所1", JimuUnionValidation.Address1MaxByteLength, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -141,7 +141,7 @@ public static class JimuUnionValidation
   {
     // Address2 and Address3 have no entry in ValidateField, so on the single-record screen these
     // rules are reached only through ValidateImportField.
-    return string.IsNullOrWhiteSpace(value) ? (string?) null : (value.Trim().ByteLen((System.Text.Encoding) null) > 40 ? MsgText.ByteLen("住所2", 40, TextLengthCharKind.HalfAndFull) : (string?) null);
+    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > 40 ? MsgText.ByteLen("住所2", 40, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -149,7 +149,7 @@ public static class JimuUnionValidation
   /// </summary>
   public static string? ValidateAddress3(string? value)
   {
-    return string.IsNullOrWhiteSpace(value) ? (string?) null : (value.Trim().ByteLen((System.Text.Encoding) null) > 40 ? MsgText.ByteLen("住所3", 40, TextLengthCharKind.HalfAndFull) : (string?) null);
+    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > 40 ? MsgText.ByteLen("住所3", 40, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -167,7 +167,7 @@ public static class JimuUnionValidation
   /// </summary>
   public static string? ValidateRepresentativeTitle(string? value)
   {
-    return string.IsNullOrWhiteSpace(value) ? (string?) null : (value.Trim().ByteLen((System.Text.Encoding) null) > 20 ? MsgText.ByteLen("代表者職名", 20, TextLengthCharKind.HalfAndFull) : (string?) null);
+    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > 20 ? MsgText.ByteLen("代表者職名", 20, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -175,7 +175,7 @@ public static class JimuUnionValidation
   /// </summary>
   public static string? ValidateRepresentativeName(string? value)
   {
-    return string.IsNullOrWhiteSpace(value) ? (string?) null : (value.Trim().ByteLen((System.Text.Encoding) null) > 20 ? MsgText.ByteLen("代表者氏名", 20, TextLengthCharKind.HalfAndFull) : (string?) null);
+    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > 20 ? MsgText.ByteLen("代表者氏名", 20, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -183,7 +183,7 @@ public static class JimuUnionValidation
   /// </summary>
   public static string? ValidateContactName(string? value)
   {
-    return string.IsNullOrWhiteSpace(value) ? (string?) null : (value.Trim().ByteLen((System.Text.Encoding) null) > 10 ? MsgText.ByteLen("担当者氏名", 10, TextLengthCharKind.HalfAndFull) : (string?) null);
+    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > 10 ? MsgText.ByteLen("担当者氏名", 10, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -192,11 +192,11 @@ public static class JimuUnionValidation
   public static string? ValidateRegistrationNumber(string? value)
   {
     if (string.IsNullOrWhiteSpace(value))
-      return (string?) null;
+      return null;
     string str = value.Trim();
     // Length is counted in characters, not bytes, and the check runs after trimming, so " 123 "
     // passes. Any non-ASCII digit, such as a full-width digit, fails.
-    return str.All<char>(new Func<char, bool>(char.IsAsciiDigit)) && str.Length <= 13 ? (string?) null : MsgText.DigitsMax("登録番号", 13);
+    return str.All(char.IsAsciiDigit) && str.Length <= 13 ? null : MsgText.DigitsMax("登録番号", 13);
   }
 
   /// <summary>
@@ -206,7 +206,7 @@ public static class JimuUnionValidation
   {
     // The label is built from index with a leading "0", so index must stay in 1..9 to give labels
     // such as "予備欄01". An index of 10 would give "予備欄010".
-    return string.IsNullOrWhiteSpace(value) ? (string?) null : (value.Trim().ByteLen((System.Text.Encoding) null) > 12 ? MsgText.ByteLen($"予備欄0{index}", 12, TextLengthCharKind.HalfAndFull) : (string?) null);
+    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > 12 ? MsgText.ByteLen($"予備欄0{index}", 12, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -218,7 +218,7 @@ public static class JimuUnionValidation
   {
     // Only the combined length is checked, not the characters, and there is no trim. Empty means
     // not entered, but a whitespace-only value is measured and fails.
-    return string.IsNullOrEmpty(combined) ? (string?) null : (combined.Length != 10 ? MsgText.DigitsExact("拡張基幹番号" + label, 10) : (string?) null);
+    return string.IsNullOrEmpty(combined) ? null : (combined.Length != 10 ? MsgText.DigitsExact("拡張基幹番号" + label, 10) : null);
   }
 
   /// <summary>
@@ -235,13 +235,13 @@ public static class JimuUnionValidation
   {
     // Checks run in screen order and only the first over-long field is reported.
     // FindOverlongBankFields applies the same limits but returns every over-long field.
-    return !string.IsNullOrWhiteSpace(bankCode) && bankCode.Trim().ByteLen((System.Text.Encoding) null) > 4 ? MsgText.DigitsExact("銀行コード", 4) : (!string.IsNullOrWhiteSpace(branchCode) && branchCode.Trim().ByteLen((System.Text.Encoding) null) > 3 ? MsgText.DigitsExact("支店コード", 3) : (!string.IsNullOrWhiteSpace(bankName) && bankName.Trim().ByteLen((System.Text.Encoding) null) > 30 ? MsgText.ByteLen("銀行名称", 30, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(branchName) && branchName.Trim().ByteLen((System.Text.Encoding) null) > 30 ? MsgText.ByteLen("支店名称", 30, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(accountNumber) && accountNumber.Trim().ByteLen((System.Text.Encoding) null) > 7 ? MsgText.ByteLen("口座番号", 7, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(accountHolder) && accountHolder.Trim().ByteLen((System.Text.Encoding) null) > 72 ? MsgText.ByteLen("口座名義", 72, TextLengthCharKind.HalfAndFull) : (string?) null)))));
+    return !string.IsNullOrWhiteSpace(bankCode) && bankCode.Trim().ByteLen() > 4 ? MsgText.DigitsExact("銀行コード", 4) : (!string.IsNullOrWhiteSpace(branchCode) && branchCode.Trim().ByteLen() > 3 ? MsgText.DigitsExact("支店コード", 3) : (!string.IsNullOrWhiteSpace(bankName) && bankName.Trim().ByteLen() > 30 ? MsgText.ByteLen("銀行名称", 30, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(branchName) && branchName.Trim().ByteLen() > 30 ? MsgText.ByteLen("支店名称", 30, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(accountNumber) && accountNumber.Trim().ByteLen() > 7 ? MsgText.ByteLen("口座番号", 7, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(accountHolder) && accountHolder.Trim().ByteLen() > 72 ? MsgText.ByteLen("口座名義", 72, TextLengthCharKind.HalfAndFull) : null)))));
   }
 
   /// <summary>
   /// 口座コードの桁数(上限の桁数=2桁)。
   /// </summary>
-  public static int BankAccountCodeDigits => 20.ToString((IFormatProvider) CultureInfo.InvariantCulture).Length;
+  public static int BankAccountCodeDigits => 20.ToString(CultureInfo.InvariantCulture).Length;
 
   /// <summary>
   /// 口座リスト欄(P.5): 口座コードの単体検証(数値＋1〜20の範囲)。
@@ -255,7 +255,7 @@ public static class JimuUnionValidation
     int result;
     // An empty canonical value fails TryParse, so it reports the range message instead of
     // Required.
-    return !int.TryParse(JimuUnionBankCode.FromInput(code).Value, out result) || result < 1 || result > 20 ? MsgText.NumberRange("口座コード", 1, 20) : (string?) null;
+    return !int.TryParse(JimuUnionBankCode.FromInput(code).Value, out result) || result < 1 || result > 20 ? MsgText.NumberRange("口座コード", 1, 20) : null;
   }
 
   /// <summary>
@@ -265,7 +265,7 @@ public static class JimuUnionValidation
   {
     if (string.IsNullOrWhiteSpace(code))
       return NsValidationMessages.Required;
-    return ZenginBankCode.IsValid(code) ? (string?) null : MsgText.DigitsExact("銀行コード", 4);
+    return ZenginBankCode.IsValid(code) ? null : MsgText.DigitsExact("銀行コード", 4);
   }
 
   /// <summary>
@@ -275,7 +275,7 @@ public static class JimuUnionValidation
   {
     if (string.IsNullOrWhiteSpace(code))
       return NsValidationMessages.Required;
-    return ZenginBranchCode.IsValid(code) ? (string?) null : MsgText.DigitsExact("支店コード", 3);
+    return ZenginBranchCode.IsValid(code) ? null : MsgText.DigitsExact("支店コード", 3);
   }
 
   /// <summary>
@@ -283,7 +283,7 @@ public static class JimuUnionValidation
   /// </summary>
   public static string? ValidateDepositType(string? deposit)
   {
-    return string.IsNullOrWhiteSpace(deposit) ? NsValidationMessages.SelectionRequired : (string?) null;
+    return string.IsNullOrWhiteSpace(deposit) ? NsValidationMessages.SelectionRequired : null;
   }
 
   /// <summary>
@@ -293,7 +293,7 @@ public static class JimuUnionValidation
   {
     if (string.IsNullOrWhiteSpace(number))
       return NsValidationMessages.Required;
-    return BankAccountNumber.IsValid(number) ? (string?) null : MsgText.DigitsExact("口座番号", 7);
+    return BankAccountNumber.IsValid(number) ? null : MsgText.DigitsExact("口座番号", 7);
   }
 
   /// <summary>
@@ -301,7 +301,7 @@ public static class JimuUnionValidation
   /// </summary>
   public static string? ValidateAccountHolder(string? name)
   {
-    return string.IsNullOrWhiteSpace(name) ? NsValidationMessages.Required : (name.Trim().ByteLen((System.Text.Encoding) null) > 72 ? MsgText.ByteLen("口座名義", 72, TextLengthCharKind.HalfAndFull) : (string?) null);
+    return string.IsNullOrWhiteSpace(name) ? NsValidationMessages.Required : (name.Trim().ByteLen() > 72 ? MsgText.ByteLen("口座名義", 72, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -318,13 +318,13 @@ public static class JimuUnionValidation
     Dictionary<JimuUnionBankField, IReadOnlyList<string>> fieldErrors = new Dictionary<JimuUnionBankField, IReadOnlyList<string>>();
     // Errors are added in _bankDisplayOrder, so callers that enumerate this dictionary see fields
     // in screen order. Fields with no error are left out rather than mapped to an empty list.
-    foreach (JimuUnionBankField field in (IEnumerable<JimuUnionBankField>) JimuUnionValidation._bankDisplayOrder)
+    foreach (JimuUnionBankField field in JimuUnionValidation._bankDisplayOrder)
     {
       IReadOnlyList<string> bankField = JimuUnionValidation.ValidateBankField(field, accountCode, bankCode, branchCode, depositType, accountNumber, accountHolder);
       if (bankField.Count > 0)
         fieldErrors[field] = bankField;
     }
-    return (IReadOnlyDictionary<JimuUnionBankField, IReadOnlyList<string>>) fieldErrors;
+    return fieldErrors;
   }
 
   /// <summary>
@@ -349,13 +349,13 @@ public static class JimuUnionValidation
       JimuUnionBankField.DepositType => JimuUnionValidation.SingleBank(JimuUnionValidation.ValidateDepositType(depositType)),
       JimuUnionBankField.AccountNumber => JimuUnionValidation.SingleBank(JimuUnionValidation.ValidateAccountNumber(accountNumber)),
       JimuUnionBankField.AccountHolder => JimuUnionValidation.SingleBank(JimuUnionValidation.ValidateAccountHolder(accountHolder)),
-      _ => throw new ArgumentOutOfRangeException(nameof (field), (object) field, "検証規則が未定義のフィールドです。")
+      _ => throw new ArgumentOutOfRangeException(nameof (field), field, "検証規則が未定義のフィールドです。")
     };
   }
 
   private static IReadOnlyList<string> SingleBank(string? message)
   {
-    return message == null ? (IReadOnlyList<string>) Array.Empty<string>() : (IReadOnlyList<string>) new string[1]
+    return message == null ? Array.Empty<string>() : new string[1]
     {
       message
     };
@@ -371,7 +371,7 @@ public static class JimuUnionValidation
   /// <see cref="M:Lanletro.Domain.CMN.Services.JimuUnion.JimuUnionValidation.ValidateBankAccountDetailed(System.String,System.String,System.String,System.String,System.String,System.String)" /> の走査順(先頭から順番)。
   /// 他業務の検証器で走査順等を参照できるよう公開する。
   /// </summary>
-  public static IReadOnlyList<JimuUnionBankField> BankDisplayOrder => (IReadOnlyList<JimuUnionBankField>) JimuUnionValidation._bankDisplayOrder;
+  public static IReadOnlyList<JimuUnionBankField> BankDisplayOrder => JimuUnionValidation._bankDisplayOrder;
 
   /// <summary>
   /// 口座リスト欄(P.5): 表示順で最初の誤りフィールド。
@@ -379,7 +379,7 @@ public static class JimuUnionValidation
   public static JimuUnionBankField? FirstBankErrorFieldInDisplayOrder(IReadOnlyDictionary<JimuUnionBankField, IReadOnlyList<string>> fieldErrors)
   {
     // The result is null when fieldErrors holds none of the fields in the display order.
-    return FirstErrorFocus.FirstInDisplayOrder<JimuUnionBankField>((IReadOnlyList<JimuUnionBankField>) JimuUnionValidation._bankDisplayOrder, new Func<JimuUnionBankField, bool>(((IReadOnlyDictionary<JimuUnionBankField, IReadOnlyList<string>>) fieldErrors).ContainsKey));
+    return FirstErrorFocus.FirstInDisplayOrder<JimuUnionBankField>(JimuUnionValidation._bankDisplayOrder, fieldErrors.ContainsKey);
   }
 
   /// <summary>
@@ -394,19 +394,19 @@ public static class JimuUnionValidation
     string? accountHolder)
   {
     HashSet<JimuUnionBankByteField> overlongBankFields = new HashSet<JimuUnionBankByteField>();
-    if (!string.IsNullOrWhiteSpace(bankCode) && bankCode.Trim().ByteLen((System.Text.Encoding) null) > 4)
+    if (!string.IsNullOrWhiteSpace(bankCode) && bankCode.Trim().ByteLen() > 4)
       overlongBankFields.Add(JimuUnionBankByteField.BankCode);
-    if (!string.IsNullOrWhiteSpace(branchCode) && branchCode.Trim().ByteLen((System.Text.Encoding) null) > 3)
+    if (!string.IsNullOrWhiteSpace(branchCode) && branchCode.Trim().ByteLen() > 3)
       overlongBankFields.Add(JimuUnionBankByteField.BranchCode);
-    if (!string.IsNullOrWhiteSpace(bankName) && bankName.Trim().ByteLen((System.Text.Encoding) null) > 30)
+    if (!string.IsNullOrWhiteSpace(bankName) && bankName.Trim().ByteLen() > 30)
       overlongBankFields.Add(JimuUnionBankByteField.BankName);
-    if (!string.IsNullOrWhiteSpace(branchName) && branchName.Trim().ByteLen((System.Text.Encoding) null) > 30)
+    if (!string.IsNullOrWhiteSpace(branchName) && branchName.Trim().ByteLen() > 30)
       overlongBankFields.Add(JimuUnionBankByteField.BranchName);
-    if (!string.IsNullOrWhiteSpace(accountNumber) && accountNumber.Trim().ByteLen((System.Text.Encoding) null) > 7)
+    if (!string.IsNullOrWhiteSpace(accountNumber) && accountNumber.Trim().ByteLen() > 7)
       overlongBankFields.Add(JimuUnionBankByteField.AccountNumber);
-    if (!string.IsNullOrWhiteSpace(accountHolder) && accountHolder.Trim().ByteLen((System.Text.Encoding) null) > 72)
+    if (!string.IsNullOrWhiteSpace(accountHolder) && accountHolder.Trim().ByteLen() > 72)
       overlongBankFields.Add(JimuUnionBankByteField.AccountHolder);
-    return (IReadOnlySet<JimuUnionBankByteField>) overlongBankFields;
+    return overlongBankFields;
   }
 
   /// <summary>
@@ -422,13 +422,13 @@ public static class JimuUnionValidation
     Dictionary<JimuUnionField, IReadOnlyList<string>> fieldErrors = new Dictionary<JimuUnionField, IReadOnlyList<string>>();
     // The loop visits each field in _displayOrder, so a field added to the enum is validated only
     // once it is also listed in _displayOrder.
-    foreach (JimuUnionField field in (IEnumerable<JimuUnionField>) JimuUnionValidation._displayOrder)
+    foreach (JimuUnionField field in JimuUnionValidation._displayOrder)
     {
       IReadOnlyList<string> list = JimuUnionValidation.ValidateField(field, master, houjinRegistered, houjinNumber, enforceCodeRange);
       if (list.Count > 0)
         fieldErrors[field] = list;
     }
-    return (IReadOnlyDictionary<JimuUnionField, IReadOnlyList<string>>) fieldErrors;
+    return fieldErrors;
   }
 
   /// <summary>
@@ -469,7 +469,7 @@ public static class JimuUnionValidation
       case JimuUnionField.HoujinNumber:
         // The corporate number is checked only while it is marked as registered. When it is not,
         // the field always passes whatever number is held.
-        return JimuUnionValidation.Single(houjinRegistered ? CorporateNumber.Validate(houjinNumber) : (string?) null);
+        return JimuUnionValidation.Single(houjinRegistered ? CorporateNumber.Validate(houjinNumber) : null);
       case JimuUnionField.RegistrationNumber:
         return JimuUnionValidation.Single(JimuUnionValidation.ValidateRegistrationNumber(master.登録番号));
       case JimuUnionField.Reserve1:
@@ -479,13 +479,13 @@ public static class JimuUnionValidation
       case JimuUnionField.Reserve3:
         return JimuUnionValidation.Single(JimuUnionValidation.ValidateReserve(master.予備欄03, 3));
       default:
-        throw new ArgumentOutOfRangeException(nameof (field), (object) field, "検証規則が未定義のフィールドです。");
+        throw new ArgumentOutOfRangeException(nameof (field), field, "検証規則が未定義のフィールドです。");
     }
   }
 
   private static IReadOnlyList<string> Single(string? message)
   {
-    return message == null ? (IReadOnlyList<string>) Array.Empty<string>() : (IReadOnlyList<string>) new string[1]
+    return message == null ? Array.Empty<string>() : new string[1]
     {
       message
     };
@@ -500,14 +500,14 @@ public static class JimuUnionValidation
   /// 全検証(<see cref="M:Lanletro.Domain.CMN.Services.JimuUnion.JimuUnionValidation.ValidateAllDetailed(Lanletro.Domain.CMN.Services.JimuUnion.JimuUnionMasterEdit,System.Boolean,System.String,System.Boolean)" />)の走査順(先頭から順番)。
   /// 他業務の検証器で走査順等を参照できるよう公開する。
   /// </summary>
-  public static IReadOnlyList<JimuUnionField> DisplayOrder => (IReadOnlyList<JimuUnionField>) JimuUnionValidation._displayOrder;
+  public static IReadOnlyList<JimuUnionField> DisplayOrder => JimuUnionValidation._displayOrder;
 
   /// <summary>
   /// ValidateAllDetailed と同じ走査順での最初の誤りフィールド。FirstErrorFocus.FirstInDisplayOrder に委譲する。
   /// </summary>
   public static JimuUnionField? FirstErrorFieldInDisplayOrder(IReadOnlyDictionary<JimuUnionField, IReadOnlyList<string>> fieldErrors)
   {
-    return FirstErrorFocus.FirstInDisplayOrder<JimuUnionField>((IReadOnlyList<JimuUnionField>) JimuUnionValidation._displayOrder, new Func<JimuUnionField, bool>(((IReadOnlyDictionary<JimuUnionField, IReadOnlyList<string>>) fieldErrors).ContainsKey));
+    return FirstErrorFocus.FirstInDisplayOrder<JimuUnionField>(JimuUnionValidation._displayOrder, fieldErrors.ContainsKey);
   }
 
   /// <summary>
@@ -518,7 +518,7 @@ public static class JimuUnionValidation
     // Fields missing from _displayOrder are rejected here even though the switch below would map
     // them to Basic.
     if (!JimuUnionValidation._displayOrder.Contains<JimuUnionField>(field))
-      throw new ArgumentOutOfRangeException(nameof (field), (object) field, "画面表示順(_displayOrder)に未登録のフィールドです。");
+      throw new ArgumentOutOfRangeException(nameof (field), field, "画面表示順(_displayOrder)に未登録のフィールドです。");
     switch (field)
     {
       case JimuUnionField.Reserve1:
@@ -548,7 +548,7 @@ public static class JimuUnionValidation
       case "郵便番号":
         // Imports call PostalCode.IsValid with required false, so a blank postal code passes on
         // import while screen validation requires it.
-        return JimuUnionValidation.Single(PostalCode.IsValid(value, false) ? (string?) null : "郵便番号は7桁で入力してください。");
+        return JimuUnionValidation.Single(PostalCode.IsValid(value, false) ? null : "郵便番号は7桁で入力してください。");
       case "住所1":
         return JimuUnionValidation.Single(JimuUnionValidation.ValidateAddress1(value));
       case "住所2":
@@ -579,11 +579,11 @@ public static class JimuUnionValidation
         // never reports an error.
         return JimuUnionValidation.LengthOnly("法人番号", value, 13);
       case "法人番号登録有無":
-        return (IReadOnlyList<string>) Array.Empty<string>();
+        return Array.Empty<string>();
       default:
         // An unknown column ID throws instead of being ignored, so every importable column needs a
         // case here.
-        throw new ArgumentOutOfRangeException(nameof (fieldId), (object) fieldId, "取込項目の規則が未定義です。");
+        throw new ArgumentOutOfRangeException(nameof (fieldId), fieldId, "取込項目の規則が未定義です。");
     }
   }
 
@@ -594,8 +594,8 @@ public static class JimuUnionValidation
   {
     // Only null or empty skips the check, so whitespace-only input is still measured.
     if (string.IsNullOrEmpty(value))
-      return (IReadOnlyList<string>) Array.Empty<string>();
-    return !ImportByteCounter.ExceedsLength(value, maxBytes) ? (IReadOnlyList<string>) Array.Empty<string>() : (IReadOnlyList<string>) new string[1]
+      return Array.Empty<string>();
+    return !ImportByteCounter.ExceedsLength(value, maxBytes) ? Array.Empty<string>() : new string[1]
     {
       MsgText.ByteLen(label, maxBytes, TextLengthCharKind.HalfAndFull)
     };

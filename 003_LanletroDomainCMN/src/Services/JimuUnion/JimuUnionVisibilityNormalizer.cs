@@ -53,7 +53,7 @@ public static class JimuUnionVisibilityNormalizer
   internal static Func<VisibilityGate<JimuUnionVisibilitySource>, bool> BoundGate(IReadOnlySet<string> bound)
   {
     // A gate with no inputs always passes, because All over an empty sequence is true.
-    return (Func<VisibilityGate<JimuUnionVisibilitySource>, bool>) ((VisibilityGate<JimuUnionVisibilitySource> gate) => gate.Inputs.All<string>(new Func<string, bool>(((IReadOnlySet<string>) bound).Contains)));
+    return (VisibilityGate<JimuUnionVisibilitySource> gate) => gate.Inputs.All<string>(bound.Contains);
   }
 
   /// <summary>
@@ -61,28 +61,28 @@ public static class JimuUnionVisibilityNormalizer
   /// </summary>
   internal static IReadOnlySet<string> BoundFieldsOf(JimuUnionImportRowDto row)
   {
-    HashSet<string> boundFieldsOf = new HashSet<string>((IEqualityComparer<string>) StringComparer.Ordinal);
+    HashSet<string> boundFieldsOf = new HashSet<string>(StringComparer.Ordinal);
     // A null flag counts as unbound, but an empty string counts as bound.
     if (row.法人番号登録有無 != null)
       boundFieldsOf.Add("法人番号登録有無");
-    return (IReadOnlySet<string>) boundFieldsOf;
+    return boundFieldsOf;
   }
 
   /// <summary>
   /// 送信前正規化のクリア処理（非表示になり得る項目のみ）。
   /// </summary>
-  public static IReadOnlyDictionary<string, Action<JimuUnionDto>> SendClearers { get; } = (IReadOnlyDictionary<string, Action<JimuUnionDto>>) new Dictionary<string, Action<JimuUnionDto>>((IEqualityComparer<string>) StringComparer.Ordinal)
+  public static IReadOnlyDictionary<string, Action<JimuUnionDto>> SendClearers { get; } = new Dictionary<string, Action<JimuUnionDto>>(StringComparer.Ordinal)
   {
     // Keys must match the field names used in JimuUnionVisibility.Table, compared ordinally, or
     // that field is never cleared.
-    ["法人番号"] = (Action<JimuUnionDto>) (d => d.法人番号 = (string) null)
+    ["法人番号"] = d => d.法人番号 = null
   };
 
   /// <summary>
   /// 取込行正規化のクリア処理（フィールド名→取込行プロパティの空化）。
   /// </summary>
-  public static IReadOnlyDictionary<string, Action<JimuUnionImportRowDto>> ImportClearers { get; } = (IReadOnlyDictionary<string, Action<JimuUnionImportRowDto>>) new Dictionary<string, Action<JimuUnionImportRowDto>>((IEqualityComparer<string>) StringComparer.Ordinal)
+  public static IReadOnlyDictionary<string, Action<JimuUnionImportRowDto>> ImportClearers { get; } = new Dictionary<string, Action<JimuUnionImportRowDto>>(StringComparer.Ordinal)
   {
-    ["法人番号"] = (Action<JimuUnionImportRowDto>) (r => r.法人番号 = (string) null)
+    ["法人番号"] = r => r.法人番号 = null
   };
 }
