@@ -85,19 +85,17 @@ public static class JimuUnionValidation
       if (!JimuUnionCode.HasValidChars(str))
         return JimuUnionValidation.CodeRangeMessage;
       int result;
-      // The lower bound is a literal 1 rather than CodeMinValue, so changing that constant does
-      // not move this check.
-      return !int.TryParse(str, out result) || result < 1 || result > JimuUnionValidation.CodeMaxValue ? JimuUnionValidation.CodeRangeMessage : null;
+      return !int.TryParse(str, out result) || result < JimuUnionValidation.CodeMinValue || result > JimuUnionValidation.CodeMaxValue ? JimuUnionValidation.CodeRangeMessage : null;
     }
     // The character kind is checked before the length, so input that breaks both reports only the
     // character-kind message.
-    return !JimuUnionCode.HasValidChars(code) ? MsgText.CharKind("事務組合コード", InputCharKind.HankakuDigits) : (JimuUnionCode.HasValidLength(code) ? null : MsgText.ByteLen("事務組合コード", 2, TextLengthCharKind.HalfAndFull));
+    return !JimuUnionCode.HasValidChars(code) ? MsgText.CharKind("事務組合コード", InputCharKind.HankakuDigits) : (JimuUnionCode.HasValidLength(code) ? null : MsgText.ByteLen("事務組合コード", JimuUnionValidation.CodeMaxLength, TextLengthCharKind.HalfAndFull));
   }
 
   /// <summary>
   /// 1〜99の範囲検証の固定文言(画像項目定義書 P.2 コード項目の入力規則)。
   /// </summary>
-  public static string CodeRangeMessage => MsgText.NumberRangeZeroPadded("事務組合コード", 1, JimuUnionValidation.CodeMaxValue, 2);
+  public static string CodeRangeMessage => MsgText.NumberRangeZeroPadded("事務組合コード", JimuUnionValidation.CodeMinValue, JimuUnionValidation.CodeMaxValue, JimuUnionValidation.CodeMaxLength);
 
   /// <summary>
   /// 1〜99の範囲検証に使うコードの正規化。値が得られないときは空文字を返す。
@@ -112,7 +110,7 @@ public static class JimuUnionValidation
     // Whitespace-only input counts as missing, and the length is measured in bytes after trimming.
     // A full-width character is counted by ByteLen, so 72 is the byte budget, not a character
     // count.
-    return string.IsNullOrWhiteSpace(name) ? NsValidationMessages.Required : (name.Trim().ByteLen() > 72 ? MsgText.ByteLen("事務組合名称", 72, TextLengthCharKind.HalfAndFull) : null);
+    return string.IsNullOrWhiteSpace(name) ? NsValidationMessages.Required : (name.Trim().ByteLen() > JimuUnionValidation.NameMaxByteLength ? MsgText.ByteLen("事務組合名称", JimuUnionValidation.NameMaxByteLength, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -141,7 +139,7 @@ public static class JimuUnionValidation
   {
     // Address2 and Address3 have no entry in ValidateField, so on the single-record screen these
     // rules are reached only through ValidateImportField.
-    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > 40 ? MsgText.ByteLen("住所2", 40, TextLengthCharKind.HalfAndFull) : null);
+    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > JimuUnionValidation.Address2MaxByteLength ? MsgText.ByteLen("住所2", JimuUnionValidation.Address2MaxByteLength, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -149,7 +147,7 @@ public static class JimuUnionValidation
   /// </summary>
   public static string? ValidateAddress3(string? value)
   {
-    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > 40 ? MsgText.ByteLen("住所3", 40, TextLengthCharKind.HalfAndFull) : null);
+    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > JimuUnionValidation.Address3MaxByteLength ? MsgText.ByteLen("住所3", JimuUnionValidation.Address3MaxByteLength, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -167,7 +165,7 @@ public static class JimuUnionValidation
   /// </summary>
   public static string? ValidateRepresentativeTitle(string? value)
   {
-    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > 20 ? MsgText.ByteLen("代表者職名", 20, TextLengthCharKind.HalfAndFull) : null);
+    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > JimuUnionValidation.RepresentativeTitleMaxByteLength ? MsgText.ByteLen("代表者職名", JimuUnionValidation.RepresentativeTitleMaxByteLength, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -175,7 +173,7 @@ public static class JimuUnionValidation
   /// </summary>
   public static string? ValidateRepresentativeName(string? value)
   {
-    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > 20 ? MsgText.ByteLen("代表者氏名", 20, TextLengthCharKind.HalfAndFull) : null);
+    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > JimuUnionValidation.RepresentativeNameMaxByteLength ? MsgText.ByteLen("代表者氏名", JimuUnionValidation.RepresentativeNameMaxByteLength, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -183,7 +181,7 @@ public static class JimuUnionValidation
   /// </summary>
   public static string? ValidateContactName(string? value)
   {
-    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > 10 ? MsgText.ByteLen("担当者氏名", 10, TextLengthCharKind.HalfAndFull) : null);
+    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > JimuUnionValidation.ContactNameMaxByteLength ? MsgText.ByteLen("担当者氏名", JimuUnionValidation.ContactNameMaxByteLength, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -196,7 +194,7 @@ public static class JimuUnionValidation
     string str = value.Trim();
     // Length is counted in characters, not bytes, and the check runs after trimming, so " 123 "
     // passes. Any non-ASCII digit, such as a full-width digit, fails.
-    return str.All(char.IsAsciiDigit) && str.Length <= 13 ? null : MsgText.DigitsMax("登録番号", 13);
+    return str.All(char.IsAsciiDigit) && str.Length <= JimuUnionValidation.RegistrationNumberDigits ? null : MsgText.DigitsMax("登録番号", JimuUnionValidation.RegistrationNumberDigits);
   }
 
   /// <summary>
@@ -206,7 +204,7 @@ public static class JimuUnionValidation
   {
     // The label is built from index with a leading "0", so index must stay in 1..9 to give labels
     // such as "予備欄01". An index of 10 would give "予備欄010".
-    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > 12 ? MsgText.ByteLen($"予備欄0{index}", 12, TextLengthCharKind.HalfAndFull) : null);
+    return string.IsNullOrWhiteSpace(value) ? null : (value.Trim().ByteLen() > JimuUnionValidation.ReserveMaxByteLength ? MsgText.ByteLen($"予備欄0{index}", JimuUnionValidation.ReserveMaxByteLength, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -218,7 +216,7 @@ public static class JimuUnionValidation
   {
     // Only the combined length is checked, not the characters, and there is no trim. Empty means
     // not entered, but a whitespace-only value is measured and fails.
-    return string.IsNullOrEmpty(combined) ? null : (combined.Length != 10 ? MsgText.DigitsExact("拡張基幹番号" + label, 10) : null);
+    return string.IsNullOrEmpty(combined) ? null : (combined.Length != JimuUnionValidation.ExtendedCommonNoLength ? MsgText.DigitsExact("拡張基幹番号" + label, JimuUnionValidation.ExtendedCommonNoLength) : null);
   }
 
   /// <summary>
@@ -235,13 +233,13 @@ public static class JimuUnionValidation
   {
     // Checks run in screen order and only the first over-long field is reported.
     // FindOverlongBankFields applies the same limits but returns every over-long field.
-    return !string.IsNullOrWhiteSpace(bankCode) && bankCode.Trim().ByteLen() > 4 ? MsgText.DigitsExact("銀行コード", 4) : (!string.IsNullOrWhiteSpace(branchCode) && branchCode.Trim().ByteLen() > 3 ? MsgText.DigitsExact("支店コード", 3) : (!string.IsNullOrWhiteSpace(bankName) && bankName.Trim().ByteLen() > 30 ? MsgText.ByteLen("銀行名称", 30, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(branchName) && branchName.Trim().ByteLen() > 30 ? MsgText.ByteLen("支店名称", 30, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(accountNumber) && accountNumber.Trim().ByteLen() > 7 ? MsgText.ByteLen("口座番号", 7, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(accountHolder) && accountHolder.Trim().ByteLen() > 72 ? MsgText.ByteLen("口座名義", 72, TextLengthCharKind.HalfAndFull) : null)))));
+    return !string.IsNullOrWhiteSpace(bankCode) && bankCode.Trim().ByteLen() > JimuUnionValidation.BankCodeMaxByteLength ? MsgText.DigitsExact("銀行コード", JimuUnionValidation.BankCodeMaxByteLength) : (!string.IsNullOrWhiteSpace(branchCode) && branchCode.Trim().ByteLen() > JimuUnionValidation.BranchCodeMaxByteLength ? MsgText.DigitsExact("支店コード", JimuUnionValidation.BranchCodeMaxByteLength) : (!string.IsNullOrWhiteSpace(bankName) && bankName.Trim().ByteLen() > JimuUnionValidation.BankNameMaxByteLength ? MsgText.ByteLen("銀行名称", JimuUnionValidation.BankNameMaxByteLength, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(branchName) && branchName.Trim().ByteLen() > JimuUnionValidation.BranchNameMaxByteLength ? MsgText.ByteLen("支店名称", JimuUnionValidation.BranchNameMaxByteLength, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(accountNumber) && accountNumber.Trim().ByteLen() > JimuUnionValidation.AccountNumberMaxByteLength ? MsgText.ByteLen("口座番号", JimuUnionValidation.AccountNumberMaxByteLength, TextLengthCharKind.HalfAndFull) : (!string.IsNullOrWhiteSpace(accountHolder) && accountHolder.Trim().ByteLen() > JimuUnionValidation.AccountHolderMaxByteLength ? MsgText.ByteLen("口座名義", JimuUnionValidation.AccountHolderMaxByteLength, TextLengthCharKind.HalfAndFull) : null)))));
   }
 
   /// <summary>
   /// 口座コードの桁数(上限の桁数=2桁)。
   /// </summary>
-  public static int BankAccountCodeDigits => 20.ToString(CultureInfo.InvariantCulture).Length;
+  public static int BankAccountCodeDigits => JimuUnionValidation.BankAccountCodeMax.ToString(CultureInfo.InvariantCulture).Length;
 
   /// <summary>
   /// 口座リスト欄(P.5): 口座コードの単体検証(数値＋1〜20の範囲)。
@@ -255,7 +253,7 @@ public static class JimuUnionValidation
     int result;
     // An empty canonical value fails TryParse, so it reports the range message instead of
     // Required.
-    return !int.TryParse(JimuUnionBankCode.FromInput(code).Value, out result) || result < 1 || result > 20 ? MsgText.NumberRange("口座コード", 1, 20) : null;
+    return !int.TryParse(JimuUnionBankCode.FromInput(code).Value, out result) || result < JimuUnionValidation.BankAccountCodeMin || result > JimuUnionValidation.BankAccountCodeMax ? MsgText.NumberRange("口座コード", JimuUnionValidation.BankAccountCodeMin, JimuUnionValidation.BankAccountCodeMax) : null;
   }
 
   /// <summary>
@@ -301,7 +299,7 @@ public static class JimuUnionValidation
   /// </summary>
   public static string? ValidateAccountHolder(string? name)
   {
-    return string.IsNullOrWhiteSpace(name) ? NsValidationMessages.Required : (name.Trim().ByteLen() > 72 ? MsgText.ByteLen("口座名義", 72, TextLengthCharKind.HalfAndFull) : null);
+    return string.IsNullOrWhiteSpace(name) ? NsValidationMessages.Required : (name.Trim().ByteLen() > JimuUnionValidation.AccountHolderMaxByteLength ? MsgText.ByteLen("口座名義", JimuUnionValidation.AccountHolderMaxByteLength, TextLengthCharKind.HalfAndFull) : null);
   }
 
   /// <summary>
@@ -394,17 +392,17 @@ public static class JimuUnionValidation
     string? accountHolder)
   {
     HashSet<JimuUnionBankByteField> overlongBankFields = new HashSet<JimuUnionBankByteField>();
-    if (!string.IsNullOrWhiteSpace(bankCode) && bankCode.Trim().ByteLen() > 4)
+    if (!string.IsNullOrWhiteSpace(bankCode) && bankCode.Trim().ByteLen() > JimuUnionValidation.BankCodeMaxByteLength)
       overlongBankFields.Add(JimuUnionBankByteField.BankCode);
-    if (!string.IsNullOrWhiteSpace(branchCode) && branchCode.Trim().ByteLen() > 3)
+    if (!string.IsNullOrWhiteSpace(branchCode) && branchCode.Trim().ByteLen() > JimuUnionValidation.BranchCodeMaxByteLength)
       overlongBankFields.Add(JimuUnionBankByteField.BranchCode);
-    if (!string.IsNullOrWhiteSpace(bankName) && bankName.Trim().ByteLen() > 30)
+    if (!string.IsNullOrWhiteSpace(bankName) && bankName.Trim().ByteLen() > JimuUnionValidation.BankNameMaxByteLength)
       overlongBankFields.Add(JimuUnionBankByteField.BankName);
-    if (!string.IsNullOrWhiteSpace(branchName) && branchName.Trim().ByteLen() > 30)
+    if (!string.IsNullOrWhiteSpace(branchName) && branchName.Trim().ByteLen() > JimuUnionValidation.BranchNameMaxByteLength)
       overlongBankFields.Add(JimuUnionBankByteField.BranchName);
-    if (!string.IsNullOrWhiteSpace(accountNumber) && accountNumber.Trim().ByteLen() > 7)
+    if (!string.IsNullOrWhiteSpace(accountNumber) && accountNumber.Trim().ByteLen() > JimuUnionValidation.AccountNumberMaxByteLength)
       overlongBankFields.Add(JimuUnionBankByteField.AccountNumber);
-    if (!string.IsNullOrWhiteSpace(accountHolder) && accountHolder.Trim().ByteLen() > 72)
+    if (!string.IsNullOrWhiteSpace(accountHolder) && accountHolder.Trim().ByteLen() > JimuUnionValidation.AccountHolderMaxByteLength)
       overlongBankFields.Add(JimuUnionBankByteField.AccountHolder);
     return overlongBankFields;
   }
