@@ -300,7 +300,7 @@ public sealed class KyItemExporter : ITableExporter
         v["有休加算区分"]       = itemClass == "3" && rawType == "BA" ? wariritsu : InputNone;
         v["有休加算対象区分"]   = itemClass == "3" && rawType == "BA" ? furiToKa : InputNone;
         v["欠勤控除単価区分"]   = itemClass == "2" && rawType == "DY" ? furiToKa : InputNone;
-        v["介護保険料加算区分"] = itemClass == "4" && rawType == "MA" ? wariritsu : InputNone;
+        v["介護保険料加算区分"] = itemClass == ItemClassKoujyo && rawType == "MA" ? wariritsu : InputNone;
         v["まるめ時期"]         = itemClass == "3" && (rawType == "DL" || rawType == "FA") ? furiToKa : InputNone;
         v["通勤手当減額区分"]   = itemClass == "3" && rawType == "EA" ? furiToKa : InputNone;
         v["基礎単価使用区分"]   = itemClass == "2" && rawType == "CE" ? furiToKa : InputNone;
