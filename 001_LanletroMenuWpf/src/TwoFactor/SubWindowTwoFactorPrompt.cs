@@ -29,8 +29,7 @@ public class SubWindowTwoFactorPrompt : ITwoFactorPrompt
         _twoFactorWindow.WindowClosedBeforeComplete += HandleWindowClosedBeforeComplete;
         try
         {
-            var success = await _coordinator.RequestDialogAsync(userId);
-            return success;
+            return await _coordinator.RequestDialogAsync(userId);
         }
         finally
         {

@@ -77,8 +77,7 @@ public sealed class KyItemExporter : ITableExporter
         var master = await _masterClient.LoadAsync(ct);
         var kyItem  = await reader.ReadTableAsync(Db, "給与項目", ct);
         var shoteate = await reader.ReadTableAsync(Db, "諸手当諸控除名称", ct);
-        var sw = BuildTsv(kyItem, shoteate, master, out _);
-        return sw;
+        return BuildTsv(kyItem, shoteate, master, out _);
     }
 
     public static string BuildTsv(DataTable kyItem, DataTable shoteate, SalaryItemMaster master, out int skipped)

@@ -389,13 +389,12 @@ public class MemoListPage : ComponentBase, IDisposable
             // Until the palette has loaded, the menu shows an empty grid.
             foreach (var color in _colorPalette ?? Array.Empty<string>())
             {
-                var c = color;
                 menu.OpenElement(234, "span");
                 // The swatch equal to the filter's current colour is marked as selected. The match
                 // is exact string equality.
-                menu.AddAttribute(235, "class", $"memo-filter-color-swatch {(c == filter.Color ? "selected" : "")}");
-                menu.AddAttribute(236, "style", $"background-color: {c};");
-                menu.AddAttribute(237, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectColor(filter, c)));
+                menu.AddAttribute(235, "class", $"memo-filter-color-swatch {(color == filter.Color ? "selected" : "")}");
+                menu.AddAttribute(236, "style", $"background-color: {color};");
+                menu.AddAttribute(237, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectColor(filter, color)));
                 menu.CloseElement();
             }
             menu.CloseElement();

@@ -42,9 +42,7 @@ public sealed class JimuUnionEditSnapshot
         var baseBankBySeq = new Dictionary<int, JimuUnionBankAccountDto>();
         foreach (var tw in activeExistingBank)
         {
-            JimuUnionBankSeq n = tw.Seq;
-            JimuUnionBankAccountDto d = tw.Dto;
-            baseBankBySeq[(int)n] = d.Clone();
+            baseBankBySeq[(int)tw.Seq] = tw.Dto.Clone();
         }
         return new JimuUnionEditSnapshot(baseMaster, baseRoho, commonEx2, commonEx3, baseBankBySeq);
     }
