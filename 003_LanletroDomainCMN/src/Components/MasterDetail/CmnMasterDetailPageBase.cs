@@ -158,35 +158,35 @@ namespace Lanletro.Domain.CMN.Components.MasterDetail
         /// <summary>PostalAutoSearchController から見た画面。</summary>
         private sealed class PostalHost : Lanletro.Shared.Services.AddressSearch.IPostalAutoSearchHost
         {
-            private readonly CmnMasterDetailPageBase<TField> _p;
-            public PostalHost(CmnMasterDetailPageBase<TField> p) => _p = p;
+            private readonly CmnMasterDetailPageBase<TField> _page;
+            public PostalHost(CmnMasterDetailPageBase<TField> page) => _page = page;
             /// <summary>
             /// Values written back from the search are stored as "" instead of null, so the master
             /// fields never hold null.
             /// </summary>
-            public string PostalCode { get => _p.MasterPostalCode; set => _p.MasterPostalCode = value ?? ""; }
-            public string PrefectureCode { get => _p.MasterPrefectureCode; set => _p.MasterPrefectureCode = value ?? ""; }
-            public string Address1 { get => _p.MasterAddress1; set => _p.MasterAddress1 = value ?? ""; }
-            public string Address2 { get => _p.MasterAddress2; set => _p.MasterAddress2 = value ?? ""; }
-            public Guid WindowId => _p.WindowId;
-            public string BuildSubWindowTitle(params string[] tail) => _p.SubWindowTitleFor(tail);
+            public string PostalCode { get => _page.MasterPostalCode; set => _page.MasterPostalCode = value ?? ""; }
+            public string PrefectureCode { get => _page.MasterPrefectureCode; set => _page.MasterPrefectureCode = value ?? ""; }
+            public string Address1 { get => _page.MasterAddress1; set => _page.MasterAddress1 = value ?? ""; }
+            public string Address2 { get => _page.MasterAddress2; set => _page.MasterAddress2 = value ?? ""; }
+            public Guid WindowId => _page.WindowId;
+            public string BuildSubWindowTitle(params string[] tail) => _page.SubWindowTitleFor(tail);
             /// <summary>
             /// A new search clears any earlier "no address" error on the postal-code field.
             /// </summary>
-            public void OnAutoSearchStarting() => _p.ClearFieldError(_p.PostalCodeField);
+            public void OnAutoSearchStarting() => _page.ClearFieldError(_page.PostalCodeField);
             public void OnAddressNotFound()
             {
-                _p._fieldErrors.Set(_p.PostalCodeField, new[] { "該当する住所がありません。" });
+                _page._fieldErrors.Set(_page.PostalCodeField, new[] { "該当する住所がありません。" });
                 // Fire-and-forget. Focus returns to the postal-code field without waiting.
-                _ = _p.FocusAfterPostalSearchAsync(false);
+                _ = _page.FocusAfterPostalSearchAsync(false);
             }
-            public void OnAddressApplied(Lanletro.Shared.Services.AddressSearch.AddressDto a) => _p.ClearFieldError(_p.PostalCodeField);
-            public void OnPostalCodeApplied() => _p.ClearFieldError(_p.PostalCodeField);
+            public void OnAddressApplied(Lanletro.Shared.Services.AddressSearch.AddressDto a) => _page.ClearFieldError(_page.PostalCodeField);
+            public void OnPostalCodeApplied() => _page.ClearFieldError(_page.PostalCodeField);
             /// <summary>
             /// Focus moves to the end of Address2 when an address was applied, and back to the
             /// postal code otherwise.
             /// </summary>
-            public void OnSearchReturned(bool addressApplied) => _ = _p.FocusAfterPostalSearchAsync(addressApplied);
+            public void OnSearchReturned(bool addressApplied) => _ = _page.FocusAfterPostalSearchAsync(addressApplied);
             public string PrefectureName(string code) => CmnFormat.Prefecture(code);
         }
 

@@ -694,15 +694,15 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
     internal async Task HandleImportClick()
     {
         var import = new DetailImportController(FileOpen, Snackbar, MsgBox, ImportMapper);
-        var loaded = await import.OpenFileAsync();
-        if (loaded is null) return;
+        var opened = await import.OpenFileAsync();
+        if (opened is null) return;
 
         try
         {
             // The key selector pads the code to its stored form, so the match against the current
             // record compares like with like.
             var result = await import.LoadAsync<JimuUnionImportRowDto>(
-                loaded, JimuUnionImport.Fields,
+                opened, JimuUnionImport.Fields,
                 row => JimuUnionCode.FromInput(row.事務組合コード).Value, "事務組合コード", "事務組合コード",
                 isNew: _isNew, currentCode: TargetCode.Value);
             // Null here covers a cancelled or rejected load; the inputs are left unchanged.
@@ -769,14 +769,14 @@ public partial class CmnNsc004DetailPage : CmnMasterDetailPageBase<JimuUnionFiel
     /// <summary>拡張②③の共通NOを検証し、問題があれば警告して保存を中止する。</summary>
     private async Task<bool> ValidateExtendedAsync()
     {
-        var rohoWarning = JimuUnionValidation.ValidateExtendedCommonNo(_work.Roho.Ex2Combined(), "②");
-        var sankouWarning = JimuUnionValidation.ValidateExtendedCommonNo(_work.Roho.Ex3Combined(), "③");
-        var confirmMessage = rohoWarning ?? sankouWarning;
+        var ex2Warning = JimuUnionValidation.ValidateExtendedCommonNo(_work.Roho.Ex2Combined(), "②");
+        var ex3Warning = JimuUnionValidation.ValidateExtendedCommonNo(_work.Roho.Ex3Combined(), "③");
+        var confirmMessage = ex2Warning ?? ex3Warning;
         if (confirmMessage is not null)
         {
             // Ex2 takes precedence: when both extended numbers are bad, the ②tab is shown and only
             // its message is raised.
-            _rohoView = rohoWarning is not null ? RohoView.Ex2 : RohoView.Ex3;   // 対象の拡張タブを表示する
+            _rohoView = ex2Warning is not null ? RohoView.Ex2 : RohoView.Ex3;   // 対象の拡張タブを表示する
             // The section must be open before the modal warning appears, so the field exists once
             // the user presses OK.
             _expRoho = true;   // 対象を含む大見出しを開く (警告の前)

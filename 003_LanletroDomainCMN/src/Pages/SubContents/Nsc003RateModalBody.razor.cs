@@ -117,13 +117,13 @@ namespace Lanletro.Domain.CMN.Pages.SubContents
             if (!_focusError) return;
             _focusError = false;
             // 開始月にエラーがあれば開始月へ、なければ料率表の先頭のエラー入力欄へフォーカスする。
-            string deep = Validation.StartError != null
+            string selector = Validation.StartError != null
                 ? ".rate-field-row input:not([type=checkbox]):not([readonly])"
                 : ".rate-cell-error input";
             // JS interop failures are swallowed, because moving focus is a convenience and must
             // not break rendering. For example, the call can fail while the circuit is
             // disconnecting.
-            try { await JS.InvokeVoidAsync("nsForm.focusFirst", _bodyRoot, deep); } catch { }
+            try { await JS.InvokeVoidAsync("nsForm.focusFirst", _bodyRoot, selector); } catch { }
         }
 
         // ------------------------------------------------------------------

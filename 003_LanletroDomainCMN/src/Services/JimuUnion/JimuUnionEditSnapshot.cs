@@ -40,9 +40,9 @@ public sealed class JimuUnionEditSnapshot
         // Keyed by the int value of the sequence; rows whose sequence repeats keep only the last
         // DTO.
         var baseBankBySeq = new Dictionary<int, JimuUnionBankAccountDto>();
-        foreach (var tw in activeExistingBank)
+        foreach (var bank in activeExistingBank)
         {
-            baseBankBySeq[(int)tw.Seq] = tw.Dto.Clone();
+            baseBankBySeq[(int)bank.Seq] = bank.Dto.Clone();
         }
         return new JimuUnionEditSnapshot(baseMaster, baseRoho, commonEx2, commonEx3, baseBankBySeq);
     }
@@ -61,27 +61,27 @@ public sealed class JimuUnionEditSnapshot
             var changed = new List<string>();
             // Null and empty compare equal, so a field loaded as null and left blank is not
             // reported.
-            void rx(string name, string a, string b) { if (!string.Equals(a ?? "", b ?? "")) changed.Add(name); }
-            rx("事務組合コード", (string)master.事務組合コード, (string)_baseMaster.事務組合コード);
-            rx("事務組合名称", master.事務組合名称, _baseMaster.事務組合名称);
-            rx("都道府県コード", master.都道府県コード, _baseMaster.都道府県コード);
-            rx("郵便番号", master.郵便番号, _baseMaster.郵便番号);
-            rx("住所1", master.住所1, _baseMaster.住所1);
-            rx("住所2", master.住所2, _baseMaster.住所2);
-            rx("住所3", master.住所3, _baseMaster.住所3);
-            rx("電話番号", master.電話番号, _baseMaster.電話番号);
-            rx("FAX番号", master.FAX番号, _baseMaster.FAX番号);
-            rx("代表者職名", master.代表者職名, _baseMaster.代表者職名);
-            rx("代表者氏名", master.代表者氏名, _baseMaster.代表者氏名);
-            rx("担当者氏名", master.担当者氏名, _baseMaster.担当者氏名);
+            void Check(string name, string a, string b) { if (!string.Equals(a ?? "", b ?? "")) changed.Add(name); }
+            Check("事務組合コード", (string)master.事務組合コード, (string)_baseMaster.事務組合コード);
+            Check("事務組合名称", master.事務組合名称, _baseMaster.事務組合名称);
+            Check("都道府県コード", master.都道府県コード, _baseMaster.都道府県コード);
+            Check("郵便番号", master.郵便番号, _baseMaster.郵便番号);
+            Check("住所1", master.住所1, _baseMaster.住所1);
+            Check("住所2", master.住所2, _baseMaster.住所2);
+            Check("住所3", master.住所3, _baseMaster.住所3);
+            Check("電話番号", master.電話番号, _baseMaster.電話番号);
+            Check("FAX番号", master.FAX番号, _baseMaster.FAX番号);
+            Check("代表者職名", master.代表者職名, _baseMaster.代表者職名);
+            Check("代表者氏名", master.代表者氏名, _baseMaster.代表者氏名);
+            Check("担当者氏名", master.担当者氏名, _baseMaster.担当者氏名);
             // The flag and number come from the split editor arguments, not from master, because
             // Master does not follow the four-field input.
-            rx("法人番号登録有無", houjinRegistered ? "1" : "0", _baseMaster.法人番号登録有無 ?? "0");
-            rx("法人番号", houjinNumber, _baseMaster.法人番号);
-            rx("登録番号", master.登録番号, _baseMaster.登録番号);
-            rx("予備欄01", master.予備欄01, _baseMaster.予備欄01);
-            rx("予備欄02", master.予備欄02, _baseMaster.予備欄02);
-            rx("予備欄03", master.予備欄03, _baseMaster.予備欄03);
+            Check("法人番号登録有無", houjinRegistered ? "1" : "0", _baseMaster.法人番号登録有無 ?? "0");
+            Check("法人番号", houjinNumber, _baseMaster.法人番号);
+            Check("登録番号", master.登録番号, _baseMaster.登録番号);
+            Check("予備欄01", master.予備欄01, _baseMaster.予備欄01);
+            Check("予備欄02", master.予備欄02, _baseMaster.予備欄02);
+            Check("予備欄03", master.予備欄03, _baseMaster.予備欄03);
             return changed;
     }
 

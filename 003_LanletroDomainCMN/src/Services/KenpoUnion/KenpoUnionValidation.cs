@@ -270,9 +270,9 @@ public static class KenpoUnionValidation
         // Without range enforcement both a length error and a digit error can be reported
         // together. For example, "abc" gets the length message and the digit message.
         var errors = new List<string>();
-        var rangeError = ValidateCode(code);
-        if (rangeError != null)
-            errors.Add(rangeError);
+        var lenError = ValidateCode(code);
+        if (lenError != null)
+            errors.Add(lenError);
         // Trimming keeps surrounding spaces from counting as non-digit characters, matching the
         // trimmed length check in ValidateCode.
         if (!code.Trim().IsHalfWidthDigits())
@@ -290,9 +290,9 @@ public static class KenpoUnionValidation
         if (string.IsNullOrWhiteSpace(value))
             return Array.Empty<string>();
         var errors = new List<string>();
-        var rangeError = ValidateInsurerNumber(value);
-        if (rangeError != null)
-            errors.Add(rangeError);
+        var lenError = ValidateInsurerNumber(value);
+        if (lenError != null)
+            errors.Add(lenError);
         // As with the code, the byte-limit error and the digit error are independent and may both
         // appear.
         if (!value.Trim().IsHalfWidthDigits())
