@@ -156,7 +156,7 @@ internal sealed class MemoConverterService : IMemoConverterService
             // value, so 000012 becomes 12.
             int? gallenoSeq = gallenoCode == "000000"
                 ? null
-                : (int?)LegacyConvert.ToInt(gallenoCode);
+                : LegacyConvert.ToInt(gallenoCode);
 
             _logger.LogDebug(
                 "メモ移行: ini 処理開始 galleno={GallenoCode} File={IniFile}",
