@@ -41,7 +41,7 @@ public sealed class KyItemExporter : ITableExporter
     const string InputStd = "1";
     const string InputKjn = "5";
 
-    static readonly IReadOnlyDictionary<string, (string B, int N)> TypeRemap =
+    static readonly IReadOnlyDictionary<string, (string Type, int Seq)> TypeRemap =
         new Dictionary<string, (string, int)>(StringComparer.Ordinal)
         {
             // Legacy types that are later members of a set fold onto the set's first type with a
@@ -86,21 +86,21 @@ public sealed class KyItemExporter : ITableExporter
         var sw = new TsvWriter(Columns);
 
         // 諸手当諸控除名称の索引（事業所+体系+項目分類+項目番号）
-        var shoteLookup = new Dictionary<(string J, string T, string J2, string N), DataRow>();
+        var shoteLookup = new Dictionary<(string Galleno, string Taikei, string ItemClass, string ItemNo), DataRow>();
         foreach (DataRow r in shoteate.Rows)
         {
             var key = (
-                J:  MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(r, "事業所コード")),
-                T:  MigrationFieldUtil.ToIntFormat(AccessRow.Cell(r, "給与体系コード"), "00"),
-                J2: MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(r, "項目分類")),
-                N:  MigrationFieldUtil.ToIntString(AccessRow.Cell(r, "項目番号")));
+                Galleno:   MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(r, "事業所コード")),
+                Taikei:    MigrationFieldUtil.ToIntFormat(AccessRow.Cell(r, "給与体系コード"), "00"),
+                ItemClass: MigrationFieldUtil.RemoveSpChar(AccessRow.Cell(r, "項目分類")),
+                ItemNo:    MigrationFieldUtil.ToIntString(AccessRow.Cell(r, "項目番号")));
             // The first naming row per office, structure, class and item number wins; later
             // duplicates are ignored.
             if (!shoteLookup.ContainsKey(key)) shoteLookup[key] = r;
         }
 
         // (体系, 事業所) でグルーピング
-        var order = new List<(string J, string T)>();
+        var order = new List<(string Galleno, string Taikei)>();
         var groups = new Dictionary<(string, string), List<DataRow>>();
         foreach (DataRow r in kyItem.Rows)
         {
@@ -119,7 +119,7 @@ public sealed class KyItemExporter : ITableExporter
         // 旧行 → 新行 の出力（マスタ照合で出力要否が決まるため入力順＝出力順）
         foreach (var grp in order)
         {
-            var galleno = grp.J; var taikei = grp.T;
+            var galleno = grp.Galleno; var taikei = grp.Taikei;
             var emittedInGroup = new List<Emitted>();
             var didSet = new List<(string SetId, int SetSeq, int MainNum)>();
             int inputOrder = 0;
@@ -141,8 +141,8 @@ public sealed class KyItemExporter : ITableExporter
                 }
                 else if (TypeRemap.TryGetValue(rawType, out var rem))
                 {
-                    newType = rem.B;
-                    setSeqNo = rem.N;
+                    newType = rem.Type;
+                    setSeqNo = rem.Seq;
                 }
                 else
                 {
