@@ -67,14 +67,14 @@ public sealed class JimuUnionRohoExporter : ITableExporter
                 long num = ToLong(AccessRow.Cell(r, "申告済保険料" + i));
                 if (num == 0) continue;
 
-                string n8 = num.ToString("00000000000", CultureInfo.InvariantCulture);
+                string padded = num.ToString("00000000000", CultureInfo.InvariantCulture);
                 AddRow(w, code,
                     suffix: ExtDeclaredSuffix[i],
                     settei: "1",
-                    num1: Mid(n8, 1, 2),
-                    num2: Mid(n8, 3, 1),
-                    num3: Mid(n8, 4, 2),
-                    num4: Mid(n8, 6, 6),
+                    num1: Mid(padded, 1, 2),
+                    num2: Mid(padded, 3, 1),
+                    num3: Mid(padded, 4, 2),
+                    num4: Mid(padded, 6, 6),
                     lastBranch: "0", deferCount: "0", payAccount: "", declared: "0");
             }
 
