@@ -89,7 +89,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
     /// </summary>
     private GallenoSeq? EffectiveSeq => Ctx is not null
         ? Ctx.OfficeSeq
-        : SelectedGalleno.SelectedGallenoSeq is int raw ? (GallenoSeq?)GallenoSeq.FromRaw(raw) : null;
+        : SelectedGalleno.SelectedGallenoSeq is int raw ? GallenoSeq.FromRaw(raw) : null;
 
     private string? EffectiveName => Ctx?.OfficeName ?? SelectedGalleno.SelectedGallenoName;
 
@@ -343,7 +343,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
             title: SubWindowTitle.Detail("年間所定労働詳細", OfficeSegment, RecordSegment(seq)),
             singleInstanceKey: $@"{fragmentId}-{(seq?.ToString() ?? "new")}",
             width: 640, height: 720,
-            ownerWindowId: WindowId == Guid.Empty ? null : (Guid?)WindowId);
+            ownerWindowId: WindowId == Guid.Empty ? null : WindowId);
         // When the window was already open it is focused and the user is told.
         if (outcome == Lanletro.Shared.Navigation.SubWindowOpenOutcome.Reactivated) Snackbar.AlreadyOpen();
     }

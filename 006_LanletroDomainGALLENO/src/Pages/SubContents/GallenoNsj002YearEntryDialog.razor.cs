@@ -277,7 +277,7 @@ public class GallenoNsj002YearEntryDialog : ComponentBase, IDisposable
             b.OpenComponent<NsDropDown<string>>(22);
             b.AddComponentParameter(23, "Value", EdStartMonthCode);
             b.AddComponentParameter(24, "ValueChanged", EventCallback.Factory.Create<string>(this, OnEdStartMonthChanged));
-            b.AddComponentParameter(25, "Items", (IEnumerable<string>)_monthCodes);
+            b.AddComponentParameter(25, "Items", _monthCodes);
             b.AddComponentParameter(26, "ToLabel", (Func<string, string>)MonthLabel);
             b.AddComponentParameter(27, "Width", "8rem");
             b.AddComponentParameter(28, "Required", true);
@@ -322,7 +322,7 @@ public class GallenoNsj002YearEntryDialog : ComponentBase, IDisposable
             b.OpenComponent<NsDropDown<string>>(46);
             b.AddComponentParameter(47, "Value", EdBaseOffsetCode);
             b.AddComponentParameter(48, "ValueChanged", EventCallback.Factory.Create<string>(this, OnEdBaseOffsetChanged));
-            b.AddComponentParameter(49, "Items", (IEnumerable<string>)_offsetCodes);
+            b.AddComponentParameter(49, "Items", _offsetCodes);
             b.AddComponentParameter(50, "ToLabel", (Func<string, string>)OffsetLabel);
             b.AddComponentParameter(51, "Width", "8rem");
             b.AddComponentParameter(52, "Required", true);
@@ -378,7 +378,7 @@ public class GallenoNsj002YearEntryDialog : ComponentBase, IDisposable
             b.AddContent(70, Label("分"));
             b.CloseElement();
             b.OpenComponent<NsErrorText>(71);
-            b.AddComponentParameter(72, "Messages", (IEnumerable<string?>)new[] { _edWorkTimeError });
+            b.AddComponentParameter(72, "Messages", new[] { _edWorkTimeError });
             b.CloseComponent();
             b.CloseElement();
             b.CloseElement();
@@ -421,7 +421,7 @@ public class GallenoNsj002YearEntryDialog : ComponentBase, IDisposable
         b.OpenComponent<NsDropDown<string>>(96);
         b.AddComponentParameter(97, "Value", _edSetting);
         b.AddComponentParameter(98, "ValueChanged", EventCallback.Factory.Create<string>(this, OnSettingChanged));
-        b.AddComponentParameter(99, "Items", (IEnumerable<string>)_settingCodes);
+        b.AddComponentParameter(99, "Items", _settingCodes);
         b.AddComponentParameter(100, "ToLabel", (Func<string, string>)(c => SyoteiWorkSetting.Label(c)));
         b.AddComponentParameter(101, "Width", "9rem");
         b.CloseComponent();
@@ -537,7 +537,7 @@ public class GallenoNsj002YearEntryDialog : ComponentBase, IDisposable
         b.OpenComponent<NsDropDown<string>>(142);
         b.AddComponentParameter(143, "Value", _edRound);
         b.AddComponentParameter(144, "ValueChanged", EventCallback.Factory.Create<string>(this, OnRoundChanged));
-        b.AddComponentParameter(145, "Items", (IEnumerable<string>)_roundCodes);
+        b.AddComponentParameter(145, "Items", _roundCodes);
         b.AddComponentParameter(146, "ToLabel", (Func<string, string>)(c => SyoteiFormat.RoundLabel(c)));
         b.AddComponentParameter(147, "Width", "8rem");
         b.CloseComponent();

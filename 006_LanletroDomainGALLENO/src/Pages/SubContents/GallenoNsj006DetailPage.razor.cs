@@ -337,7 +337,7 @@ public class GallenoNsj006DetailPage : ComponentBase, IDirtyAware, ISubWindowClo
             row.AddAttribute(122, "data-ns-field", "Deposit");
             row.AddAttribute(123, "style", "display:contents");
             row.OpenComponent<NsDropDown<string>>(124);
-            row.AddComponentParameter(125, "Items", (IEnumerable<string>)_depositCodes);
+            row.AddComponentParameter(125, "Items", _depositCodes);
             row.AddComponentParameter(126, "ToLabel", (Func<string, string>)DepositLabel);
             row.AddComponentParameter(127, "Width", "12rem");
             row.AddComponentParameter(128, "Required", true);

@@ -144,7 +144,7 @@ public class GallenoNsj007Page : NsListPageBase<LocalGovOrgDto>
 
     protected override async Task OnListInitializedAsync()
     {
-        ((INotifyPropertyChanged)SelectedGalleno).PropertyChanged += OnSelectedGallenoChanged;
+        SelectedGalleno.PropertyChanged += OnSelectedGallenoChanged;
         ChangeNotifier.Changed += OnMasterChanged;
         await LoadAsync();
     }
@@ -188,7 +188,7 @@ public class GallenoNsj007Page : NsListPageBase<LocalGovOrgDto>
 
     protected override async ValueTask DisposeCoreAsync()
     {
-        ((INotifyPropertyChanged)SelectedGalleno).PropertyChanged -= OnSelectedGallenoChanged;
+        SelectedGalleno.PropertyChanged -= OnSelectedGallenoChanged;
         ChangeNotifier.Changed -= OnMasterChanged;
         // Teardown is attempted even if bulk mode was never entered. Failures are ignored because
         // the JS runtime may already be gone during disposal.
@@ -708,7 +708,7 @@ public class GallenoNsj007Page : NsListPageBase<LocalGovOrgDto>
         builder.AddMarkupContent(22, "<div style=\"flex:1 1 auto;\" " + CssScope + "></div>");
 
         builder.OpenComponent<NsModeToggleGroup<NsListSelectMode>>(23);
-        builder.AddComponentParameter(24, "Modes", (IReadOnlyList<NsModeDefinition<NsListSelectMode>>)ModeDefs);
+        builder.AddComponentParameter(24, "Modes", ModeDefs);
         builder.AddComponentParameter(25, "ActiveMode", _mode);
         builder.AddComponentParameter(26, "OnModeClick", EventCallback.Factory.Create<NsListSelectMode>(this, ToggleModeAsync));
         builder.CloseComponent();

@@ -146,7 +146,7 @@ public class GallenoNsj100FilterDialog : ComponentBase
         b.OpenRegion(21);
         b.OpenComponent<NsFilterCombo>(0);
         b.AddComponentParameter(1, "Label", "締め日");
-        b.AddComponentParameter(2, "Items", (IEnumerable<string>)CloseOptions);
+        b.AddComponentParameter(2, "Items", CloseOptions);
         b.AddComponentParameter(3, "ToLabel", CloseLabel);
         b.AddComponentParameter(4, "SearchAliases", aliases);
         // The tooltip is shown only when aliases were built, so it never advertises a shortcut

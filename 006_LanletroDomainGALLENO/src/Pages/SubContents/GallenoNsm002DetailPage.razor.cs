@@ -729,7 +729,7 @@ public class GallenoNsm002DetailPage : ComponentBase, Shared.Dirty.IDirtyAware, 
                     EventCallback.Factory.Create<string>(this, OnFieldBlur));
                 focusBuilder.AddAttribute(2, nameof(NsBlurValidateScope.ChildContent), (RenderFragment)BuildForm);
                 focusBuilder.CloseComponent();
-                focusBuilder.AddContent(3, (RenderFragment)BuildFooter);
+                focusBuilder.AddContent(3, BuildFooter);
             }));
             navBuilder.CloseComponent();
         }));
@@ -855,7 +855,7 @@ public class GallenoNsm002DetailPage : ComponentBase, Shared.Dirty.IDirtyAware, 
     private void PrefectureField(RenderTreeBuilder builder)
     {
         builder.OpenComponent<NsDropDown<string>>(0);
-        builder.AddComponentParameter(1, nameof(NsDropDown<string>.Items), (IEnumerable<string>)_prefCodes);
+        builder.AddComponentParameter(1, nameof(NsDropDown<string>.Items), _prefCodes);
         builder.AddComponentParameter(2, nameof(NsDropDown<string>.ToLabel), (Func<string, string>)PrefLabel);
         builder.AddComponentParameter(3, nameof(NsDropDown<string>.Width), "100%");
         builder.AddComponentParameter(4, nameof(NsDropDown<string>.Clearable), true);

@@ -348,7 +348,7 @@ public class GallenoNsm002Page : NsListPageBase<LocationDto>
                 null,
                 null,
                 false,
-                WindowId == Guid.Empty ? (Guid?)null : WindowId,
+                WindowId == Guid.Empty ? null : WindowId,
                 640,
                 720);
             if (outcome == SubWindowOpenOutcome.Reactivated)
@@ -883,7 +883,7 @@ public class GallenoNsm002Page : NsListPageBase<LocationDto>
         builder.CloseElement();
 
         builder.OpenComponent<NsModeToggleGroup<NsListSelectMode>>(2);
-        builder.AddComponentParameter(3, "Modes", (IReadOnlyList<NsModeDefinition<NsListSelectMode>>)ModeDefs);
+        builder.AddComponentParameter(3, "Modes", ModeDefs);
         builder.AddComponentParameter(4, "ActiveMode", _mode);
         builder.AddComponentParameter(5, "OnModeClick",
             EventCallback.Factory.Create<NsListSelectMode>(this, ToggleModeAsync));

@@ -1311,7 +1311,7 @@ public class GallenoOfficeCrossDomainWindow : ComponentBase, IEmbeddedPageHost, 
                 builder.AddComponentParameter(65, "ChildContent", (RenderFragment)(contextBuilder =>
                 {
                     contextBuilder.OpenComponent<CascadingValue<IEmbeddedPageHost>>(66);
-                    contextBuilder.AddComponentParameter(67, "Value", (IEmbeddedPageHost)this);
+                    contextBuilder.AddComponentParameter(67, "Value", this);
                     // IsFixed cascades the host once, without change tracking, because the host
                     // reference never changes.
                     contextBuilder.AddComponentParameter(68, "IsFixed", true);

@@ -167,7 +167,7 @@ public class GallenoProvisionalLocationDialog : ComponentBase, IDisposable
                 form.AddAttribute(87, "ChildContent", (RenderFragment)(row =>
                 {
                     row.OpenComponent<NsDropDown<string>>(88);
-                    row.AddComponentParameter(89, "Items", (IEnumerable<string>)_prefCodes);
+                    row.AddComponentParameter(89, "Items", _prefCodes);
                     row.AddComponentParameter(90, "ToLabel", (Func<string, string>)PrefLabel);
                     row.AddComponentParameter(91, "Width", "100%");
                     row.AddComponentParameter(92, "Clearable", true);

@@ -49,15 +49,15 @@ public class NsAddressSearchWindowPage : ComponentBase
         builder.AddComponentParameter(4, "EmptyGuideText", "※ 郵便番号・住所・カナで検索すると一覧が表示されます。");
         builder.AddComponentParameter(5, "SearchOnEmptyKeyword", false);
         builder.AddComponentParameter(6, "ShowDivider", false);
-        builder.AddComponentParameter(7, "LastColumnMinWidth", (string?)null);
+        builder.AddComponentParameter(7, "LastColumnMinWidth", null);
         // The d suffix matters, because a boxed int cannot be assigned to a double parameter.
         builder.AddComponentParameter(8, "DebounceInterval", 250d);
         builder.AddComponentParameter(9, "InitialMode", NsKeywordMode.Any);
         builder.AddComponentParameter(10, "AnyLabel", "いずれか");
         builder.AddComponentParameter(11, "AllLabel", "すべて");
         builder.AddComponentParameter(12, "AllFirst", false);
-        builder.AddComponentParameter(13, "AnyTooltip", (string?)null);
-        builder.AddComponentParameter(14, "AllTooltip", (string?)null);
+        builder.AddComponentParameter(13, "AnyTooltip", null);
+        builder.AddComponentParameter(14, "AllTooltip", null);
         builder.AddComponentParameter(15, "Columns", _columns);
         // The lambda is wrapped in an explicit Func so the boxed value carries the delegate type
         // the parameter expects; keyword and mode go to the service unchanged.

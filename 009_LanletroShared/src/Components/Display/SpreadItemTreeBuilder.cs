@@ -50,7 +50,7 @@ internal static class SpreadItemTreeBuilder
         Dictionary<string, SpreadItemSettingDialog.DisplayItemNode> folders = [];
 
         foreach (global::Lanletro.Shared.Models.SpreadPresetDetailDto d in
-            details.OrderBy(d => (int)d.SortOrder))
+            details.OrderBy(d => d.SortOrder))
         {
             // Preset entries whose item is no longer in the catalog are dropped silently.
             if (!catalogById.TryGetValue(d.ItemId, out global::Lanletro.Shared.Models.SpreadCatalogItemDto? src))

@@ -151,7 +151,7 @@ public class NsFilterDate : ComponentBase, IDisposable, INsDateValidationPartici
         builder.OpenComponent<NsDropDown<NsCompareOp>>(39);
         builder.AddComponentParameter(40, "Value", Op);
         builder.AddComponentParameter(41, "ValueChanged", EventCallback.Factory.Create<NsCompareOp>(this, OnOpChanged));
-        builder.AddComponentParameter(42, "Items", (IEnumerable<NsCompareOp>)_ops);
+        builder.AddComponentParameter(42, "Items", _ops);
         builder.AddComponentParameter(43, "ToLabel", new Func<NsCompareOp, string>(op => NsFilter.DateOpLabel(op)));
         // Clearing is disabled, so an operator is always selected.
         builder.AddComponentParameter(44, "Clearable", false);

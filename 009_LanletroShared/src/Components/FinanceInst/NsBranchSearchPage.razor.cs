@@ -44,7 +44,7 @@ public class NsBranchSearchPage : ComponentBase
         builder.AddComponentParameter(6, "KeyOf", new Func<BranchOptionDto, string>(x => x.全銀支店コード));
         // Boxed to object to match the parameter's type. The current bank code is passed on every
         // render, so a change of bank reaches the child as a new token value.
-        builder.AddComponentParameter(7, "SearchResetToken", (object)ZenginCode);
+        builder.AddComponentParameter(7, "SearchResetToken", ZenginCode);
         builder.AddComponentParameter(8, "OwnerWindowId", OwnerWindowId);
         builder.AddComponentParameter(9, "OnSelected", OnSelected);
         builder.AddComponentParameter(10, "OnClosedWithoutSelection", OnClosedWithoutSelection);

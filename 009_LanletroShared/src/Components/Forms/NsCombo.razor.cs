@@ -149,7 +149,7 @@ public class NsCombo<TypeParam> : ComponentBase
         builder.OpenComponent<MudAutocomplete<TypeParam>>(4);
         builder.AddAttribute(5, "Value", Value);
         builder.AddAttribute(6, "ValueChanged", EventCallback.Factory.Create<TypeParam>(this, OnValueChanged));
-        builder.AddAttribute(7, "SearchFunc", (Func<string, CancellationToken, Task<IEnumerable<TypeParam>>>)SearchAsync);
+        builder.AddAttribute(7, "SearchFunc", SearchAsync);
         builder.AddAttribute(8, "Variant", Variant.Outlined);
         builder.AddAttribute(9, "Label", Label);
         builder.AddAttribute(10, "Margin", Margin);

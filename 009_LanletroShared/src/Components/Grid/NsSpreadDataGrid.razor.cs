@@ -103,7 +103,7 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
         if (ColumnDefinitions is not null)
         {
             builder.OpenComponent<CascadingValue<INsGridColumnSink<TRow>>>(0);
-            builder.AddComponentParameter(1, "Value", (INsGridColumnSink<TRow>)this);
+            builder.AddComponentParameter(1, "Value", this);
             builder.AddComponentParameter(2, "IsFixed", true);
             builder.AddComponentParameter(3, "ChildContent", (RenderFragment)(b => b.AddContent(4, ColumnDefinitions)));
             builder.CloseComponent();
@@ -309,7 +309,7 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
             builder.OpenComponent<NsDropDown<string>>(55);
             builder.AddComponentParameter(56, "Value", col.Get(item) ?? string.Empty);
             builder.AddComponentParameter(57, "ValueChanged", EventCallback.Factory.Create<string>(this,
-                (Func<string, System.Threading.Tasks.Task>)(v => OnBulkSetText(col, item, v ?? string.Empty))));
+                v => OnBulkSetText(col, item, v ?? string.Empty)));
             builder.AddComponentParameter(58, "Items", col.SelectItemsProvider());
             builder.AddComponentParameter(59, "ToLabel", col.SelectToLabel ?? SameLabel);
             builder.AddComponentParameter(60, "KeyShortcuts", col.SelectKeyShortcuts);
@@ -328,7 +328,7 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
             builder.OpenComponent<NsDate>(67);
             builder.AddComponentParameter(68, "Value", col.DateGet(item));
             builder.AddComponentParameter(69, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this,
-                (Func<DateTime?, System.Threading.Tasks.Task>)(v => OnBulkSetDate(col, item, v))));
+                v => OnBulkSetDate(col, item, v)));
             builder.AddComponentParameter(70, "ShowJapaneseToggle", false);
             builder.AddComponentParameter(71, "Width", "100%");
             builder.AddComponentParameter(72, "Height", "30px");
@@ -341,7 +341,7 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
             builder.OpenComponent<NsTextBox>(73);
             builder.AddComponentParameter(74, "Value", col.Get(item));
             builder.AddComponentParameter(75, "ValueChanged", EventCallback.Factory.Create<string>(this,
-                (Func<string, System.Threading.Tasks.Task>)(v => OnBulkSetText(col, item, v ?? string.Empty))));
+                v => OnBulkSetText(col, item, v ?? string.Empty)));
             builder.AddComponentParameter(76, "Width", "100%");
             builder.AddComponentParameter(77, "MaxLength", col.MaxLength ?? DefaultMaxLength);
             builder.AddComponentParameter(78, "LengthMode", col.LengthMode);
@@ -358,7 +358,7 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
             builder.OpenComponent<NsDropDown<int>>(82);
             builder.AddComponentParameter(83, "Value", col.IntGet(item));
             builder.AddComponentParameter(84, "ValueChanged", EventCallback.Factory.Create<int>(this,
-                (Func<int, System.Threading.Tasks.Task>)(v => OnBulkSetInt(col, item, v))));
+                v => OnBulkSetInt(col, item, v)));
             builder.AddComponentParameter(85, "Items", opts.Select(o => o.Value).ToList());
             // Labels are looked up from the options captured for this render. A value with no
             // matching option shows an empty label.
@@ -377,7 +377,7 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
             builder.OpenComponent<NsNumber>(92);
             builder.AddComponentParameter(93, "Value", (decimal?)col.IntGet(item));
             builder.AddComponentParameter(94, "ValueChanged", EventCallback.Factory.Create<decimal?>(this,
-                (Func<decimal?, System.Threading.Tasks.Task>)(v => OnBulkSetInt(col, item, (int)v.GetValueOrDefault()))));
+                v => OnBulkSetInt(col, item, (int)v.GetValueOrDefault())));
             builder.AddComponentParameter(95, "Width", "100%");
             builder.AddComponentParameter(96, "DecimalPlaces", (int?)0);
             builder.AddComponentParameter(97, "MinValue", (decimal?)0m);
@@ -395,7 +395,7 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
             // guarantees EditBuffer is non-null before any inline branch is reached.
             builder.AddComponentParameter(102, "Value", col.Get(EditBuffer!) ?? string.Empty);
             builder.AddComponentParameter(103, "ValueChanged", EventCallback.Factory.Create<string>(this,
-                (Action<string>)(v => col.Set(EditBuffer!, v ?? string.Empty))));
+                v => col.Set(EditBuffer!, v ?? string.Empty)));
             builder.AddComponentParameter(104, "Items", col.SelectItemsProvider());
             builder.AddComponentParameter(105, "ToLabel", col.SelectToLabel ?? SameLabel);
             builder.AddComponentParameter(106, "SearchAliases", col.SelectKeyShortcuts);
@@ -414,7 +414,7 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
             builder.OpenComponent<NsDropDown<string>>(113);
             builder.AddComponentParameter(114, "Value", col.Get(EditBuffer!) ?? string.Empty);
             builder.AddComponentParameter(115, "ValueChanged", EventCallback.Factory.Create<string>(this,
-                (Action<string>)(v => col.Set(EditBuffer!, v ?? string.Empty))));
+                v => col.Set(EditBuffer!, v ?? string.Empty)));
             builder.AddComponentParameter(116, "Items", col.SelectItemsProvider());
             builder.AddComponentParameter(117, "ToLabel", col.SelectToLabel ?? SameLabel);
             builder.AddComponentParameter(118, "KeyShortcuts", col.SelectKeyShortcuts);
@@ -432,7 +432,7 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
             builder.OpenComponent<NsTextBox>(124);
             builder.AddComponentParameter(125, "Value", col.Get(EditBuffer!));
             builder.AddComponentParameter(126, "ValueChanged", EventCallback.Factory.Create<string>(this,
-                (Action<string>)(v => col.Set(EditBuffer!, v ?? string.Empty))));
+                v => col.Set(EditBuffer!, v ?? string.Empty)));
             builder.AddComponentParameter(127, "Width", "100%");
             builder.AddComponentParameter(128, "MaxLength", col.MaxLength ?? DefaultMaxLength);
             builder.AddComponentParameter(129, "LengthMode", col.LengthMode);
@@ -449,7 +449,7 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
             builder.OpenComponent<NsDropDown<int>>(133);
             builder.AddComponentParameter(134, "Value", col.IntGet(EditBuffer!));
             builder.AddComponentParameter(135, "ValueChanged", EventCallback.Factory.Create<int>(this,
-                (Action<int>)(v => col.IntSet(EditBuffer!, v))));
+                v => col.IntSet(EditBuffer!, v)));
             builder.AddComponentParameter(136, "Items", editOpts.Select(o => o.Value).ToList());
             builder.AddComponentParameter(137, "ToLabel", new Func<int, string>(v => editOpts.FirstOrDefault(o => o.Value == v)?.Label ?? string.Empty));
             builder.AddComponentParameter(138, "Tooltip", EditTooltipOf(col, item));
@@ -466,7 +466,7 @@ public class NsSpreadDataGrid<TRow> : ComponentBase, INsGridColumnSink<TRow>, IA
             builder.OpenComponent<NsNumber>(143);
             builder.AddComponentParameter(144, "Value", (decimal?)col.IntGet(EditBuffer!));
             builder.AddComponentParameter(145, "ValueChanged", EventCallback.Factory.Create<decimal?>(this,
-                (Action<decimal?>)(v => col.IntSet(EditBuffer!, (int)v.GetValueOrDefault()))));
+                v => col.IntSet(EditBuffer!, (int)v.GetValueOrDefault())));
             builder.AddComponentParameter(146, "Width", "100%");
             builder.AddComponentParameter(147, "DecimalPlaces", (int?)0);
             builder.AddComponentParameter(148, "MinValue", (decimal?)0m);

@@ -516,9 +516,9 @@ public class ImportMappingDialog : ComponentBase
             builder.AddComponentParameter(34, "HeadMode", _headMode);
             builder.AddComponentParameter(35, "KeyFieldIds", KeyFieldIds);
             builder.AddComponentParameter(36, "ExistingKeys", ExistingKeys);
-            builder.AddComponentParameter(37, "ExcludedRows", (IReadOnlySet<int>)_excludedRows);
+            builder.AddComponentParameter(37, "ExcludedRows", _excludedRows);
             builder.AddComponentParameter(38, "NameColumnWidthRem", _mappingNameColumnWidthRem);
-            builder.AddComponentParameter(39, "DataColumnWidthsRem", (IReadOnlyDictionary<int, double>)_mappingDataColumnWidthsRem);
+            builder.AddComponentParameter(39, "DataColumnWidthsRem", _mappingDataColumnWidthsRem);
             builder.AddComponentParameter(40, "OnNameColumnWidthChanged",
                 EventCallback.Factory.Create<double>(this, HandleNameColumnWidthChanged));
             builder.AddComponentParameter(41, "OnDataColumnWidthChanged",
@@ -560,8 +560,8 @@ public class ImportMappingDialog : ComponentBase
             builder.AddComponentParameter(62, "Choices", _choices);
             builder.AddComponentParameter(63, "LoadKubunOptions",
                 new Func<ImportMasterField, Task<IReadOnlyList<CodeMasterOptionDto>>>(LoadKubunOptionsAsync));
-            builder.AddComponentParameter(64, "PreviewColumns", (IReadOnlyList<ImportPreviewColumn>)FlatPreviewColumns);
-            builder.AddComponentParameter(65, "Errors", (IReadOnlyList<ImportError>)_doneErrors);
+            builder.AddComponentParameter(64, "PreviewColumns", FlatPreviewColumns);
+            builder.AddComponentParameter(65, "Errors", _doneErrors);
             builder.AddComponentParameter(66, "ExcludedRows", _excludedRows);
             builder.AddComponentParameter(67, "OnClose", EventCallback.Factory.Create(this, HandleCancel));
             builder.AddComponentParameter(68, "OnBack", EventCallback.Factory.Create(this, HandleDoneBack));

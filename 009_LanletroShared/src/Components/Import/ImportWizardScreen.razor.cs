@@ -254,7 +254,7 @@ public class ImportWizardScreen : ComponentBase
             builder.AddComponentParameter(39, "Value", choice);
             // value is declared inside the loop, so each callback updates its own row.
             builder.AddComponentParameter(40, "ValueChanged", EventCallback.Factory.Create<string>(this, v => SetChoice(value, v)));
-            builder.AddComponentParameter(41, "Items", (IEnumerable<string>)KubunCodes);
+            builder.AddComponentParameter(41, "Items", KubunCodes);
             builder.AddComponentParameter(42, "ToLabel", (Func<string, string>)KubunLabel);
             builder.AddComponentParameter(43, "Clearable", true);
             builder.AddComponentParameter(44, "FullWidth", true);

@@ -28,12 +28,12 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents.CrossDomainFrame
             // dot-rail popovers overflow.
             __builder.AddAttribute(1, "class", "jgycd-menu " + (Collapsed ? "collapsed" : ""));
             __builder.OpenComponent<MudBlazor.MudTooltip>(2);
-            __builder.AddComponentParameter(3, "Text", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
-                Collapsed ? "メニューを開く" : "メニューを閉じる")));
-            __builder.AddComponentParameter(4, "Placement", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Placement>(
-                Placement.Start)));
-            __builder.AddComponentParameter(5, "Inline", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(
-                false)));
+            __builder.AddComponentParameter(3, "Text", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
+                Collapsed ? "メニューを開く" : "メニューを閉じる"));
+            __builder.AddComponentParameter(4, "Placement", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Placement>(
+                Placement.Start));
+            __builder.AddComponentParameter(5, "Inline", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(
+                false));
             __builder.AddAttribute(6, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
                 __builder2.OpenElement(7, "div");
                 __builder2.AddAttribute(8, "class", "jgycd-menu-toggle");
@@ -42,12 +42,12 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents.CrossDomainFrame
                 __builder2.AddAttribute(9, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this,
                     OnToggle));
                 __builder2.OpenComponent<Lanletro.Shared.Components.Icon.NsIcon>(10);
-                __builder2.AddComponentParameter(11, "IconKey", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Lanletro.Shared.Enums.IconKey>(
-                    Collapsed ? IconKey.ChevronRight : IconKey.ChevronLeft)));
-                __builder2.AddComponentParameter(12, "Color", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
-                    "#416DBF")));
-                __builder2.AddComponentParameter(13, "Size", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
-                    NsRem.FromPx(18))));
+                __builder2.AddComponentParameter(11, "IconKey", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Lanletro.Shared.Enums.IconKey>(
+                    Collapsed ? IconKey.ChevronRight : IconKey.ChevronLeft));
+                __builder2.AddComponentParameter(12, "Color", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
+                    "#416DBF"));
+                __builder2.AddComponentParameter(13, "Size", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
+                    NsRem.FromPx(18)));
                 __builder2.CloseComponent();
                 __builder2.CloseElement();
             }
@@ -97,15 +97,15 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents.CrossDomainFrame
                     foreach (var item in grp)
                     {
                         __builder.OpenComponent<Lanletro.Shared.Components.Menu.NsMenuItem>(26);
-                        __builder.AddComponentParameter(27, "Item", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Lanletro.Shared.Models.MenuItem>(
-                            item)));
-                        __builder.AddComponentParameter(28, "IsActive", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(
-                            IsActiveMenuItem(item))));
+                        __builder.AddComponentParameter(27, "Item", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Lanletro.Shared.Models.MenuItem>(
+                            item));
+                        __builder.AddComponentParameter(28, "IsActive", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(
+                            IsActiveMenuItem(item)));
                         // Each entry reports its own captured item through OnMenuItemClick. The
                         // click callback stays wired even while disabled, so blocking clicks
                         // depends entirely on the pointer-events CSS.
-                        __builder.AddComponentParameter(29, "OnClickOverride", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Lanletro.Shared.Models.MenuItem>>(
-                            Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Lanletro.Shared.Models.MenuItem>(this, () => OnMenuItemClick.InvokeAsync(item)))));
+                        __builder.AddComponentParameter(29, "OnClickOverride", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Lanletro.Shared.Models.MenuItem>>(
+                            Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Lanletro.Shared.Models.MenuItem>(this, () => OnMenuItemClick.InvokeAsync(item))));
                         __builder.CloseComponent();
                     }
                 }
@@ -118,12 +118,12 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents.CrossDomainFrame
                     foreach (var sec in GallenoOfficeDetailForm.Sections)
                     {
                         __builder.OpenComponent<MudBlazor.MudTooltip>(30);
-                        __builder.AddComponentParameter(31, "Text", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
-                            sec.FullLabel)));
-                        __builder.AddComponentParameter(32, "Placement", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Placement>(
-                            Placement.Right)));
-                        __builder.AddComponentParameter(33, "Inline", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(
-                            false)));
+                        __builder.AddComponentParameter(31, "Text", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
+                            sec.FullLabel));
+                        __builder.AddComponentParameter(32, "Placement", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Placement>(
+                            Placement.Right));
+                        __builder.AddComponentParameter(33, "Inline", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(
+                            false));
                         __builder.AddAttribute(34, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
                             __builder2.OpenElement(35, "button");
                             __builder2.AddAttribute(36, "type", "button");
@@ -146,15 +146,15 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents.CrossDomainFrame
                 __builder.AddAttribute(42, "class", "jgycd-menuitems " + (
                     MenuItemsDisabled ? "disabled" : ""));
                 __builder.OpenComponent<Lanletro.Shared.Components.Menu.NsMenuCategoryDotRail>(43);
-                __builder.AddComponentParameter(44, "MenuItems", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.IEnumerable<Lanletro.Shared.Models.MenuItem>>(
-                    MenuItems)));
+                __builder.AddComponentParameter(44, "MenuItems", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.IEnumerable<Lanletro.Shared.Models.MenuItem>>(
+                    MenuItems));
                 // The rail gets the raw ActiveMenuId and decides the active entry itself. It does
                 // not go through IsActiveMenuItem.
-                __builder.AddComponentParameter(45, "ActiveMenuId", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
-                    ActiveMenuId)));
+                __builder.AddComponentParameter(45, "ActiveMenuId", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
+                    ActiveMenuId));
                 // The callback is forwarded directly, and the rail supplies the clicked item.
-                __builder.AddComponentParameter(46, "OnMenuItemClick", (object)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Lanletro.Shared.Models.MenuItem>>(
-                    Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Lanletro.Shared.Models.MenuItem>(this, OnMenuItemClick))));
+                __builder.AddComponentParameter(46, "OnMenuItemClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Lanletro.Shared.Models.MenuItem>>(
+                    Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Lanletro.Shared.Models.MenuItem>(this, OnMenuItemClick)));
                 __builder.CloseComponent();
                 __builder.CloseElement();
             }

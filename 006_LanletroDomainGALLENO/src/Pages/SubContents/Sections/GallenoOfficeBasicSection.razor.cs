@@ -347,7 +347,7 @@ public class GallenoOfficeBasicSection : ComponentBase
         builder.AddAttribute(88, "ChildContent", (RenderFragment)(b2 =>
         {
             b2.OpenComponent<NsDropDown<string>>(89);
-            b2.AddComponentParameter(90, "Items", (IEnumerable<string>)Opts.BizTypeCodes);
+            b2.AddComponentParameter(90, "Items", Opts.BizTypeCodes);
             b2.AddComponentParameter(91, "ToLabel", Opts.BizTypeLabel);
             b2.AddComponentParameter(92, "Width", "8rem");
             b2.AddComponentParameter(93, "Clearable", true);
@@ -456,7 +456,7 @@ public class GallenoOfficeBasicSection : ComponentBase
             b2.AddAttribute(152, "data-ns-field", "Prefecture");
             b2.AddAttribute(153, "style", "display:contents");
             b2.OpenComponent<NsDropDown<string>>(154);
-            b2.AddComponentParameter(155, "Items", (IEnumerable<string>)Opts.PrefCodes);
+            b2.AddComponentParameter(155, "Items", Opts.PrefCodes);
             b2.AddComponentParameter(156, "ToLabel", Opts.PrefLabel);
             b2.AddComponentParameter(157, "Width", "10rem");
             b2.AddComponentParameter(158, "Clearable", true);
@@ -773,7 +773,7 @@ public class GallenoOfficeBasicSection : ComponentBase
             b2.CloseComponent();
             b2.CloseElement();
             b2.OpenComponent<NsDropDown<string>>(348);
-            b2.AddComponentParameter(349, "Items", (IEnumerable<string>)Opts.PrefCodes);
+            b2.AddComponentParameter(349, "Items", Opts.PrefCodes);
             b2.AddComponentParameter(350, "ToLabel", Opts.PrefLabel);
             b2.AddComponentParameter(351, "Width", "10rem");
             b2.AddComponentParameter(352, "Clearable", true);
@@ -1003,7 +1003,7 @@ public class GallenoOfficeBasicSection : ComponentBase
             b2.OpenComponent<NsDropDown<string>>(489);
             // The keys of MonthOpts are the items, and each label is the key plus 月, so a key "3"
             // shows as 3月. The dictionary's values are not used here.
-            b2.AddComponentParameter(490, "Items", (IEnumerable<string>)Opts.MonthOpts.Keys);
+            b2.AddComponentParameter(490, "Items", Opts.MonthOpts.Keys);
             b2.AddComponentParameter(491, "ToLabel", (Func<string, string>)(c => c + "月"));
             b2.AddComponentParameter(492, "Width", "8rem");
             b2.AddComponentParameter(493, "Value", Work.Basic.決算月);
@@ -1098,7 +1098,7 @@ public class GallenoOfficeBasicSection : ComponentBase
         builder.AddAttribute(551, "ChildContent", (RenderFragment)(b2 =>
         {
             b2.OpenComponent<NsDropDown<string>>(552);
-            b2.AddComponentParameter(553, "Items", (IEnumerable<string>)Opts.DeptUseCodes);
+            b2.AddComponentParameter(553, "Items", Opts.DeptUseCodes);
             b2.AddComponentParameter(554, "ToLabel", Opts.DeptUseLabel);
             b2.AddComponentParameter(555, "Width", "10rem");
             // Department use is stored in Work.Setting, while every other field in this section is

@@ -78,7 +78,7 @@ public class GallenoOfficePayrollSection : ComponentBase
 		builder.AddAttribute(5, "ChildContent", (RenderFragment)(row =>
 		{
 			row.OpenComponent<NsDropDown<string>>(0);
-			row.AddComponentParameter(1, "Items", (IEnumerable<string>)Opts.KyCalcCodes);
+			row.AddComponentParameter(1, "Items", Opts.KyCalcCodes);
 			row.AddComponentParameter(2, "ToLabel", Opts.KyCalcLabel);
 			row.AddComponentParameter(3, "Width", "10rem");
 			row.AddComponentParameter(4, "Value", Work.Setting.給与計算有無);
@@ -102,7 +102,7 @@ public class GallenoOfficePayrollSection : ComponentBase
 			builder.AddAttribute(11, "ChildContent", (RenderFragment)(row =>
 			{
 				row.OpenComponent<NsDropDown<string>>(0);
-				row.AddComponentParameter(1, "Items", (IEnumerable<string>)Opts.PayInputCodes);
+				row.AddComponentParameter(1, "Items", Opts.PayInputCodes);
 				row.AddComponentParameter(2, "ToLabel", Opts.PayInputLabel);
 				row.AddComponentParameter(3, "Width", "20em");
 				// Clearable means 賃金入力方法区分 can be set back to an empty value.
@@ -193,7 +193,7 @@ public class GallenoOfficePayrollSection : ComponentBase
 		builder.AddAttribute(29, "ChildContent", (RenderFragment)(row =>
 		{
 			row.OpenComponent<NsDropDown<string>>(0);
-			row.AddComponentParameter(1, "Items", (IEnumerable<string>)Opts.NenchoCodes);
+			row.AddComponentParameter(1, "Items", Opts.NenchoCodes);
 			row.AddComponentParameter(2, "ToLabel", Opts.NenchoLabel);
 			row.AddComponentParameter(3, "Width", "10rem");
 			row.AddComponentParameter(4, "Value", Work.Setting.所得税_年末調整有無);
@@ -212,7 +212,7 @@ public class GallenoOfficePayrollSection : ComponentBase
 		builder.AddAttribute(35, "ChildContent", (RenderFragment)(row =>
 		{
 			row.OpenComponent<NsDropDown<string>>(0);
-			row.AddComponentParameter(1, "Items", (IEnumerable<string>)Opts.IncomeTaxCodes);
+			row.AddComponentParameter(1, "Items", Opts.IncomeTaxCodes);
 			row.AddComponentParameter(2, "ToLabel", Opts.IncomeTaxLabel);
 			row.AddComponentParameter(3, "Width", "14rem");
 			row.AddComponentParameter(4, "Value", Work.Setting.所得税_計算区分);
