@@ -16,7 +16,7 @@ public static class HubReconnectSchedule
     /// Attempts 1 to 5 wait 5, 10, 20, 40 and 60 seconds; later attempts wait 60. Attempts below 1
     /// count as 1.
     /// </summary>
-    public static TimeSpan SupervisorDelay(int attempt) { if (attempt < 1) attempt = 1; if (attempt > 5) return TimeSpan.FromSeconds(60); return TimeSpan.FromSeconds(Math.Min(5 * (1 << (attempt - 1)), SupervisorDelayCapSeconds)); }
+    public static TimeSpan SupervisorDelay(int attempt) { if (attempt < 1) attempt = 1; if (attempt > 5) return TimeSpan.FromSeconds(SupervisorDelayCapSeconds); return TimeSpan.FromSeconds(Math.Min(5 * (1 << (attempt - 1)), SupervisorDelayCapSeconds)); }
 }
 
 public sealed class HubReconnectSupervisor : IAsyncDisposable

@@ -68,7 +68,7 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
         ApplyMatsubiRoho();
         // Bank accounts only matter when the premium payment type is "1". Passing true drops a
         // bank selection that the new union does not offer.
-        if (_pay == "1") await LoadJimuBanksAsync(true);
+        if (_pay == PayTransfer) await LoadJimuBanksAsync(true);
     }
 
     /// <summary>
@@ -230,7 +230,7 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
 
         // 事務組合同期情報は管理者のみ
         if (IsAdmin) await LoadJimuRohoAsync();
-        if (IsAdmin && _pay == "1") await LoadJimuBanksAsync(false);
+        if (IsAdmin && _pay == PayTransfer) await LoadJimuBanksAsync(false);
 
         _loading = false;
         // The snapshot is taken after all loading and canonicalizing. Values normalized on load

@@ -177,10 +177,10 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
     /// codes start empty; a changed default also changes what counts as unmodified once the
     /// baseline is taken.
     /// </summary>
-    private string _seiritsu = "1";
-    private string _tekiyo = "1";
-    private string _calc = "1";
-    private string _jigyobaSeq = "0";
+    private string _seiritsu = SeiritsuIndividual;
+    private string _tekiyo = TekiyoBoth;
+    private string _calc = RouhoCodes.CalcWageTotal;
+    private string _jigyobaSeq = HonshaKey;
     private string _no1 = "";
     private string _no2 = "";
     private string _no3 = "";

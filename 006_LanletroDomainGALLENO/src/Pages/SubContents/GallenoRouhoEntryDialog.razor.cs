@@ -98,7 +98,7 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
         RebuildJigyobaOptions();
         // The first rebuild fills _jigyobaMap so the loaded SEQ can be checked against it. A SEQ
         // that is missing, or a null Item, falls back to the 本社 row, or to "0" when there is none.
-        _jigyobaSeq = ResolveInitialJigyobaSeq(Item?.事業場SEQ.ToString() ?? "0");
+        _jigyobaSeq = ResolveInitialJigyobaSeq(Item?.事業場SEQ.ToString() ?? HonshaKey);
         // The second rebuild is needed because IsJigyobaOptionListed depends on _jigyobaSeq. A
         // 削除予定 row that is the loaded selection only joins the option order once _jigyobaSeq holds
         // its key.
@@ -137,7 +137,7 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
     private string ResolveInitialJigyobaSeq(string? seq)
     {
         if (!_jigyobaMap.ContainsKey(seq ?? ""))
-            return FindHonshaLocationSeq()?.ToString() ?? "0";
+            return FindHonshaLocationSeq()?.ToString() ?? HonshaKey;
         return seq!;
     }
 
@@ -146,9 +146,9 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
         _honshaSynthetic = FindHonshaLocationSeq() is null;
         // With no 本社 row, a synthetic "0" option is seeded first, so 本社 is always selectable.
         _jigyobaMap = _honshaSynthetic
-            ? new Dictionary<string, string> { { "0", HonshaSyntheticLabel } }
+            ? new Dictionary<string, string> { { HonshaKey, HonshaSyntheticLabel } }
             : new Dictionary<string, string>();
-        _jigyobaCodes = _honshaSynthetic ? ["0"] : new List<string>();
+        _jigyobaCodes = _honshaSynthetic ? [HonshaKey] : new List<string>();
         foreach (var row in LocationDisplayOrder.Arrange(
                      _existingLocations, ProvisionalLocations, ExistingLocationEdits))
         {
@@ -301,11 +301,11 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
     /// Whether key "0" in the 事業場 selector is a loaded row rather than the synthetic
     /// 本社 fallback.
     /// </summary>
-    private bool KeyZeroIsRealRow => !_honshaSynthetic && _jigyobaMap.ContainsKey("0");
+    private bool KeyZeroIsRealRow => !_honshaSynthetic && _jigyobaMap.ContainsKey(HonshaKey);
 
     private string ResolveJigyobaName(string? seq)
     {
-        if (seq == "0" && !KeyZeroIsRealRow)
+        if (seq == HonshaKey && !KeyZeroIsRealRow)
             return 事業所名称 ?? "";
         // Labels are "code name", so the name is the text after the first space once " (仮登録)" is
         // removed. Example: "01 工場 (仮登録)" gives "工場". A label with no space is returned whole.
@@ -323,7 +323,7 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
     {
         // Key "0" maps to "00" only while it is the synthetic option. A real row with SEQ 0 is
         // read from its label like any other row.
-        if (seq == "0" && !KeyZeroIsRealRow)
+        if (seq == HonshaKey && !KeyZeroIsRealRow)
             return HonshaCode; // 本社
         var label = Label(_jigyobaMap, seq);
         var i = label.IndexOf(' ');

@@ -21,7 +21,7 @@ public static class JobPostValidation
     public static string CanonicalizeCode(string? code) => JobPostCode.FromInput(code).Value ?? "";
 
     /// <summary>値域エラーの文言（例: 「職位コードは01～99」）。</summary>
-    public static string CodeRangeMessage => MsgText.NumberRangeZeroPadded("職位コード", CodeMinValue, CodeMaxValue, 2);
+    public static string CodeRangeMessage => MsgText.NumberRangeZeroPadded("職位コード", CodeMinValue, CodeMaxValue, CodeMaxLength);
 
     /// <summary>
     /// enforceRange のときは正規化後の値が 1〜99 であること、それ以外は長さと文字種だけを見る。

@@ -19,10 +19,7 @@ public static class LocalGovOrgValidation
     public const int CollAgentNoMaxByteLength = 15;
 
     public static readonly string CodeRequiredMessage = NsValidationMessages.Required;
-    /// <summary>
-    /// The 5 here must stay equal to CodeLength if either one changes.
-    /// </summary>
-    public static string CodeLengthMessage => DigitsExact("市区町村コード", 5);
+    public static string CodeLengthMessage => DigitsExact("市区町村コード", CodeLength);
     public static string CodeNotNumericMessage => CharKind("市区町村コード", InputCharKind.HankakuDigits);
     public static readonly string CodeDuplicateMessage = AlreadyExists("市区町村コード");
     public static string CollAgentNoTooLongMessage => ByteLen("徴収義務者番号", CollAgentNoMaxByteLength, TextLengthCharKind.HalfAndFull);

@@ -373,8 +373,8 @@ public static class OfficeValidation
     {
         "所得税_税務署コード" => Msgs(DigitsOnly("所得税_税務署コード", value), ByteLimit(fieldId, value, 5)),
         "有給_付与日数_区分" => [],
-        "有給_付与月_初年度" => Msgs(DigitsOnly("有給_付与月_初年度", value), ByteLimit(fieldId, value, 2)),
-        "有給_付与月_開始月_事業所単位" => Msgs(DigitsOnly("有給_付与月_開始月_事業所単位", value), ByteLimit(fieldId, value, 2)),
+        "有給_付与月_初年度" => Msgs(DigitsOnly("有給_付与月_初年度", value), ByteLimit(fieldId, value, PaidGrantMonthDigits)),
+        "有給_付与月_開始月_事業所単位" => Msgs(DigitsOnly("有給_付与月_開始月_事業所単位", value), ByteLimit(fieldId, value, PaidGrantMonthDigits)),
         "社保_健保_切上額" => Msgs(IntegerFormat(value), ValidateRoundUpSenImport(RoundUpSenKenpoLabel, value)),
         "社保_厚年_切上額" => Msgs(IntegerFormat(value), ValidateRoundUpSenImport(RoundUpSenKonenLabel, value)),
         "有給_付与日数_初年度" => Msgs(DecimalFormat(value)),

@@ -138,7 +138,7 @@ public static class RouhoEntryValidation
     /// </summary>
     public static string CodeDigitsMessage => MsgText.CharKind("労働保険コード", InputCharKind.HankakuDigits);
 
-    public static string CodeRangeMessage => MsgText.NumberRangeZeroPadded("労働保険コード", CodeMinValue, CodeMaxValue, 2);
+    public static string CodeRangeMessage => MsgText.NumberRangeZeroPadded("労働保険コード", CodeMinValue, CodeMaxValue, CodeMaxLength);
 
     public const string KantokuLabel = "管轄監督署コード";
     public const string AnteijoLabel = "管轄安定所コード";

@@ -20,7 +20,7 @@ public static class QualificationValidation {
     public static string CanonicalizeCode(string? code) => QualificationCode.FromInput(code).Value ?? "";
 
     /// <summary>値域エラーの文言（例: 「資格コードは1～999」）。</summary>
-    public static string CodeRangeMessage => MsgText.NumberRangeZeroPadded("資格コード", CodeMinValue, CodeMaxValue, 3);
+    public static string CodeRangeMessage => MsgText.NumberRangeZeroPadded("資格コード", CodeMinValue, CodeMaxValue, CodeMaxLength);
 
     /// <summary>
     /// Grid input checks length and characters only; import passes enforceRange, which instead
