@@ -311,8 +311,7 @@ public partial class GallenoRouhoEntryDialog : ComponentBase, IDirtyAware, IDisp
         // removed. Example: "01 工場 (仮登録)" gives "工場". A label with no space is returned whole.
         var raw = Label(_jigyobaMap, seq).Replace(" (仮登録)", "");
         var i = raw.IndexOf(' ');
-        var name = i < 0 ? raw : raw[(i + 1)..];
-        return name;
+        return i < 0 ? raw : raw[(i + 1)..];
     }
 
     /// <summary>

@@ -148,8 +148,7 @@ public class MessageBoxService : IMessageBoxService
         Options.NoButtonText = "いいえ";
         Options.DefaultFocusButton = MessageBoxResult.Yes;
 
-        var result = await Show(Options);
-        return result;
+        return await Show(Options);
     }
 
     public async Task<MessageBoxResult> ConfirmYesNoCancel(string message, string title = "確認", MessageBoxOptions? Options = null)
@@ -166,8 +165,7 @@ public class MessageBoxService : IMessageBoxService
         Options.CancelButtonText = "キャンセル";
         Options.DefaultFocusButton = MessageBoxResult.Yes;
 
-        var result = await Show(Options);
-        return result;
+        return await Show(Options);
     }
 
     public async Task<MessageBoxResult> ShowCustom(MessageBoxOptions options)
