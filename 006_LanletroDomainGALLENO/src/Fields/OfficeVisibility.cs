@@ -109,7 +109,7 @@ public static class OfficeVisibility
                 {
                     new VisibilityRetainedField(F.健保_最終番号,
                         "wire が非 nullable な int なので null を送るとサーバの逆シリアライズが 400 になる。"
-                        + "nullable 化には API 側の対応が要る (Dev_Lumina#1937 の 7 項目に含まれていない)。"),
+                        + "nullable 化には API 側の対応が要る。"),
                 }),
             new(nameof(IsKenpoKyokai), IsKenpoKyokai, new[] { F.健保_協会支部コード }, new[] { F.健保_保険者区分 }),
             new(nameof(IsKenpoKyokaiKei), IsKenpoKyokaiKei, new[] { F.社保_健保_介護保険料調整方法 }, new[] { F.健保_保険者区分 }),

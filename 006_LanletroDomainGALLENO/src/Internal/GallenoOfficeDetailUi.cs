@@ -3,7 +3,7 @@ namespace Lanletro.Domain.GALLENO.Internal {
 internal static class GallenoOfficeDetailUi
 {
     /// <summary>行追加 + ボタン幅。事業所詳細画面と子セクションの見出し装飾帯の
-    /// 幅を揃えるための定数 (0040 FU-08)。</summary>
+    /// 幅を揃えるための定数。</summary>
     public const string SectionAddButtonWidth = "5rem";
 }
 }

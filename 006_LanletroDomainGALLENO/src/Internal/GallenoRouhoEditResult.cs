@@ -2,7 +2,7 @@ namespace Lanletro.Domain.GALLENO.Internal;
 
 using Lanletro.Domain.GALLENO.Services.Office;
 
-/// <summary>労保編集パネルの結果（Domain-10-14）。画面の EditContext とは分離する。</summary>
+/// <summary>労保編集パネルの結果。画面の EditContext とは分離する。</summary>
 public sealed class GallenoRouhoEditResult
 {
     /// <summary>

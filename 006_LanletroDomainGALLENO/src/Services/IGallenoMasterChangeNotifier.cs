@@ -1,6 +1,6 @@
 namespace Lanletro.Domain.GALLENO.Services;
 
-/// <summary>0040 DOM M1-95: 管理系マスタ・詳細子の保存/削除を購読側へ通知するサービス。</summary>
+/// <summary>管理系マスタ・詳細子の保存/削除を購読側へ通知するサービス。</summary>
 public interface IGallenoMasterChangeNotifier
 {
     /// <summary>

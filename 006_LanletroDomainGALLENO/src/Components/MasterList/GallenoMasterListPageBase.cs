@@ -17,11 +17,11 @@ using Lanletro.Shared.Services.Snackbar;
 namespace Lanletro.Domain.GALLENO.Components.MasterList;
 
 /// <summary>
-/// サーバテーブル一覧系ページの共通実装 (DOM_PLAN §3.10.3.3 / §3.12.15.2.3)。
+/// サーバテーブル一覧系ページの共通実装。
 ///
-/// 画面モードはツールバー中央の 3 ボタン（編集 / 出力 / CSV入力、§3.10.3.6）に対応する:
+/// 画面モードはツールバー中央の 3 ボタン（編集 / 出力 / CSV入力）に対応する:
 /// <list type="bullet">
-/// <item><description><see cref="GallenoMasterListMode.None"/> — 行編集（一覧直下の編集行、§3.12.15.2.3.2）＋削除。</description></item>
+/// <item><description><see cref="GallenoMasterListMode.None"/> — 行編集（一覧直下の編集行）＋削除。</description></item>
 /// <item><description><see cref="GallenoMasterListMode.Export"/> — 選択実行モード（フッタに「選択結果を出力」）。</description></item>
 /// <item><description><see cref="GallenoMasterListMode.Import"/> — インポート（ボタン押下で <see cref="OpenImportModalAsync"/>）。</description></item>
 /// </list>
@@ -37,7 +37,7 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
 
     protected abstract string MenuId { get; }
     protected abstract string HelpPage { get; }
-    /// <summary>最外 div の id (§3.10.3.4 にならい親要素の id を持つ)。</summary>
+    /// <summary>最外 div の id (親要素の id を持つ)。</summary>
     protected abstract string DomId { get; }
     /// <summary>グリッド基底クラス。選択モード以外では <c>galleno-hide-select</c> を連結して選択チェック列を隠す。</summary>
     protected abstract string GridBaseClass { get; }
@@ -47,7 +47,7 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
     protected abstract string CodeOf(TRow row);
     protected abstract string CodeColumnItemId { get; }
     protected abstract TRow CloneRow(TRow row);
-    /// <summary>局部コード正規化 (§3.12.5.3 L2)。</summary>
+    /// <summary>局部コード正規化。</summary>
     protected abstract void Canonicalize(TRow row);
     /// <summary>編集可能フィールドを <paramref name="from"/> から <paramref name="to"/> へ複写する (巻き戻し用)。</summary>
     protected abstract void CopyEditableFields(TRow from, TRow to);
@@ -69,7 +69,7 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
 
     #region 派生で任意に上書き (任意)
 
-    /// <summary>一覧保存前の横断チェックフック（重複検出、§3.12.5 L3)。保存後一覧を受け取り、
+    /// <summary>一覧保存前の横断チェックフック（重複検出）。保存後一覧を受け取り、
     /// 横断エラーを返す（<see cref="NsListPageBase{TRow}.ValidateRow"/> の一覧版）。既定: エラーなし。</summary>
     protected virtual IReadOnlyList<NsInlineEditError> ValidateListBeforeSave(IReadOnlyList<TRow> prospectiveRows)
         => Array.Empty<NsInlineEditError>();
@@ -138,7 +138,7 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
     /// <summary>有効な事業所名。</summary>
     protected string EffectiveName => Ctx?.OfficeName ?? SelectedGalleno.SelectedGallenoName;
 
-    #region DOM id (§3.10.3.4 = 親要素 id + -xxx)
+    #region DOM id (親要素 id + -xxx)
 
     protected string ListRootId => DomId + "-list-root";
     protected string GridHostId => DomId + "-grid-host";
@@ -154,7 +154,7 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
     protected bool Loading => _loading;
     protected bool Saving => _saving;
     protected bool RowEditing => Grid?.IsEditing ?? false;
-    /// <summary>現在の画面モード（§3.10.3.6 の 3 状態）。</summary>
+    /// <summary>現在の画面モード（3 状態）。</summary>
     protected GallenoMasterListMode Mode => _mode;
     protected override bool IsSelectMode => _mode == GallenoMasterListMode.Export;
     /// <summary>行編集可能か（通常モードのみ）。</summary>
@@ -189,7 +189,7 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
 
     #endregion
 
-    #region ナビゲーションカーソル（キーボード操作付表示、DOM_PLAN 3.12.15.2.3.3 拡張）
+    #region ナビゲーションカーソル（キーボード操作付表示）
 
     protected override IEnumerable<TRow> CursorRows => DisplayRows;
 
@@ -357,7 +357,7 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
 
     #endregion
 
-    #region モード操作 (出力=Export / インポート=Import、§3.10.3.6)
+    #region モード操作 (出力=Export / インポート=Import)
 
     /// <summary>ツールバー中央の 3 ボタンで呼ぶ。行編集中なら編集を先に閉じる（閉じられなければ何もしない）。
     /// 同じモードの再押下で通常モードへ戻す。</summary>
@@ -370,7 +370,7 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
         {
             // Import is not a lasting mode. The modal is awaited and the toolbar then goes back to
             // None.
-            await OpenImportModalAsync();   // インポートは押下時に CSV 選択モーダルを開く（§3.12.14.1）
+            await OpenImportModalAsync();   // インポートは押下時に CSV 選択モーダルを開く
             _mode = GallenoMasterListMode.None; // ツールバーは通常に戻す
             return;
         }
@@ -394,7 +394,7 @@ public abstract class GallenoMasterListPageBase<TRow, TSeq>
 
     #endregion
 
-    #region 行キーを介す通知フックの実装（キー操作付表示、DOM_PLAN 3.12.15.2.3.3 拡張）
+    #region 行キーを介す通知フックの実装（キー操作付表示）
 
     /// <summary>グリッドで新規行の編集を開始する（グリッド未描画なら何もしない）。</summary>
     protected Task BeginNewEditAsync() => Grid?.BeginNewEditAsync() ?? Task.CompletedTask;

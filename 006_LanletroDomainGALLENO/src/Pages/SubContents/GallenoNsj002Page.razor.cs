@@ -45,7 +45,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
     private const string ListId    = "spSyoteiMst";
     private NsSpreadDataGrid<SyoteiDto>? _spread;
 
-    // ─── 一括編集用の JS 連携（フェーズ3） ───
+    // ─── 一括編集用の JS 連携 ───
     // JS から保存要求を受けるため、自身を DotNetObjectReference で渡す。
     private DotNetObjectReference<GallenoNsj002Page>? _selfRef;
     private const string BulkSaveSelector = "#nsj002-bulk-save-host button";
@@ -161,7 +161,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
 
     protected override async Task OnListAfterRenderAsync(bool firstRender)
     {
-        // フェーズ3: モードに応じて JS の一括編集初期化/解除を呼ぶ
+        // モードに応じて JS の一括編集初期化/解除を呼ぶ
         if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk && !_bulkNavInited)
         {
             _bulkNavInited = true;
@@ -282,7 +282,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
             // Outside bulk edit the loaded list is filtered; in bulk edit the working copies are
             // shown instead.
             if (_mode != NsListSelectMode.Bulk) return _rows.Where(MatchesFilter);
-            // フェーズ3: 一括編集モードでは _bulkRows を表示する。
+            // 一括編集モードでは _bulkRows を表示する。
             // 編集済(Dirty)行は絞込みに関係なく表示する。
             return _bulkRows.Where(x => IsDirty(x) || MatchesFilter(x));
         }
@@ -350,7 +350,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
 
     private async Task ToggleMode(Lanletro.Shared.Components.Toolbar.NsListSelectMode mode)
     {
-        // フェーズ3: 一括編集モードを離れる時に変更あり(Dirty)なら破棄確認を入れる
+        // 一括編集モードを離れる時に変更あり(Dirty)なら破棄確認を入れる
         if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk && _mode != mode && HasBulkDirty())
             if (!await MsgBox.ConfirmDiscardChanges()) return;
         // Bulk state is cleared before the mode changes, and it is rebuilt from the current list
@@ -364,7 +364,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
 
     private async Task CancelMode()
     {
-        // フェーズ3: 一括編集モードの取消でも変更ありなら破棄確認を入れる
+        // 一括編集モードの取消でも変更ありなら破棄確認を入れる
         if (_mode == Lanletro.Shared.Components.Toolbar.NsListSelectMode.Bulk && HasBulkDirty()
             && !await MsgBox.ConfirmDiscardChanges()) return;
         _mode = Lanletro.Shared.Components.Toolbar.NsListSelectMode.None;
@@ -389,7 +389,7 @@ public class GallenoNsj002Page : NsListPageBase<SyoteiDto>
     /// <summary>事業所切替時にモードを解除する。</summary>
     private void ResetMode() { _mode = Lanletro.Shared.Components.Toolbar.NsListSelectMode.None; _selectedItems = new(); ResetBulk(); }
 
-    // フェーズ3: 一括編集モードの開始/終了/Dirty 判定/保存
+    // 一括編集モードの開始/終了/Dirty 判定/保存
 
     /// <summary>一括編集モード開始。_rows の複製を _bulkRows に、元値を _bulkOrig に保持する。</summary>
     private void EnterBulk()

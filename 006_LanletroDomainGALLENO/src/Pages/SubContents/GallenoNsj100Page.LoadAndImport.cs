@@ -193,7 +193,7 @@ public partial class GallenoNsj100Page : ComponentBase, IAsyncDisposable
                 Exception? interruption = null;
                 var sent = 0;
 
-                // CHG_IMPORT_PROGRESS_BAR_V2_20260706 Phase2：分割送信。
+                // CHG_IMPORT_PROGRESS_BAR_V2_20260706：分割送信。
                 await ShowImportProgress(0, rows.Count);
                 try
                 {

@@ -1667,7 +1667,7 @@ public partial class GallenoOfficeDetailForm : ComponentBase, IAsyncDisposable
         __builder.AddMarkupContent(293, "\r\n\r\n");
         __builder.AddMarkupContent(294, @"<style>
     /* 上部ツールバー右側アクション (事業所権限設定/複写/印刷) のレスポンシブ折りたたみ。
-       インポート/エクスポートも元はここに並んでいたが Dev_Lumina#1805 で非表示にした (閾値は据え置き ——
+       インポート/エクスポートも元はここに並んでいたが非表示にした (閾値は据え置き ——
        クエリの基準はボタンの本数ではなく行の幅なので、本数が減っても切替わる窓幅は変わらない)。
        クエリコンテナ = ツールバー行 (.jgyof-toolbar-row)。行の content-box 幅が 44rem を切ったら、右側 NsButton の
        ラベル (.ns-btn-label) を隠してアイコンのみにする (各ボタンはアイコン持ち + CollapsibleLabel のため

@@ -1,6 +1,6 @@
 namespace Lanletro.Domain.GALLENO.Pages.SubContents;
 
-/// <summary>0040 DOM J-1-60: Embedded 子画面が削除等の意図的な遷移の前に
+/// <summary>Embedded 子画面が削除等の意図的な遷移の前に
 /// 離脱確認を求めるための契約。</summary>
 public interface IEmbeddedLeaveGuard
 {

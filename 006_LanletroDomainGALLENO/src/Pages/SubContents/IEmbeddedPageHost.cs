@@ -1,6 +1,6 @@
 namespace Lanletro.Domain.GALLENO.Pages.SubContents;
 
-/// <summary>0040 DOM J-1-60: Embedded 子画面が Embedded ページ全体からの離脱や
+/// <summary>Embedded 子画面が Embedded ページ全体からの離脱や
 /// 親画面の再読込を要求するための親画面インターフェイス。</summary>
 public interface IEmbeddedPageHost
 {

@@ -1,6 +1,6 @@
 namespace Lanletro.Domain.GALLENO.Services.GallenoCopyNotification;
 
-/// <summary>0040-FU-09-10: GALLENO 事業所複写通知 SignalR Hub クライアント契約。</summary>
+/// <summary>GALLENO 事業所複写通知 SignalR Hub クライアント契約。</summary>
 public interface IGallenoCopyHubClient : IAsyncDisposable
 {
     event Action<GallenoCopyStartedEvent>? OnStarted;

@@ -1,6 +1,6 @@
 namespace Lanletro.Domain.GALLENO.Services.GallenoCopyNotification;
 
-/// <summary>0040-FU-09-10: GALLENO 事業所複写通知の進捗保存と Hub 連携を管理する。</summary>
+/// <summary>GALLENO 事業所複写通知の進捗保存と Hub 連携を管理する。</summary>
 public interface IGallenoCopyNotificationCoordinator
 {
     event Action<GallenoCopyStartedEvent>? Started;

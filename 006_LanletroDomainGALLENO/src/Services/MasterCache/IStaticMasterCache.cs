@@ -1,6 +1,6 @@
 namespace Lanletro.Domain.GALLENO.Services.MasterCache;
 
-/// <summary>0040 3-A: 静的マスタ (都道府県・年金事務所・税務署・労災・監督署・安定所)
+/// <summary>静的マスタ (都道府県・年金事務所・税務署・労災・監督署・安定所)
 /// 6 種の一括ロード + メモリキャッシュインターフェイス。</summary>
 public interface IStaticMasterCache
 {

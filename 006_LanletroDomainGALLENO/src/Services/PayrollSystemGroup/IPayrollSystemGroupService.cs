@@ -15,7 +15,7 @@ public interface IPayrollSystemGroupService
     Task<IReadOnlyList<PayrollSystemGroupDto>> GetListAsync(GallenoSeq gallenoSeq);
 
     /// <summary>
-    /// 0040-FU-11-09 締日マスタ一覧を取得する。
+    /// 締日マスタ一覧を取得する。
     /// 新規行の締日候補用に、事業所に登録済みの締日一覧を取得する。
     /// </summary>
     Task<IReadOnlyList<OfficeClosingDay>> GetClosingDaysAsync();

@@ -9,14 +9,14 @@ public interface ISyoteiService
 
     Task<SyoteiSeq> CreateAsync(GallenoSeq gallenoSeq, CreateSyoteiRequest request);
 
-    /// <summary>0040 案 J FU-12 (案 0040-FU-11-25) 新規画面 暗黙保存: 行 + 年度
+    /// <summary>新規画面 暗黙保存: 行 + 年度
     /// 所定労働をまとめて作成する。</summary>
     Task<SyoteiSeq> CreateWithYearsAsync(
         GallenoSeq gallenoSeq,
         CreateSyoteiRequest request,
         IReadOnlyList<SaveSyoteiWorkRequest> years);
 
-    /// <summary>0040 案 J FU-12 (案 0040-FU-11-25) 編集画面 暗黙保存: 行 +
+    /// <summary>編集画面 暗黙保存: 行 +
     /// 年度所定労働をまとめて更新する。</summary>
     Task UpdateWithYearsAsync(
         GallenoSeq gallenoSeq,
@@ -55,7 +55,7 @@ public enum SyoteiField
     WorkMinute
 }
 
-/// <summary>0040-FU-11-30: 基準月オフセット (基準となる月からの相対月)。</summary>
+/// <summary>基準月オフセット (基準となる月からの相対月)。</summary>
 public enum BaseMonthOffset
 {
     /// <summary>

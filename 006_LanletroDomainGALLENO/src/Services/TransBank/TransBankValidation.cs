@@ -57,7 +57,7 @@ public static class TransBankValidation
     public static string CanonicalizeAccountNo(string? s) => Shared.ValueObjects.BankAccountNumber.CanonicalizeInput(s);
 
     /// <summary>
-    /// 取引銀行コードの表記揺れ移行が必要かを判定（issue #378）。保存済み値の前後空白を除いてから比較するため、
+    /// 取引銀行コードの表記揺れ移行が必要かを判定。保存済み値の前後空白を除いてから比較するため、
     /// 前後空白だけが違う値は差異扱いにしない。
     /// </summary>
     /// <param name="storedRaw">保存済みの値。</param>
@@ -69,7 +69,7 @@ public static class TransBankValidation
     /// <summary>
     /// ソート・表示用。数値化できないコードは最後尾（MaxValue）。
     /// 実運用の取引銀行コードは数値形式のためソート安全だが、RegisterService の保護で
-    /// 旧データが文字列のまま残った場合に順序決定性を失わないよう防御する（#253）。
+    /// 旧データが文字列のまま残った場合に順序決定性を失わないよう防御する。
     /// </summary>
     public static int CodeSortKey(string? code) => TryParseCode(code, out var v) ? v : int.MaxValue;
 
@@ -88,7 +88,7 @@ public static class TransBankValidation
     /// <summary>
     /// 未使用かつ最小の取引銀行コードを返す（新規登録時の表示初期値・読み取り専用表示用。
     /// 取引銀行コードは画面で手入力しない固定コードのため導出のみ行う）。未使用なしは null。
-    /// 「使用中」判定は呼び出し側で Deleted = 0 のみ（削除済み行は予約を解放する。issue #278）。
+    /// 「使用中」判定は呼び出し側で Deleted = 0 のみ（削除済み行は予約を解放する）。
     /// </summary>
     public static int? NextAvailableCode(IEnumerable<string> existingCodes)
     {
