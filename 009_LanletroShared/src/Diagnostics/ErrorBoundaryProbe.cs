@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Components;
 namespace Lanletro.Shared.Diagnostics;
 
 /// <summary>
-/// アプリ本体 Razor が組み込んだ ErrorBoundary 試験機（MsgId=3608100606 Task#393）。
+/// アプリ本体 Razor が組み込んだ ErrorBoundary 試験機（MsgId=3608100606）。
 /// Factory 未設定 / 例外 → null。null のとき呼出元は注入しない（既定の ErrorBoundary 確認用）。
 /// </summary>
 public static class ErrorBoundaryProbe

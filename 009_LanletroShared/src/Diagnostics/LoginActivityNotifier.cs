@@ -5,7 +5,7 @@ namespace Lanletro.Shared.Diagnostics;
 
 /// <summary>
 /// 認証成功後にログイン実績 API を叩くアプリケーション層の介入点 (MsgId=3608110133)。
-/// 失敗は logger に通知し、起動処理へ投げ返さない (Task#545 契約)。
+/// 失敗は logger に通知し、起動処理へ投げ返さない。
 /// </summary>
 public sealed class LoginActivityNotifier : ILoginActivityNotifier
 {

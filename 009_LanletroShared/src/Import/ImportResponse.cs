@@ -5,7 +5,7 @@ namespace Lanletro.Shared.Import;
 /// <summary>マスタ一括登録 API の JSON レスポンスを <see cref="MasterImportResult"/> へ変換する共通変換。</summary>
 public static class ImportResponse
 {
-    /// <summary>サーバが返す JSON（camelCase）を読み取り、行単位の失敗（#275）・失敗コード群を含む <see cref="MasterImportResult"/> に射影する。</summary>
+    /// <summary>サーバが返す JSON（camelCase）を読み取り、行単位の失敗・失敗コード群を含む <see cref="MasterImportResult"/> に射影する。</summary>
     public static async Task<MasterImportResult> ReadAsync(HttpContent content)
     {
         // Web defaults apply here, so camelCase JSON names bind to these lowercase properties
@@ -44,7 +44,7 @@ public static class ImportResponse
         /// <summary>失敗行の証跡コード群。後退互換のため省略可。</summary>
         public List<string>? failedCodes { get; set; }
 
-        /// <summary>行単位の失敗内容（#275）。後退互換のため省略可。</summary>
+        /// <summary>行単位の失敗内容。後退互換のため省略可。</summary>
         public List<FailedRowBody>? failedRows { get; set; }
     }
 

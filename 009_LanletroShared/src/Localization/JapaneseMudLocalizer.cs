@@ -4,7 +4,7 @@ using MudBlazor;
 
 namespace Lanletro.Shared.Localization;
 
-/// <summary>MudDataGrid / MudPagination 組み込み文言の日本語化(課題1-1)。
+/// <summary>MudDataGrid / MudPagination 組み込み文言の日本語化。
 /// 未登録キーは原キーをそのまま返す(resourceNotFound)。</summary>
 public sealed class JapaneseMudLocalizer : MudLocalizer
 {

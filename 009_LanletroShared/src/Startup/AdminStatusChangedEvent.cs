@@ -8,7 +8,7 @@ namespace Lanletro.Shared.Startup;
 ///
 /// 購読先 persona 特化 BC にて readmodel_users.is_admin_flag 列を同期するために使用する。
 /// admin grant 自体は Admin context 内 write で完結するが、persona 特化 BC は別スキーマ
-/// のため DB 直接共有不可（= DBA-merge-01 §3.6 B2 適用 s001-app-membership）。
+/// のため DB 直接共有不可。
 /// </summary>
 public sealed record AdminStatusChangedEvent(
     UserId UserId,

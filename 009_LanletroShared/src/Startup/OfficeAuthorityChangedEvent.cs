@@ -18,7 +18,7 @@ namespace Lanletro.Shared.Startup;
 /// そのスナップショットから readmodel row を上書きする UPSERT 形で構築する想定。
 /// 期限付き / 期限切れ tenant_role は readmodel_user_roles へ反映しない。
 ///
-/// 複合イベントを採用する根拠は spec/distill/app-membership/SM-README.md §3.6 DBA-merge-04 参照。
+/// 複合イベントを採用する根拠は spec/distill/app-membership/SM-README.md §3.6 参照。
 /// 購読者側はどのフィールドが変化したかに依存せず、現在の OfficeAuthority をまるごと再構築する実装を取る。
 /// </summary>
 public sealed record OfficeAuthorityChangedEvent(

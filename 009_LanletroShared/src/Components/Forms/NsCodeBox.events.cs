@@ -10,7 +10,7 @@ public partial class NsCodeBox<TCode>
     private bool _seeded = false;
     private bool _touched = false;
 
-    // handoff (AP-008)。Value が前回取り込んだ値 (_seed) と等しい間は _buffer を保持し、
+    // handoff。Value が前回取り込んだ値 (_seed) と等しい間は _buffer を保持し、
     // 異なる値が渡されたときだけ _buffer を Value の文字列で上書きする。
     protected override void OnParametersSet()
     {
@@ -31,7 +31,7 @@ public partial class NsCodeBox<TCode>
     }
 
     // キー入力ごとにドラフトを更新して OnInput を発火するのみ。
-    // 規範形への正規化と Value / ValueChanged の確定は CommitAsync の責任 (AP-004)。
+    // 規範形への正規化と Value / ValueChanged の確定は CommitAsync の責任。
     private async Task OnBufferChanged(string input)
     {
         _buffer = input;
@@ -51,7 +51,7 @@ public partial class NsCodeBox<TCode>
         await OnKeyDown.InvokeAsync(e);
     }
 
-    // 確定 (AP-004)。編集されたドラフトを TCode.FromInput で規範形に正規化して表示し直し、
+    // 確定。編集されたドラフトを TCode.FromInput で規範形に正規化して表示し直し、
     // 値が変わったときだけ Value / ValueChanged に反映する。
     private async Task CommitAsync()
     {

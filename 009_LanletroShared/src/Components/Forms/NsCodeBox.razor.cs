@@ -12,12 +12,12 @@ namespace Lanletro.Shared.Components.Forms;
 ///
 /// 概要:
 /// - 規範正規化済み code 値 ValueObject (TCode : struct, ICanonicalizableCode&lt;TCode&gt;) を箱詰めし、利用側の画面コード下請けを解消する
-/// - 準拠: application-simple-design.md セクション 7.1 共通部品の標準形 (NsXxx 接頭辞) / AP-003
+/// - 準拠: application-simple-design.md セクション 7.1 共通部品の標準形 (NsXxx 接頭辞)
 ///
 /// 主な仕様:
 /// - Value / ValueChanged (TCode / EventCallback&lt;TCode&gt;): コード値 ValueObject と双方向バインド
-/// - ドラフト文字列 _buffer は handoff を「自画面 Value 更新」の一種として扱い (AP-008)、不一致のたびに上書きする
-/// - 確定 (Enter / blur) 時に Value / ValueChanged に反映する (AP-004)
+/// - ドラフト文字列 _buffer は handoff を「自画面 Value 更新」の一種として扱い、不一致のたびに上書きする
+/// - 確定 (Enter / blur) 時に Value / ValueChanged に反映する
 /// - DigitsOnly / InputFilter / ImeMode / LengthMode / MaxLength: NsTextBox へ透過する入力制御と文字数上限
 /// - Tooltip / Highlight / CustomErrorText / CustomErrorTexts / CollapseErrors:
 ///   NsTextBox へ透過する利用側補助
@@ -29,7 +29,7 @@ public partial class NsCodeBox<TCode> : ComponentBase
     //-----------------------------------------------------------------------
     // 画面設計適用要約 (simple-design.md 適用要約記入テンプレート 12 項目 / title.md -003 必須セクション)
     //   1) ValueObject/DTO — Value (TCode : struct, ICanonicalizableCode<TCode>) / ValueChanged (EventCallback<TCode>)。
-    //      ドラフト文字列 _buffer は handoff を「自画面 Value 更新」の一種として扱い (AP-008)、
+    //      ドラフト文字列 _buffer は handoff を「自画面 Value 更新」の一種として扱い、
     //      不一致のたびに上書きする。
     //      画面コードから派生する表示値は利用側責任
     //   2) 状態遷移・イベント — Enter / blur で確定する。
