@@ -364,7 +364,7 @@ public class CmnNsc002Page : NsListPageBase<KenpoUnionDto>
             ImportValueNormalizer.Apply(KenpoUnionImport.Fields, rows);
 
             // マッピングで割り当てた列キーの集合。
-            var existingKeys = args.BindPerTable[ImportTableName].Keys
+            var boundFieldIds = args.BindPerTable[ImportTableName].Keys
                 .ToHashSet(StringComparer.Ordinal);
 
             // Mapping errors and row-validation errors are merged and ordered by source row so the
@@ -373,7 +373,7 @@ public class CmnNsc002Page : NsListPageBase<KenpoUnionDto>
                 .Concat(KenpoUnionImportRowValidation.Validate(
                     rows,
                     args.FileData.DataRowNumbers(),
-                    existingKeys))
+                    boundFieldIds))
                 .OrderBy(e => e.Row)
                 .ToList();
             // Any single error aborts the whole import before the service is called, so a file is
@@ -389,7 +389,7 @@ public class CmnNsc002Page : NsListPageBase<KenpoUnionDto>
             // Duplicates are rejected rather than overwritten, and the column keys bound in the
             // mapping are passed as the protected key set for the service call.
             var result = await Service.ImportAsync(rows, DuplicateHandling.Error,
-                new ProtectedKeys<string>(existingKeys.ToArray()));
+                new ProtectedKeys<string>(boundFieldIds.ToArray()));
             // The list is reloaded before reporting, so rows that did go in are visible even when
             // some rows failed.
             await LoadAsync();

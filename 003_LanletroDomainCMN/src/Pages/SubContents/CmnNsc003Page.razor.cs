@@ -305,13 +305,13 @@ public class CmnNsc003Page : NsListPageBase<KikinOrgDto>
             ImportValueNormalizer.Apply(KikinOrgImport.Fields, rows);
 
             // The comparison is ordinal, so keys that differ only in case count as distinct.
-            var existingKeys = new HashSet<string>(args.BindPerTable["基金団体マスタ"].Keys, StringComparer.Ordinal);
+            var boundFieldIds = new HashSet<string>(args.BindPerTable["基金団体マスタ"].Keys, StringComparer.Ordinal);
 
             // Mapping errors and validator errors are merged and sorted by row, so they read in
             // file order. OrderBy is stable, so for the same row the mapping errors stay ahead of
             // the validator errors.
             var fieldErrors = mapErrors
-                .Concat(ImportRowValidator.Validate(KikinOrgImport.Fields, rows, args.FileData.DataRowNumbers(), existingKeys))
+                .Concat(ImportRowValidator.Validate(KikinOrgImport.Fields, rows, args.FileData.DataRowNumbers(), boundFieldIds))
                 .OrderBy(e => e.Row)
                 .ToList();
 
@@ -325,7 +325,7 @@ public class CmnNsc003Page : NsListPageBase<KikinOrgDto>
                 return;
             }
 
-            var result = await Service.ImportAsync(rows, DuplicateHandling.Overwrite, boundFieldIds: [.. existingKeys]);
+            var result = await Service.ImportAsync(rows, DuplicateHandling.Overwrite, boundFieldIds: [.. boundFieldIds]);
             // The list is reloaded before results are shown, so rows that were imported appear
             // even when some rows failed.
             await LoadAsync();                                              // 一覧を再取得

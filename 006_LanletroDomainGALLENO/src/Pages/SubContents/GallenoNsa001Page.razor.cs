@@ -380,12 +380,12 @@ public partial class GallenoNsa001Page
             // The keys of the table's column binding are passed to the validator and to
             // ImportAsync as the set of field ids the user bound. Fields left unbound stay out of
             // this set, so they are not treated as supplied values.
-            var existingKeys = args.BindPerTable["体系グループ"].Keys.ToHashSet(StringComparer.Ordinal);
+            var boundFieldIds = args.BindPerTable["体系グループ"].Keys.ToHashSet(StringComparer.Ordinal);
             // Mapping errors and row validation errors are merged and then sorted by row number,
             // so the dialog lists them in file order rather than grouped by source.
             var validationErrors = columnErrors
                 .Concat(ImportRowValidator.Validate(ImportFields, items,
-                    args.FileData.DataRowNumbers(), existingKeys))
+                    args.FileData.DataRowNumbers(), boundFieldIds))
                 .OrderBy(e => e.Row)
                 .ToList();
             // If there is any error, the whole file is rejected before ImportAsync is called. The
@@ -399,7 +399,7 @@ public partial class GallenoNsa001Page
                 return;
             }
             var result = await SystemGroup.ImportAsync(items, EffectiveSeq.Value.Value,
-                default, [.. existingKeys]);
+                default, [.. boundFieldIds]);
             await ImportNotifier.ReloadAndNotifyAsync(result, LoadAsync, Snackbar, MsgBox, Logger, "Galleno.Nsa001.SystemGroupImport", "体系グループ",
                 args.FileData.DataRowNumbers());
         }

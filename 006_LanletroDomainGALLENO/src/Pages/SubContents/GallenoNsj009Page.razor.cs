@@ -343,10 +343,10 @@ public class GallenoNsj009Page : GallenoMasterListPageBase<JobPostListRow, JobPo
                 if (!string.IsNullOrEmpty(rw.役職コード))
                     rw.役職コード = JobPostValidation.CanonicalizeCode(rw.役職コード);
 
-            var existingKeys = args.BindPerTable["役職マスタ"].Keys.ToHashSet(StringComparer.Ordinal);
+            var boundFieldIds = args.BindPerTable["役職マスタ"].Keys.ToHashSet(StringComparer.Ordinal);
 
             var inlineErrors = ImportRowValidator.Validate(
-                ImportFields, rows, args.FileData.DataRowNumbers(), existingKeys);
+                ImportFields, rows, args.FileData.DataRowNumbers(), boundFieldIds);
 
             // Conversion and validation errors are shown together in file row order. OrderBy is
             // stable, so within one row the conversion errors stay ahead of the validation errors.
@@ -369,7 +369,7 @@ public class GallenoNsj009Page : GallenoMasterListPageBase<JobPostListRow, JobPo
             }
 
             // ── 実行（即時登録）：重複時は上書き ──
-            var result = await JobPost.ImportAsync(rows, officeSeq.Value, DuplicateHandling.Overwrite, [.. existingKeys]);
+            var result = await JobPost.ImportAsync(rows, officeSeq.Value, DuplicateHandling.Overwrite, [.. boundFieldIds]);
 
             // The list is reloaded from the service after registration, so the grid shows what was
             // actually stored rather than the imported rows.
