@@ -182,21 +182,11 @@ public class AccessDBAdoHelper
 	}
 	private static string ToStr(object value) => (value?.ToString()?.Trim() ?? "");
 	/// <summary>
-	/// Left, Right and Mid return "" for null or a negative length, and clamp when the string is
+	/// Left and Right return "" for null or a negative length, and clamp when the string is
 	/// shorter than asked.
 	/// </summary>
 	private static string Left(string str, int len) =>
 		(len < 0 || str == null) ? "" : str.Length > len ? str[..len] : str;
 	private static string Right(string str, int len) =>
 		(len < 0 || str == null) ? "" : str.Length > len ? str[^len..] : str;
-	private static string Mid(string str, int start, int len)
-	{
-		// Mid is 1-based; Mid("abc", 2, 5) returns "bc".
-		if (start <= 0 || len < 0 || str == null || str.Length < start)
-		{
-			return "";
-		}
-		int s = start - 1;
-		return str.Length >= s + len ? str.Substring(s, len) : str[s..];
-	}
 }
