@@ -393,7 +393,6 @@ namespace Lanletro.Domain.GALLENO.Pages.SubContents
             // 親が年度一覧を渡した場合は GET せず本値を seed する。
             if (PreloadedYears != null)
             {
-                _preloadSeeded = true;
                 _work.Seed(PreloadedYears);
             }
             else if (SyoteiSeq.IsPersisted())
