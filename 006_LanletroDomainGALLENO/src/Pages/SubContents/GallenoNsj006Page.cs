@@ -344,8 +344,8 @@ public partial class GallenoNsj006Page : NsListPageBase<TransBankDto>
             foreach (var r in rows)
             {
                 // Names from the master overwrite whatever the service returned. A code the master
-                // does not know becomes "" rather than keeping the old name.
-                r.銀行名 = (banks.TryGetValue(r.全銀コード, out var bn) ? bn : null) ?? "";
+                // does not know, or a missing one, becomes "" rather than keeping the old name.
+                r.銀行名 = (banks.TryGetValue(r.全銀コード ?? "", out var bn) ? bn : null) ?? "";
                 // The branch dictionary is keyed "bank-branch". For example, bank "0001" with
                 // branch "002" is looked up as "0001-002".
                 r.支店名 = (branches.TryGetValue($"{r.全銀コード}-{r.全銀支店コード}", out var zn) ? zn : null) ?? "";

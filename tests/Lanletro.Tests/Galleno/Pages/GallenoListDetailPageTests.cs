@@ -1,6 +1,7 @@
 using Bunit;
 using Lanletro.Domain.GALLENO.Pages.SubContents;
 using Lanletro.Domain.GALLENO.Services.Syotei;
+using Lanletro.Domain.GALLENO.Services.TransBank;
 using Lanletro.Shared.Context;
 using Lanletro.Shared.Navigation;
 using Lanletro.Shared.ValueObjects;
@@ -8,6 +9,7 @@ using Lanletro.Tests.Home;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
+using System.Reflection;
 using Xunit;
 
 namespace Lanletro.Tests.Galleno.Pages;
@@ -57,6 +59,18 @@ public sealed class GallenoListDetailPageTests : GallenoPageContext
 
         list.WaitForAssertion(() => Assert.Contains("サンプル物産", list.Markup));
         Assert.DoesNotContain("サンプル商事", list.Markup);
+    }
+
+    [Fact]
+    public void Trans_bank_stored_without_a_zengin_code_is_listed_beside_the_others()
+    {
+        var stored = (List<TransBankDto>)typeof(InMemoryTransBankService).GetField("_rows", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .GetValue(Services.GetRequiredService<ITransBankService>())!;
+        stored[0].全銀コード = null!;
+        var list = RenderInWindow<GallenoNsj006Page>();
+
+        list.WaitForAssertion(() => Assert.Contains(list.FindAll("tbody tr"), r => r.TextContent.Contains("1234567")));
+        Assert.Contains("サンプル商事", list.Markup);
     }
 
     [Fact]
