@@ -406,6 +406,8 @@ public class MemoListPage : ComponentBase, IDisposable
 
     protected override async Task OnInitializedAsync()
     {
+        // Subscribed before the loads, because Dispose can run while they are awaited.
+        MemoChangeNotifier.OnChanged += OnMemoChanged;
         var myFilterKey = $"U|{AppSettings.UserId}";
         var items = await MemoService.GetMemoFilterItemsAsync();
         _filters = items.ToList();
@@ -433,8 +435,6 @@ public class MemoListPage : ComponentBase, IDisposable
         await LoadCalendarDataAsync(_currentMonth);
         ApplyFilterColorsToItems();
         _needsEventUpdate = true;
-
-        MemoChangeNotifier.OnChanged += OnMemoChanged;
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)

@@ -4,6 +4,8 @@ using System.Reflection;
 using Microsoft.AspNetCore.Components;
 using Lanletro.Domain.Home.Extensions;
 using Lanletro.Domain.Home.Features;
+using Lanletro.Domain.Home.Features.Memo;
+using Lanletro.Domain.Home.Features.Menu;
 using Lanletro.Domain.Home.Features.Memo.Components;
 using Lanletro.Domain.Home.Features.Favorite.Components;
 using Lanletro.Domain.Home.Features.Menu.Components;
@@ -11,8 +13,10 @@ using Lanletro.Domain.Home.Features.Notice.Components;
 using Lanletro.Domain.Home.Services;
 using Lanletro.Domain.Home.Services.Stubs;
 using Lanletro.Shared.Favorites;
+using Lanletro.Shared.Models;
 using Lanletro.Shared.Navigation;
 using Lanletro.Shared.Notices;
+using Lanletro.Shared.Settings;
 using Xunit;
 
 namespace Lanletro.Tests.Home;
@@ -44,6 +48,33 @@ public sealed class HomeWidgetTests
         Assert.Single(home.FindComponents<MenuWidget>());
         Assert.Single(home.FindComponents<MemoWidget>());
         Assert.Single(home.FindComponents<NoticeWidget>());
+    }
+
+    [Fact]
+    public async Task Widgets_closed_before_their_first_load_answers_stop_listening_to_changes()
+    {
+        var weekly = new TaskCompletionSource<IReadOnlyList<MemoListLabel>>();
+        var filters = new TaskCompletionSource<IReadOnlyList<MemoFilterItem>>();
+        var domains = new TaskCompletionSource<IReadOnlyList<HomeMenuDomain>>();
+        await using var ctx = HomeTest.Create(s => s.AddHomeServices()
+            .AddSingleton(Fake.Of<IMemoService>(weekly.Task, filters.Task, Task.FromResult<IReadOnlyList<MemoCalendarItem>>([])))
+            .AddSingleton(Fake.Of<IHomeMenuService>(domains.Task)));
+        ctx.Render<MemoWidget>();
+        ctx.Render<MemoListPage>();
+        ctx.Render<MenuWidget>();
+        await ctx.DisposeComponentsAsync(); // the HOME page left and the memo list closed while loading
+        var settings = ctx.Services.GetRequiredService<IAppSettingsInitializer>();
+        await ctx.Renderer.Dispatcher.InvokeAsync(() => { weekly.SetResult([]); filters.SetResult([]); domains.SetResult([]); });
+        var calls = ctx.Recorder<IMemoService>().Calls.Count + ctx.Recorder<IHomeMenuService>().Calls.Count;
+
+        await ctx.Renderer.Dispatcher.InvokeAsync(() =>
+        {
+            ctx.Services.GetRequiredService<IMemoChangeNotifier>().NotifyChanged();
+            settings.SetLoggedIn(false);
+            settings.SetLoggedIn(true);
+        });
+
+        Assert.Equal(calls, ctx.Recorder<IMemoService>().Calls.Count + ctx.Recorder<IHomeMenuService>().Calls.Count);
     }
 
     [Fact]

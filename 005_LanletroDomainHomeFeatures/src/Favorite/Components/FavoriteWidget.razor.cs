@@ -251,6 +251,10 @@ public class FavoriteWidget : ComponentBase, IAsyncDisposable
 
     protected override async Task OnInitializedAsync()
     {
+        // 状態変更を購読（Pin/Unpin 等は他の Razor から呼ばれるため）
+        // Subscribed before the loads below, because Dispose can run while they are awaited.
+        FavoritesService.OnStateChanged += OnFavoritesChanged;
+
         // Home の IHomeMenuService からメニューを読み込み
         var homeMenuDomains = await HomeMenuService.GetMenuDomainsAsync();
         foreach (var domain in homeMenuDomains)
@@ -294,9 +298,6 @@ public class FavoriteWidget : ComponentBase, IAsyncDisposable
         // The flag is set before any favourites are loaded. The first render that shows cards
         // therefore resolves titles from the lookups, not the raw-id fallback.
         _lookupReady = true;
-
-        // 状態変更を購読（Pin/Unpin 等は他の Razor から呼ばれるため）
-        FavoritesService.OnStateChanged += OnFavoritesChanged;
 
         // サーバ（FavoritesService）から取得
         try

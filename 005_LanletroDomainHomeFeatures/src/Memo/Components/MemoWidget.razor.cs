@@ -80,9 +80,6 @@ public partial class MemoWidget : IDisposable
         _todayLabelFullMasked = MaskDateLabel(_todayLabelFull);
         _todayLabelCompactMasked = MaskDateLabel(_todayLabelCompact);
 
-        // 1 週間分のメモを取得。
-        _memoGroups = await MemoService.GetWeeklyMemosAsync();
-
         // メモ変更・フィルタ変更の通知を受けて一覧を再取得する。
         MemoChangeNotifier.OnChanged += OnMemoChanged;
         MemoFilterChangeNotifier.OnChanged += OnFilterChanged;
@@ -91,8 +88,12 @@ public partial class MemoWidget : IDisposable
         ManualDisplay.Changed += OnManualDisplayChanged;
 
         // Every subscription made here must be undone in Dispose with the same method group, or
-        // the notifiers keep this disposed component alive and keep calling it.
+        // the notifiers keep this disposed component alive and keep calling it. They come before
+        // the fetch, because Dispose can run while it is still awaited.
         AppEventBus.Subscribe<ShowSnackBarEvent>(OnShowSnackBar);
+
+        // 1 週間分のメモを取得。
+        _memoGroups = await MemoService.GetWeeklyMemosAsync();
     }
 
     private void HandleMemoClick(MemoItem item)

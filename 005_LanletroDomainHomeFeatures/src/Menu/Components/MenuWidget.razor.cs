@@ -26,6 +26,11 @@ public partial class MenuWidget : IDisposable
 
     protected override async Task OnInitializedAsync()
     {
+        // Subscribed before the first load, because Dispose can run while it is awaited; Dispose
+        // removes both handlers.
+        AppSettings.LoginStateChanged += OnLoginStateChanged;
+        FavoritesService.OnStateChanged += OnFavoritesChanged;
+
         if (AppSettings.IsLoggedIn)
         {
             await LoadMenuDataAsync();
@@ -36,10 +41,6 @@ public partial class MenuWidget : IDisposable
             _menuDomains = HomeMenuService.GetAllDomainDefinitions();
             Logger.LogInformation("メニューウィジェット: 未認証のため全 {Count} ドメインを Disabled 状態で表示", _menuDomains.Count);
         }
-
-        // Subscribed after the first load; Dispose removes both handlers.
-        AppSettings.LoginStateChanged += OnLoginStateChanged;
-        FavoritesService.OnStateChanged += OnFavoritesChanged;
     }
 
     /// <summary>
