@@ -1,14 +1,24 @@
+using System.Net;
+using Lanletro.ApiStub;
 using Lanletro.Domain.GALLENO.Services.Location;
+using Lanletro.Domain.GALLENO.Services.MasterCache;
 using Lanletro.Domain.GALLENO.Services.Syotei;
 using Lanletro.Domain.GALLENO.Services.TransBank;
+using Lanletro.Shared.Extensions;
+using Lanletro.Shared.Settings;
 using Lanletro.Shared.ValueObjects;
 using Microsoft.Extensions.DependencyInjection;
+using Lanletro.Tests.CMN;
 using Lanletro.Tests.Galleno.Pages;
+using Lanletro.Tests.Shared.Services;
 using Xunit;
 
 namespace Lanletro.Tests.Galleno;
 
-/// <summary>Masters saved through the in-memory services, registered as the host does in skip-login mode.</summary>
+/// <summary>
+/// Masters saved through the in-memory services, registered as the host does in skip-login mode; the static masters
+/// the office screens read, loaded from the API stand-in.
+/// </summary>
 public class GallenoMasterSaveTests
 {
     private static readonly GallenoSeq Office = GallenoSeq.Existing(1);
@@ -83,5 +93,34 @@ public class GallenoMasterSaveTests
 
         var names = (await syotei.GetListAsync(Office)).ToDictionary(r => r.所定労働コード, r => r.所定労働名称);
         Assert.Equal(("夜勤03", "深夜勤務"), (names["03"], names["04"]));
+    }
+
+    [Theory]
+    [InlineData("prefecture-masters")]
+    [InlineData("code-masters")]
+    public async Task A_static_master_the_server_failed_at_the_start_is_loaded_when_a_screen_next_needs_it(string master)
+    {
+        await using var api = await StubServer.StartAsync();
+        var down = true;
+        var services = new ServiceCollection().AddLogging().AddSharedServices();
+        CmnTestHost.AddApiServices(services, api);
+        SharedServicesHost.AddHostFakes(services, typeof(ILegacySystemService));
+        services.ConfigureHttpClientDefaults(b => b.AddHttpMessageHandler(() => new Outage(r => down && r.RequestUri!.AbsolutePath.EndsWith(master))));
+        var cache = services.BuildServiceProvider().GetRequiredService<IStaticMasterCache>();
+
+        await cache.EnsureWarmedAsync();
+        down = false;
+        // As each office screen does before it reads the cache.
+        await cache.EnsureWarmedAsync();
+
+        Assert.Equal(("東京都", "法人"), (cache.PrefName("13"), cache.CodeName("business_type_id", "1")));
+    }
+
+    /// <summary>The server answers 503 to the requests <paramref name="down"/> picks.</summary>
+    private sealed class Outage(Func<HttpRequestMessage, bool> down) : DelegatingHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct) => down(request)
+            ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.ServiceUnavailable))
+            : base.SendAsync(request, ct);
     }
 }

@@ -113,7 +113,7 @@ public class StaticMasterCache : IStaticMasterCache, IStartupWarmup
                     {
                         try
                         {
-                            var opts = await code.GetOptionsAsync(key);
+                            var opts = await code.GetOptionsOrThrowAsync(key);
                             // Duplicate codes are collapsed, keeping the first name. Without this,
                             // ToDictionary would throw.
                             var map = opts.GroupBy(o => o.Code).ToDictionary(g => g.Key, g => g.First().Name);

@@ -25,8 +25,8 @@ public class ApiMasterLookupService : ApiClientBase, IMasterLookupService
     private readonly SemaphoreSlim _gate = new(1, 1);
 
     /// <summary>
-    /// Returned when a load fails, so callers always get a non-null map. It is not stored, which
-    /// keeps the retry possible.
+    /// The getters' non-null fallback for a field still null. A failed load throws before it is
+    /// reached, so the caller sees the failure and the next call retries.
     /// </summary>
     private static readonly IReadOnlyDictionary<string, string> EmptyMap = new Dictionary<string, string>();
 
@@ -119,8 +119,8 @@ public class ApiMasterLookupService : ApiClientBase, IMasterLookupService
     }
 
     /// <summary>
-    /// Returns null on any failure (HTTP, JSON or selector), logging it rather than throwing. The
-    /// caller leaves its field null for a later retry.
+    /// Logs any failure (HTTP, JSON or selector) and rethrows it, so the caller's field stays null
+    /// for a later retry and the caller does not take the failure for an empty master.
     /// </summary>
     private async Task<IReadOnlyDictionary<string, string>?> LoadMapAsync<TRow>(
         string url, string label,
@@ -153,7 +153,7 @@ public class ApiMasterLookupService : ApiClientBase, IMasterLookupService
         catch (Exception ex)
         {
             _logger.LogError(ex, "{Label}取得に失敗", label);
-            return null;
+            throw;
         }
     }
 
