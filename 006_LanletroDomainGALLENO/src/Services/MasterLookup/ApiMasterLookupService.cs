@@ -24,12 +24,6 @@ public class ApiMasterLookupService : ApiClientBase, IMasterLookupService
     /// </summary>
     private readonly SemaphoreSlim _gate = new(1, 1);
 
-    /// <summary>
-    /// The getters' non-null fallback for a field still null. A failed load throws before it is
-    /// reached, so the caller sees the failure and the next call retries.
-    /// </summary>
-    private static readonly IReadOnlyDictionary<string, string> EmptyMap = new Dictionary<string, string>();
-
     public ApiMasterLookupService(HttpClient httpClient, ILogger<ApiMasterLookupService> logger)
         : base(httpClient)
     {
@@ -48,7 +42,7 @@ public class ApiMasterLookupService : ApiClientBase, IMasterLookupService
             // caller loaded the map does not fetch it a second time.
             _pref ??= await LoadMapAsync<PrefRow>("api/system-db/prefecture-masters", "都道府県マスタ",
                 r => r.都道府県コード, r => r.都道府県名, r => r.削除フラグ);
-            return _pref ?? EmptyMap;
+            return _pref;
         }
         finally { _gate.Release(); }
     }
@@ -61,7 +55,7 @@ public class ApiMasterLookupService : ApiClientBase, IMasterLookupService
         {
             _nenkin ??= await LoadMapAsync<PensionRow>("api/system-db/pension-office-masters", "年金事務所マスタ",
                 r => r.年金事務所コード, r => r.年金事務所名称, r => r.削除フラグ);
-            return _nenkin ?? EmptyMap;
+            return _nenkin;
         }
         finally { _gate.Release(); }
     }
@@ -74,7 +68,7 @@ public class ApiMasterLookupService : ApiClientBase, IMasterLookupService
         {
             _zeimu ??= await LoadMapAsync<TaxRow>("api/system-db/tax-office-masters", "税務署マスタ",
                 r => r.税務署コード, r => r.税務署名称, r => r.削除フラグ);
-            return _zeimu ?? EmptyMap;
+            return _zeimu;
         }
         finally { _gate.Release(); }
     }
@@ -87,7 +81,7 @@ public class ApiMasterLookupService : ApiClientBase, IMasterLookupService
         {
             _rosai ??= await LoadMapAsync<RosaiRow>("api/system-db/workers-comp-business-type-masters", "労災事業種類マスタ",
                 r => r.事業種類コード, r => r.事業種類名称, r => r.削除フラグ);
-            return _rosai ?? EmptyMap;
+            return _rosai;
         }
         finally { _gate.Release(); }
     }
@@ -100,7 +94,7 @@ public class ApiMasterLookupService : ApiClientBase, IMasterLookupService
         {
             _kantoku ??= await LoadMapAsync<KantokuRow>("api/system-db/labor-standards-office-masters", "労働基準監督署マスタ",
                 r => r.監督署コード, r => r.監督署名称, r => r.削除フラグ);
-            return _kantoku ?? EmptyMap;
+            return _kantoku;
         }
         finally { _gate.Release(); }
     }
@@ -113,7 +107,7 @@ public class ApiMasterLookupService : ApiClientBase, IMasterLookupService
         {
             _anteijo ??= await LoadMapAsync<AnteijoRow>("api/system-db/hello-work-office-masters", "公共職業安定所マスタ",
                 r => r.安定所コード, r => r.安定所名称, r => r.削除フラグ);
-            return _anteijo ?? EmptyMap;
+            return _anteijo;
         }
         finally { _gate.Release(); }
     }
@@ -122,7 +116,7 @@ public class ApiMasterLookupService : ApiClientBase, IMasterLookupService
     /// Logs any failure (HTTP, JSON or selector) and rethrows it, so the caller's field stays null
     /// for a later retry and the caller does not take the failure for an empty master.
     /// </summary>
-    private async Task<IReadOnlyDictionary<string, string>?> LoadMapAsync<TRow>(
+    private async Task<IReadOnlyDictionary<string, string>> LoadMapAsync<TRow>(
         string url, string label,
         Func<TRow, string?> keySel, Func<TRow, string?> nameSel, Func<TRow, string?> delSel)
     {
